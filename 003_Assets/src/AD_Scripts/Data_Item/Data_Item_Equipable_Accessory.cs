@@ -1,0 +1,5 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Data/Item/Equipable/Accessory")]
+public class Data_Item_Equipable_Accessory : Data_Item_Equipable {
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+[RequireComponent(typeof(Collider))]
+public class Gameplay_SimpleHitableEvent : MonoBehaviour, IHitable
+{
+    [SerializeField] private bool singleUse;
+    [SerializeField] private UnityEvent onHit;
+    
+    new public Transform GetHitableTransform => transform;
+
+    public void Kill()
+    {
+        
+    }
+
+    public void TakeHeal(float healAmount)
+    {
+    }
+
+    public void TakeHit(HitParameters hitParameters)
+    {
+        onHit.Invoke();
+    }
+
+    public void RecoilPlayer()
+    {
+        Character_CustomModule_PlayerController.playerCharacter.getCombatHandler.TakeRecoil();
+    }
+}

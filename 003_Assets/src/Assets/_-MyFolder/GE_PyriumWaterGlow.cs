@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GE_PyriumWaterGlow : MonoBehaviour
+{
+	[SerializeField]
+	private ParticleSystemRenderer glowPS;
+}

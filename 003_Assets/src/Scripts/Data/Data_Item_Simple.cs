@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Data_Item_Simple : Data_Item_Stackable
+{
+    
+}
