@@ -56,7 +56,7 @@ public class Character_CustomModule_PassthroughHandler : Character_CustomModule
 
 		allGroundMask = GlobalParameters.instance.getAllGroundMask;
 
-		if(!owner.getCharacterData.movementModule.interactingWithPassthroughGrounds || owner.getCharacterData.classification != CharacterData.Classification.PC_HUMAN)
+		if(!owner.getCharacterData.movementModule.interactingWithPassthroughGrounds || owner.getCharacterData.classification != Data_Character.Classification.Ground)
 		{
 			foreach(var g in GameObject.FindObjectsOfType<GameObject>())
 			{

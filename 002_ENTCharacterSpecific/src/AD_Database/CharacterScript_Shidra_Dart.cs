@@ -223,8 +223,8 @@ public class CharacterScript_Shidra_Dart : MonoBehaviour
                 GameObject reflectablePSEProjectile = Instantiate(reflectableProjectilePrefab, transform.position, Quaternion.identity);
                 reflectablePSEProjectile.transform.parent = EffectHandler.instance.getProjectilesCarrier;
                 ProjectileHandler projHandler = reflectablePSEProjectile.GetComponent<ProjectileHandler>();
-                projHandler.SetMode(ProjectileHandler.ProjectileMode.OwnerTriggeredHit);
-                projHandler.LaunchProjectile(reflectableProjectileLaunchForce, ProjectileHandler.LaunchParameters.ProjectileFlightMethod.AirborneProjectile);
+                projHandler.SetMode(ProjectileHandler.ProjectileMode.ArmedNDangerous);
+                projHandler.LaunchProjectile(reflectableProjectileLaunchForce, ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Catapult);
             }
             else
             {

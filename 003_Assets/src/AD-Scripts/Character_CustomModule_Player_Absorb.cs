@@ -569,7 +569,7 @@ public class Character_CustomModule_Player_Absorb : Character_CustomModule
 	
 	private bool didAddZoom = false;
 
-	public void StartAbsorb(bool inputIsKeyboard)
+	public void StartAbsorb(bool inputIsKeyboard = true)
 	{
 		if(absorbAction == null){
 			Debug.Log(_owner.name + " has no Absorb action is defined.");

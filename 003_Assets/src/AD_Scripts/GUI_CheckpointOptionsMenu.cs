@@ -1,7 +1,6 @@
 using Rewired;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using I2.Loc;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static DataLibrary;
 using static ProjectileHandler.LaunchParameters;
 using static CharacterHandler.ActionExecutionParameters;
 using Com.LuisPedroFonseca.ProCamera2D;
@@ -656,7 +655,7 @@ public class CharacterCombatHandler : MonoBehaviour
         characterHandler.StopDashing();
 
         //Air form
-        if (characterData.classification == CharacterModule.Classification.StandardEnemy)
+        if (characterData.classification == Data_Character.Classification.Ground)
         {
             if (!characterHandler.onGround)
             {
@@ -999,7 +998,7 @@ public class CharacterCombatHandler : MonoBehaviour
             return;
         }
         TakeKnockdown(force);
-        if (characterData.classification != CharacterModule.Classification.StandardEnemy)
+        if (characterData.classification != Data_Character.Classification.Ground)
         {
             force *= 0.75f;
         }
@@ -1479,7 +1478,7 @@ public class CharacterCombatHandler : MonoBehaviour
 
     public void TakeKnockdown(Vector3 force)
     {
-        if (characterData.classification != CharacterModule.Classification.StandardEnemy)
+        if (characterData.classification != Data_Character.Classification.Ground)
         {
             return;
         }
@@ -1536,7 +1535,7 @@ public class CharacterCombatHandler : MonoBehaviour
             return;
         }
 
-        if (characterData.classification != CharacterModule.Classification.StandardEnemy)
+        if (characterData.classification != Data_Character.Classification.Ground)
         {
             if (onGround)
             {
@@ -1868,7 +1867,7 @@ public class CharacterCombatHandler : MonoBehaviour
             }
         }
 
-        LaunchParameters launchParameters;
+        ProjectileHandler.LaunchParameters launchParameters;
         Vector3 targetPosition;
         Vector3 initialSpeed = Vector3.zero;
 
@@ -2497,7 +2496,7 @@ public class CharacterCombatHandler : MonoBehaviour
             return;
         }
 
-        if (characterData.othersModule.hpBarLength == Data_Character.OthersModule.HPBarLength.None)
+        if (characterData.othersModule.hpBarLength == Data_Character.OthersModule.HpBarLength.None)
         {
             return;
         }

@@ -1,4 +1,3 @@
-using AD.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -501,7 +501,7 @@ public class EffectHandler : MonoBehaviour
         PlayCommonSoundEffectAtPoint(Vector3.Lerp(position1, position2, 0.5f), lightningSound);
     }
 
-    public GameObject PlayCharacterCombatEffect(Profile_CombatEffect combatEffect, CharacterHandler caster, WeaponGraphicHandler triggeringWeapon, bool overrideOriginPoint = false, Data_AnimationEvent_Area.OriginPoint newOriginPoint = Data_AnimationEvent_Area.OriginPoint.Feet, bool dontRequireGround = false) // Not specific for projectiles
+    public GameObject PlayCharacterCombatEffect(Profile_CombatEffect combatEffect, CharacterHandler caster, WeaponGraphicHandler triggeringWeapon = null, bool overrideOriginPoint = false, Data_AnimationEvent_Area.OriginPoint newOriginPoint = Data_AnimationEvent_Area.OriginPoint.Feet, bool dontRequireGround = false) // Not specific for projectiles
     {
         if(combatEffect == null)
             return null;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Playables;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;

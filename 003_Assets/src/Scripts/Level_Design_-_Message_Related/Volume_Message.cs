@@ -37,7 +37,7 @@ public class Volume_Message : Volume_Base
 
     private Color getTextColor {
         get {
-            if (messageType == UIMessageHandler.MessageType.IMPORTANT) {
+            if (messageType == UIMessageHandler.MessageType.Kin) {
                 return new Color(1, 0.9f, 1);
             }
             return new Color(0.9f, 1, 0.9f);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MEC;
 
 public class Volume_ObjectFading : Volume_Base
 {

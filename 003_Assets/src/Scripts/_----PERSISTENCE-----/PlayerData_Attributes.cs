@@ -59,7 +59,7 @@ public class PlayerData_Attributes
                         if (playerModifierHandler == null && Character_CustomModule_PlayerController.instance != null)
                             playerModifierHandler = Character_CustomModule_PlayerController.playerCharacter.getModifierHandler;
 
-                        if (playerModifierHandler != null && attribute.getModifierType != CharacterModifierHandler.Modifier.None)
+                        if (playerModifierHandler != null && attribute.getModifierType != CharacterModifierHandler.ModifierStatType.None)
                             playerModifierHandler.ChangeModifierStat(attribute.getModifierType, -attribute.GetModifierValue(rank));
 
                         // Currently Used Attributes
@@ -78,7 +78,7 @@ public class PlayerData_Attributes
                     if (playerModifierHandler == null && Character_CustomModule_PlayerController.instance != null)
                         playerModifierHandler = Character_CustomModule_PlayerController.playerCharacter.getModifierHandler;
 
-                    if (playerModifierHandler != null && attribute.getModifierType != CharacterModifierHandler.Modifier.None)
+                    if (playerModifierHandler != null && attribute.getModifierType != CharacterModifierHandler.ModifierStatType.None)
                         playerModifierHandler.ChangeModifierStat(attribute.getModifierType, attribute.GetModifierValue(rank));
 
                     // Currently Used Attributes

@@ -21,7 +21,7 @@ public class UI_WeaponTabsHandler : MonoBehaviour {
 	{
 		switch(slotChanged)
 		{
-			case PlayerData_Inventory.EquipmentSlot.Weapon:
+			case PlayerData_Inventory.EquipmentSlot.MainWeapon:
 
 				if (itemOnSlot == null)
 				{

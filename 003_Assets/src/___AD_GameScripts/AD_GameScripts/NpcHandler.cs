@@ -751,7 +751,7 @@ public class NpcHandler : Interactable
                 {
                     if (openTag)
                     {
-                        jd.Add(new TextJitterHandler.JitterData(ju < targetSpeechData.jitterStyleOrder.Count ? targetSpeechData.jitterStyleOrder[ju] : GlobalParameters.TextParameters.JitterStyle.WaveX));
+                        jd.Add(new TextJitterHandler.JitterData(ju < targetSpeechData.jitterStyleOrder.Count ? targetSpeechData.jitterStyleOrder[ju] : GlobalParameters.TextParameters.JitterStyle.Default));
                         jd[ju].jitterStart = i + addLength;
                     }
                     else

@@ -1,4 +1,3 @@
-using FIMSpace.FProceduralAnimation;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -49,7 +49,7 @@ public class GUI_Menu_ItemPreviewPanel : MonoBehaviour
 
     // Public functions
 
-    public void SetItem(Data_Item item, int upgradeLevel, bool upgradePreview = false)
+    public void SetItem(Data_Item item, int upgradeLevel = 0, bool upgradePreview = false)
     {
         if (item == null) return;
 
@@ -221,7 +221,7 @@ public class GUI_Menu_ItemPreviewPanel : MonoBehaviour
                 }
 
                 // It's a trait bonus
-                if (armorSet.getSetBonuses[i].getBonusType == Data_ArmorSet.SetBonus.BonusType.Trait)
+                if (armorSet.getSetBonuses[i].getBonusType == Data_ArmorSet.SetBonus.BonusType.TalentModifier)
                 {
                     // Do the active objects
                     armorSetTrait_bonusCarrier[i].SetActive(true);
@@ -350,7 +350,7 @@ public class GUI_Menu_ItemPreviewPanel : MonoBehaviour
             foreach (Data_Item_Equipable_Weapon.AttributeScaling scaling in weapon.attributeScaling)
             {
                 // This attribute has no scalings at all, skip
-                if (scaling.getScalingFactor == GlobalParameters.ItemParameters.ScalingFactor.None) continue;
+                if (scaling.getScalingFactor == GlobalParameters.ItemParameters.ScalingFactor.NONE) continue;
 
                 // Put the spaces
                 if (putSpacer) final += " | ";

@@ -401,7 +401,7 @@ public class CharacterHandler : MonoBehaviour, IAbsorbable
     bool isPractical = true;
     public bool getIsPractial { get { if (!isAlive) { return false; } return isPractical; } }
     float lastImportantAnimationEventTime;
-    public enum ActionExecutionParameters { FaceTarget, FaceTargetInstant, CanInterruptCurrentAction, DontCleanWeapon, HideWeapon, IgnoreLossOfControl, WeaponAction}
+    public enum ActionExecutionParameters { FaceTarget, FaceTargetInstant, CanInterruptCurrentAction, DontCleanWeapon, HideWeapon, IgnoreLossOfControl, WeaponAction, None}
     List<Data_AnimationEvent_Simple> disabledUntilLanding = new List<Data_AnimationEvent_Simple>();
     #endregion
 
@@ -790,7 +790,7 @@ public class CharacterHandler : MonoBehaviour, IAbsorbable
     }
     #endregion
 
-    public void PullPosition(Vector3 pullPosition, bool isPersistant, bool allowInversing = false, bool canPullAirborne = false, bool ignorePullImmunity = false, float speedMultiplier = 1f)
+    public void PullPosition(Vector3 pullPosition, bool isPersistant = true, bool allowInversing = false, bool canPullAirborne = false, bool ignorePullImmunity = false, float speedMultiplier = 1f)
     {
         if (movementHandler == null)
         {
@@ -2476,7 +2476,7 @@ public class CharacterHandler : MonoBehaviour, IAbsorbable
 
         #region Condition.
 
-        if (simpleEvent.eventCondition != Data_AnimationEvent_Simple.SetVelocityCondition.NotApplicable)
+        if (simpleEvent.eventCondition != Data_AnimationEvent_Simple.SetVelocityCondition.None)
         {
             if (simpleEvent.eventCondition == Data_AnimationEvent_Simple.SetVelocityCondition.CurrentlyFrozen)
             {

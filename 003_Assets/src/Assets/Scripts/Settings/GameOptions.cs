@@ -12,6 +12,7 @@ using Rewired;
 using UnityEngine.Rendering.PostProcessing;
 using System.Linq;
 
+public delegate void Delegate_Simple();
 public class GameOptions: MonoBehaviour
 {
     #region Inspector
@@ -162,7 +163,6 @@ public class GameOptions: MonoBehaviour
     [SerializeField]
     private GameObject[] categoryButtons_isDeselected;
 
-    public delegate void Delegate_Simple();
     public Delegate_Simple delegate_preSettingsApply;
     public Delegate_Simple delegate_postSettingsApply;
 	

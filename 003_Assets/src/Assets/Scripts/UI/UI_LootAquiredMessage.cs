@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using I2.Loc;
-using static Data_Catch;
 
 public class UILootAquiredMessage : MonoBehaviour
 {

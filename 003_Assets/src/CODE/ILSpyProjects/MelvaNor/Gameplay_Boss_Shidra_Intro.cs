@@ -325,7 +325,7 @@ public class Gameplay_Boss_Shidra_Intro : Interactable
 		{
 			this.playerCharacter.getCharacterData.maximumHitPoints = 1f + this.playerMaxHP - this.playerMaxHP / (float)this.lightningStrikesToSurrenderTimes * (float)this.repelFailCount;
 		}
-		Action<float, float> delegate_onHpChange = this.playerCharacter.getDelegates.delegate_onHpChange;
+		CharacterDelegates.Delegate_OnAttributeChange delegate_onHpChange = this.playerCharacter.getDelegates.delegate_onHpChange;
 		if (delegate_onHpChange != null)
 		{
 			delegate_onHpChange(this.playerCharacter.getCharacterData.currentHitPoints, this.playerCharacter.getCharacterData.maximumHitPoints);

@@ -12,7 +12,7 @@ public class Volume_ToggleUi : Volume_Base
         // Only effects the player
         if (character.getIsPlayer)
         {
-            GUIHandler.instance.FadeHudOut(force: true, targetOpacity: true);
+            GUIHandler.instance.FadeHudOut(instant: true, triggeringDelegate: true);
         }
     }
 
@@ -32,6 +32,6 @@ public class Volume_ToggleUi : Volume_Base
 
     void RemoveEffect()
     {
-        GUIHandler.instance.FadeHudIn(force: true, targetOpacity: true);
+        GUIHandler.instance.FadeHudIn(instant: true, triggeringDelegate: true);
     }
 }

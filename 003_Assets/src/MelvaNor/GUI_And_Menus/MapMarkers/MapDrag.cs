@@ -80,7 +80,7 @@ public class MapDrag : MonoBehaviour
         while (true)
         {
             yield return new WaitForEndOfFrame();
-            if (RewiredInputAdapter.getCurrentInputType != InputDeviceType.Keyboard)
+            if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.InputType.Keyboard)
             {
                 if (mapMarkersHandler.getIsCustomMarkersPanelOpen) continue;
             }

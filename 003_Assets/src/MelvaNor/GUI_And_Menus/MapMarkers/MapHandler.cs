@@ -243,7 +243,7 @@ public class MapHandler : SerializedMonoBehaviour
 
         isReady = true;
     }
-    public void EnableMapReveal(string revealGroup, bool doReveal)
+    public void EnableMapReveal(string revealGroup, bool doReveal = true)
     {
         if (!revealGroups.ContainsKey(revealGroup))
         {

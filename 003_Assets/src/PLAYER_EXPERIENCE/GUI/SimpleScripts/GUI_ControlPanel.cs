@@ -1,5 +1,3 @@
-using Solrelix.Codex;
-using Solrelix.Inventory;
 using Steamworks;
 using System;
 using System.Collections;
@@ -215,7 +213,7 @@ public class GUI_ControlPanel : MonoBehaviour
     public void DisablePlayerMovements()
     {
         Character_CustomModule_PlayerController.instance.inputActive = false;
-        Character_CustomModule_PlayerController.playerCharacter.moveOrderDirection = Vector3.zero;
+        Character_CustomModule_PlayerController.playerCharacter.moveOrderDirection = 0;
 
         RewiredInputAdapter.ChangeControllerMapMode(RewiredInputAdapter.ControllerMapMode.Menu, true);
     }
@@ -294,7 +292,7 @@ public class GUI_ControlPanel : MonoBehaviour
                 obj.SetActive(false);
         }
 
-        if(RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.InputTypes.Mouse)
+        if(RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.InputType.Mouse)
         if(panelDatas[panelIndex].firstSelectedObject != null)
         {
             UISelectionUtilities.instance.LateSelect(panelDatas[panelIndex].firstSelectedObject);

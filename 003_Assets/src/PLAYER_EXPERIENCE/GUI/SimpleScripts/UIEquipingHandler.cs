@@ -1,4 +1,3 @@
-using Solrelix.Inventory;
 using UnityEngine;
 
 public class UIEquipingHandler : MonoBehaviour

@@ -1,4 +1,3 @@
-using Solrelix.Inventory;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

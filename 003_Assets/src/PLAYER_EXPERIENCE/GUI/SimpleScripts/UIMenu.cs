@@ -77,7 +77,7 @@ public class UIMenu : MonoBehaviour
     private static void DisablePlayerMovements()
     {
         Character_CustomModule_PlayerController.instance.inputActive = false;
-        Character_CustomModule_PlayerController.playerCharacter.moveOrderDirection = Vector3.zero;
+        Character_CustomModule_PlayerController.playerCharacter.moveOrderDirection = 0;
 
         RewiredInputAdapter.SetCursorVisiblity(true);
     }

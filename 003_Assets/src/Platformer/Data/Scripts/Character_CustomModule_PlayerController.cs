@@ -732,7 +732,7 @@ public class Character_CustomModule_PlayerController : Character_CustomModule
                 if (airFlagsInMeta == action.requiredActionFlags.Length) continue;
             }
 
-            if(action.requiresDirectionInput == Data_Item_Equipable_Weapon.DependacyBool.No || RewiredInputAdapter.GetAxis(inputName_horizontal) != 0)
+            if(action.requiresDirectionInput == Data_Item_Equipable_Weapon.ActionData.RequiredDirectionInput.NotRequired || RewiredInputAdapter.GetAxis(inputName_horizontal) != 0)
             {
                 if(action.requiredActionFlags.Length == 0 || HasActionFlags(action))
                 {

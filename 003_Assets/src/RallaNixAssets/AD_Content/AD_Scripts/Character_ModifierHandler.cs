@@ -136,7 +136,7 @@ public class CharacterModifierHandler : MonoBehaviour
 	public Delegate_TimedModifierAdded delegate_timedModifierEffectRefreshed;
 	public Delegate_TimedModifierRemoved delegate_timedModifierEffectRemoved;
 
-	public Profile_ModifierEffect ApplyTimedModifier(Profile_ModifierEffect timedModifier, float currentDuration, float maxDuration = 0, int stacksCount = 1)
+	public Profile_ModifierEffect ApplyTimedModifier(Profile_ModifierEffect timedModifier, float currentDuration = 0, float maxDuration = 0, int stacksCount = 1)
 	{
 		if (timedModifier.originalProfile != null)
 		{
@@ -192,7 +192,7 @@ public class CharacterModifierHandler : MonoBehaviour
 		}
 
 
-		if (timedModifier.getUniqueClass != Profile_ModifierEffect.ModifierEffectUniqueClass.None)
+		if (timedModifier.getUniqueClass != Profile_ModifierEffect.UniqueClass.None)
 		{
 			for (int i = 0; i < activeTimedModifiers.Count; i++)
 			{

@@ -1,4 +1,3 @@
-using rt.Attributes;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;

@@ -359,7 +359,7 @@ public class Character_CustomModule_PlayerAttributesHandler : Character_CustomMo
     }
     public void OnTalentAcquire(Data_Talent talent, int newRank, int oldRank)
     {
-        if (talent.getPassiveModifier != ModifierStatType.NoType)
+        if (talent.getPassiveModifier != ModifierStatType.None)
         {
             if (oldRank != -1)//Had old rank
                 modifierHandler.ChangeModifierStat(talent.getPassiveModifier, talent.GetPassiveModifierAmount(oldRank, false) * -1f);

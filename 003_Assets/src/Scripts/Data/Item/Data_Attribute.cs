@@ -88,7 +88,7 @@ public class Data_Attribute : SerializedScriptableObject
                 resonanceBonusMultiplier += Character_CustomModule_PlayerController.playerCharacter.getCharacterData.getCurrentPhysicalAttackPower / 100f;
             }
         }
-        if (modifierType == CharacterModifierHandler.ModifierStatType.Health)
+        if (modifierType == CharacterModifierHandler.ModifierStatType.MaxHP_Flat)
         {
             lastReturnedValue *= resonanceBonusMultiplier + GetArmorModifierAmount();
         }

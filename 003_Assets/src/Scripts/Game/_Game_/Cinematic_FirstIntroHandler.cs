@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
 using Com.LuisPedroFonseca.ProCamera2D;
-using AD;
-using UnityEngine.Playables;
 
 public class Cinematic_FirstIntroHandler : MonoBehaviour
 {

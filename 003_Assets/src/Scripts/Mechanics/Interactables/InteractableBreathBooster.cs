@@ -88,7 +88,7 @@ public class InteractableBreathBooster : Interactable
     {
         CharacterHandler playerCharacter = Character_CustomModule_PlayerController.playerCharacter;
         Vector3 position = new Vector3(this.transform.position.x + playerDistance, playerCharacter.transform.position.y, playerCharacter.transform.position.z);
-        playerCharacter.PullPosition(position, ignoreForce: true);
+        playerCharacter.PullPosition(position, ignorePullImmunity: true);
         playerCharacter.SetFacingDirection(false);
         playerCharacter.SetProtection();
         playerCharacter.Stun();

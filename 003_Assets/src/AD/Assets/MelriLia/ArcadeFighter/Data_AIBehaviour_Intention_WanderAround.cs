@@ -111,7 +111,7 @@ public class Data_AIBehaviour_Intention_WanderAround : Data_AIBehaviour_Intentio
 
         targetPosition += Vector3.up * Random.Range(wanderHeight.x, wanderHeight.y);
 
-        if (aiController.getCharacterHandler.getCharacterData.classification == Data_Character.CharacterClassification.Ground)
+        if (aiController.getCharacterHandler.getCharacterData.classification == Data_Character.Classification.Ground)
         {
             if (Physics.BoxCast(targetPosition, new Vector3(colliderRadius / 2f, 0.1f, colliderRadius / 2f), Vector3.down, out RaycastHit hit, Quaternion.identity, 20, (int)GlobalParameters.instance.getAllGroundMask))
             {

@@ -1,4 +1,3 @@
-using AD.Save_Load_System;
 using UnityEngine;
 
 [RequireComponent(typeof(Syncer))]

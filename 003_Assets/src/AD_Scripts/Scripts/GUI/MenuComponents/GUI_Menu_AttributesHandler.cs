@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using DG.Tweening;
 
 //  Project    :   Archaic Demon
 //  Class      :   GUI_Menu_AttributesHandler

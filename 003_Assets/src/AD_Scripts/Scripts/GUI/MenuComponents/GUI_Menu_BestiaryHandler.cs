@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using DG.Tweening;
 using System.Linq;
 using I2.Loc;
 
@@ -278,7 +277,7 @@ public class GUI_Menu_BestiaryHandler : MonoBehaviour
         {
             if (PlayerData_Hunt.instance.IsFamilyExposed(family))
             {
-                if ((currentPanel != 0 || family.getClassification == Profile_Family.Classification.Normal)
+                if ((currentPanel != 0 || family.getClassification == Profile_Family.Classification.Minion)
                 && (currentPanel != 1 || family.getClassification == Profile_Family.Classification.Miniboss)
                 && (currentPanel != 2 || family.getClassification == Profile_Family.Classification.Boss))
                     discoveredFamilies.Add(family);

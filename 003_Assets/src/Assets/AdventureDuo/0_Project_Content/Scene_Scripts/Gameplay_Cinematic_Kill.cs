@@ -1,7 +1,6 @@
 using UnityEngine;
 using Com.LuisPedroFonseca.ProCamera2D;
 using System.Collections;
-using PigeonCoopToolkit.Effects.Trails;
 
 public class Gameplay_Cinematic_Kill: MonoBehaviour
 {

@@ -196,7 +196,7 @@ public class GUI_Menu_InventoryHandler : MonoBehaviour {
 		UpdateBagItems ();
         SetPlayerPreview(true);
 
-        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.ControlSchemeType.KeyboardMouse)
+        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.InputType.KeyboardMouse)
         {
 			yield return null;
             bagItems[0].OnSelect(null);
@@ -628,7 +628,7 @@ public class GUI_Menu_InventoryHandler : MonoBehaviour {
 		currentPage = 0;
 		toUpdateBags = true;
 
-        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.ControlSchemeType.KeyboardMouse)
+        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.InputType.KeyboardMouse)
         {
             EventSystem.current.SetSelectedGameObject(bagItems[0].gameObject);
         }
@@ -730,7 +730,7 @@ public class GUI_Menu_InventoryHandler : MonoBehaviour {
 
 		selectorMenu.gameObject.SetActive(true);
 
-        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.ControlSchemeType.KeyboardMouse)
+        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.InputType.KeyboardMouse)
         {
             EventSystem.current.SetSelectedGameObject(selectorInitialSelection);
         }
@@ -759,7 +759,7 @@ public class GUI_Menu_InventoryHandler : MonoBehaviour {
 
 		inventoryCanvasGroup.interactable = true;
 
-        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.ControlSchemeType.KeyboardMouse)
+        if (RewiredInputAdapter.getCurrentInputType != RewiredInputAdapter.InputType.KeyboardMouse)
         {
             EventSystem.current.SetSelectedGameObject(lastClickedItem != null ? lastClickedItem.gameObject : bagItems[0].gameObject);
         }
@@ -901,7 +901,7 @@ public class GUI_Menu_InventoryHandler : MonoBehaviour {
 		playerPreview_carrier.SetActive(!expanded);
 		playerPreview_characterCarrier.SetActive(!expanded);
 
-		GlobalParameters.instance.PlayUISep (expanded ? GlobalParameters.UISepTypes.PanelSlideOpen : GlobalParameters.UISepTypes.PanelSlideClose);
+		GlobalParameters.instance.PlayUISep (expanded ? GlobalParameters.UISepTypes.Inventory_ShowItemInfo : GlobalParameters.UISepTypes.Inventory_HideItemInfo);
 	}
 
 
@@ -966,7 +966,7 @@ public class GUI_Menu_InventoryHandler : MonoBehaviour {
 				Data_Item_Equipable_Weapon weapon = (Data_Item_Equipable_Weapon)itemMeta.getItem;
 
 
-				if (weapon.getPowerType == Data_Item_Equipable_Weapon.PowerType.Mechanical)
+				if (weapon.getPowerType == Data_Item_Equipable_Weapon.PowerType.Damage)
 				{
 					itemDetailsShort_weapon_scalingText.gameObject.SetActive(true);
 					itemDetailsShort_weapon_scalingText.text = GUI_Menu_ItemPreviewPanel.GenerateScalingText(weapon, itemMeta.getUpgradeLevel);

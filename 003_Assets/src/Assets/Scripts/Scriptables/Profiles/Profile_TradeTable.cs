@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using I2.Loc;
 using Sirenix.OdinInspector;
-using AT.Effects;
 
 [ CreateAssetMenu( menuName = "Data/Profile/Trade Table" ) ]
 public class Profile_TradeTable : ScriptableObject

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using AD.BTree;
 using Sirenix.OdinInspector;
 
 [ CreateAssetMenu( menuName = "Internal/World State Preset")]

@@ -242,7 +242,7 @@ public class SyncHandler : MonoBehaviour
 
 
 
-    public void Save(string saveScene)
+    public void Save(string saveScene = "")
     {
         if (saveScene != "" && !syncedList.Contains(saveScene)) return;
 

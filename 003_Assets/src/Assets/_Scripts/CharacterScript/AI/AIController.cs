@@ -609,7 +609,7 @@ public class AIController : MonoBehaviour
         if (!characterHandler.canControl)
             return;
 
-        characterHandler.FaceTowardsTransform(aiKnowledge.currentTarget.transform, checkObstruction: false);
+        characterHandler.FaceTowardsTransform(aiKnowledge.currentTarget.transform);
     }
 
     private void OnTakeDamage(float damageAmount)
@@ -1340,7 +1340,7 @@ public class AIController : MonoBehaviour
         queuedStateIntention = stateIntention;
     }
 
-    public bool FinishCurrentIntention(bool firingLeads)
+    public bool FinishCurrentIntention(bool firingLeads = false)
     {
         if (currentIntention == null)
             return false;
@@ -1419,7 +1419,7 @@ public class AIController : MonoBehaviour
 
 
         // new charater classification dependant distance estimator, 2d = x axis
-        float __remainingDistance = characterHandler.getCharacterData.classification == Data_Character.Classification.Side_Scrolling_2D ? Mathf.Abs(transform.position.x - point.x) : Vector3.Distance(transform.position, point);
+        float __remainingDistance = characterHandler.getCharacterData.classification == Data_Character.Classification.Ground ? Mathf.Abs(transform.position.x - point.x) : Vector3.Distance(transform.position, point);
              
         if (__remainingDistance < 0.1f)
             return;
@@ -1452,7 +1452,7 @@ public class AIController : MonoBehaviour
         }
 
         // new charater classification dependant distance estimator, 2d = x axis
-        float __remainingDistance = characterHandler.getCharacterData.classification == Data_Character.Classification.Side_Scrolling_2D ? Mathf.Abs(transform.position.x - targetPoint.x) : Vector3.Distance(transform.position, targetPoint);
+        float __remainingDistance = characterHandler.getCharacterData.classification == Data_Character.Classification.Ground ? Mathf.Abs(transform.position.x - targetPoint.x) : Vector3.Distance(transform.position, targetPoint);
 
         // 3d target point direction
         int _pointDirection_x = targetPoint.x - transform.position.x > 0 ? 1 : -1;
@@ -1461,7 +1461,7 @@ public class AIController : MonoBehaviour
 
 
         // breaks horizontal movement
-        if (characterHandler.getCharacterData.classification != Data_Character.Classification.Side_Scrolling_2D)
+        if (characterHandler.getCharacterData.classification != Data_Character.Classification.Ground)
         {
             // If it didn't intersect, just break
             if ((transform.position.x > targetPoint.x && movementStartingPoint.x < targetPoint.x) || (transform.position.x < targetPoint.x && movementStartingPoint.x > targetPoint.x))
@@ -1516,7 +1516,7 @@ public class AIController : MonoBehaviour
             characterHandler.moveOrderDirection = _pointDirection_x;
 
             // only use elevation movement in relevant classifications
-            if (characterData.classification != Data_Character.Classification.Side_Scrolling_2D)
+            if (characterData.classification != Data_Character.Classification.Ground)
                 characterHandler.moveOrderHeight = _pointDirection_y;
         }
         else

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 
-using Pathfinding;
 
 public class CharacterScript_BomberHead : MonoBehaviour, IAbsorbable, IHitable
 {

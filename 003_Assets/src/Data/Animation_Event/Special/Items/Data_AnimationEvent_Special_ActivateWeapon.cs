@@ -8,7 +8,7 @@ public class Data_AnimationEvent_Special_ActivateWeapon : Data_AnimationEvent_Sp
     #region Methods
     public override void Execute(CharacterHandler caster)
     {
-        CharacterGraphicHandler graphic = caster.getCurrentlyEquippedWeaponGraphicHandlers[0];
+        WeaponGraphicHandler graphic = caster.getCurrentlyEquippedWeaponGraphicHandlers[0];
         graphic.SendMessage(activateName, SendMessageOptions.DontRequireReceiver);
     }
     #endregion

@@ -384,8 +384,8 @@ public class CheckpointAltar : Interactable
         this.playerCharacter.SetKinematic(true);
         this.playerCharacter.getCharacterData.othersModule.canBeSpread = false;
 
-        GUIHandler.instance.FadeHudOut(withCanvasGroup: true, delay: true);
-        Character_CustomModule_PlayerController.instance.HideWeaponUntilControlResume(clearWhenDone: true);
+        GUIHandler.instance.FadeHudOut(instant: false);
+        Character_CustomModule_PlayerController.instance.HideWeaponUntilControlResume(blockIdleJointRotation: true);
         this.zoomVolume_in.SetActive(true);
 
         if (this.areaName != "")
@@ -476,7 +476,7 @@ public class CheckpointAltar : Interactable
             this.playerAnimator.Update(0);
 
             this.playerCharacter.SetKinematic(false);
-            this.playerCharacter.Stun(playerAnimator.GetCurrentAnimatorStateInfo(0).length, bypassLock: true);
+            this.playerCharacter.Stun(playerAnimator.GetCurrentAnimatorStateInfo(0).length, absolute: true);
         }
     }
 
@@ -494,7 +494,7 @@ public class CheckpointAltar : Interactable
 
         yield return new WaitForSeconds(0.5f);
 
-        CharacterScript_Player_Blackhole.instance.ToggleFootstepMechanic(state: true);
+        CharacterScript_Player_Blackhole.instance.ToggleFootstepMechanic(enabled: true);
         this.ExtraLightningsForDuration(0.65f);
 
         yield return new WaitForSeconds(0.3f);
@@ -508,7 +508,7 @@ public class CheckpointAltar : Interactable
             this.shake_onExit_land, this.transform.position);
 
         if (!GUIHandler.instance.isHudIn)
-            GUIHandler.instance.FadeHudIn(withCanvasGroup: true, delay: true);
+            GUIHandler.instance.FadeHudIn(instant: false);
 
         GUI_ControlPanel.instance.blockMenuOpen = false;
 

@@ -47,7 +47,7 @@ public class Cinematic_DesertVista : MonoBehaviour
         player.SetFacingDirection(true);
 
         Character_CustomModule_PlayerController.instance
-            .HideWeaponUntilControlResume(clearWhenDone: true);
+            .HideWeaponUntilControlResume(blockIdleJointRotation: true);
 
         player.getCharacterAnimator.CrossFadeInFixedTime("Desert Vista Walk", 0.25f);
 
@@ -69,7 +69,7 @@ public class Cinematic_DesertVista : MonoBehaviour
 
         yield return new WaitForSeconds(8f);
 
-        GUI_FadeScreenHandler.instance.FadeScreenOut(relockScreen: false, 2f);
+        GUI_FadeScreenHandler.instance.FadeScreenOut(instant: false, 2f);
         yield return new WaitForSeconds(0.6f);
 
         GUI_FadeScreenHandler.instance.FadeScreenIn(2f);
@@ -95,7 +95,7 @@ public class Cinematic_DesertVista : MonoBehaviour
 
         yield return new WaitForSecondsRealtime(4f);
 
-        GUI_FadeScreenHandler.instance.FadeScreenOut(relockScreen: false, 2f);
+        GUI_FadeScreenHandler.instance.FadeScreenOut(instant: false, 2f);
         yield return new WaitForSecondsRealtime(0.6f);
         GUI_ControlPanel.instance.CloseMenu();
         GUI_FadeScreenHandler.instance.FadeScreenIn(1f);

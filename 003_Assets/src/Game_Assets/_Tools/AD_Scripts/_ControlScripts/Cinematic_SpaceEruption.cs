@@ -41,7 +41,7 @@ public class Cinematic_SpaceEruption : MonoBehaviour
         player.SetFacingDirection(player.transform.position.x - this.cinematicPoint.position.x < 0);
 
         Character_CustomModule_PlayerController.instance
-            .HideWeaponUntilControlResume(clearWhenDone: true);
+            .HideWeaponUntilControlResume(blockIdleJointRotation: true);
 
         player.getCharacterAnimator.CrossFadeInFixedTime("Desert Vista Walk", 0.25f);
 

@@ -48,7 +48,7 @@ public class Gameplay_ObjectiveMarker : MonoBehaviour
 
         player.Stun();
 
-        GUI_FadeScreenHandler.instance.FadeScreenOut(relockScreen: false, 2f);
+        GUI_FadeScreenHandler.instance.FadeScreenOut(instant: false, 2f);
         yield return new WaitForSeconds(0.6f);
 
         GUI_FadeScreenHandler.instance.FadeScreenIn(2f);
@@ -66,7 +66,7 @@ public class Gameplay_ObjectiveMarker : MonoBehaviour
 
         yield return new WaitForSecondsRealtime(5f);
 
-        GUI_FadeScreenHandler.instance.FadeScreenOut(relockScreen: false, 2f);
+        GUI_FadeScreenHandler.instance.FadeScreenOut(instant: false, 2f);
         yield return new WaitForSecondsRealtime(0.6f);
         GUI_ControlPanel.instance.CloseMenu();
         GUI_FadeScreenHandler.instance.FadeScreenIn(1f);

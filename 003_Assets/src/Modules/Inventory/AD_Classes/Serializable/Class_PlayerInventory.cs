@@ -627,7 +627,7 @@ public class PlayerData_Inventory
 			this.quantity = quantity;
 
 			//Sanity check on upgrade levels.
-			if (upgradeLevel > 0 && item.getUpgradePreset != UpgradePresets.None && upgradeLevel > GlobalParameters.instance.getItemParameters.GetPresetUpgradesCount(item.getUpgradePreset)) upgradeLevel = GlobalParameters.instance.getItemParameters.GetPresetUpgradesCount(item.getUpgradePreset);
+			if (upgradeLevel > 0 && item.getUpgradePreset != GlobalParameters.ItemParameters.UpgradePresetType.None && upgradeLevel > GlobalParameters.instance.getItemParameters.GetPresetUpgradesCount(item.getUpgradePreset)) upgradeLevel = GlobalParameters.instance.getItemParameters.GetPresetUpgradesCount(item.getUpgradePreset);
 			this.upgradeLevel = upgradeLevel;
 			itemID = item.getItemID;
 

@@ -79,7 +79,7 @@ public class CharacterScript_Servant : MonoBehaviour
         characterHandler.getAiController.FinishCurrentIntention(false);
         characterHandler.getAiController.TransitToState(hammerDropState);
 
-        characterHandler.ExecuteAction(hammerDropAction, CharacterHandler.ActionExecutionParameters.Combat);
+        characterHandler.ExecuteAction(hammerDropAction, CharacterHandler.ActionExecutionParameters.CanInterruptCurrentAction);
 
         foreach (Renderer rend in hammerRenderers)
         {

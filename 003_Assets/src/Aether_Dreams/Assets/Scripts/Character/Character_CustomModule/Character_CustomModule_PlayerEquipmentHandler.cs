@@ -180,7 +180,7 @@ public class CharacterEquipmentHandler : MonoBehaviour
     /// </summary>
     /// <param name="item"></param>
     /// <param name="equipmentSlot"></param>
-    public void EquipItem(Data_Item_Equipable item, EquipmentSlot equipmentSlot)
+    public void EquipItem(Data_Item_Equipable item, EquipmentSlot equipmentSlot = EquipmentSlot.MainWeapon)
     {
         if (item == null)
         {
@@ -281,7 +281,7 @@ public class CharacterEquipmentHandler : MonoBehaviour
         {
             foreach (var bonus in set.getSetBonuses)
             {
-                if (bonus.getBonusType == Data_ArmorSet.SetBonus.BonusType.TempTalent) // if the bonus is talent buff. Maybe later also get the attribute bonus
+                if (bonus.getBonusType == Data_ArmorSet.SetBonus.BonusType.TalentModifier) // if the bonus is talent buff. Maybe later also get the attribute bonus
                 {
                     talentTempIncluded = true;
                     // If this bonus is meant to remove [toRemove = true] then apply -1 to adjust the value.
@@ -307,7 +307,7 @@ public class CharacterEquipmentHandler : MonoBehaviour
         {
             foreach (var bonus in set.getSetBonuses)
             {
-                if (bonus.getBonusType == Data_ArmorSet.SetBonus.BonusType.TempTalent) // if the bonus is talent buff. Maybe later also get the attribute bonus
+                if (bonus.getBonusType == Data_ArmorSet.SetBonus.BonusType.TalentModifier) // if the bonus is talent buff. Maybe later also get the attribute bonus
                 {
                     Character_CustomModule_PlayerAttributesHandler.instance.OnTalentAcquire(bonus.getModifiedTalent, PlayerData_Talents.instance.GetTalentRank(bonus.getModifiedTalent), -1); // Simply call the existing function that handles new talent acquired.
                 }
@@ -698,7 +698,7 @@ public class CharacterEquipmentHandler : MonoBehaviour
     /// <summary>
     /// This function is to remove the currenct graphic that is being held. Mostly executed on consumable effect activation or death.
     /// </summary>
-    public void CleanCurrentConsumableGraphic(bool triggeringEffect)
+    public void CleanCurrentConsumableGraphic(bool triggeringEffect = false)
     {
         if (currentConsumableGraphicHandler == null)
         {

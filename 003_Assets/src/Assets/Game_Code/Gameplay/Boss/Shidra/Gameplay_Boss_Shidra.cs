@@ -1,5 +1,4 @@
 using System.Collections;
-using ADEssentials;
 using Com.LuisPedroFonseca.ProCamera2D;
 using UnityEngine;
 

@@ -300,7 +300,7 @@ public class PickableItemHandler : Interactable, IAbsorbable
         transform.localEulerAngles = Vector3.zero;
         //Animation stuff
 
-        PlayerData_Inventory.instance.GiveItem(targetItem, amount, silently: true);
+        PlayerData_Inventory.instance.GiveItem(targetItem, amount);
         simpleEvent.Invoke();
         ControllerVibrationHandler.instance.VibrateControllerPreset(ControllerVibrationHandler.VibrationPresetEnum.Item_Pickup);
 

@@ -1540,7 +1540,7 @@ public class CharacterGraphicHandler : MonoBehaviour
             }
         }
 
-    public void PlayPullableEmissionFlash (float strengthMultiplier)
+    public void PlayPullableEmissionFlash (float strengthMultiplier = 1.0f)
         {
         foreach (var data in flashDatas)
             {

@@ -30,7 +30,7 @@ public class SettingsManager : MonoBehaviour
         Character_CustomModule_PlayerController.playerCharacter.SetProtection();
         Character_CustomModule_PlayerController.playerCharacter.SetKinematic(true);
         GUIHandler.instance.FadeHudOut(false, true);
-        GUI_FadeScreenHandler.instance.FadeScreenOut(false, 1, realtime: true);
+        GUI_FadeScreenHandler.instance.FadeScreenOut(false, 1);
 
         yield return new WaitForSecondsRealtime(1);
         if (returnToMainMenu == true)

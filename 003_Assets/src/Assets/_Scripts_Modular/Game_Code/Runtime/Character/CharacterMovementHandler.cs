@@ -1349,7 +1349,7 @@ public class CharacterMovementHandler : MonoBehaviour
 
     private float otherMovementSourcesMultiplierDuration;
 
-    public void SetOtherMovementSourcesMultiplier(float newValue, float duration)
+    public void SetOtherMovementSourcesMultiplier(float newValue = 1f, float duration = 0f)
     {
         otherMovementSourcesMultiplier = newValue;
         otherMovementSourcesMultiplierDuration = duration;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using AD.BSpline;
 using I2.Loc;
 
 public class Camera_Light : MonoBehaviour

@@ -120,7 +120,7 @@ public class Data_AIBehaviour_Intention_Rush : Data_AIBehaviour_Intention {
         if (action_preCharge != null)
         {
             characterHandler.ExecuteAction(action_preCharge,
-                instantFaceTowardsTarget ? CharacterHandler.ActionExecutionParameters.InstantFaceTowardsTarget : CharacterHandler.ActionExecutionParameters.None,
+                instantFaceTowardsTarget ? CharacterHandler.ActionExecutionParameters.FaceTargetInstant : CharacterHandler.ActionExecutionParameters.None,
                 CharacterHandler.ActionExecutionParameters.CanInterruptCurrentAction);
             currentActionType = ActionType.PreRush;
         }

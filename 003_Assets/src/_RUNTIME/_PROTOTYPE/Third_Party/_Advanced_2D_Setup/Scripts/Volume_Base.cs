@@ -6,6 +6,7 @@ using UnityEngine;
 
 
 
+[System.Serializable] public class EmptyStuct { }
 [RequireComponent(typeof(Collider))]
 
 public abstract class Volume_Base : MonoBehaviour
@@ -15,7 +16,6 @@ public abstract class Volume_Base : MonoBehaviour
     [Tooltip("Uncheck this if the player would'nt sometimes leave the volume properly."), SerializeField] private bool doAdditionalIntersectionCheck = true;
 
 
-    [System.Serializable] private class EmptyStuct { }
 
     private class PriorityData
     {

@@ -85,7 +85,7 @@ public class Data_Talent : Sirenix.OdinInspector.SerializedScriptableObject
             {
                 foreach (var element in equipmentHandler.getCurrentlyEquippedArmorSet.getSetBonuses)
                 {
-                    if (element.getBonusType == Data_ArmorSet.SetBonus.BonusType.Talent)
+                    if (element.getBonusType == Data_ArmorSet.SetBonus.BonusType.TalentModifier)
                     {
                         if (element.getModifiedTalent == this)
                         {

@@ -53,7 +53,7 @@ public class Data_AIBehaviour_Intention_MoveToTarget : Data_AIBehaviour_Intentio
     {
         get
         {
-            if (characterData.classification == ModuleCharacterData.Classification.character)
+            if (characterData.classification == Data_Character.Classification.Ground)
                 return Mathf.Abs(transform.position.x - targetPosition.x) < (stopOnWeaponReach ? characterHandler.getWeaponReachRange : stopOnFixedDistance);
             else
                 return Vector3.Distance((Vector2)transform.position, (Vector2)targetPosition) < colliderRadius + (stopOnFixedDistance > 0 ? stopOnFixedDistance : characterHandler.getWeaponReachRange);
@@ -180,7 +180,7 @@ public class Data_AIBehaviour_Intention_MoveToTarget : Data_AIBehaviour_Intentio
         else
             FinishIntention();
 
-        if (characterHandler.getCharacterData.classification == ModuleCharacterData.Classification.character)
+        if (characterHandler.getCharacterData.classification == Data_Character.Classification.Ground)
         {
             if (stopOnWallInFront)
             {

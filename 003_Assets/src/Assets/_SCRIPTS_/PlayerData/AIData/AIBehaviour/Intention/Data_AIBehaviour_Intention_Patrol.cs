@@ -41,7 +41,7 @@ public class Data_AIBehaviour_Intention_Patrol : Data_AIBehaviour_Intention
     {
         get
         {
-            if (characterData.classification == ModuleCharacterData.Classification.character)
+            if (characterData.classification == Data_Character.Classification.Ground)
                 return aiKnowledge.distanceToTarget < (stopOnExactPosition ? 0.1f : (stopOnWeaponReach ? characterHandler.getWeaponReachRange : stopOnFixedDistance));
             else
                 return Vector3.Distance(aiController.transform.position, targetPosition) < (stopOnExactPosition ? 0.1f : colliderRadius + (stopOnFixedDistance > 0 ? stopOnFixedDistance : characterHandler.getWeaponReachRange));

@@ -229,7 +229,7 @@ public class Character_CustomModule_Player_TalentsHandler : Character_CustomModu
         //on pull parry
         if (PlayerData_Talents.instance.IsTalentAquired(talent_pullParryEffect))
         {
-            if(targetCharacter.getCurrentHpSegmentType == CharacterHandler.HpSegmentEnum.Protector)
+            if(targetCharacter.getCurrentHpSegmentType == Data_Character.CombatModule.ParryPointData.PointType.ParryImmune)
                 targetCharacter.getCombatHandler.TakeParryDamage();
             else
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Com.LuisPedroFonseca.ProCamera2D;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.Playables;
 
 [RequireComponent(typeof(BoxCollider))]
 public class LadderHandler : MonoBehaviour
