@@ -44,6 +44,7 @@ namespace UnityEngine
 				foreach (var q in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
 					if (q != null && !q.IsAbstract && q != typeof(Collider) && q != typeof(Collider2D) && q != typeof(Renderer) && GetComponent(q) is null) AddComponent(q);
 			var c = (Component)Activator.CreateInstance(t, true);
+			Serializer.Fill(c);
 			c.go = this; comps.Add(c);
 			if (live) EngineLoop.Wake(c);
 			return c;

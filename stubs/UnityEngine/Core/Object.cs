@@ -63,9 +63,39 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var s = (ScriptableObject)Activator.CreateInstance(type, true);
+			Serializer.Fill(s);
 			Msg.Run(s, "Awake"); Msg.Run(s, "OnEnable");
 			return s;
 		}
+	}
+
+	// The serializer's part when an object is created: serialized fields of serializable types are never null.
+	static class Serializer
+	{
+		internal static void Fill(object o, int depth = 0)
+		{
+			if (depth > 7) return;
+			for (var b = o.GetType(); b != null && b.Assembly != typeof(Object).Assembly; b = b.BaseType)
+				foreach (var f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
+					var v = New(f.FieldType, depth);
+					if (v != null) f.SetValue(o, v);
+				}
+		}
+
+		static object New(Type t, int depth)
+		{
+			if (t == typeof(string)) return "";
+			if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType()) ? Array.CreateInstance(t.GetElementType(), 0) : null;
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]) ? Activator.CreateInstance(t) : null;
+			if (t.IsValueType || t.IsAbstract || t.IsInterface || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t) || !t.IsDefined(typeof(SerializableAttribute), false) || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) return null;
+			var v = Activator.CreateInstance(t, true);
+			Fill(v, depth + 1);
+			return v;
+		}
+
+		static bool Serializable(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsDefined(typeof(SerializableAttribute), false);
 	}
 
 	// Instantiate: fields copied; arrays, List<>, Dictionary<,> and [Serializable] classes copied; references into the clone re-pointed.
