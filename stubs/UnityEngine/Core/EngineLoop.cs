@@ -69,6 +69,8 @@ namespace UnityEngine
 		{
 			foreach (var g in objects.ToArray()) if (!g.destroyed && g.tr.parent_ is null) Kill(g);
 			objects.Clear(); behaviours.Clear(); starts.Clear(); cos.Clear(); invokes.Clear(); destroys.Clear(); ops.Clear();
+			// The assets registered by path belong to the run that registered them: unloaded, so caches of them (== null) load anew.
+			foreach (var a in Resources.assets.Values.ToArray()) Kill(a);
 			Resources.assets.Clear(); PlayerPrefs.prefs = null;
 			SceneManager.Reset(); Time.Reset(); HostInput.ClearAll();
 			quitRequested = false;

@@ -62,9 +62,17 @@ namespace UnityEngine
 		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 		public static ScriptableObject CreateInstance(Type type)
 		{
-			var s = (ScriptableObject)Activator.CreateInstance(type, true);
+			// A type without a parameterless constructor is made as Unity's native side makes it: no constructor runs.
+			var s = (ScriptableObject)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+				? Activator.CreateInstance(type, true) : Bare(type));
 			Serializer.Fill(s);
 			Msg.Run(s, "Awake"); Msg.Run(s, "OnEnable");
+			return s;
+		}
+		static ScriptableObject Bare(Type type)
+		{
+			var s = (ScriptableObject)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+			s.id = ++lastId; s._name = "";
 			return s;
 		}
 	}

@@ -115,7 +115,7 @@ namespace UnityEngine
 				for (int i = 0; i < a.Length; i++) a.SetValue(items[i], i);
 				return a;
 			}
-			cur ??= Activator.CreateInstance(t, true);
+			cur ??= t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 			foreach (var f in Fields(t)) if (n[f.Name] is JsonNode c) f.SetValue(cur, Read(c, f.FieldType, f.GetValue(cur)));
 			return cur;
 		}

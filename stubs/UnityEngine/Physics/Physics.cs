@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics: shape queries, and a fixed step moving rigidbodies and raising OnTrigger*/OnCollision*.
+// Stand-in for UnityEngine.Physics: shape queries, and a fixed step moving rigidbodies (resting on static colliders) and raising OnTrigger*/OnCollision*.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -135,7 +135,7 @@ namespace UnityEngine
         public static void HostFixedStep(float dt)
         {
             foreach (var rb in EngineLoop.SceneComponents<Rigidbody>().ToList())
-                if (rb != null && rb.gameObject.activeInHierarchy) rb.Step(dt);
+                if (rb != null && rb.gameObject.activeInHierarchy) { rb.Step(dt); if (Dynamic(rb)) Rest(rb); }
 
             var cols = EngineLoop.SceneComponents<Collider>().Where(Live).ToList();
             var shapes = cols.Select(c => c.shape).ToList();
@@ -157,6 +157,25 @@ namespace UnityEngine
             // As in Unity, a pair that ends because a collider was disabled, deactivated or destroyed raises no Exit.
             foreach (var p in before)
                 if ((!now.TryGetValue(p.Key, out var t) || t != p.Value) && Live(p.Key.Item1) && Live(p.Key.Item2)) Send(p.Key, p.Value, "Exit");
+        }
+
+        // Resting contact: a dynamic body's solid collider sunk into a static solid one (not box against box) is pushed
+        // back to touching, a hair inside so the collision stays reported, and loses its velocity into it.
+        static void Rest(Rigidbody rb)
+        {
+            foreach (var a in rb.GetComponentsInChildren<Collider>())
+                if (Live(a) && !a.isTrigger && a.attachedRigidbody == rb)
+                    foreach (var b in EngineLoop.SceneComponents<Collider>())
+                    {
+                        if (!Live(b) || b.isTrigger || Dynamic(b.attachedRigidbody) || b.attachedRigidbody == rb || ignored.Contains(Key(a, b))) continue;
+                        Shape sa = a.shape, sb = b.shape;
+                        if (sa.box && sb.box || !Geo.Overlap(sa, sb)) continue;
+                        float d = Geo.Dist(sa, sb, out var pa, out var pb), depth = sa.r + sb.r - d - 1e-3f;
+                        if (d < 1e-6f || depth <= 0) continue;
+                        var n = (pa - pb) / d;
+                        rb.transform.position += n * depth;
+                        rb.velocity -= n * Mathf.Min(0, Vector3.Dot(rb.velocity, n));
+                    }
         }
 
         static void Send((Collider, Collider) pair, bool trigger, string phase)

@@ -29,6 +29,12 @@ public class UI_InputizeText : MonoBehaviour
         textComponent.text = inputizedText;
     }
 
+    // Sent by the message banner (UIMessageHandler) after it writes this text.
+    private void RefreshCurrentText()
+    {
+        Refresh();
+    }
+
     private void OnInputTypeChange(RewiredInputAdapter.InputType newInputType)
     {
         Refresh();

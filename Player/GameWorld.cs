@@ -1,0 +1,262 @@
+using System;
+using System.Reflection;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+// The game's opening as its "Game" scene and asset files would hold it, built in code: the assets loaded by path,
+// the managers, the HUD, the camera, a ground, and the player character.
+public sealed class GameWorld
+{
+	public GlobalParameters parameters;
+	public CharacterHandler player;
+	public BoxCollider ground;
+
+	// Builds the "Game" scene as a fresh process would load it, its save folder (Application.persistentDataPath) being
+	// dataFolder, or a new empty one (a new game) when none is given; then runs the game's opening: LevelManager places
+	// the player and the screen fades in.
+	public static GameWorld Build(string dataFolder = null)
+	{
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataFolder ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "grime-" + Guid.NewGuid().ToString("N")));
+		foreach (var t in new[] { typeof(GlobalParameters), typeof(PlayerData), typeof(PlayerData_Inventory), typeof(PlayerData_Attributes), typeof(PlayerData_Talents), typeof(PlayerData_Hunt) })
+			t.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		var w = new GameWorld();
+		SceneLoader.Register("Game", w.BuildScene);
+		SceneManager.LoadScene("Game");
+		for (int i = 0; i < 600 && (LevelManager.instance.getIsMovingToNewPosition || !SyncHandler.instance.getIsReady || !w.player.onGround || GUI_FadeScreenHandler.instance.getIsFadedOut); i++)
+			EngineLoop.Step();
+		return w;
+	}
+
+	void BuildScene()
+	{
+		Inputs();
+		parameters = Parameters();
+		// A new game's preset; its intro cinematic is marked played, so the game opens at the starting point under control.
+		var preset = ScriptableObject.CreateInstance<PlayerDataPreset>();
+		SceneLoader.Set(preset, "specialIntrosPlayed", new[] { 0 });
+		Resources.Register("Internal/Player Data Presets/_Default", preset);
+
+		var cam = Scene("Main Camera", typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker));
+		cam.tag = "MainCamera";
+		cam.transform.position = new Vector3(0, 1, -10);
+		cam.SetActive(true);
+		EZCameraShake.CameraShaker.PresetLookup = p => parameters.getCameraShakeParameters.GetShakePreset((GlobalParameters.CameraShakeParameters.ShakePreset)p);
+
+		ground = Scene("Ground", typeof(BoxCollider)).GetComponent<BoxCollider>();
+		ground.size = new Vector3(200, 1, 10);
+		ground.transform.position = new Vector3(0, 0.5f, 0);
+		ground.gameObject.SetActive(true);
+
+		var managers = Scene("Managers", typeof(RewiredInputAdapter), typeof(ControllerVibrationHandler), typeof(AchievementsManager), typeof(SyncHandler), typeof(LevelManager), typeof(GUIHandler), typeof(EffectHandler), typeof(GameHandler), typeof(GUI_FadeScreenHandler), typeof(InteractionHandler), typeof(ShockwaveEffectHandler), typeof(UnityEngine.EventSystems.EventSystem));
+		var start = Child(managers, "Game Starting Point");
+		start.position = Vector3.up;
+		SceneLoader.Set(managers.GetComponent<LevelManager>(), "gameStartingPoint", start);
+		managers.SetActive(true);
+
+		Scene("Map", typeof(MapHandler)).SetActive(true);
+		var texts = Scene("Combat Texts", typeof(CombatTextHandler));
+		var sample = (Transform)SceneLoader.Get(texts.GetComponent<CombatTextHandler>(), "damageTextSample");
+		sample.gameObject.AddComponent<TMPro.TextMeshPro>();
+		sample.gameObject.AddComponent<Animator>();
+		texts.SetActive(true);
+		var vessel = Scene("Dropped Vessel", typeof(SphereCollider), typeof(Gameplay_Player_DroppedCurrency));
+		vessel.GetComponent<Collider>().isTrigger = true;
+		vessel.SetActive(true);
+
+		var menu = Scene("Menu", typeof(GUI_ControlPanel));
+		var panel = menu.GetComponent<GUI_ControlPanel>();
+		panel.getCanvasTransform.gameObject.SetActive(false);
+		var options = Scene("Options", typeof(GameOptions)).GetComponent<GameOptions>();
+		options.Forms.Add(Child(options.gameObject, "Form"));
+		SceneLoader.Set(panel, "gameOptions", options);
+		var pd = typeof(GUI_ControlPanel).GetNestedType("PanelData", BindingFlags.NonPublic);
+		var panels = Array.CreateInstance(pd, 4);
+		var names = new[] { "Inventory", "Talent Tree", "Map", "Settings" };
+		for (int i = 0; i < 4; i++)
+			panels.SetValue(Row(pd, ("panelName", names[i]), ("buttonGraphic_selected", Child(menu, names[i] + " Button Selected").gameObject),
+				("buttonGraphic_deselected", Child(menu, names[i] + " Button").gameObject), ("enabledGameObjects", new[] { Child(panel.getCanvasTransform.gameObject, names[i] + " Panel", i == 0 ? typeof(GUI_Menu_InventoryHandler) : null).gameObject }),
+				("disabledGameObjects", new GameObject[0])), i);
+		SceneLoader.Set(panel, "panelDatas", panels);
+		var inventory = menu.GetComponentInChildren<GUI_Menu_InventoryHandler>(true);
+		var preview = Child(inventory.gameObject, "Item Preview", typeof(GUI_Menu_ItemPreviewPanel)).GetComponent<GUI_Menu_ItemPreviewPanel>();
+		SceneLoader.Set(inventory, "itemPreviewPanel", Wire(preview, preview.gameObject));
+		Wire(inventory, inventory.gameObject);
+		menu.SetActive(true);
+
+		var hud = Scene("HUD", typeof(UI_PlayerHud));
+		var ui = hud.GetComponent<UI_PlayerHud>();
+		SceneLoader.Set(ui, "guiBars", new[] { Wire(new UI_PlayerHud.Bar(), Child(hud, "HP Bar").gameObject), Wire(new UI_PlayerHud.Bar(), Child(hud, "Stamina Bar").gameObject) });
+		SceneLoader.Set(ui, "barAnimators", new[] { Child(hud, "HP Bar Animator", typeof(Animator)).GetComponent<Animator>(), Child(hud, "Stamina Bar Animator", typeof(Animator)).GetComponent<Animator>() });
+		hud.SetActive(true);
+
+		var p = Scene("Player", typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Syncer), typeof(AIController), typeof(CharacterHandler));
+		p.layer = LayerMask.NameToLayer("Character");
+		player = p.GetComponent<CharacterHandler>();
+		SceneLoader.Set(player, "isPlayer", true);
+		SceneLoader.Set(player, "characterData", PlayerData());
+		p.SetActive(true);
+	}
+
+	GlobalParameters Parameters()
+	{
+		var gp = ScriptableObject.CreateInstance<GlobalParameters>();
+		Resources.Register("Internal/Global Parameters", gp);
+		int ground = Mask("Default", "Default (Unsafe)", "Default (Ignore Ghost)");
+		SceneLoader.Set(gp, "allGroundMask", (LayerMask)(ground | Mask("Passthrough Ground")));
+		SceneLoader.Set(gp, "frontalGroundMask", (LayerMask)ground);
+		SceneLoader.Set(gp, "characterLayerMask", (LayerMask)Mask("Character", "CharacterGhost"));
+		var kv = typeof(GlobalParameters.References).GetNestedType("AttributeKeyValue", BindingFlags.NonPublic);
+		var attributes = Array.CreateInstance(kv, 5);
+		for (int i = 0; i < 5; i++)
+		{
+			var key = (GlobalParameters.References.AttributeEnum)(i + 1);
+			var a = ScriptableObject.CreateInstance<Data_Attribute>();
+			a.name = key.ToString();
+			SceneLoader.Set(a, "attributeID", a.name);
+			SceneLoader.Set(a, "modifierType", i == 0 ? CharacterModifierHandler.ModifierStatType.MaxHP_Flat : i == 1 ? CharacterModifierHandler.ModifierStatType.MaxStamina_Flat : 0);
+			attributes.SetValue(Row(kv, ("key", key), ("value", a)), i);
+		}
+		SceneLoader.Set(gp.getReferences, "attributes", attributes);
+		object falling = gp.getFallingParameters;
+		foreach (var (f, v) in new[] { ("criticalFall_damagingHeight", 8f), ("criticalFall_damageHeight_damageAmount", 0.1f), ("criticalFall_damagingHeight2", 12f),
+			("criticalFall_damageHeight2_damageAmount", 0.25f), ("criticalFall_damagingHeight3", 16f), ("criticalFall_damageHeight3_damageAmount", 0.5f),
+			("criticalFall_reformingHeight", 20f), ("criticalFall_reformingHeight_damageAmount", 0.25f), ("criticalFall_autoReformFromDistance", 25f),
+			("maxAirFreezeDistance_action", 2f), ("maxAirFreezeDistance_actionExtension", 3f), ("maxAirFreezeDistance_dash", 2f),
+			("enemyFallDistanceToDamage", 6f), ("enemyFallDamageAmount", 0.3f), ("enemyFallDistanceToKill", 12f) })
+			SceneLoader.Set(falling, f, v);
+		SceneLoader.Set(gp, "fallingParameters", falling);
+		var modules = gp.getCharacterModules;
+		SceneLoader.Set(modules, "movementModulePrefab", Prefab("Movement Module", typeof(CharacterMovementHandler)));
+		SceneLoader.Set(modules, "edgeDistancerModule", Prefab("Edge Distancer Module", typeof(CharacterEdgeDistancerHandler)));
+		SceneLoader.Set(modules, "dashModulePrefab", Prefab("Dash Module", typeof(CharacterDashHandler)));
+		SceneLoader.Set(modules, "climbModulePrefab", Prefab("Climb Module", typeof(CharacterClimbHandler)));
+		SceneLoader.Set(modules, "healingModulePrefab", Prefab("Healing Module", typeof(CharacterRegenHandler)));
+		return gp;
+	}
+
+	static Data_Character PlayerData()
+	{
+		var d = ScriptableObject.CreateInstance<Data_Character>();
+		d.characterName = "Player";
+		d.characterGraphicHandlerPrefab = Prefab("Player Graphic", typeof(Animator), typeof(CharacterGraphicHandler), typeof(CharacterEffects), typeof(CharacterScript_Player_Blackhole)).GetComponent<CharacterGraphicHandler>();
+		var g = d.characterGraphicHandlerPrefab;
+		var sockets = g.getBodySockets;
+		foreach (var (socket, height) in new[] { ("Head", 1.2f), ("Chest", 0.9f), ("HandRight", 0.8f), ("HandLeft", 0.8f), ("MainSheath", 0.9f), ("SecondSheath", 0.9f), ("LegRight", 0.3f), ("LegLeft", 0.3f) })
+		{
+			var t = Child(g.gameObject, socket);
+			t.localPosition = Vector3.up * height;
+			sockets.Add((CharacterGraphicHandler.BodySocket)Row(typeof(CharacterGraphicHandler.BodySocket), ("socketName", socket), ("socketTransform", t)));
+		}
+		var m = d.modulePackages;
+		m.dashModule = m.climbModule = m.healingModule = true;
+		m.customModules = new Character_CustomModule[]
+		{
+			Stamina(ScriptableObject.CreateInstance<Character_CustomModule_PlayerAttributesHandler>()),
+			Action(ScriptableObject.CreateInstance<Character_CustomModule_Player_Absorb>(), "absorbAction", "Absorb"),
+			Parry(ScriptableObject.CreateInstance<Character_CustomModule_Player_Parry>()),
+			ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>(),
+			ScriptableObject.CreateInstance<Character_CustomModule_PassthroughHandler>(),
+			ScriptableObject.CreateInstance<Character_CustomModule_Player_ReformHandler>(),
+			ScriptableObject.CreateInstance<Character_CustomModule_PlayerController>(),
+		};
+		foreach (var c in m.customModules) Wire(c, null);
+		return d;
+	}
+
+	static Character_CustomModule Stamina(Character_CustomModule_PlayerAttributesHandler a)
+	{
+		SceneLoader.Set(a, "_maximumStaminaPoints", new Character_CustomModule_PlayerAttributesHandler.Stat(100));
+		return a;
+	}
+
+	static Character_CustomModule Parry(Character_CustomModule_Player_Parry p)
+	{
+		SceneLoader.Set(p, "onParryBlockEvent", ScriptableObject.CreateInstance<Data_AnimationEvent_Special_Deflect>());
+		return p;
+	}
+
+	static Character_CustomModule Action(Character_CustomModule m, string field, string state)
+	{
+		var a = ScriptableObject.CreateInstance<Data_Character_Action>();
+		a.name = state;
+		SceneLoader.Set(a, "animationStateName", state);
+		SceneLoader.Set(m, field, a);
+		return m;
+	}
+
+	// Rewired's input manager: the game's actions, in the map categories RewiredInputAdapter switches between.
+	static void Inputs()
+	{
+		ReInput.HostReset();
+		foreach (var (category, actions) in new[] {
+			("Gameplay", "MoveDirection LookHeight Parry Pull Dash ActionMain ActionSecond Jump Walk SwitchWeapon Interact Heal Map Inventory TalentTree Settings HideHUD UseActionBar1 UseActionBar2 UseActionBar3 UseActionBar4"),
+			("Menu", "Cancel Submit Inventory Map Settings NextCategory PreviousCategory MenuPanelNext MenuPanelPrevious Info ZoomIn ZoomOut Toggle Horizontal Vertical Modifier ScrollUp ScrollDown ContinueDialog") })
+		{
+			var map = ReInput.HostAddDefaultMap(ControllerType.Keyboard, category);
+			foreach (var a in actions.Split(' ')) map.HostBind(a, Pole.Positive, KeyCode.None);
+		}
+	}
+
+	static object Row(Type t, params (string field, object value)[] fields)
+	{
+		var o = Activator.CreateInstance(t, true);
+		foreach (var (f, v) in fields) SceneLoader.Set(o, f, v);
+		return o;
+	}
+
+	static int Mask(params string[] layers) => LayerMask.GetMask(layers);
+
+	static GameObject Scene(string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		foreach (var t in components) go.AddComponent(t);
+		foreach (var c in go.GetComponents<MonoBehaviour>()) Wire(c, go);
+		return go;
+	}
+
+	static GameObject Prefab(string name, params Type[] components)
+	{
+		var go = EngineLoop.CreatePrefab(name);
+		foreach (var t in components) go.AddComponent(t);
+		foreach (var c in go.GetComponents<MonoBehaviour>()) Wire(c, go);
+		return go;
+	}
+
+	static Transform Child(GameObject parent, string name, Type component = null)
+	{
+		var go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		if (component != null) go.AddComponent(component);
+		return go.transform;
+	}
+
+	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired).
+	static Data_Talent Talent(string name)
+	{
+		var t = ScriptableObject.CreateInstance<Data_Talent>();
+		t.name = name;
+		SceneLoader.Set(t, "talentID", name);
+		return t;
+	}
+
+	// The parts a scene or prefab holds under an object: each null serialized reference to an engine part
+	// (a GameObject, a Transform, a widget, an animator...) gets its own child object carrying it; a talent it needs, its asset.
+	static T Wire<T>(T target, GameObject owner)
+	{
+		for (var t = target.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				var ft = f.FieldType;
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) as Object != null) continue;
+				if (ft == typeof(Data_Talent)) f.SetValue(target, Talent(f.Name));
+				else if (owner == null) continue;
+				else if (ft == typeof(GameObject)) f.SetValue(target, Child(owner, f.Name).gameObject);
+				else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly && !ft.IsAbstract)
+					f.SetValue(target, Child(owner, f.Name, ft == typeof(Transform) ? null : ft).GetComponent(ft));
+			}
+		return target;
+	}
+}

@@ -1,0 +1,548 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+using Items = GlobalParameters.ItemParameters;
+using Object = UnityEngine.Object;
+using Xunit;
+using Slot = PlayerData_Inventory.EquipmentSlot;
+
+public class F_ItemsInventory
+{
+    static PlayerData_Inventory FreshInventory()
+    {
+        EngineLoop.Reset();
+        SceneLoader.Set(PlayerData_Inventory.instance, "_instance", null);
+        SceneLoader.Set(PlayerData_Attributes.instance, "_instance", null);
+        PlayerData_Inventory.delegate_itemStatusChanged = null;
+        return PlayerData_Inventory.instance;
+    }
+
+    static T Item<T>(string name, int price = 50) where T : Data_Item
+    {
+        var item = ScriptableObject.CreateInstance<T>();
+        item.name = name;
+        SceneLoader.Set(item, "itemID", name);
+        SceneLoader.Set(item, "itemName", name);
+        SceneLoader.Set(item, "priceValue", price);
+        SceneLoader.Set(item, "icon", Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
+        return item;
+    }
+
+    static GameWorld World()
+    {
+        FreshInventory();
+        var world = GameWorld.Build();
+        world.player.tag = "Character";
+        SceneLoader.Set(world.parameters, "damageFlashMaterial", new Material(Shader.Find("Flash")));
+        return world;
+    }
+
+    static GameObject PickablePrefab()
+    {
+        var prefab = EngineLoop.CreatePrefab("Pickable");
+        prefab.AddComponent<BoxCollider>();
+        prefab.AddComponent<Syncer>();
+        Wired<PickableItemHandler>(prefab);
+        return prefab;
+    }
+
+    static GlobalParameters Parameters()
+    {
+        var gp = ScriptableObject.CreateInstance<GlobalParameters>();
+        Resources.Register("Internal/Global Parameters", gp);
+        I2.Loc.LocalizationManager.ClearTerms();
+        I2.Loc.LocalizationManager.AddTerm("English", "Item/Categories/Weapon", "Weapon");
+        return gp;
+    }
+
+    static object Boxed(object value, params object[] fields)
+    {
+        for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(value, (string)fields[i], fields[i + 1]);
+        return value;
+    }
+
+    // A component as a scene holds it: each null serialized reference to an engine part gets a child object carrying it.
+    static T Wired<T>(GameObject go = null) where T : MonoBehaviour
+    {
+        if (!go) (go = new GameObject(typeof(T).Name)).SetActive(false);
+        var c = go.AddComponent<T>();
+        for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var ft = f.FieldType;
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) != null || ft.IsAbstract
+                    || ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
+                var child = UI<Transform>(go, f.Name).gameObject;
+                f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+            }
+        return c;
+    }
+
+    static T UI<T>(GameObject parent, string name = "UI") where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    [Fact]
+    public void F1_InventoryModel()
+    {
+        var inv = FreshInventory();
+        var ore = Item<Data_Item_Simple_Reagent>("Ore");
+        var sword = Item<Data_Item_Equipable_Weapon_Melee>("Sword");
+        var quantities = new List<int>();
+        PlayerData_Inventory.delegate_itemStatusChanged = (item, n, delta) => quantities.Add(n);
+        inv.GiveItem(ore, 3);
+        inv.GiveItem(ore, 2);
+        Assert.Single(inv.getItemMetas);
+        Assert.Equal(new[] { 3, 5 }, quantities);
+
+        int currency = 0;
+        inv.delegate_currencyChanged += n => currency = n;
+        inv.ModifyCurrency(50);
+        Assert.Equal(50, currency);
+
+        var equipped = new List<Slot>();
+        inv.delegate_equipmentChanged += (slot, meta) => equipped.Add(slot);
+        inv.getEquippedItems.EquipItem(inv.GiveItem(sword));
+        Assert.Equal(new[] { Slot.MainWeapon }, equipped);
+        Assert.Equal(Data_Item.Category.Special, Item<Data_Item_Simple_Special>("Relic").getCategory);
+
+        var table = ScriptableObject.CreateInstance<Hashtable_Items>();
+        table.AddItemToTable("Ore", ore);
+        table.AddItemToTable("Sword", sword);
+        var json = JsonUtility.ToJson(inv);
+        var loaded = FreshInventory();
+        Resources.Register("Internal/Hashtables/Hashtable Items", table);
+        JsonUtility.FromJsonOverwrite(json, loaded);
+        loaded.PostLoadInit();
+        Assert.Equal(5, loaded.GetItemMeta(ore).quantity);
+        Assert.Equal(50, loaded.getCurrencyAmount);
+        Assert.Same(sword, loaded.GetItemMetaFromSlot(Slot.MainWeapon).getItem);
+    }
+
+    [Fact]
+    public void F13_SimpleInventoryUI()
+    {
+        var inv = FreshInventory();
+        inv.GiveItem(Item<Data_Item_Simple_Reagent>("Ore"), 2);
+        var sword = inv.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Sword"));
+        var coat = inv.GiveItem(Item<Data_Item_Equipable_Armor_Chest>("Coat"));
+        inv.getEquippedItems.EquipItem(coat);
+
+        var root = new GameObject("Inventory");
+        root.SetActive(false);
+        var ui = root.AddComponent<UIInventory>();
+        var graphics = SceneLoader.Get(ui, "graphics");
+        var title = UI<TextMeshProUGUI>(root, "Title");
+        SceneLoader.Set(graphics, "title", title);
+        SceneLoader.Set(graphics, "categoryIcon", UI<Image>(root, "Category"));
+        var slots = new UIItemSlot[3];
+        for (int i = 0; i < 3; i++)
+        {
+            slots[i] = UI<UIItemSlot>(root, "Slot " + i);
+            SceneLoader.Set(slots[i], "itemIcon", UI<Image>(slots[i].gameObject, "Icon"));
+            slots[i].gameObject.AddComponent<UIItemInteractable>();
+        }
+        var track = new GameObject("Chest Slot");
+        track.SetActive(false);
+        SceneLoader.Set(track.AddComponent<UIItemSlot>(), "itemIcon", UI<Image>(track, "Icon"));
+        SceneLoader.Set(track.AddComponent<UITrackEquipment>(), "mySlot", UITrackEquipment.Slot.Chest);
+        root.SetActive(true);
+        track.SetActive(true);
+        EngineLoop.Step();
+
+        ui.SetInventoryFilter(Data_Item.Category.Weapon);
+        Assert.Same(sword, slots[0].item);
+        Assert.Null(slots[1].item);
+        Assert.Equal("Weapons", title.text);
+        Assert.True(slots[0].GetComponent<Selectable>().interactable);
+        Assert.False(slots[1].GetComponent<Selectable>().interactable);
+        Assert.Same(coat, track.GetComponent<UIItemSlot>().item);
+        Assert.Same(coat.getItem.getIcon, track.GetComponentInChildren<Image>().sprite);
+    }
+
+    [Fact]
+    public void F11_ItemPreviewPanel()
+    {
+        FreshInventory();
+        var gp = Parameters();
+        var strength = ScriptableObject.CreateInstance<Data_Attribute>();
+        SceneLoader.Set(strength, "spriteIndex", 3);
+        ((SortedDictionary<int, float>)SceneLoader.Get(strength, "modifiersThresholdValues")).Add(99, 2f);
+        PlayerData_Attributes.instance.SetAttributeRank(strength, 5);
+        SceneLoader.Set(gp.getItemParameters, "weaponScalingDatas", new[] { (Items.WeaponScalingData)Boxed(new Items.WeaponScalingData(),
+            "factorType", Items.ScalingFactor.A, "factorAmount", 50f, "factorColor", new Color(0, 1, 0)) });
+        var sword = Item<Data_Item_Equipable_Weapon_Melee>("Sword");
+        sword.attributeScaling = new[] { (Data_Item_Equipable_Weapon.AttributeScaling)Boxed(new Data_Item_Equipable_Weapon.AttributeScaling(),
+            "attribute", strength, "scalingFactor", Items.ScalingFactor.A, "requirement", 3) };
+
+        var panel = Wired<GUI_Menu_ItemPreviewPanel>();
+        panel.gameObject.SetActive(true);
+        panel.SetItem(sword, 2);
+        var text = new System.Func<string, string>(field => ((TextMeshProUGUI)SceneLoader.Get(panel, field)).text);
+        Assert.Equal("Sword +2", text("itemName"));
+        Assert.Equal("Weapon", text("itemType"));
+        Assert.True(((GameObject)SceneLoader.Get(panel, "weaponDataCarrier")).activeSelf);
+        Assert.Equal("72", text("weaponText_damage"));
+        Assert.Equal("<color=#B0FF6D>3</color><sprite=3><color=#00FF00><b>A</b></color><size=12>(+60)</size>", text("weaponText_scalings"));
+        Assert.Same(sword.getIcon, ((Image)SceneLoader.Get(panel, "itemIcon")).sprite);
+    }
+
+    [Fact]
+    public void F3_LootDropTable()
+    {
+        World();
+        var drops = Wired<DropHandler>();
+        SceneLoader.Set(drops, "pickablePrefab", PickablePrefab());
+        drops.gameObject.SetActive(true);
+        UI<Transform>(EffectHandler.instance.gameObject, "Item Drops Carrier");
+        var ore = Item<Data_Item_Simple_Reagent>("Ore");
+        var relic = Item<Data_Item_Simple_Special>("Relic");
+        SceneLoader.Set(relic, "isSpecial", true);
+        var table = ScriptableObject.CreateInstance<DropTable>();
+        var drop = new DropTable.Drop();
+        Boxed(drop, "item", ore, "dropChance", 1f, "minAmount", 2, "maxAmount", 2);
+        SceneLoader.Set(table, "drops", new List<DropTable.Drop> { drop });
+        var room = new GameObject("Room").transform;
+
+        DropHandler.CreateDrop(table, new Vector3(3, 1.2f, 0), room);
+        EngineLoop.Run(30);
+        var pickable = room.GetComponentInChildren<PickableItemHandler>();
+        Assert.Same(ore, SceneLoader.Get(pickable, "targetItem"));
+        Assert.Equal(2, SceneLoader.Get(pickable, "amount"));
+        Assert.Equal(new Vector3(3, 1.2f, 0), pickable.transform.position);
+
+        Boxed(drop, "item", relic);
+        DropHandler.CreateDrop(table, Vector3.zero, room);
+        Assert.Equal(2, PlayerData_Inventory.instance.GetItemMeta(relic).quantity);
+        Boxed(drop, "item", ore, "dropChance", 0f);
+        DropHandler.CreateDrop(table, Vector3.zero, room);
+        Assert.Single(room.GetComponentsInChildren<PickableItemHandler>());
+    }
+
+    static void Press(string button)
+    {
+        HostInput.SetButton(button, true);
+        EngineLoop.Step();
+        HostInput.SetButton(button, false);
+    }
+
+    static T Placed<T>(GameWorld world, string name, float x = 0) where T : MonoBehaviour
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = world.player.transform.position + Vector3.right * x;
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<Syncer>();
+        return Wired<T>(go);
+    }
+
+    [Fact]
+    public void F4_WorldItemPickup()
+    {
+        var world = World();
+        var ore = Item<Data_Item_Simple_Reagent>("Ore");
+        var pickable = Placed<PickableItemHandler>(world, "Ore Pickup");
+        var go = pickable.gameObject;
+        var syncer = go.GetComponent<Syncer>();
+        SceneLoader.Set(pickable, "targetItem", ore);
+        SceneLoader.Set(pickable, "amount", 3);
+        int events = 0;
+        ((UnityEngine.Events.UnityEvent)SceneLoader.Get(pickable, "simpleEvent")).AddListener(() => events++);
+        go.SetActive(true);
+        EngineLoop.Run(30);
+        Assert.Same(pickable, InteractionHandler.instance.getCurrentInteractable);
+
+        Press("Interact");
+        EngineLoop.Run(150);
+        Assert.Equal(3, PlayerData_Inventory.instance.GetItemMeta(ore).quantity);
+        Assert.Equal(1, events);
+        Assert.False(go.activeSelf);
+        Assert.Equal(1, syncer.GetFlagValue("Disabled"));
+    }
+
+    [Fact]
+    public void F5_OreMine()
+    {
+        var world = World();
+        var ore = Item<Data_Item_Simple_Reagent>("Ore");
+        var mine = Placed<InteractableMine>(world, "Mine", 0.5f);
+        SceneLoader.Set(mine, "itemGiven", ore);
+        SceneLoader.Set(mine, "givenAmount", 2);
+        SceneLoader.Set(mine, "sep_break", ScriptableObject.CreateInstance<Profile_SoundEffect>());
+        SceneLoader.Set(mine, "sep_absorb", ScriptableObject.CreateInstance<Profile_SoundEffect>());
+        mine.gameObject.SetActive(true);
+        EngineLoop.Run(10);
+        Press("Interact");
+        EngineLoop.Run(90);
+        Assert.True(world.player.getIsHardStun);
+        Assert.Null(PlayerData_Inventory.instance.GetItemMeta(ore));
+
+        EngineLoop.Run(110);
+        Assert.Equal(2, PlayerData_Inventory.instance.GetItemMeta(ore).quantity);
+        Assert.Equal(1, mine.GetComponent<Syncer>().GetFlagValue("Disabled"));
+        Assert.False(((Transform)SceneLoader.Get(mine, "mineGraphic")).gameObject.activeSelf);
+        EngineLoop.Run(150);
+        Assert.False(world.player.getIsHardStun);
+    }
+
+    [Fact]
+    public void F6_HealingSphere()
+    {
+        var world = World();
+        var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
+        PlayerData_Attributes.instance.IncreaseMaximumBreath(9);
+        float breath = attributes.breath;
+        var data = world.player.getCharacterData;
+        data.currentHitPoints = 10;
+        var go = new GameObject("Healing Sphere");
+        go.SetActive(false);
+        go.transform.position = world.player.transform.position + new Vector3(3, 1, 0);
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>();
+        Wired<Gameplay_HealingSphere>(go).healingAmount = 50;
+        go.SetActive(true);
+        EngineLoop.Run(120);
+        Assert.Equal(breath + 3, attributes.breath);
+        Assert.Equal(60, data.currentHitPoints);
+        Assert.False(go.GetComponent<Collider>().enabled);
+        EngineLoop.Run(300);
+        Assert.True(go == null);
+    }
+
+    [Fact]
+    public void F7_BreathCloudDrop()
+    {
+        var world = World();
+        PlayerData_Attributes.instance.IncreaseMaximumBreath(9);
+        var talent = ScriptableObject.CreateInstance<Data_Talent>();
+        SceneLoader.Set(talent, "ranksData", new[] { (Data_Talent.RanksData)Boxed(new Data_Talent.RanksData(), "passiveModifierAmount", 2f,
+            "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]) });
+        SceneLoader.Set(talent, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
+        PlayerData_Talents.instance.SetTalentRank(talent, 0);
+        var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
+        float breath = attributes.breath;
+        var go = new GameObject("Breath Cloud");
+        go.SetActive(false);
+        go.transform.position = world.player.transform.position + Vector3.right * 0.5f;
+        SceneLoader.Set(Wired<Gameplay_Talent_BreathCloudDrop>(go), "talent_breathCloudDropTalent", talent);
+        go.SetActive(true);
+        EngineLoop.Run(20);
+        Assert.Equal(breath, attributes.breath);
+        EngineLoop.Run(20);
+        Assert.Equal(breath + 2, attributes.breath);
+        EngineLoop.Run(400);
+        Assert.True(go == null);
+    }
+
+    [Fact]
+    public void F8_CurrencyDraining()
+    {
+        var world = World();
+        var draining = ScriptableObject.CreateInstance<Character_CustomModule_Player_CurrencyDraining>();
+        SceneLoader.Set(draining, "drainEffectPrefab", EngineLoop.CreatePrefab("Drain Effect"));
+        ((List<Character_CustomModule>)SceneLoader.Get(world.player, "customModules")).Add(draining);
+        draining.Init(world.player);
+        var shard = EngineLoop.CreatePrefab("Currency Shard");
+        var drop = Wired<Gameplay_CurrencyDrop>(shard);
+        var type = typeof(Gameplay_CurrencyDrop).GetField("type", BindingFlags.Instance | BindingFlags.NonPublic);
+        type.SetValue(drop, System.Enum.Parse(type.FieldType, "CurrencyDrop"));
+        SceneLoader.Set(world.parameters.getCombatParameters, "currencyShardPrefab", shard);
+
+        var corpse = new GameObject("Corpse");
+        corpse.SetActive(false);
+        corpse.transform.position = world.player.transform.position + new Vector3(1, 0.5f, 0);
+        corpse.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Corpse"));
+        var drainable = Wired<Gameplay_Drainable>(corpse);
+        drainable.currencyAmount = 5;
+        drainable.currencyTicksLeft = 3;
+        corpse.SetActive(true);
+        drainable.EnableDraining();
+        int currency = PlayerData_Inventory.instance.getCurrencyAmount;
+        EngineLoop.Run(70);
+        Assert.True(corpse == null);
+        Assert.Empty(draining.drainables);
+        var shards = Object.FindObjectsOfType<Gameplay_CurrencyDrop>();
+        Assert.Equal(new[] { 0f, 0f, 5f }, shards.Select(s => s.currencyAmount).OrderBy(a => a));
+        EngineLoop.Run(180);
+        Assert.Equal(currency + 5, PlayerData_Inventory.instance.getCurrencyAmount);
+    }
+
+    [Fact]
+    public void F9_DeadVesselRecovery()
+    {
+        var world = World();
+        var data = SyncHandler.getGeneralData;
+        data.deadVessel_isActive = true;
+        data.deadVessel_point = new Vector3(4, 1, 0);
+        data.deadVessel_ardorAmount = 20;
+        var vessel = Gameplay_Player_DroppedCurrency.instance;
+        SceneLoader.Set(vessel, "fullArdorReturnTalent", ScriptableObject.CreateInstance<Data_Talent>());
+        vessel.UpdateDroppedCurrency();
+        Assert.Equal(new Vector3(4, 1, 0), vessel.transform.position);
+        Assert.True(vessel.GetComponent<Collider>().enabled);
+
+        var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
+        int ardor = attributes.ardor;
+        world.player.getCharacterData.currentHitPoints = 10;
+        vessel.TakeHit(new HitParameters(new HitParametersConstructorArg(HitParametersConstructorEnum.Hitter, world.player)));
+        Assert.False(data.deadVessel_isActive);
+        Assert.False(vessel.GetComponent<Collider>().enabled);
+        EngineLoop.Run(40);
+        Assert.Equal(40, world.player.getCharacterData.currentHitPoints);
+        Assert.Equal(ardor + 10, attributes.ardor);
+    }
+
+    [Fact]
+    public void F10_TradeWindow()
+    {
+        var world = World();
+        var inventory = PlayerData_Inventory.instance;
+        var gem = Item<Data_Item_Simple_Reagent>("Gem", 10);
+        var coal = Item<Data_Item_Simple_Reagent>("Coal");
+        var ore = Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0);
+        SceneLoader.Set(ore, "itemContained", coal);
+        SceneLoader.Set(world.parameters.getItemParameters, "referenceAlluringOre", ore);
+        inventory.ModifyCurrency(20);
+        inventory.GiveItem(ore);
+        var table = ScriptableObject.CreateInstance<Profile_TradeTable>();
+        SceneLoader.Set(table, "nameTerm", "Vendor");
+        SceneLoader.Set(table, "canCrackAlluringOres", true);
+        SceneLoader.Set(table, "tradeOffers", new[] { (Profile_TradeTable.TradeOffer)Boxed(new Profile_TradeTable.TradeOffer(1),
+            "isAlluringOre", false, "item", gem, "infiniteQuantity", false, "quantity", 2, "offerID", "G1") });
+
+        var window = Wired<GUI_Menu_TradeWindow>();
+        var frames = new GUI_Menu_TradeWindow_Item[2];
+        for (int i = 0; i < 2; i++) frames[i] = Wired<GUI_Menu_TradeWindow_Item>(UI<Button>(window.gameObject, "Frame " + i).gameObject);
+        SceneLoader.Set(window, "itemFrames", frames);
+        SceneLoader.Set(window, "itemPreviewPanel", Wired<GUI_Menu_ItemPreviewPanel>(UI<Transform>(window.gameObject, "Preview").gameObject));
+        var confirm = (Button)SceneLoader.Get(window, "confirmationPrompt_confirmButton");
+        confirm.onClick.AddListener(window.ConfirmPurchase);
+        var prompt = (GameObject)SceneLoader.Get(window, "confirmationPromptCarrier");
+        var text = new System.Func<object, string, string>((o, field) => ((TextMeshProUGUI)SceneLoader.Get(o, field)).text);
+        window.gameObject.SetActive(true);
+        EngineLoop.Step();
+
+        bool ended = false;
+        RewiredInputAdapter.ChangeControllerMapMode(RewiredInputAdapter.ControllerMapMode.Menu, true);
+        GUI_Menu_TradeWindow.instance.StartTrading(table, null, () => ended = true);
+        Assert.Same(ore, frames[0].getItem);
+        Assert.Same(gem.getIcon, ((Image)SceneLoader.Get(frames[1], "itemIcon")).sprite);
+        Assert.Equal("10", text(frames[1], "itemPrice"));
+        Assert.Equal("2", text(frames[1], "itemQuantity"));
+        Assert.Equal("20", text(window, "currencyAmountText"));
+
+        EventSystemHost.Click(frames[1].gameObject);
+        Assert.True(prompt.activeSelf);
+        EventSystemHost.Click(confirm.gameObject);
+        Assert.False(prompt.activeSelf);
+        Assert.Equal(10, inventory.getCurrencyAmount);
+        Assert.Equal(1, inventory.GetItemMeta(gem).quantity);
+        Assert.Equal("1", text(frames[1], "itemQuantity"));
+        Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Vendor: Purchased: G1"));
+
+        EventSystemHost.Click(frames[0].gameObject);
+        EventSystemHost.Click(confirm.gameObject);
+        Assert.Equal(1, inventory.GetItemMeta(coal).quantity);
+        Assert.Equal(0, inventory.GetAlluringOresCount());
+        Press("Cancel");
+        EngineLoop.Step();
+        Assert.True(ended);
+        Assert.False(((GameObject)SceneLoader.Get(window, "graphicCarrier")).activeSelf);
+    }
+
+    [Fact]
+    public void F2_CharacterEquipment()
+    {
+        var world = World();
+        var preview = Object.Instantiate(world.player.getCharacterData.characterGraphicHandlerPrefab);
+        SceneLoader.Set(GUI_ControlPanel.instance, "playerPreviewGraphicHandler", preview);
+        var graphic = EngineLoop.CreatePrefab("Sword Graphic");
+        graphic.AddComponent<WeaponGraphicHandler>();
+        var sword = Item<Data_Item_Equipable_Weapon_Melee>("Sword");
+        sword.weaponGraphics = new[] { new Data_Item_Equipable_Weapon.WeaponGraphics(graphic, "HandRight") };
+        Assert.Equal(12f, CharacterEquipmentHandler.GetWeaponDamage(sword, 2, true), 3);
+
+        var inventory = PlayerData_Inventory.instance;
+        inventory.getEquippedItems.EquipItem(inventory.GiveItem(sword));
+        var equipment = world.player.getEquipmentHandler;
+        Assert.Same(sword, equipment.getCurrentWeaponData);
+        var socket = world.player.getGraphicHandler.GetGraphicSocket("HandRight").getSocketTransform;
+        var weapon = socket.GetComponentInChildren<WeaponGraphicHandler>();
+        Assert.Equal(new[] { weapon }, equipment.getCurrentlyEquippedWeaponGraphicHandlers);
+        Assert.Equal(10f, SceneLoader.Get(world.player.getCharacterData, "weaponPower"));
+
+        inventory.getEquippedItems.UnequipSlot(Slot.MainWeapon);
+        EngineLoop.Step();
+        Assert.True(weapon == null);
+        Assert.Null(equipment.GetEquipmentSlotData(Slot.MainWeapon).itemData);
+        Assert.Equal(0f, SceneLoader.Get(world.player.getCharacterData, "weaponPower"));
+
+        var flask = Item<Data_Item_Consumable_Simple>("Flask");
+        var flaskGraphic = EngineLoop.CreatePrefab("Flask Graphic");
+        flaskGraphic.AddComponent<ConsumableGraphicHandler>();
+        SceneLoader.Set(flask, "consumableGraphicPrefab", flaskGraphic.GetComponent<ConsumableGraphicHandler>());
+        SceneLoader.Set(flask, "action", ScriptableObject.CreateInstance<Data_Character_Action>());
+        inventory.GiveItem(flask, 3);
+        Assert.True(world.player.UseConsumable(flask));
+        var hand = world.player.getGraphicHandler.GetGraphicSocket("HandLeft").getSocketTransform;
+        Assert.Same(equipment.getCurrentConsumableGraphicHandler, hand.GetComponentInChildren<ConsumableGraphicHandler>());
+        Assert.Equal(3, inventory.GetItemMeta(flask).quantity);
+        world.player.getGraphicHandler.Item(ScriptableObject.CreateInstance<Data_AnimationEvent_Item>());
+        world.player.getGraphicHandler.Item(ScriptableObject.CreateInstance<Data_AnimationEvent_Item>());
+        Assert.Equal(2, inventory.GetItemMeta(flask).quantity);
+    }
+
+    [Fact]
+    public void F12_InventoryScreen()
+    {
+        World();
+        var inventory = PlayerData_Inventory.instance;
+        inventory.ModifyCurrency(500);
+        var ore = inventory.GiveItem(Item<Data_Item_Simple_Reagent>("Ore"), 2);
+        var sword = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Sword"));
+        var axe = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Axe"));
+        var handler = Object.FindObjectOfType<GUI_Menu_InventoryHandler>(true);
+        new GameObject("UI Selection").AddComponent<UISelectionUtilities>();
+        var bag = new GUI_Menu_Inventory_Item_BagSlot[4];
+        for (int i = 0; i < 4; i++) bag[i] = Wired<GUI_Menu_Inventory_Item_BagSlot>(UI<Transform>(handler.gameObject, "Bag " + i).gameObject);
+        var weaponSlot = Wired<GUI_Menu_Inventory_Item_EquipmentSlot>(UI<Transform>(handler.gameObject, "Main Weapon").gameObject);
+        SceneLoader.Set(weaponSlot, "equipmentSlot", Slot.MainWeapon);
+        SceneLoader.Set(handler, "bagItems", bag);
+        SceneLoader.Set(handler, "equipmentItems", new[] { weaponSlot });
+        foreach (var slot in bag) slot.gameObject.SetActive(true);
+        weaponSlot.gameObject.SetActive(true);
+        var text = new System.Func<string, string>(field => ((TextMeshProUGUI)SceneLoader.Get(handler, field)).text);
+
+        Press("Inventory");
+        EngineLoop.Run(10);
+        Assert.True(handler.gameObject.activeInHierarchy);
+        Assert.Equal("500", text("currencyCounter"));
+        Assert.Equal(new[] { ore, axe, sword, null }, bag.Select(b => b.getItemMeta));
+        Assert.Equal("1/1", text("pagesText"));
+        Press("NextCategory");
+        EngineLoop.Run(2);
+        Assert.Equal(new[] { axe, sword, null, null }, bag.Select(b => b.getItemMeta));
+
+        EventSystemHost.Click(bag[0].gameObject);
+        EventSystemHost.Click(weaponSlot.gameObject);
+        Assert.Same(axe, inventory.GetItemMetaFromSlot(Slot.MainWeapon));
+        Assert.Same(axe, weaponSlot.getItemMeta);
+        EngineLoop.Run(2);
+        EventSystemHost.Click(bag[0].gameObject, PointerEventData.InputButton.Right);
+        Assert.Same(sword, bag[0].getItemMeta);
+        Assert.Same(sword, inventory.GetItemMetaFromSlot(Slot.SecondWeapon));
+        EngineLoop.Run(2);
+        EventSystemHost.Click(weaponSlot.gameObject, PointerEventData.InputButton.Right);
+        Assert.Null(inventory.GetItemMetaFromSlot(Slot.MainWeapon));
+        Press("Cancel");
+        EngineLoop.Run(3);
+        Assert.False(handler.gameObject.activeInHierarchy);
+    }
+}

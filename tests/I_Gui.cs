@@ -1,0 +1,1238 @@
+using System;
+using System.Linq;
+using Rewired;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+
+public class I_Gui
+{
+    static readonly System.Collections.Generic.List<string> errors = new();
+    static I_Gui() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
+
+    // A fresh scene; the job's test ends with NoErrors() (the loop logs a job's exceptions as errors).
+    static void Reset() { EngineLoop.Reset(); errors.Clear(); }
+    static void NoErrors() => Assert.Empty(errors);
+
+    static GameObject Go(string name, Transform parent = null, bool active = true)
+    {
+        var go = new GameObject(name);
+        if (parent) go.transform.SetParent(parent);
+        go.SetActive(active);
+        return go;
+    }
+
+    // Builds a component as a scene holds it: its serialized fields set before Awake/OnEnable.
+    static T Build<T>(params object[] fields) where T : Component
+    {
+        var go = Go(typeof(T).Name, null, false);
+        var c = go.AddComponent<T>();
+        for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(c, (string)fields[i], fields[i + 1]);
+        go.SetActive(true);
+        return c;
+    }
+
+    static T Set<T>(T c, params object[] fields) where T : Component
+    {
+        for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(c, (string)fields[i], fields[i + 1]);
+        return c;
+    }
+
+    // An array of a game's private serializable struct or class, each element's fields set as a scene holds them.
+    static Array Items(Type owner, string nested, params object[][] items)
+    {
+        var t = owner.GetNestedType(nested, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+        var a = Array.CreateInstance(t, items.Length);
+        for (int i = 0; i < items.Length; i++)
+        {
+            var item = Activator.CreateInstance(t, true);
+            for (int f = 0; f < items[i].Length; f += 2) SceneLoader.Set(item, (string)items[i][f], items[i][f + 1]);
+            a.SetValue(item, i);
+        }
+        return a;
+    }
+
+    static GlobalParameters Params()
+    {
+        var gp = ScriptableObject.CreateInstance<GlobalParameters>();
+        Resources.Register("Internal/Global Parameters", gp);
+        return gp;
+    }
+
+    // A fresh persistent-data folder (options.ini, saves, PlayerPrefs) for tests that read what is written there.
+    static void FreshData() => Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", System.IO.Directory.CreateTempSubdirectory("grime-").FullName);
+
+    // English translations from term/text pairs, as the localisation table holds them.
+    static void Terms(params string[] pairs)
+    {
+        for (int i = 0; i < pairs.Length; i += 2) I2.Loc.LocalizationManager.AddTerm("English", pairs[i], pairs[i + 1]);
+        I2.Loc.LocalizationManager.CurrentLanguage = "English";
+    }
+
+    // The player's saved data singletons start empty, as on a new game.
+    static void FreshPlayerData()
+    {
+        foreach (var t in new[] { typeof(PlayerData), typeof(PlayerData_Inventory), typeof(PlayerData_Attributes), typeof(PlayerData_Talents), typeof(PlayerData_Hunt) })
+            t.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+    }
+
+    // A button press as the player makes it: held for one frame, then released.
+    static void Press(string action)
+    {
+        HostInput.SetButton(action, true);
+        EngineLoop.Step();
+        HostInput.SetButton(action, false);
+        EngineLoop.Step();
+    }
+
+    static Profile_Family Family(string name, string nameTerm = "")
+    {
+        var f = ScriptableObject.CreateInstance<Profile_Family>();
+        SceneLoader.Set(f, "familyName", name);
+        SceneLoader.Set(f, "nameTerm", nameTerm);
+        return f;
+    }
+
+    // A prey family and the talent its hunt unlocks, as their asset files hold them; each rank costs its index + 1 hunt points.
+    static Data_Talent Talent(string family, int ranks = 3, string nameTerm = "")
+    {
+        var f = Family(family, nameTerm);
+        var t = f.linkedTalent = ScriptableObject.CreateInstance<Data_Talent>();
+        SceneLoader.Set(t, "unlockedByFamily", f);
+        SceneLoader.Set(t, "ranksData", Items(typeof(Data_Talent), "RanksData", Enumerable.Range(1, ranks).Select(i => new object[] { "huntPointsRequired", i,
+            "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0] }).ToArray()));
+        return t;
+    }
+
+    // A new game's data: fresh save folder and player data, the parameters asset and the save manager (SyncHandler).
+    static GlobalParameters NewGame()
+    {
+        FreshData();
+        FreshPlayerData();
+        var gp = Params();
+        Ui<SyncHandler>("Sync Handler");
+        return gp;
+    }
+
+    // A widget as its prefab holds it, on an inactive object go: the given fields set, every other null serialized engine part
+    // (GameObject, Transform, widget, animator...) a child carrying it; then the object goes live.
+    static T Widget<T>(GameObject go, params object[] fields) where T : MonoBehaviour
+    {
+        var c = Wire(go.AddComponent<T>(), fields);
+        go.SetActive(true);
+        return c;
+    }
+
+    static T Wire<T>(T c, params object[] fields) where T : MonoBehaviour
+    {
+        Set(c, fields);
+        for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) as UnityEngine.Object != null) continue;
+                if (f.FieldType == typeof(GameObject)) f.SetValue(c, Go(f.Name, c.transform));
+                else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == typeof(GameObject).Assembly && !f.FieldType.IsAbstract)
+                    f.SetValue(c, Go(f.Name, c.transform).AddComponent(f.FieldType));
+            }
+        return c;
+    }
+
+    static object Get(object o, string field) => SceneLoader.Get(o, field);
+    static string Text(object o, string field) => ((TMP_Text)Get(o, field)).text;
+
+    // The game's opening (Player/GameWorld: managers, menus, HUD, player), run until the screen has faded in and the player acts.
+    static GameWorld World()
+    {
+        var w = GameWorld.Build();
+        w.player.tag = "Character";
+        EngineLoop.Run(180);
+        errors.Clear();
+        return w;
+    }
+
+    static T Ui<T>(string name, Transform parent = null) where T : Component => Go(name, parent).AddComponent<T>();
+
+    // The input device as the game reads it: RewiredInputAdapter watching the mouse, keyboard and joysticks.
+    static void InputDevice()
+    {
+        ReInput.HostReset();
+        RewiredInputAdapter.BlockInput(false);
+        Go("Rewired Input Manager").AddComponent<RewiredInputAdapter>();
+        HostInput.mousePosition = new Vector3(5, 5, 0);
+        EngineLoop.Step();
+    }
+
+    static void UseController(bool pad)
+    {
+        if (pad && ReInput.controllers.joystickCount == 0) ReInput.HostConnectJoystick("Pad", "Button A");
+        if (pad) HostInput.SetButton("Button A", true); else HostInput.mousePosition += Vector3.one;
+        EngineLoop.Step();
+        HostInput.SetButton("Button A", false);
+    }
+
+    [Fact]
+    public void I25_SkipTimer()
+    {
+        Reset();
+        var group = Ui<CanvasGroup>("Skip");
+        group.alpha = 0;
+        var fill = Ui<Image>("Fill", group.transform);
+        var timer = Build<GUI_SkipTimer>("canvasGroup", group, "fillImage", fill);
+        EngineLoop.Step();
+        bool skipped = false;
+        for (int i = 0; i < 120; i++) { skipped = GUI_SkipTimer.instance.CanSkip(); EngineLoop.Step(0.05f); if (skipped) break; }
+        Assert.True(skipped);
+        Assert.True(Time.unscaledTime > 2.4f && Time.unscaledTime < 2.7f);
+        Assert.Equal(1f, fill.fillAmount);
+        EngineLoop.Run(30, 0.05f);
+        Assert.Equal(0f, group.alpha);
+        Assert.False(group.gameObject.activeSelf);
+        Assert.False(timer.CanSkip());
+        Assert.True(fill.fillAmount < 0.1f);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I30_ShowIfInput()
+    {
+        Reset();
+        InputDevice();
+        var icon = Go("Pad Icon");
+        var text = Ui<Text>("Pad Text");
+        Build<UI_ShowIfInput>("inputData", Items(typeof(UI_ShowIfInput), "InputData",
+            new object[] { "requiredInputType", RewiredInputAdapter.InputType.Controller, "gameObjects", new[] { icon }, "component", new Behaviour[] { text } }));
+        Assert.False(icon.activeSelf);
+        Assert.False(text.enabled);
+        UseController(true);
+        Assert.True(icon.activeSelf);
+        Assert.True(text.enabled);
+        UseController(false);
+        Assert.False(icon.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I31_IdleVideo()
+    {
+        Reset();
+        var animator = Ui<Animator>("Render Texture");
+        var go = Go("Video", null, false);
+        var video = go.AddComponent<VideoPlayer>();
+        var handler = go.AddComponent<VideoPlayerHandler>();
+        SceneLoader.Set(handler, "renderTextureAnimator", animator);
+        go.SetActive(true);
+        EngineLoop.Step();
+        VideoPlayerHandler.instance.SetVideoAvailability(true);
+        EngineLoop.Run(5 * 60);
+        Assert.False(video.isPlaying);
+        EngineLoop.Run(70);
+        Assert.True(video.isPlaying);
+        Assert.True(animator.GetBool("Visible"));
+        HostInput.SetKey(KeyCode.Space, true);
+        EngineLoop.Step();
+        Assert.False(video.isPlaying);
+        Assert.False(animator.GetBool("Visible"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void I28_SelectionKeeper()
+    {
+        Reset();
+        InputDevice();
+        Ui<EventSystem>("EventSystem");
+        Ui<UISelectionUtilities>("Selection Utilities");
+        var low = Ui<Button>("Low");
+        var top = Ui<Button>("Top");
+        top.transform.position = new Vector3(10, 50, 0);
+        var topLeft = Ui<Button>("Top Left");
+        topLeft.transform.position = new Vector3(-10, 50, 0);
+        topLeft.interactable = false;
+        UseController(true);
+        EngineLoop.Run(30);
+        Assert.Equal(top.gameObject, EventSystem.current.currentSelectedGameObject);
+        UISelectionUtilities.instance.LateSelect(low.gameObject);
+        EngineLoop.Run(6);
+        Assert.Equal(top.gameObject, EventSystem.current.currentSelectedGameObject);
+        EngineLoop.Run(10);
+        Assert.Equal(low.gameObject, EventSystem.current.currentSelectedGameObject);
+        NoErrors();
+    }
+
+    static UIMessageHandler MessageBanner()
+    {
+        var go = Go("Message Handler", null, false);
+        var group = go.AddComponent<CanvasGroup>();
+        group.alpha = 0;
+        var carrier = Go("Graphic", go.transform).AddComponent<RectTransform>();
+        var banner = Set(go.AddComponent<UIMessageHandler>(), "alphaController", group, "graphicCarrier", carrier, "specialItemIconImage", Ui<Image>("Icon", carrier));
+        foreach (var kind in new[] { "normal", "kin", "specialItem", "huntPoint" })
+        {
+            var text = Ui<TextMeshProUGUI>("Text", Go(kind, carrier).transform);
+            text.gameObject.AddComponent<UI_InputizeText>();
+            Set(banner, "messageCarrier_" + kind, text.transform.parent.gameObject, "text_" + kind, text);
+        }
+        go.SetActive(true);
+        EngineLoop.Step();
+        return banner;
+    }
+
+    [Fact]
+    public void I18_MessageBanner()
+    {
+        Reset();
+        var banner = MessageBanner();
+        var carrier = (RectTransform)SceneLoader.Get(banner, "graphicCarrier");
+        var normal = (TextMeshProUGUI)SceneLoader.Get(banner, "text_normal");
+        var group = banner.GetComponent<CanvasGroup>();
+        Assert.False(carrier.gameObject.activeSelf);
+        UIMessageHandler.instance.WriteMessage(UIMessageHandler.MessageType.Normal, new Volume_Message.MessageSetting("Hello", 2, UIMessageHandler.WriteMode.Override));
+        EngineLoop.Run(40);
+        Assert.True(carrier.gameObject.activeSelf);
+        Assert.Equal("Hello", normal.text);
+        Assert.Equal(1f, group.alpha);
+        EngineLoop.Run(170);
+        Assert.Equal(0f, group.alpha);
+        Assert.False(carrier.gameObject.activeSelf);
+
+        var kin = (TextMeshProUGUI)SceneLoader.Get(banner, "text_kin");
+        banner.WriteMessage(UIMessageHandler.MessageType.Kin, new Volume_Message.MessageSetting("Kin speaks", -1, UIMessageHandler.WriteMode.Override));
+        EngineLoop.Run(3);
+        Assert.True(kin.transform.parent.gameObject.activeSelf);
+        Assert.False(normal.transform.parent.gameObject.activeSelf);
+        var alphas = kin.textInfo.meshInfo[0].colors32;
+        Assert.True(alphas[0].a > 0);
+        Assert.Equal(0, alphas[9 * 4].a);
+        EngineLoop.Run(600);
+        Assert.Equal(1f, group.alpha);
+        banner.StopInfiniteMessage();
+        EngineLoop.Run(60);
+        Assert.False(carrier.gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I21_KinMessageBoard()
+    {
+        Reset();
+        var text = Ui<TextMeshProUGUI>("Kin Text");
+        text.gameObject.AddComponent<TextJitterHandler>();
+        var go = Go("Kin Board", null, false);
+        var animator = go.AddComponent<Animator>();
+        Set(go.AddComponent<GUI_KinMessageBoard>(), "messageText", text);
+        go.SetActive(true);
+        EngineLoop.Step();
+        var board = GUI_KinMessageBoard.instance;
+        board.WriteMessage("Hi, there.");
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Show"));
+        Assert.True(board.isWritingMessage);
+        EngineLoop.Run(6);
+        Assert.Equal(2, text.maxVisibleCharacters);
+        EngineLoop.Run(30);
+        Assert.Equal(3, text.maxVisibleCharacters);
+        Assert.True(board.isWritingMessage);
+        board.AccelerateTextScroll();
+        EngineLoop.Run(2);
+        Assert.False(board.isWritingMessage);
+        Assert.Equal(10, text.maxVisibleCharacters);
+        Assert.All(text.textInfo.meshInfo[0].colors32, c => Assert.Equal(255, c.a));
+        board.ClearMessage();
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Hide"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void I13_LegacySettings()
+    {
+        Reset();
+        FreshData();
+        PlayerPrefs.SetFloat("masterVol", -10);
+        var mixer = new UnityEngine.Audio.AudioMixer();
+        var slider = Ui<Slider>("Master Slider");
+        var audio = Build<AudioVolumeManager>("masterMixer", mixer, "parameterNames", new System.Collections.Generic.List<string> { "masterVol" },
+            "sliders", new System.Collections.Generic.List<Slider> { slider });
+        slider.onValueChanged.AddPersistentListener(v => audio.SetVolume(0));
+        EngineLoop.Step();
+        Assert.True(mixer.GetFloat("masterVol", out var vol) && vol == -10 && slider.value == -10);
+        slider.value = -20;
+        Assert.True(mixer.GetFloat("masterVol", out vol) && vol == -20);
+        audio.gameObject.SetActive(false);
+        Assert.Equal(-20, PlayerPrefs.GetFloat("masterVol"));
+
+        var tabs = new System.Collections.Generic.List<GameObject> { Go("Audio"), Go("Video"), Go("Controls") };
+        var options = Build<OptionsManager>("option_tabs", tabs);
+        EngineLoop.Step();
+        options.ChangeActiveTab(2);
+        Assert.Equal(new[] { false, false, true }, tabs.Select(t => t.activeSelf));
+
+        var dropdown = Ui<TMP_Dropdown>("Resolution");
+        var vsync = Ui<Toggle>("VSync");
+        var window = Build<WindowSettingManager>("resolutionDropdown", dropdown, "fullScreenToggle", Ui<Toggle>("Full Screen"), "vsyncToggle", vsync);
+        dropdown.onValueChanged.AddPersistentListener(v => window.ChangeVideoResolution());
+        vsync.onValueChanged.AddPersistentListener(v => window.SetVSync());
+        EngineLoop.Step();
+        dropdown.value = 1;
+        EventSystemHost.Click(vsync.gameObject);
+        window.OnApply();
+        Assert.Equal(1920, Screen.width);
+        Assert.Equal(1, QualitySettings.vSyncCount);
+        Assert.False(Screen.fullScreen);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I29_ButtonSoundEvent()
+    {
+        Reset();
+        var sounds = Params().getSoundParameters;
+        var prefab = EngineLoop.CreatePrefab("Button Sound Events");
+        var entry = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+        int played = 0;
+        entry.callback.AddPersistentListener(d => played++);
+        prefab.AddComponent<EventTrigger>().triggers.Add(entry);
+        SceneLoader.Set(sounds, "interactionSoundEventsReferences", Items(typeof(GlobalParameters.SoundParameters), "InteractionSoundEventsReference",
+            new object[] { "type", GUI_InteractionSoundEvent.SoundType.ButtonNormal, "prefabReference", prefab }));
+        Ui<EventSystem>("EventSystem");
+        var button = Ui<Button>("Button");
+        button.gameObject.AddComponent<GUI_InteractionSoundEvent>();
+        EngineLoop.Step();
+        Assert.Equal(entry, button.GetComponent<EventTrigger>().triggers.Single());
+        EventSystemHost.PointerEnter(button.gameObject);
+        Assert.Equal(button.gameObject, EventSystem.current.currentSelectedGameObject);
+        Assert.Equal(1, played);
+        NoErrors();
+    }
+
+    static GUI_Menu_ControlMapper_ActionInputButton KeybindRow(string action, Transform parent)
+    {
+        var go = Go(action, parent, false);
+        var button = go.AddComponent<Button>();
+        var row = Set(go.AddComponent<GUI_Menu_ControlMapper_ActionInputButton>(), "actionName", action, "controlButton", button,
+            "actionNameText", Ui<TextMeshProUGUI>("Action", go.transform), "inputNameText", Ui<TextMeshProUGUI>("Input", go.transform), "isDisabledGraphic", Go("Disabled", go.transform));
+        button.onClick.AddPersistentListener(row.ButtonPressed);
+        go.SetActive(true);
+        return row;
+    }
+
+    [Fact]
+    public void I14_KeybindRemapping()
+    {
+        Reset();
+        InputDevice();
+        var map = ReInput.HostAddDefaultMap(ControllerType.Keyboard, "Gameplay");
+        map.HostBind("Jump", Pole.Positive, KeyCode.Space);
+        map.HostBind("Dash", Pole.Positive, KeyCode.LeftShift);
+        Ui<EventSystem>("EventSystem");
+        Ui<UISelectionUtilities>("Selection Utilities");
+        var panel = Go("Keybinds", null, false);
+        var content = Ui<CanvasGroup>("Content", panel.transform);
+        var rows = new[] { KeybindRow("Jump", content.transform), KeybindRow("Dash", content.transform) };
+        var warning = Go("Duplicate Warning", panel.transform);
+        var selector = Go("Selector", panel.transform);
+        var mapper = Set(panel.AddComponent<GUI_Menu_ControlMapper>(), "keybindSelector", selector, "keybindSelector_actionName", Ui<TextMeshProUGUI>("Name", selector.transform),
+            "keybindSelector_waitingText", Ui<TextMeshProUGUI>("Wait", selector.transform), "mainContentCanvasGroup", content, "firstSelectedObject", rows[0].gameObject,
+            "allKeybindsButtons", rows, "duplicateBindingWarning", warning);
+        panel.SetActive(true);
+        EngineLoop.Run(2);
+        var jumpText = (TextMeshProUGUI)SceneLoader.Get(rows[0], "inputNameText");
+        Assert.Equal("Space", jumpText.text);
+        Assert.False(warning.activeSelf);
+
+        EventSystemHost.Click(rows[0].gameObject);
+        Assert.True(selector.activeSelf);
+        Assert.Equal("Jump", ((TextMeshProUGUI)SceneLoader.Get(mapper, "keybindSelector_actionName")).text);
+        HostInput.SetKey(KeyCode.F, true);
+        EngineLoop.Run(3);
+        HostInput.SetKey(KeyCode.F, false);
+        Assert.Equal("F", jumpText.text);
+        Assert.False(selector.activeSelf);
+
+        EngineLoop.Run(10);
+        EventSystemHost.Click(rows[0].gameObject);
+        HostInput.SetKey(KeyCode.LeftShift, true);
+        EngineLoop.Run(3);
+        HostInput.SetKey(KeyCode.LeftShift, false);
+        Assert.Equal("LeftShift", jumpText.text);
+        Assert.True(warning.activeSelf);
+
+        mapper.RestoreDefaults();
+        Assert.Equal("Space", jumpText.text);
+        mapper.Save();
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "Rewired_UserData.txt")));
+        System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "Rewired_UserData.txt"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void I26_SaveSlotFrame()
+    {
+        Reset();
+        FreshData();
+        Terms("UI/Level", "Level", "UI/Hour", "hour", "UI/Minutes", "minutes", "Area/First", "Pillar");
+        Ui<EventSystem>("EventSystem");
+        var go = Go("Slot 0", null, false);
+        var frame = Set(go.AddComponent<MainMenu_CharacterSelection_Frame>(), "selectableComponent", go.AddComponent<Button>(), "levelTerm", "UI/Level", "hourTerm", "UI/Hour",
+            "minutesTerm", "UI/Minutes", "firstAreaTerm", "Area/First", "zoneImage", Ui<Image>("Zone", go.transform));
+        foreach (var f in new[] { "isEmptryCarrier", "isFilledCarrier", "isLockedCarrier", "onSelectedGraphic" }) Set(frame, f, Go(f, go.transform));
+        foreach (var f in new[] { "levelText", "areaText", "playTimeText" }) Set(frame, f, Ui<TextMeshProUGUI>(f, go.transform));
+        go.SetActive(true);
+        Build<MainMenu_CharacterSelection>("characterFrames", new[] { frame }, "deleteConfirmationWindow", Go("Delete?"));
+        Assert.True(((GameObject)SceneLoader.Get(frame, "isEmptryCarrier")).activeSelf);
+
+        frame.SetCharacterInfo(0, 5, "", null, 3720, "slot0");
+        Assert.True(((GameObject)SceneLoader.Get(frame, "isFilledCarrier")).activeSelf);
+        Assert.Equal("Level 5", ((TextMeshProUGUI)SceneLoader.Get(frame, "levelText")).text);
+        Assert.Equal("Pillar", ((TextMeshProUGUI)SceneLoader.Get(frame, "areaText")).text);
+        Assert.Equal("1 hour, 2 minutes", ((TextMeshProUGUI)SceneLoader.Get(frame, "playTimeText")).text);
+        EventSystemHost.Select(go);
+        Assert.True(((GameObject)SceneLoader.Get(frame, "onSelectedGraphic")).activeSelf);
+        EventSystemHost.Click(go);
+        Assert.Equal("slot0", SyncHandler.currentCharacterFileName);
+        EngineLoop.Step();
+        Assert.Equal("Game Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I15_HelpPages()
+    {
+        Reset();
+        InputDevice();
+        FreshPlayerData();
+        Params();
+        var prefabs = new[] { EngineLoop.CreatePrefab("Help Jump"), EngineLoop.CreatePrefab("Help Dash"), EngineLoop.CreatePrefab("Help Absorb") };
+        var go = Go("Help", null, false);
+        var carrier = Go("Carrier", go.transform).transform;
+        var text = Ui<TextMeshProUGUI>("Pages", go.transform);
+        Set(go.AddComponent<GUI_Menu_HelpMenu>(), "helpItems", Items(typeof(GUI_Menu_HelpMenu), "HelpItem", new object[] { "interactiveMessagePrefab", prefabs[0] },
+            new object[] { "interactiveMessagePrefab", prefabs[1] }, new object[] { "interactiveMessagePrefab", prefabs[2], "requiredTalent", ScriptableObject.CreateInstance<Data_Talent>() }),
+            "helpItemCarrier", carrier, "pagesText", text, "nextPageButton", Go("Next", go.transform).AddComponent<RectTransform>(), "lastPageButton", Go("Last", go.transform).AddComponent<RectTransform>());
+        go.SetActive(true);
+        Assert.Equal("1/2", text.text);
+        Assert.Equal("Help Jump(Clone)", carrier.Cast<Transform>().Single().name);
+        EngineLoop.Run(10);
+        Press("NextCategory");
+        Assert.Equal("2/2", text.text);
+        Assert.Equal("Help Dash(Clone)", carrier.Cast<Transform>().Single().name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I9_TalentTree()
+    {
+        Reset();
+        NewGame();
+        Ui<EventSystem>("EventSystem");
+        var tree = Go("Talent Tree", null, false);
+        var handler = tree.AddComponent<GUI_Menu_TreeHandler>();
+        foreach (var f in new[] { "talentNameText", "talentDescText", "talentProgressText" }) Set(handler, f, Ui<TextMeshProUGUI>(f, tree.transform));
+        Set(handler, "talentIcon", Ui<Image>("Icon", tree.transform), "talentProgressDoneMark", Go("Done", tree.transform));
+        var talents = new[] { Talent("Lurker"), Talent("Crawler"), Talent("Mother") };
+        var nodes = talents.Select(t =>
+        {
+            var node = Set(Go("Node", tree.transform).AddComponent<GUI_Menu_Tree_Talent>(), "talent", t);
+            foreach (var f in new[] { "graphicCarrier", "status_inProgress", "status_learned" }) Set(node, f, Go(f, node.transform));
+            return node;
+        }).ToArray();
+        GameObject Part(int i, string f) => (GameObject)SceneLoader.Get(nodes[i], f);
+        PlayerData_Talents.instance.SetTalentRank(talents[0], 0);
+        PlayerData_Hunt.instance.SetAbsorbCount(talents[1].getUnlockedByFamily, 1);
+        tree.SetActive(true);
+        EngineLoop.Step();
+        Assert.True(Part(0, "status_learned").activeSelf);
+        Assert.True(Part(1, "status_inProgress").activeSelf && !Part(1, "status_learned").activeSelf);
+        Assert.False(Part(2, "graphicCarrier").activeSelf);
+        var name = (TextMeshProUGUI)SceneLoader.Get(handler, "talentNameText");
+        EventSystemHost.Select(nodes[1].gameObject);
+        Assert.Equal("???", name.text);
+        EventSystemHost.Select(null);
+        Assert.Equal("", name.text);
+        tree.SetActive(false);
+        PlayerData_Talents.instance.SetTalentRank(talents[2], 0);
+        tree.SetActive(true);
+        Assert.True(Part(2, "graphicCarrier").activeSelf && Part(2, "status_learned").activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I7_GrowHuntFrame()
+    {
+        Reset();
+        NewGame();
+        Terms("Family/Lurker", "Lurker");
+        var talent = Talent("Lurker", 3, "Family/Lurker");
+        PlayerData_Talents.instance.SetTalentRank(talent, 0);
+        PlayerData_Hunt.instance.ModifyHuntPoints(5);
+        var go = Go("Hunt Frame", null, false);
+        var animator = go.AddComponent<Animator>();
+        var frame = go.AddComponent<GUI_Menu_Grow_HuntFrame>();
+        foreach (var f in new[] { "graphicCarrier", "slotGraphic", "isHighlightedGameObject", "upgradeCarrier", "isFinishedCarrier", "inProgressCarrier" }) Set(frame, f, Go(f, go.transform));
+        foreach (var f in new[] { "nameText", "bonusText", "upgradeCostText" }) Set(frame, f, Ui<TextMeshProUGUI>(f, go.transform));
+        var ranks = new[] { Ui<Image>("Rank 1", go.transform), Ui<Image>("Rank 2", go.transform), Ui<Image>("Rank 3", go.transform) };
+        var (got, missing) = (Sprite.Create(null, default, default), Sprite.Create(null, default, default));
+        Set(frame, "talentIconImage", Ui<Image>("Icon", go.transform), "rankImages", ranks, "rankSprite_aquired", got, "rankSprite_notAquired", missing, "upgradeTextColor_canUpgrade", Color.yellow);
+        go.SetActive(true);
+        frame.SetTalent(talent);
+        Assert.Equal("Lurker", ((TextMeshProUGUI)SceneLoader.Get(frame, "nameText")).text);
+        var cost = (TextMeshProUGUI)SceneLoader.Get(frame, "upgradeCostText");
+        Assert.Equal("2", cost.text);
+        Assert.Equal(Color.yellow, cost.color);
+        Assert.Equal(new[] { got, missing, missing }, ranks.Select(r => r.sprite));
+        EventSystemHost.Click(go);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Press"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void I22_LootToasts()
+    {
+        Reset();
+        NewGame();
+        Terms("Item/Ore", "Alluring Ore", "Family/Lurker", "Lurker");
+        var handler = Go("Loot Handler", null, false);
+        var slots = Enumerable.Range(0, 3).Select(i =>
+        {
+            var slot = Go("Message " + i, handler.transform);
+            slot.AddComponent<CanvasGroup>();
+            var m = slot.AddComponent<UILootAquiredMessage>();
+            foreach (var f in new[] { "itemName", "quantityAmount" }) Set(m, f, Ui<TextMeshProUGUI>(f, slot.transform));
+            foreach (var f in new[] { "itemIcon", "huntIcon", "catagoryIcon" }) Set(m, f, Ui<Image>(f, slot.transform));
+            return Set(m, "huntCarrier", Go("Hunt", slot.transform), "isSpecialCarrier", Go("Special", slot.transform));
+        }).ToArray();
+        handler.AddComponent<UILootAquiredHandler>();
+        handler.SetActive(true);
+        EngineLoop.Run(2);
+        var ore = ScriptableObject.CreateInstance<Data_Item_Stackable>();
+        SceneLoader.Set(ore, "nameTerm", "Item/Ore");
+        PlayerData_Inventory.instance.GiveItem(ore, 2);
+        var shown = slots.Single(m => m.getLifetime > 0);
+        Assert.Equal("Alluring Ore", ((TextMeshProUGUI)SceneLoader.Get(shown, "itemName")).text);
+        Assert.Equal("x2", ((TextMeshProUGUI)SceneLoader.Get(shown, "quantityAmount")).text);
+        Assert.Equal(7f, shown.getLifetime);
+        EngineLoop.Run(60);
+        Assert.Equal(1f, shown.GetComponent<CanvasGroup>().alpha);
+        EngineLoop.Run(8 * 60);
+        Assert.False(shown.gameObject.activeSelf);
+
+        var talent = Talent("Lurker", 1, "Family/Lurker");
+        SceneLoader.Set(talent, "huntsRequired", 3);
+        PlayerData_Hunt.instance.IncreaseAbsorbCount(talent.getUnlockedByFamily);
+        Assert.Contains(slots, m => m.gameObject.activeSelf && ((TextMeshProUGUI)SceneLoader.Get(m, "itemName")).text == "Lurker: 1 / 3");
+        NoErrors();
+    }
+
+    [Fact]
+    public void I10_Bestiary()
+    {
+        Reset();
+        InputDevice();
+        NewGame();
+        Terms("Family/A", "Lurker", "Family/A/Desc", "Lurks.");
+        Ui<EventSystem>("EventSystem");
+        Ui<UISelectionUtilities>("Selection Utilities");
+        var families = new[] { Family("Lurker", "Family/A"), Family("Crawler"), Family("Mother") };
+        SceneLoader.Set(families[0], "descTerm", "Family/A/Desc");
+        for (int i = 0; i < 3; i++) Resources.Register("Profiles/Family/" + i, families[i]);
+        foreach (var f in families) PlayerData_Hunt.instance.ExposeFamily(f);
+        PlayerData_Hunt.instance.ModifyHuntPoints(4);
+        var menu = Go("Bestiary", null, false);
+        var frames = Enumerable.Range(0, 4).Select(i => Widget<GUI_Menu_Bestiary_FamilyFrame>(Go("Frame", menu.transform, false))).ToArray();
+        var bestiary = Widget<GUI_Menu_BestiaryHandler>(menu, "familyFrames", frames, "panelButtons", new[] { Ui<Animator>("Normal"), Ui<Animator>("Miniboss"), Ui<Animator>("Boss") });
+        Assert.Equal(new[] { true, true, true, false }, frames.Select(f => ((GameObject)Get(f, "graphicCarrier")).activeSelf));
+        Assert.Equal("4", Text(bestiary, "huntPointsText"));
+        EngineLoop.Run(20);
+        Assert.Equal(frames[0].gameObject, EventSystem.current.currentSelectedGameObject);
+        Assert.Equal("Lurker", Text(bestiary, "familyNameText"));
+        Assert.Equal("Lurks.", Text(bestiary, "familyDescText"));
+        Assert.False(PlayerData_Hunt.instance.GetIsShowingNotification(families[0]));
+        Assert.True(PlayerData_Hunt.instance.GetIsShowingNotification(families[1]));
+        bestiary.SetPanel(2);
+        Assert.True(((GameObject)Get(bestiary, "panelCarrier_boss")).activeSelf);
+        Assert.False(((GameObject)Get(bestiary, "panelCarrier_bestiary")).activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I1_ControlPanel()
+    {
+        Reset();
+        World();
+        var panel = GUI_ControlPanel.instance;
+        var panels = ((Array)Get(panel, "panelDatas")).Cast<object>().Select(d => ((GameObject[])Get(d, "enabledGameObjects"))[0]).ToArray();
+        bool? paused = null;
+        panel.delegate_onGamePause += p => paused = p;
+        Press("Map");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(paused == true && GUI_ControlPanel.getGameIsPaused && panel.getIsMenuOpen);
+        Assert.Equal(new[] { false, false, true, false }, panels.Select(p => p.activeSelf));
+        panel.CloseMenu();
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(paused == false && !GUI_ControlPanel.getGameIsPaused && !panel.getIsMenuOpen);
+        EngineLoop.Run(30);
+        panel.blockMenuOpen = true;
+        Press("Inventory");
+        Assert.False(panel.getIsMenuOpen);
+        NoErrors();
+    }
+
+    static OptionItem Option(OptionType type, string value, Selectable control, Action<OptionItem> apply)
+    {
+        var item = control.gameObject.AddComponent<OptionItem>();
+        item.type1 = type;
+        item.defaultValue = value;
+        if (control is Slider s) item.slider1 = s; else if (control is Toggle t) item.toggle1 = t; else item.dropdown1 = (TMP_Dropdown)control;
+        ((OptionItem.OptionEvent)Get(item, "onApply")).AddPersistentListener(i => apply(i));
+        return item;
+    }
+
+    [Fact]
+    public void I12_GameOptions()
+    {
+        Reset();
+        FreshData();
+        InputDevice();
+        SceneLoader.Set(Params(), "generalToggles", new GlobalParameters.GeneralToggles { enableTestOptionsMenu = true });
+        Terms("UI/Yes", "Yes");
+        I2.Loc.LocalizationManager.AddTerm("French", "UI/Yes", "Oui");
+        var handler = Widget<GameHandler>(Go("Game Handler", null, false));
+        GameOptions options = null;
+        var fps = Ui<TMP_Dropdown>("FPS");
+        fps.AddOptions(new System.Collections.Generic.List<string> { "Unlimited", "30", "60" });
+        var languages = Ui<TMP_Dropdown>("Language");
+        var items = new System.Collections.Generic.List<OptionItem> {
+            Option(OptionType.Audio, "0.5", Ui<Slider>("Master Volume"), i => options.SetAudioGlobalVolume(i)),
+            Option(OptionType.UI, "False", Ui<Toggle>("Vibrations"), i => options.SetUIControllerVibrations(i)),
+            Option(OptionType.Graphics, "60", fps, i => options.SetGFXFpsLimit(i)),
+            Option(OptionType.UI, "French", languages, i => options.SetUILanguage(i)) };
+        var mixer = new UnityEngine.Audio.AudioMixer();
+        options = Widget<GameOptions>(Go("Options", null, false), "optionsList", items, "Forms", new System.Collections.Generic.List<Transform> { Go("Form").transform },
+            "mainMixer", mixer, "LanguagesList", languages);
+        Widget<GUI_ControlPanel>(Go("Menu", null, false), "gameOptions", options);
+        EngineLoop.Run(2);
+        var ini = System.IO.File.ReadAllText(Application.dataPath + "\\options.ini");
+        Assert.Contains("[UI]", ini);
+        Assert.Contains("[Graphics]\nFPS-Dropdown=60", ini.Replace("\r", ""));
+        Assert.Contains("[Audio]\nMaster Volume-Bar=0.5000", ini.Replace("\r", ""));
+        Assert.True(mixer.GetFloat("masterVol", out var vol) && Math.Abs(vol - 20 * Math.Log10(0.5)) < 1e-4);
+        Assert.False(GameSettings.controllerVibrations);
+        Assert.Equal(60, Application.targetFrameRate);
+        Assert.Equal("French", I2.Loc.LocalizationManager.CurrentLanguage);
+
+        var menus = new[] { Go("Menu 0"), Go("Menu 1") };
+        var panels = new[] { Go("Panel 0"), Go("Panel 1") };
+        var nav = Widget<GUI_Menu_OptionsHandler>(Go("Options Menu", null, false), "menus", menus, "panels", panels);
+        Assert.False(((GameObject)Get(nav, "testOptionsButton")).activeSelf);
+        nav.OpenMenu(1);
+        nav.OpenPanel(1);
+        Assert.True(panels[1].activeSelf && !menus[0].activeSelf && !menus[1].activeSelf);
+        Press("Cancel");
+        Assert.True(menus[1].activeSelf && !panels[1].activeSelf);
+        Press("Cancel");
+        Assert.True(menus[0].activeSelf && !menus[1].activeSelf);
+        UnityEngine.Object.DestroyImmediate(options.gameObject);
+        I2.Loc.LocalizationManager.CurrentLanguage = "English";
+        Application.targetFrameRate = -1;
+        GameSettings.controllerVibrations = true;
+        NoErrors();
+    }
+
+    [Fact]
+    public void I5_ScreenFade()
+    {
+        Reset();
+        var go = Go("Fade Screen", null, false);
+        var animator = go.AddComponent<Animator>();
+        var fade = Widget<GUI_FadeScreenHandler>(go, "screenFadeAnimator", animator);
+        var (loading, tooltip) = ((GameObject)Get(fade, "loadingIndicator"), (GameObject)Get(fade, "savingTooltip"));
+        GUI_FadeScreenHandler.didShowSavingTooltip = 0;
+        GUI_FadeScreenHandler.instance.FadeScreenOut(false, 2);
+        Assert.Equal(2f, animator.speed);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Fade Out"));
+        Assert.True(loading.activeSelf && tooltip.activeSelf && fade.getIsFadedOut);
+        fade.FadeScreenIn();
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Fade In"));
+        EngineLoop.Run(50);
+        Assert.True(fade.getIsFadedOut);
+        EngineLoop.Run(20);
+        Assert.False(fade.getIsFadedOut);
+        fade.FadeScreenToBlack();
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Fade To Black"));
+        fade.FadeScreenOut(true, 1, false);
+        fade.FadeScreenOut(true, 1, false);
+        Assert.False(loading.activeSelf || tooltip.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I3_HudAndAreaTitle()
+    {
+        Reset();
+        Terms("AreaTitle/Cavity", "The Cavity");
+        var world = World();
+        var gui = GUIHandler.instance;
+        var hud = (CanvasGroup)Get(gui, "baseHudCG");
+        bool? shown = null;
+        gui.delegate_OnHudToggle += v => shown = v;
+        gui.FadeHudOut(true);
+        Assert.True(hud.alpha == 0 && GUI_ControlPanel.instance.blockMenuOpen && shown == false);
+        gui.FadeHudIn(false);
+        EngineLoop.Run(30);
+        Assert.InRange(hud.alpha, 0.45f, 0.55f);
+        Assert.True(shown == true && !GUI_ControlPanel.instance.blockMenuOpen);
+
+        gui.ShowAreaTitle("AreaTitle/Cavity", true);
+        EngineLoop.Step();
+        var title = (Animator)Get(gui, "areaTitleAnim");
+        Assert.Equal("The Cavity", Text(gui, "areaTitleText"));
+        Assert.Contains("AreaTitle/Cavity", SyncHandler.getGeneralData.visitedAreaNameTerms);
+        Assert.Equal("AreaTitle/Cavity", SyncHandler.getGeneralData.currentAreaNameTerm);
+        Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Displayed Area: The Cavity"));
+        Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Show"));
+        EngineLoop.Run(7 * 60 + 5);
+        Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Hide"));
+
+        world.player.getDelegates.delegate_combat_onDamageTaken(25);
+        var combat = (Animator)Get(gui, "combatHudAnimator");
+        Assert.True(combat.GetCurrentAnimatorStateInfo(0).IsName("Shake"));
+        Assert.Equal(25 / world.player.getCharacterData.maximumHitPoints, combat.GetFloat("Shake Power"));
+        NoErrors();
+    }
+
+    static T Volume<T>(Vector3 at, params object[] fields) where T : Volume_Base
+    {
+        var go = Go(typeof(T).Name, null, false);
+        go.transform.position = at;
+        var box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(2, 4, 4);
+        var v = Set(go.AddComponent<T>(), fields);
+        go.SetActive(true);
+        return v;
+    }
+
+    [Fact]
+    public void I4_HudVolumes()
+    {
+        Reset();
+        Terms("AreaTitle/Hub", "The Hub");
+        var player = World().player.transform;
+        var home = player.position;
+        var hud = (CanvasGroup)Get(GUIHandler.instance, "baseHudCG");
+        var hide = Volume<Volume_ToggleUi>(home + new Vector3(10, 1, 0));
+        Volume<Volume_AreaTitle>(home + new Vector3(-10, 1, 0), "areaNameTerm", "AreaTitle/Hub");
+        player.position = home + Vector3.right * 10;
+        EngineLoop.Run(3);
+        Assert.Equal(0f, hud.alpha);
+        player.position = home;
+        EngineLoop.Run(40);
+        Assert.Equal(1f, hud.alpha);
+        player.position = home + Vector3.left * 10;
+        EngineLoop.Run(3);
+        Assert.Equal("AreaTitle/Hub", SyncHandler.getGeneralData.currentAreaNameTerm);
+        Assert.Equal("The Hub", Text(GUIHandler.instance, "areaTitleText"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void I2_PlayerHud()
+    {
+        Reset();
+        var world = World();
+        var hud = UI_PlayerHud.instance;
+        var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
+        var data = world.player.getCharacterData;
+        var hp = ((UI_PlayerHud.Bar[])Get(hud, "guiBars"))[0];
+        data.currentHitPoints = data.maximumHitPoints - 40;
+        Assert.Equal(-40f, ((RectTransform)Get(hp, "barFill")).sizeDelta.x);
+        var delta = (RectTransform)Get(hp, "barDelta");
+        var before = delta.sizeDelta.x;
+        EngineLoop.Run(60);
+        Assert.True(before > -40 && delta.sizeDelta.x == before);
+        EngineLoop.Run(180);
+        Assert.Equal(-40f, delta.sizeDelta.x);
+        hud.SetPredictedHeal("Regen", 20);
+        Assert.Equal(-20f, ((RectTransform)Get(hud, "predictedHpBarFill")).sizeDelta.x);
+
+        var partial = Sprite.Create(null, default, default);
+        SceneLoader.Set(hud, "breath_graphic_inner_partial", partial);
+        attributes.breath = 1.5f;
+        EngineLoop.Run(90);
+        var inner = (Image)Get(hud, "breath_innerMeter");
+        Assert.True(inner.gameObject.activeSelf && inner.sprite == partial);
+        Assert.Equal((1.5f + 0.114f) / 3.114f * 0.81f, inner.fillAmount, 4);
+
+        var ardorTalent = Talent("Ardor", 1);
+        SceneLoader.Set(hud, "ardorTalentRequired", ardorTalent);
+        PlayerData_Talents.instance.SetTalentRank(ardorTalent, 0);
+        Assert.True(((GameObject)Get(hud, "ardorCarrier")).activeSelf);
+        Assert.Equal("+10", Text(hud, "ardor_gainText"));
+        EngineLoop.Run(70);
+        attributes.ardor += 5;
+        Assert.Equal("+5", Text(hud, "ardor_gainText"));
+        Assert.Equal("15", Text(hud, "ardor_countText"));
+        GameHandler.instance.testMode = true;
+        EngineLoop.Run(31);
+        var at = world.player.transform.position;
+        Assert.Equal(Mathf.RoundToInt(at.x) + " , " + Mathf.RoundToInt(at.y), Text(hud, "playerCoordsText"));
+        GameHandler.instance.testMode = false;
+
+        var tabs = Widget<UI_WeaponTabsHandler>(Go("Weapon Tabs", null, false));
+        EngineLoop.Step();
+        var sword = ScriptableObject.CreateInstance<Data_Item_Equipable_Weapon_Melee>();
+        var inventory = PlayerData_Inventory.instance;
+        inventory.getEquippedItems.EquipItem(inventory.GiveItem(sword), PlayerData_Inventory.EquipmentSlot.SecondWeapon);
+        Assert.True(((Image)Get(tabs, "secondWeaponIcon")).gameObject.activeSelf);
+        Assert.True(((Animator)Get(tabs, "secondWeaponSwapEffect")).GetCurrentAnimatorStateInfo(0).IsName("Play"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void I24_ControllerDisconnectedWarning()
+    {
+        Reset();
+        var world = World();
+        SceneLoader.Set(world.parameters, "generalToggles", new GlobalParameters.GeneralToggles { isControllerDisconnectedWarningActive = true });
+        Ui<EventSystem>("EventSystem");
+        Ui<UISelectionUtilities>("Selection Utilities");
+        var warning = Widget<GUI_ControllerDisconnectedWarning>(Go("Controller Warning", null, false));
+        var graphic = (GameObject)Get(warning, "warningGraphic");
+        UseController(true);
+        Assert.False(GUI_ControllerDisconnectedWarning.getIsWarningActive || graphic.activeSelf);
+        EngineLoop.Run(30);
+        Cursor.visible = false;
+        UseController(false);
+        Assert.True(GUI_ControllerDisconnectedWarning.getIsWarningActive && graphic.activeSelf && Cursor.visible);
+        Assert.True(GUI_ControlPanel.instance.getIsMenuOpen);
+        HostInput.SetAxis("Map", 1);
+        EngineLoop.Step();
+        Assert.Equal(0f, RewiredInputAdapter.GetAxis("Map"));
+        HostInput.SetAxis("Map", 0);
+        UseController(true);
+        Assert.False(GUI_ControllerDisconnectedWarning.getIsWarningActive || graphic.activeSelf);
+        NoErrors();
+    }
+
+    static GUI_InteractiveMessageHandler MessageBox()
+    {
+        var go = Go("Interactive Message", null, false);
+        var animator = go.AddComponent<Animator>();
+        Widget<GUI_InteractiveMessageHandler>(go, "messageAnimator", animator, "contentCarrier", Go("Content", go.transform).AddComponent<RectTransform>());
+        EngineLoop.Step();
+        return GUI_InteractiveMessageHandler.instance;
+    }
+
+    [Fact]
+    public void I20_InteractiveMessage()
+    {
+        Reset();
+        var player = World().player;
+        var box = MessageBox();
+        var carrier = (RectTransform)Get(box, "contentCarrier");
+        box.DisplayMessage(EngineLoop.CreatePrefab("Parry Tutorial"));
+        Assert.Equal("Parry Tutorial(Clone)", carrier.Cast<Transform>().Single().name);
+        Assert.True(((Animator)Get(box, "messageAnimator")).GetCurrentAnimatorStateInfo(0).IsName("Fade In"));
+        Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput && player.isProtected);
+        EngineLoop.Run(80);
+        Assert.Equal(1f, Time.timeScale);
+        EngineLoop.Run(20);
+        Assert.Equal(0f, Time.timeScale);
+        Press("Cancel");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(carrier.Cast<Transform>());
+        Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput || player.isProtected);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I27_WishlistAndUrlButtons()
+    {
+        Reset();
+        World();
+        Ui<EventSystem>("EventSystem");
+        Ui<UISelectionUtilities>("Selection Utilities");
+        var box = MessageBox();
+        var prompt = EngineLoop.CreatePrefab("Wishlist Prompt");
+        var wishlist = Go("Wishlist", prompt.transform);
+        wishlist.AddComponent<Button>().onClick.AddPersistentListener(wishlist.AddComponent<Test_SteamDemoWishlistButton>().OnWishlistButtonPress);
+        var url = Go("Open URL", prompt.transform).AddComponent<Button>();
+        url.onClick.AddPersistentListener(Set(url.gameObject.AddComponent<Test_OpenURL>(), "url", "https://example.org/grime").OpenURL);
+        box.DisplayMessage(prompt);
+        EngineLoop.Run(20);
+        var shown = ((RectTransform)Get(box, "contentCarrier")).GetChild(0);
+        Assert.Equal(shown.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
+        EventSystemHost.Click(shown.GetChild(1).gameObject);
+        Assert.Equal("https://example.org/grime", Application.openedURLs.Last());
+        EventSystemHost.Click(shown.GetChild(0).gameObject);
+        Assert.Equal("https://store.steampowered.com/app/1123050/GRIME/", Steamworks.SteamFriends.OverlayRequests.Last().url);
+        EngineLoop.Step();
+        Assert.False(shown);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I19_MessageVolumes()
+    {
+        Reset();
+        var player = World().player.transform;
+        var home = player.position;
+        var banner = MessageBanner();
+        var box = MessageBox();
+        Volume_Message.MessageSetting[] Say(string text, float duration) => new[] { new Volume_Message.MessageSetting(text, duration, UIMessageHandler.WriteMode.Override) };
+        Volume<Volume_Message>(home + new Vector3(10, 1, 0), "messages", Say("Mind the gap", -1), "disableOnEnter", false);
+        var once = Volume<Volume_Message>(home + new Vector3(-10, 1, 0), "messages", Say("Once", 3));
+        var syncer = once.gameObject.AddComponent<Syncer>();
+        var tutorial = Volume<Volume_InteractiveMessage>(home + new Vector3(20, 1, 0), "messageContentPrefab", EngineLoop.CreatePrefab("Heal Tutorial"));
+        var carrier = (RectTransform)Get(banner, "graphicCarrier");
+        player.position = home + Vector3.right * 10;
+        EngineLoop.Run(300);
+        Assert.Equal("Mind the gap", Text(banner, "text_normal"));
+        Assert.True(carrier.gameObject.activeSelf && banner.GetComponent<CanvasGroup>().alpha == 1);
+        player.position = home;
+        EngineLoop.Run(60);
+        Assert.False(carrier.gameObject.activeSelf);
+        player.position = home + Vector3.left * 10;
+        EngineLoop.Run(3);
+        Assert.False(once.gameObject.activeSelf);
+        Assert.Equal(1, syncer.GetFlagValue("Death Count"));
+        Assert.Equal("Once", Text(banner, "text_normal"));
+        player.position = home + Vector3.right * 20;
+        EngineLoop.Run(3);
+        Assert.False(tutorial.gameObject.activeSelf);
+        Assert.Equal("Heal Tutorial(Clone)", ((RectTransform)Get(box, "contentCarrier")).GetChild(0).name);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I16_DialogOptions()
+    {
+        Reset();
+        World();
+        Terms("Dialog/Talk", "Talk", "Dialog/Trade", "Trade", "Dialog/Leave", "Leave");
+        var go = Go("Dialog Options", null, false);
+        var animator = go.AddComponent<Animator>();
+        var texts = Enumerable.Range(0, 3).Select(i => Ui<TextMeshProUGUI>("Option " + i, go.transform)).ToArray();
+        for (int i = 0; i < 3; i++) texts[i].rectTransform.anchoredPosition = new Vector2(0, -30 * i);
+        var dialog = Widget<GUI_DialogOptionsHandler>(go, "optionTexts", texts, "disabledTextColor", Color.black);
+        var cursor = (RectTransform)Get(dialog, "selectionCursor");
+        var controller = Character_CustomModule_PlayerController.instance;
+        RewiredInputAdapter.ChangeControllerMapMode(RewiredInputAdapter.ControllerMapMode.Menu, true);
+        int chosen = -1;
+        GUI_DialogOptionsHandler.TextOptions[] options = { new("Dialog/Talk"), new("Dialog/Trade", false), new("Dialog/Leave") };
+        dialog.OpenDialogOptions(options, i => chosen = i);
+        Assert.Equal(new[] { "Talk", "Trade", "Leave" }, texts.Select(t => t.text));
+        Assert.Equal(Color.black, texts[1].color);
+        Assert.True(controller.hardBlockInput && !GUIHandler.instance.isHudIn);
+        Assert.Equal(0f, cursor.anchoredPosition.y);
+        Press("ScrollDown");
+        Assert.Equal(-60f, cursor.anchoredPosition.y);
+        Press("Submit");
+        Assert.Equal(2, chosen);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Fade Out") && GUIHandler.instance.isHudIn && controller.hardBlockInput);
+        EngineLoop.Run(60);
+        Assert.False(controller.hardBlockInput);
+        dialog.OpenDialogOptions(options, i => chosen = i + 10);
+        Press("Cancel");
+        Assert.Equal(12, chosen);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I17_CheckpointMenu()
+    {
+        Reset();
+        var player = World().player;
+        Terms("AreaTitle/Hub", "The Hub", "UI/Grow", "Grow");
+        SyncHandler.getGeneralData.currentAreaNameTerm = "AreaTitle/Hub";
+        Ui<EventSystem>("EventSystem");
+        Ui<UISelectionUtilities>("Selection Utilities");
+        var altar = Go("Checkpoint Altar", null, false);
+        altar.transform.position = new Vector3(50, 50, 0);
+        altar.AddComponent<BoxCollider>();
+        Widget<CheckpointAltar>(altar);
+        var upgrade = Widget<GUI_Menu_UpgradeWindow>(Go("Upgrade Window", null, false));
+        var go = Go("Checkpoint Menu", null, false);
+        var animator = go.AddComponent<Animator>();
+        var (upgradeTalent, teleportTalent) = (Talent("Upgrade", 1), Talent("Teleport", 1));
+        var buttons = Enumerable.Range(0, 3).Select(i => Ui<Button>("Button " + i, go.transform)).ToArray();
+        var menu = Widget<GUI_CheckpointOptionsMenu>(go, "panelCarriers", new[] { Go("Grow"), Go("Upgrade"), Go("Teleport") }, "panelButtons", buttons,
+            "term_grow", "UI/Grow", "talentRequired_upgrade", upgradeTalent, "talentRequired_teleport", teleportTalent);
+        PlayerData_Talents.instance.SetTalentRank(upgradeTalent, 0);
+        menu.OpenMenu();
+        Assert.True(((GameObject)Get(menu, "graphicCarrier")).activeSelf && animator.GetCurrentAnimatorStateInfo(0).IsName("Fade In"));
+        Assert.False(Character_CustomModule_PlayerController.instance.inputActive);
+        Assert.Equal("The Hub", Text(menu, "areaNameText"));
+        Assert.Equal("Grow - The Hub", Text(menu, "areaNameText_growPanel"));
+        Assert.True(buttons[1].gameObject.activeSelf && !buttons[2].gameObject.activeSelf);
+        menu.OpenPanel(1);
+        Assert.True(((GameObject)Get(upgrade, "graphicCarrier")).activeSelf && !((GameObject)Get(menu, "menuCarrier")).activeSelf);
+        Press("Cancel");
+        Assert.True(!((GameObject)Get(upgrade, "graphicCarrier")).activeSelf && ((GameObject)Get(menu, "menuCarrier")).activeSelf);
+        Press("Cancel");
+        Assert.False(((GameObject)Get(menu, "graphicCarrier")).activeSelf);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Fade Out"));
+        Assert.True(player.getStunDuration > 0);
+        EngineLoop.Run(10);
+        Assert.True(Character_CustomModule_PlayerController.instance.inputActive);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I11_WorldMap()
+    {
+        Reset();
+        var player = World().player.transform;
+        Ui<EventSystem>("EventSystem");
+        var go = Go("Map Handler", null, false);
+        var world = Go("World Map", go.transform).transform;
+        var cavity = Go("Cavity", world).transform;
+        var slices = new[] { new Vector3(20, -5, 0), new Vector3(-40, -5, 0) }.Select((at, i) =>
+        {
+            var slice = Go("Map Darken " + i, cavity).AddComponent<RectTransform>();
+            slice.localPosition = at;
+            slice.sizeDelta = new Vector2(10, 10);
+            return Ui<Image>("Darkness", slice);
+        }).ToArray();
+        var map = Widget<MapHandler>(go, "worldMapTransform", world, "worldToMapMultiplier", 1f,
+            "revealGroupsCarriers", new System.Collections.Generic.Dictionary<string, Transform> { ["Cavity"] = cavity });
+        string revealed = null;
+        map.delegate_onEnableMapReveal += g => revealed = g;
+        EngineLoop.Run(130);
+        map.EnableMapReveal("Cavity", false);
+        Assert.Equal("Cavity", revealed);
+        Assert.True(slices[0].enabled && slices[1].enabled);
+        player.position = new Vector3(25, 1, 0);
+        EngineLoop.Run(130);
+        Press("Map");
+        Assert.True(GUI_ControlPanel.getGameIsPaused);
+        Assert.False(slices[0].enabled);
+        Assert.True(slices[1].enabled);
+        Assert.Equal(50, map.GetMapRevealProgress());
+
+        SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"] = 3;
+        var marker = EngineLoop.CreatePrefab("Custom Marker");
+        marker.AddComponent<RectTransform>();
+        marker.AddComponent<MapCustomMarker>();
+        var menu = Go("Map Menu", null, false);
+        Wire(menu.AddComponent<MapDrag>());
+        var markers = Widget<MapMarkers>(menu, "markerPrefabs", new System.Collections.Generic.Dictionary<string, GameObject> { ["Custom Marker 1"] = marker },
+            "gsf_showAttractionLine", ScriptableObject.CreateInstance<GlobalSyncerFlag>());
+        EventSystemHost.Click(menu, PointerEventData.InputButton.Right);
+        Assert.True(markers.getIsCustomMarkersPanelOpen);
+        markers.CustomMarkerButtonPressed("Custom Marker 1");
+        Assert.Equal(2, SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"]);
+        var placed = ((Transform)Get(markers, "markersCarrier")).GetChild(0);
+        Assert.Contains(placed.name, SyncHandler.getGeneralData.mapData_markers.Keys);
+        EventSystemHost.Click(placed.gameObject, PointerEventData.InputButton.Right);
+        Assert.Equal(3, SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"]);
+        HostInput.SetButton("ZoomIn", true);
+        EngineLoop.Run(30);
+        Assert.True(MapDrag.instance.getZoomMultiplier > 1);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I23_SpecialNotifications()
+    {
+        Reset();
+        World();
+        Terms("UI/HuntPoints", "hunt points");
+        var mapGo = Go("Map Handler", null, false);
+        var map = Widget<MapHandler>(mapGo, "revealGroupsCarriers", new System.Collections.Generic.Dictionary<string, Transform> { ["Cavity"] = Go("Cavity", mapGo.transform).transform });
+        var animators = Enumerable.Range(0, 3).Select(i => Ui<Animator>("Notification " + i)).ToArray();
+        var notes = Widget<GUI_SpecialNotificationHandler>(Go("Special Notifications", null, false), "notificationAnimators", animators, "huntPointsTerm", "UI/HuntPoints");
+        HostInput.SetAxis("MoveDirection", 1);
+        EngineLoop.Run(10);
+        HostInput.SetAxis("MoveDirection", 0);
+        EngineLoop.Run(2);
+        bool Playing(int i) => animators[i].GetCurrentAnimatorStateInfo(0).IsName("Play");
+        PlayerData_Hunt.instance.ModifyHuntPoints(3);
+        Assert.True(Playing(2) && !Playing(0));
+        Assert.Equal("3 hunt points", Text(notes, "huntPointsText"));
+        map.EnableMapReveal("Cavity");
+        Assert.True(Playing(1) && !Playing(2));
+        PlayerData_Attributes.instance.IncreaseMaximumBreath(1);
+        Assert.True(Playing(0) && !Playing(1));
+        NoErrors();
+    }
+
+    // The checkpoint's grow menu as its prefab holds it (one hunt frame, one attribute frame), with the scene parts it reads.
+    static (GUI_Menu_GrowMenu menu, GUI_Menu_Bestiary_FamilyFrame hunt, GUI_Menu_Attributes_AttributeFrame attribute) GrowMenu(GameWorld world, Data_Attribute attribute)
+    {
+        Ui<EventSystem>("EventSystem");
+        Ui<UISelectionUtilities>("Selection Utilities");
+        Widget<MapHandler>(Go("Map Handler", null, false));
+        var echo = Go("Clawhound Echo", null, false);
+        echo.AddComponent<SphereCollider>();
+        Widget<Gameplay_Talent_ClawhoundEcho>(echo, "talent_damagingEcho", Talent("Echo"));
+        var go = Go("Grow Menu", null, false);
+        var hunt = Wire(Go("Hunt Frame", go.transform).AddComponent<GUI_Menu_Bestiary_FamilyFrame>(), "isGrowFrame", true);
+        var frame = Go("Attribute Frame", go.transform);
+        frame.AddComponent<Animator>();
+        frame.AddComponent<Button>();
+        var attributeFrame = Wire(frame.AddComponent<GUI_Menu_Attributes_AttributeFrame>(), "attribute", attribute);
+        GUI_Menu_Bestiary_TalentRankInfo[] Ranks() => Enumerable.Range(0, 3).Select(i => Wire(Go("Rank", go.transform).AddComponent<GUI_Menu_Bestiary_TalentRankInfo>())).ToArray();
+        var menu = Wire(go.AddComponent<GUI_Menu_GrowMenu>(), "familyFrames", new[] { hunt }, "attributeFrames", new[] { attributeFrame },
+            "talentRankInfos", Ranks(), "talentRankInfos_expanded", Ranks(),
+            "benefitTextInputizer", Go("Benefit", go.transform).AddComponent<UI_InputizeText>(), "sep_onGrow", ScriptableObject.CreateInstance<Profile_SoundEffect>());
+        go.SetActive(false);
+        EngineLoop.Step();
+        return (menu, hunt, attributeFrame);
+    }
+
+    [Fact]
+    public void I6_GrowMenu()
+    {
+        Reset();
+        var world = World();
+        var health = world.parameters.getReferences.GetAttributeData(GlobalParameters.References.AttributeEnum.Health);
+        var (menu, hunt, frame) = GrowMenu(world, health);
+        var talent = Talent("Lurker");
+        PlayerData_Hunt.instance.SetAbsorbCount(talent.getUnlockedByFamily, 1);
+        PlayerData_Hunt.instance.ModifyHuntPoints(5);
+        var (inventory, attributes) = (PlayerData_Inventory.instance, PlayerData_Attributes.instance);
+        int cost = attributes.getTrainCurrencyCost;
+        inventory.ModifyCurrency(cost + 10);
+        GUI_ControlPanel.instance.DisablePlayerMovements();
+        menu.gameObject.SetActive(true);
+        EngineLoop.Run(20);
+        Assert.Equal(talent.getUnlockedByFamily, hunt.getFamily);
+        Assert.Equal("5", Text(menu, "totalHuntPointsText"));
+
+        EventSystemHost.Click(frame.gameObject);
+        EngineLoop.Step();
+        Assert.Equal(10, inventory.getCurrencyAmount);
+        Assert.Equal(1, attributes.GetAttributeRank(health));
+        Assert.True(((GameObject)Get(menu, "staticIncreaseConfirmationDialog")).activeSelf);
+        Assert.Equal("(+1)", Text(frame, "previewAmountText"));
+        Press("Cancel");
+        Assert.Equal(cost + 10, inventory.getCurrencyAmount);
+        Assert.Equal(0, attributes.GetAttributeRank(health));
+        EngineLoop.Run(10);
+        EventSystemHost.Click(frame.gameObject);
+        menu.ConfirmAttributesIncrease();
+        Assert.Equal(1, attributes.GetAttributeRank(health));
+        Assert.False(((GameObject)Get(menu, "staticIncreaseConfirmationDialog")).activeSelf);
+
+        EventSystemHost.PointerEnter(hunt.gameObject);
+        EventSystemHost.PointerDown(hunt.gameObject);
+        EngineLoop.Run(70);
+        Assert.Equal(0, PlayerData_Talents.instance.GetTalentRank(talent));
+        Assert.Equal(4, PlayerData_Hunt.instance.getHuntPoints);
+
+        var refund = ScriptableObject.CreateInstance<Data_Item_Stackable>();
+        SceneLoader.Set(world.parameters.getItemParameters, "refundPointItem", refund);
+        inventory.GiveItem(refund, 5);
+        menu.ClearFamilyInfo(true);
+        UseController(true);
+        menu.SetResetButtonSelected(true);
+        HostInput.SetAxis("Submit", 1);
+        EngineLoop.Run(130);
+        Assert.Equal(0, attributes.GetAttributeRank(health));
+        Assert.Equal(cost + 10, inventory.getCurrencyAmount);
+        Assert.Equal(0, PlayerData_Hunt.instance.getRefundPoints);
+        NoErrors();
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class Start
+{
+    [Fact]
+    public void Start_RunsTheOpeningAndTakesInput()
+    {
+        EngineLoop.Reset();
+        var shown = new List<string>();
+        var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "grime-start-" + System.Guid.NewGuid().ToString("N"));
+        var host = new Host(GameWorld.Build(folder), shown.Add);
+        var player = host.world.player;
+        Assert.True(player.didInit && player.getIsAlive && player.onGround);
+        Assert.Contains(shown, l => l.StartsWith("player: at (0.00, 1.00) alive, on ground, HP 100/100"));
+
+        host.Feed("MoveDirection 1 30");
+        Assert.True(player.transform.position.x > 1f);
+        Assert.StartsWith("player: at (1.", shown[^1]);
+
+        float y = player.transform.position.y;
+        host.Feed("Jump");
+        for (int i = 0; i < 20; i++) host.Feed("");
+        Assert.False(player.onGround);
+        Assert.True(player.transform.position.y > y + 1f);
+        for (int i = 0; i < 200 && !player.onGround; i++) host.Feed("");
+        Assert.True(player.onGround);
+        Assert.Equal(y, player.transform.position.y, 2);
+        Assert.False(host.Feed("quit"));
+
+        // Quitting saves the game (SyncHandler, BinaryFormatter); the next start loads it back where the player stood.
+        var at = player.transform.position;
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        Assert.Equal(at, GameWorld.Build(folder).player.transform.position);
+    }
+}
