@@ -39,6 +39,7 @@ public sealed class GameWorld
 		Resources.Register("Internal/Player Data Presets/_Default", preset);
 
 		var cam = Scene("Main Camera", typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker));
+		cam.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DLimitDistance>();
 		cam.tag = "MainCamera";
 		cam.transform.position = new Vector3(0, 1, -10);
 		cam.SetActive(true);
@@ -93,6 +94,7 @@ public sealed class GameWorld
 
 		var p = Scene("Player", typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Syncer), typeof(AIController), typeof(CharacterHandler));
 		p.layer = LayerMask.NameToLayer("Character");
+		p.tag = "Character";
 		player = p.GetComponent<CharacterHandler>();
 		SceneLoader.Set(player, "isPlayer", true);
 		SceneLoader.Set(player, "characterData", PlayerData());
@@ -107,6 +109,7 @@ public sealed class GameWorld
 		SceneLoader.Set(gp, "allGroundMask", (LayerMask)(ground | Mask("Passthrough Ground")));
 		SceneLoader.Set(gp, "frontalGroundMask", (LayerMask)ground);
 		SceneLoader.Set(gp, "characterLayerMask", (LayerMask)Mask("Character", "CharacterGhost"));
+		SceneLoader.Set(gp, "damageFlashMaterial", new Material((Shader)null) { name = "Damage Flash" });
 		var kv = typeof(GlobalParameters.References).GetNestedType("AttributeKeyValue", BindingFlags.NonPublic);
 		var attributes = Array.CreateInstance(kv, 5);
 		for (int i = 0; i < 5; i++)
@@ -131,8 +134,14 @@ public sealed class GameWorld
 		SceneLoader.Set(modules, "movementModulePrefab", Prefab("Movement Module", typeof(CharacterMovementHandler)));
 		SceneLoader.Set(modules, "edgeDistancerModule", Prefab("Edge Distancer Module", typeof(CharacterEdgeDistancerHandler)));
 		SceneLoader.Set(modules, "dashModulePrefab", Prefab("Dash Module", typeof(CharacterDashHandler)));
-		SceneLoader.Set(modules, "climbModulePrefab", Prefab("Climb Module", typeof(CharacterClimbHandler)));
-		SceneLoader.Set(modules, "healingModulePrefab", Prefab("Healing Module", typeof(CharacterRegenHandler)));
+		var climb = Prefab("Climb Module", typeof(CharacterClimbHandler)).GetComponent<CharacterClimbHandler>();
+		var variations = Array.CreateInstance(typeof(CharacterClimbHandler).GetNestedType("ClimbVariation", BindingFlags.NonPublic), 1);
+		variations.SetValue(Row(variations.GetType().GetElementType(), ("stateName", "Climb")), 0);
+		SceneLoader.Set(climb, "climbVariations", variations);
+		SceneLoader.Set(modules, "climbModulePrefab", climb.gameObject);
+		var heal = Prefab("Healing Module", typeof(CharacterRegenHandler)).GetComponent<CharacterRegenHandler>();
+		SceneLoader.Set(Action(heal, "regenAction", "Regen"), "regenCost", 1);
+		SceneLoader.Set(modules, "healingModulePrefab", heal.gameObject);
 		return gp;
 	}
 
@@ -140,8 +149,9 @@ public sealed class GameWorld
 	{
 		var d = ScriptableObject.CreateInstance<Data_Character>();
 		d.characterName = "Player";
-		d.characterGraphicHandlerPrefab = Prefab("Player Graphic", typeof(Animator), typeof(CharacterGraphicHandler), typeof(CharacterEffects), typeof(CharacterScript_Player_Blackhole)).GetComponent<CharacterGraphicHandler>();
+		d.characterGraphicHandlerPrefab = Prefab("Player Graphic", typeof(Animator), typeof(CharacterGraphicHandler), typeof(CharacterEffects), typeof(CharacterScript_Player_Blackhole), typeof(CharacterScript_Player_Dash)).GetComponent<CharacterGraphicHandler>();
 		var g = d.characterGraphicHandlerPrefab;
+		SceneLoader.Set(g, "deathAnimation", "Death");
 		var sockets = g.getBodySockets;
 		foreach (var (socket, height) in new[] { ("Head", 1.2f), ("Chest", 0.9f), ("HandRight", 0.8f), ("HandLeft", 0.8f), ("MainSheath", 0.9f), ("SecondSheath", 0.9f), ("LegRight", 0.3f), ("LegLeft", 0.3f) })
 		{
@@ -159,6 +169,7 @@ public sealed class GameWorld
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_PassthroughHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_ReformHandler>(),
+			ScriptableObject.CreateInstance<Character_CustomModule_Player_CameraHeightController>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_PlayerController>(),
 		};
 		foreach (var c in m.customModules) Wire(c, null);
@@ -177,7 +188,7 @@ public sealed class GameWorld
 		return p;
 	}
 
-	static Character_CustomModule Action(Character_CustomModule m, string field, string state)
+	static T Action<T>(T m, string field, string state) where T : Object
 	{
 		var a = ScriptableObject.CreateInstance<Data_Character_Action>();
 		a.name = state;

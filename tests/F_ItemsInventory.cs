@@ -41,15 +41,6 @@ public class F_ItemsInventory
         return world;
     }
 
-    static GameObject PickablePrefab()
-    {
-        var prefab = EngineLoop.CreatePrefab("Pickable");
-        prefab.AddComponent<BoxCollider>();
-        prefab.AddComponent<Syncer>();
-        Wired<PickableItemHandler>(prefab);
-        return prefab;
-    }
-
     static GlobalParameters Parameters()
     {
         var gp = ScriptableObject.CreateInstance<GlobalParameters>();
@@ -85,7 +76,7 @@ public class F_ItemsInventory
     static T UI<T>(GameObject parent, string name = "UI") where T : Component
     {
         var go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
+        go.transform.SetParent(parent.transform, false);
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
@@ -129,7 +120,8 @@ public class F_ItemsInventory
     [Fact]
     public void F13_SimpleInventoryUI()
     {
-        var inv = FreshInventory();
+        World();
+        var inv = PlayerData_Inventory.instance;
         inv.GiveItem(Item<Data_Item_Simple_Reagent>("Ore"), 2);
         var sword = inv.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Sword"));
         var coat = inv.GiveItem(Item<Data_Item_Equipable_Armor_Chest>("Coat"));
@@ -165,6 +157,17 @@ public class F_ItemsInventory
         Assert.False(slots[1].GetComponent<Selectable>().interactable);
         Assert.Same(coat, track.GetComponent<UIItemSlot>().item);
         Assert.Same(coat.getItem.getIcon, track.GetComponentInChildren<Image>().sprite);
+
+        var menu = Wired<UIMenu>();
+        menu.gameObject.SetActive(true);
+        EngineLoop.Step();
+        var menuGraphics = (RectTransform)SceneLoader.Get(menu, "menuGraphics");
+        UIMenu.ToggleMenu();
+        Assert.True(menuGraphics.gameObject.activeSelf);
+        Assert.False(Character_CustomModule_PlayerController.instance.inputActive);
+        UIMenu.ToggleMenu();
+        Assert.False(menuGraphics.gameObject.activeSelf);
+        Assert.True(Character_CustomModule_PlayerController.instance.inputActive);
     }
 
     [Fact]
@@ -198,8 +201,12 @@ public class F_ItemsInventory
     public void F3_LootDropTable()
     {
         World();
+        var prefab = EngineLoop.CreatePrefab("Pickable");
+        prefab.AddComponent<BoxCollider>();
+        prefab.AddComponent<Syncer>();
+        Wired<PickableItemHandler>(prefab);
         var drops = Wired<DropHandler>();
-        SceneLoader.Set(drops, "pickablePrefab", PickablePrefab());
+        SceneLoader.Set(drops, "pickablePrefab", prefab);
         drops.gameObject.SetActive(true);
         UI<Transform>(EffectHandler.instance.gameObject, "Item Drops Carrier");
         var ore = Item<Data_Item_Simple_Reagent>("Ore");
@@ -290,6 +297,18 @@ public class F_ItemsInventory
         Assert.False(((Transform)SceneLoader.Get(mine, "mineGraphic")).gameObject.activeSelf);
         EngineLoop.Run(150);
         Assert.False(world.player.getIsHardStun);
+
+        var booster = Placed<InteractableBreathBooster>(world, "Breath Booster", -0.5f);
+        SceneLoader.Set(booster, "linkedToTransform", null);
+        booster.gameObject.SetActive(true);
+        float maxBreath = PlayerData_Attributes.instance.getMaximumBreath;
+        int hearts = SyncHandler.getGeneralData.count_breathHeartsConsumed;
+        EngineLoop.Run(10);
+        Press("Interact");
+        EngineLoop.Run(200);
+        Assert.Equal(maxBreath + 0.75f, PlayerData_Attributes.instance.getMaximumBreath);
+        Assert.Equal(hearts + 1, SyncHandler.getGeneralData.count_breathHeartsConsumed);
+        Assert.Equal(1, booster.GetComponent<Syncer>().GetFlagValue("Disabled"));
     }
 
     [Fact]
@@ -497,6 +516,14 @@ public class F_ItemsInventory
         world.player.getGraphicHandler.Item(ScriptableObject.CreateInstance<Data_AnimationEvent_Item>());
         world.player.getGraphicHandler.Item(ScriptableObject.CreateInstance<Data_AnimationEvent_Item>());
         Assert.Equal(2, inventory.GetItemMeta(flask).quantity);
+
+        var axe = Item<Data_Item_Equipable_Weapon_Melee>("Axe");
+        inventory.getEquippedItems.EquipItem(inventory.GetItemMeta(sword));
+        inventory.getEquippedItems.EquipItem(inventory.GiveItem(axe), Slot.SecondWeapon);
+        inventory.SwapWeapons();
+        Assert.Same(axe, inventory.GetItemMetaFromSlot(Slot.MainWeapon).getItem);
+        Assert.Same(sword, inventory.GetItemMetaFromSlot(Slot.SecondWeapon).getItem);
+        Assert.Same(axe, equipment.getCurrentWeaponData);
     }
 
     [Fact]

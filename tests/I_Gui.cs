@@ -149,6 +149,7 @@ public class I_Gui
         var w = GameWorld.Build();
         w.player.tag = "Character";
         EngineLoop.Run(180);
+        UseController(false);
         errors.Clear();
         return w;
     }
@@ -1172,11 +1173,13 @@ public class I_Gui
         var frame = Go("Attribute Frame", go.transform);
         frame.AddComponent<Animator>();
         frame.AddComponent<Button>();
-        var attributeFrame = Wire(frame.AddComponent<GUI_Menu_Attributes_AttributeFrame>(), "attribute", attribute);
+        // lastRankUpTime is static: it starts at 0 as in a new game process.
+        var attributeFrame = Wire(frame.AddComponent<GUI_Menu_Attributes_AttributeFrame>(), "attribute", attribute, "lastRankUpTime", 0f);
         GUI_Menu_Bestiary_TalentRankInfo[] Ranks() => Enumerable.Range(0, 3).Select(i => Wire(Go("Rank", go.transform).AddComponent<GUI_Menu_Bestiary_TalentRankInfo>())).ToArray();
         var menu = Wire(go.AddComponent<GUI_Menu_GrowMenu>(), "familyFrames", new[] { hunt }, "attributeFrames", new[] { attributeFrame },
             "talentRankInfos", Ranks(), "talentRankInfos_expanded", Ranks(),
-            "benefitTextInputizer", Go("Benefit", go.transform).AddComponent<UI_InputizeText>(), "sep_onGrow", ScriptableObject.CreateInstance<Profile_SoundEffect>());
+            "benefitTextInputizer", Go("Benefit", go.transform).AddComponent<UI_InputizeText>());
+        foreach (var f in new[] { "sep_onGrow", "sep_onRefund", "sep_onReset" }) Set(menu, f, ScriptableObject.CreateInstance<Profile_SoundEffect>());
         go.SetActive(false);
         EngineLoop.Step();
         return (menu, hunt, attributeFrame);
@@ -1233,6 +1236,54 @@ public class I_Gui
         Assert.Equal(0, attributes.GetAttributeRank(health));
         Assert.Equal(cost + 10, inventory.getCurrencyAmount);
         Assert.Equal(0, PlayerData_Hunt.instance.getRefundPoints);
+        NoErrors();
+    }
+
+    [Fact]
+    public void I8_AttributesMenu()
+    {
+        Reset();
+        var world = World();
+        Terms("Attr/Health", "Vigor", "Attr/Health/Desc", "More health.");
+        var health = world.parameters.getReferences.GetAttributeData(GlobalParameters.References.AttributeEnum.Health);
+        SceneLoader.Set(health, "attributeNameTerm", "Attr/Health");
+        SceneLoader.Set(health, "descriptionTerm", "Attr/Health/Desc");
+        var (grow, _, growFrame) = GrowMenu(world, health);
+        var (inventory, attributes) = (PlayerData_Inventory.instance, PlayerData_Attributes.instance);
+        inventory.ModifyCurrency(10000);
+        int cost = attributes.getTrainCurrencyCost;
+        grow.gameObject.SetActive(true);
+        EngineLoop.Step();
+        grow.gameObject.SetActive(false);
+        Press("Inventory");
+        var handler = Widget<GUI_Menu_AttributesHandler>(Go("Attributes", null, false));
+        var costs = Widget<GUI_Menu_AttributeCostDisplayer>(Go("Costs", null, false));
+        Assert.Equal(new[] { "0", "10000", "/ " + cost }, new[] { "textLevel", "textCurrentCurrencyAmount", "textTrainCurrencyCost" }.Select(f => Text(handler, f)));
+        var go = Go("Attribute Frame", null, false);
+        var animator = go.AddComponent<Animator>();
+        go.AddComponent<Button>();
+        var frame = Widget<GUI_Menu_AttributeFrame>(go, "attribute", health);
+        EventSystemHost.Click(go);
+        Assert.Equal(10000 - cost, inventory.getCurrencyAmount);
+        Assert.Equal(1, attributes.GetAttributeRank(health));
+        Assert.Equal("1", Text(frame, "rankText"));
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Press"));
+        Assert.Equal(new[] { "1", "" + (10000 - cost) }, new[] { "textLevel", "textCurrentCurrencyAmount" }.Select(f => Text(handler, f)));
+        Assert.Equal("/ " + attributes.getTrainCurrencyCost, Text(costs, "textTrainCurrencyCost"));
+        Press("Cancel");
+        Assert.False(GUI_ControlPanel.instance.getIsMenuOpen);
+
+        grow.gameObject.SetActive(true);
+        EngineLoop.Run(20);
+        EventSystemHost.PointerEnter(growFrame.gameObject);
+        Assert.Equal("Vigor - More health.", Text(grow, "previewAttributeDescText"));
+        EventSystemHost.Click(growFrame.gameObject);
+        EngineLoop.Run(20);
+        Assert.Equal("(+1)", Text(growFrame, "previewAmountText"));
+        EventSystemHost.Click(growFrame.gameObject, PointerEventData.InputButton.Right);
+        EngineLoop.Step();
+        Assert.Equal("", Text(growFrame, "previewAmountText"));
+        Assert.Equal(1, attributes.GetAttributeRank(health));
         NoErrors();
     }
 }

@@ -1,0 +1,312 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class B_Player
+{
+	static readonly List<string> errors = new List<string>();
+	static B_Player() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
+
+	// The game from its start, its input fed as the start feeds it.
+	static Host Start()
+	{
+		EngineLoop.Reset();
+		var host = new Host(GameWorld.Build(), _ => { });
+		errors.Clear();
+		return host;
+	}
+
+	static CharacterHandler Player => Character_CustomModule_PlayerController.playerCharacter;
+	static Character_CustomModule_PlayerAttributesHandler Attributes => Character_CustomModule_PlayerAttributesHandler.instance;
+
+	static void Feed(Host host, params string[] lines)
+	{
+		foreach (var l in lines) host.Feed(l);
+	}
+
+	[Fact]
+	public void B1_PlayerController()
+	{
+		var host = Start();
+		float y = Player.transform.position.y;
+		Feed(host, "Jump", "", "", "", "", "");
+		Assert.True(Player.transform.position.y > y + 0.3f);
+		for (int i = 0; i < 200 && !Player.onGround; i++) host.Feed("");
+		EngineLoop.Run(60);
+		Feed(host, "Inventory", "");
+		Assert.True(GUI_ControlPanel.instance.getIsMenuOpen);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B1_PlayerDeathDropsVesselAndReloadsCheckpoint()
+	{
+		var host = Start();
+		Attributes.ardor = 7;
+		Player.transform.position = new Vector3(5, 1, 0);
+		Player.Kill();
+		host.Feed("");
+		Assert.True(SyncHandler.getGeneralData.deadVessel_isActive);
+		Assert.Equal(7 + Attributes.getArdorGain_kill_normal, SyncHandler.getGeneralData.deadVessel_ardorAmount);
+		Assert.Equal(0, Attributes.ardor);
+		Assert.Equal(5, SyncHandler.getGeneralData.deadVessel_point.x, 1);
+		for (int i = 0; i < 600 && !LevelManager.instance.getIsMovingToNewPosition; i++) host.Feed("");
+		Assert.True(LevelManager.instance.getIsMovingToNewPosition);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B3_Movement()
+	{
+		var host = Start();
+		HostInput.SetAxis("MoveDirection", 1);
+		EngineLoop.Run(60);
+		float x = Player.transform.position.x;
+		EngineLoop.Run(30);
+		float run = Player.transform.position.x - x;
+		Assert.True(run > 1);
+		Player.getMovementHandler.speedMultipliers.Add("Test", 0.5f);
+		EngineLoop.Run(30);
+		x = Player.transform.position.x;
+		EngineLoop.Run(30);
+		Assert.Equal(run / 2, Player.transform.position.x - x, 1);
+		HostInput.SetAxis("MoveDirection", 0);
+
+		int jumps = 0;
+		Player.getDelegates.delegate_onJump += () => jumps++;
+		Assert.True(Player.Jump());
+		Assert.Equal(Player.getCharacterData.movementModule.jumpPowerGround, Player.getRigidBody.velocity.y);
+		Assert.False(Player.Jump());
+		Assert.Equal(1, jumps);
+		for (int i = 0; i < 200 && !Player.onGround; i++) host.Feed("");
+
+		// A fall higher than the damaging height hurts on landing.
+		Player.transform.position += Vector3.up * 10;
+		EngineLoop.Run(5);
+		for (int i = 0; i < 300 && !Player.onGround; i++) host.Feed("");
+		Assert.True(Player.onGround);
+		Assert.True(Player.getCharacterData.currentHitPoints < Player.getCharacterData.maximumHitPoints);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B4_Dash()
+	{
+		var host = Start();
+		Attributes.currentStaminaPoints = 100;
+		float x = Player.transform.position.x;
+		HostInput.SetAxis("MoveDirection", 1);
+		host.Feed("Dash");
+		Assert.True(Player.getIsDashing);
+		EngineLoop.Run(12);
+		HostInput.SetAxis("MoveDirection", 0);
+		Assert.Equal(3, Player.transform.position.x - x, 1);
+		Assert.True(Attributes.currentStaminaPoints < 80);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B13_Attributes()
+	{
+		var host = Start();
+		var a = Attributes;
+		a.currentStaminaPoints = 100;
+		float seen = -1;
+		a.delegate_onStaminaChange += (v, max) => seen = v;
+		Assert.True(a.StaminaCost(30));
+		Assert.Equal(70, seen);
+		EngineLoop.Run(60);
+		Assert.Equal(70, a.currentStaminaPoints);
+		EngineLoop.Run(60);
+		Assert.True(a.currentStaminaPoints > 80);
+		a.currentStaminaPoints = 5;
+		Assert.False(a.StaminaCost(1));
+		Assert.Empty(errors);
+	}
+
+	static BoxCollider Box(string name, Vector3 at, Vector3 size, string layer = "Default")
+	{
+		var b = new GameObject(name).AddComponent<BoxCollider>();
+		b.size = size;
+		b.transform.position = at;
+		b.gameObject.layer = LayerMask.NameToLayer(layer);
+		return b;
+	}
+
+	[Fact]
+	public void B2_LockPlayerUntilInput()
+	{
+		var host = Start();
+		var go = new GameObject("Tutorial Lock");
+		go.SetActive(false);
+		var lockUntil = go.AddComponent<Prototype_LockPlayerUntilInput>();
+		int fired = 0, delayed = 0;
+		var e = new UnityEngine.Events.UnityEvent();
+		e.AddListener(() => fired++);
+		var d = new UnityEngine.Events.UnityEvent();
+		d.AddListener(() => delayed++);
+		SceneLoader.Set(lockUntil, "desiredInput", new[] { "Jump" });
+		SceneLoader.Set(lockUntil, "eventFired", e);
+		SceneLoader.Set(lockUntil, "delayedEvent", d);
+		SceneLoader.Set(lockUntil, "delayedEventTime", 0.5f);
+		go.SetActive(true);
+		host.Feed("");
+		host.Feed("MoveDirection 1 30");
+		Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Assert.Equal(0, Player.transform.position.x, 2);
+		host.Feed("Jump");
+		Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Assert.Equal((1, 0), (fired, delayed));
+		EngineLoop.Run(40);
+		Assert.Equal(1, delayed);
+
+		// The waterfall cave's order: the player heals and is stunned for 2 s.
+		Player.getCharacterData.currentHitPoints = 50;
+		Attributes.breath = 3;
+		lockUntil.OrderPlayerToHeal();
+		Assert.True(Player.getRegenHandler.getIsRegenActive);
+		Assert.True(Player.getIsStunned);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B6_LedgeClimb()
+	{
+		var host = Start();
+		var ledge = Box("Ledge", new Vector3(4, 1.5f, 0), new Vector3(2, 2, 10));
+		HostInput.SetAxis("MoveDirection", 1);
+		host.Feed("Jump");
+		for (int i = 0; i < 120 && !Player.getIsClimbing; i++) EngineLoop.Step();
+		Assert.True(Player.getIsClimbing);
+		Assert.True(Player.getCharacterAnimator.GetNextAnimatorStateInfo(0).IsName("Climb") || Player.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName("Climb"));
+		HostInput.SetAxis("MoveDirection", 0);
+		EngineLoop.Run(60);
+		Assert.False(Player.getIsClimbing);
+		Assert.True(Player.onGround);
+		Assert.Equal(2.5f, Player.transform.position.y, 1);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B7_EdgeDistancer()
+	{
+		var host = Start();
+		Box("Ledge", new Vector3(50, 10.5f, 0), new Vector3(2, 1, 10));
+		var e = C_Combat.Enemy(new Vector3(50.9f, 11, 0), d => d.modulePackages.edgeDistancerModule = true);
+		EngineLoop.Run(60);
+		var edge = e.GetComponentInChildren<CharacterEdgeDistancerHandler>();
+		Assert.True(e.onGround);
+		Assert.False((bool)SceneLoader.Get(edge, "isRightOnFloor"));
+		Assert.True((bool)SceneLoader.Get(edge, "isLeftOnFloor"));
+		Assert.Equal(50.9f, e.transform.position.x, 2);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B8_PassthroughPlatform()
+	{
+		var host = Start();
+		var platform = Box("Platform", new Vector3(3, 3.9f, 0), new Vector3(4, 0.2f, 10), "Passthrough Ground");
+		Player.transform.position = new Vector3(3, 4, 0);
+		EngineLoop.Run(30);
+		Assert.True(Player.onGround);
+		Assert.Equal(4, Player.transform.position.y, 1);
+		HostInput.SetAxis("LookHeight", -1);
+		host.Feed("Jump");
+		HostInput.SetAxis("LookHeight", 0);
+		Assert.Contains(platform, Player.getPassthroughHandler.getCurrentlyIgnoredGrounds);
+		for (int i = 0; i < 120 && Player.transform.position.y > 1.01f; i++) host.Feed("");
+		Assert.Equal(1, Player.transform.position.y, 2);
+
+		// Jumping from below climbs onto it.
+		EngineLoop.Run(30);
+		host.Feed("Jump");
+		for (int i = 0; i < 120 && !(Player.onGround && Player.transform.position.y > 3.5f); i++) host.Feed("");
+		Assert.Equal(4, Player.transform.position.y, 1);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B9_Reform()
+	{
+		var host = Start();
+		var enemy = C_Combat.Enemy(new Vector3(6.5f, 1, 0));
+		EngineLoop.Run(5);
+		var reform = Character_CustomModule_Player_ReformHandler.instance;
+		var to = new Vector3(6, 1, 0);
+		reform.ReformToPoint(to);
+		Assert.True(reform.getIsReforming);
+		EngineLoop.Run(3);
+		Assert.False(Player.getGraphicCarrier.gameObject.activeSelf);
+		EngineLoop.Run(30);
+		Assert.Equal(to, Player.transform.position);
+		for (int i = 0; i < 300 && reform.getIsReforming; i++) host.Feed("");
+		Assert.False(reform.getIsReforming);
+		Assert.True(Player.getGraphicCarrier.gameObject.activeSelf);
+		Assert.True(enemy.getIsStunned);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B12_Heal()
+	{
+		var host = Start();
+		var d = Player.getCharacterData;
+		d.currentHitPoints = 50;
+		Attributes.breath = 3;
+		host.Feed("Heal");
+		Assert.True(Player.getRegenHandler.getIsRegenActive);
+		EngineLoop.Run(35);
+		Assert.Equal(2, Attributes.breath);
+		Assert.Equal(50, d.currentHitPoints);
+		EngineLoop.Run(200);
+		Assert.Equal(95, d.currentHitPoints);
+		Assert.False(Player.getRegenHandler.getIsRegenActive);
+
+		// Refused without breath.
+		Attributes.breath = 0;
+		host.Feed("Heal");
+		Assert.False(Player.getRegenHandler.getIsRegenActive);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B14_LookHeight()
+	{
+		var host = Start();
+		var cam = Com.LuisPedroFonseca.ProCamera2D.ProCamera2D.Instance;
+		host.Feed("LookHeight 1 60");
+		Assert.Equal(Vector2.up * 4, cam.CameraOffsets["Look"]);
+		Assert.Equal(1, Player.getCharacterAnimator.GetFloat("Look Height"));
+		host.Feed("");
+		Assert.False(cam.CameraOffsets.ContainsKey("Look"));
+		host.Feed("MoveDirection -1 60");
+		Assert.Equal(-0.75f, cam.CameraTargets[0].TargetOffset.x, 2);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B15_DashGraphics()
+	{
+		var host = Start();
+		var graphic = Player.getGraphicHandler.GetComponent<CharacterScript_Player_Dash>();
+		var low = (ParticleSystem)SceneLoader.Get(graphic, "pse_lowStaminaWarning");
+		Attributes.currentStaminaPoints = 10;
+		EngineLoop.Step();
+		Assert.True(low.isPlaying);
+		Attributes.currentStaminaPoints = 100;
+		EngineLoop.Step();
+		Assert.False(low.isPlaying);
+		var head = Player.GetGraphicSocket("Head").getSocketTransform.gameObject;
+		graphic.Dash_FadeOut();
+		Assert.Equal("CharacterGhost", LayerMask.LayerToName(Player.gameObject.layer));
+		Assert.False(head.activeSelf);
+		Assert.True(((ParticleSystem)SceneLoader.Get(graphic, "ps_poof_out")).isPlaying);
+		EngineLoop.Run(12);
+		Assert.Equal("Character", LayerMask.LayerToName(Player.gameObject.layer));
+		graphic.Dash_FadeIn();
+		EngineLoop.Step();
+		Assert.True(head.activeSelf);
+		Assert.Empty(errors);
+	}
+}

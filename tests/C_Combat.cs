@@ -1,0 +1,346 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class C_Combat
+{
+	// The game world with the player, and an enemy built as its prefab would be (the player's parts, without the player's modules).
+	internal static (GameWorld w, CharacterHandler enemy) World(float x = 2)
+	{
+		EngineLoop.Reset();
+		var w = GameWorld.Build();
+		w.player.tag = "Character";
+		return (w, Enemy(new Vector3(x, 1, 0)));
+	}
+
+	internal static CharacterHandler Enemy(Vector3 at, Action<Data_Character> data = null)
+	{
+		var go = new GameObject("Enemy");
+		go.SetActive(false);
+		foreach (var t in new[] { typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Syncer), typeof(CharacterHandler), typeof(AIController) })
+			go.AddComponent(t);
+		foreach (var c in go.GetComponents<MonoBehaviour>()) Wire(c, go);
+		var frame = new GameObject("Modifier Frame");
+		frame.transform.SetParent(go.transform, false);
+		((List<UI_ModifierEffectsHandler_Frame>)SceneLoader.Get(go.GetComponent<CharacterHandler>(), "modifierEffectFrames")).Add(Wire(frame.AddComponent<UI_ModifierEffectsHandler_Frame>(), frame));
+		go.layer = LayerMask.NameToLayer("Character");
+		go.tag = "Character";
+		go.transform.position = at;
+		var d = ScriptableObject.CreateInstance<Data_Character>();
+		d.characterName = "Enemy";
+		d.aiStartingState = ScriptableObject.CreateInstance<Data_AIBehaviour_State>();
+		d.aiParameters.defaultWeaponMain = ScriptableObject.CreateInstance<Data_Item_Equipable_Weapon>();
+		var g = EngineLoop.CreatePrefab("Enemy Graphic");
+		g.AddComponent<Animator>();
+		d.characterGraphicHandlerPrefab = g.AddComponent<CharacterGraphicHandler>();
+		Wire(d.characterGraphicHandlerPrefab, g);
+		foreach (var s in new[] { "Head", "Chest", "HandRight", "HandLeft" })
+		{
+			var t = new GameObject(s).transform;
+			t.SetParent(g.transform, false);
+			d.characterGraphicHandlerPrefab.getBodySockets.Add((CharacterGraphicHandler.BodySocket)Row(typeof(CharacterGraphicHandler.BodySocket), "socketName", s, "socketTransform", t));
+		}
+		data?.Invoke(d);
+		var ch = go.GetComponent<CharacterHandler>();
+		SceneLoader.Set(ch, "characterData", d);
+		SceneLoader.Set(ch, "alwaysCalculate", true);
+		go.SetActive(true);
+		return ch;
+	}
+
+	static object Row(Type t, params object[] fields)
+	{
+		var o = Activator.CreateInstance(t, true);
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(o, (string)fields[i], fields[i + 1]);
+		return o;
+	}
+
+	// Each null serialized reference to an engine part gets a child object carrying it, as the prefab holds it.
+	internal static T Wire<T>(T target, GameObject owner) where T : Object
+	{
+		for (var t = target.GetType(); t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				var ft = f.FieldType;
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) as Object != null) continue;
+				if (ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly && !ft.IsAbstract)) continue;
+				var child = new GameObject(f.Name);
+				child.transform.SetParent(owner.transform, false);
+				f.SetValue(target, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+			}
+		return target;
+	}
+
+	static readonly List<string> errors = new List<string>();
+	static C_Combat() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
+
+	[Fact]
+	public void C1_CharacterCore()
+	{
+		var (w, e) = World();
+		errors.Clear();
+		EngineLoop.Run(5);
+		Assert.True(e.didInit);
+		Assert.NotNull(e.transform.Find("graphicCarrier/Character Graphic"));
+		e.Stun(1);
+		Assert.True(e.getIsStunned && e.getCharacterAnimator.GetBool("Is Busy"));
+		EngineLoop.Run(70);
+		Assert.False(e.getIsStunned || e.getCharacterAnimator.GetBool("Is Busy"));
+		e.WriteSpeechText("hi", 2);
+		Assert.Equal("hi", ((TMPro.TextMeshProUGUI)SceneLoader.Get(e, "speechText")).text);
+		int died = 0;
+		e.getDelegates.delegate_onDeath += c => died++;
+		e.Kill();
+		Assert.Equal(0, e.getCharacterData.currentHitPoints);
+		Assert.Equal(1, died);
+		Assert.Equal(1, e.GetComponent<Syncer>().GetFlagValue("Death Count"));
+		EngineLoop.Run(5);
+		Assert.Empty(errors);
+	}
+
+	static HitParameters Hit(CharacterHandler hitter, float power, params HitParametersConstructorArg[] more)
+	{
+		var h = new HitParameters(more);
+		h.hitter = hitter;
+		h.hitPower = power;
+		return h;
+	}
+
+	[Fact]
+	public void C2_CharacterData()
+	{
+		var (w, e) = World();
+		var d = e.getCharacterData;
+		Assert.Equal(d.maximumHitPoints, d.currentHitPoints);
+		Assert.Equal(d.maximumPoisePoints, d.currentPoisePoints);
+		Assert.Equal(d.othersModule.characterWidth, e.getCharacterCollider.radius);
+		Assert.NotSame(e.getOriginalData, d);
+		d.SetWeaponPower(10);
+		Assert.Equal(d.combatModule.physicalPower + 10, d.getCurrentPhysicalAttackPower);
+		var a = ScriptableObject.CreateInstance<Data_Character_Action>();
+		SceneLoader.Set(a, "animationBlendSpeed", -1f);
+		typeof(Data_Character_Action).GetMethod("OnValidate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(a, null);
+		Assert.Equal(0f, (float)SceneLoader.Get(a, "animationBlendSpeed"));
+	}
+
+	[Fact]
+	public void C3_GlobalParameters()
+	{
+		var (w, e) = World();
+		Assert.Same(w.parameters, GlobalParameters.instance);
+		Assert.True(GlobalParameters.instance.getCombatParameters.IsMatchingHeavyHitEffectThreshold(0.2f));
+		Assert.False(GlobalParameters.instance.getCombatParameters.IsMatchingHeavyHitEffectThreshold(0.05f));
+		var refs = GlobalParameters.instance.getReferences;
+		var cp = Activator.CreateInstance(typeof(GlobalParameters.References).GetNestedType("CheckpointData", BindingFlags.Public | BindingFlags.NonPublic), true);
+		SceneLoader.Set(cp, "areaNameTerm", "Area/Start");
+		var list = Array.CreateInstance(cp.GetType(), 1);
+		list.SetValue(cp, 0);
+		SceneLoader.Set(refs, "checkpointsData", list);
+		refs.SetCheckpointPosition("Area/Start", new Vector3(3, 4, 0));
+		Assert.Equal(new Vector3(3, 4, 0), refs.GetCheckpointPosition("Area/Start"));
+		refs.SetCheckpointPosition("", Vector3.one);
+		Assert.Equal(new Vector3(3, 4, 0), refs.GetCheckpointPosition(null));
+		Assert.Equal(": ", GlobalParameters.getColon);
+	}
+
+	[Fact]
+	public void C4_CombatResolution()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		errors.Clear();
+		var d = e.getCharacterData;
+		float hp = d.currentHitPoints;
+		int taken = 0, changed = 0;
+		e.getDelegates.delegate_combat_hitTaken += h => taken++;
+		e.getDelegates.delegate_onHpChange += (c, m) => changed++;
+		e.getCombatHandler.TakeHit(Hit(w.player, 10));
+		Assert.Equal(hp - 10, d.currentHitPoints, 1);
+		Assert.Equal(1, taken);
+		Assert.True(changed > 0);
+		EngineLoop.Run(40);
+		e.getCombatHandler.StartParryAction(0.3f, null);
+		var parried = Hit(w.player, 10);
+		parried.canBeParried = parried.isMeleeHit = true;
+		e.getCombatHandler.TakeHit(parried);
+		Assert.Equal(hp - 10, d.currentHitPoints, 1);
+		Assert.Equal(1, taken);
+		EngineLoop.Run(40);
+		d.combatModule.maximumPoisePoints = 0;
+		e.SetKinematic(false);
+		e.getCombatHandler.TakeImpact(new Vector3(5, 0, 0));
+		Assert.True(e.getRigidBody.velocity.x > 0);
+		Assert.True(e.getCombatHandler.GrabCharacter(w.player, e.GetGraphicSocket("HandRight").getSocketTransform));
+		Assert.Same(e.GetGraphicSocket("HandRight").getSocketTransform, w.player.getGraphicCarrier.parent);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C5_HitCharacter()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		float hp = e.getCharacterData.currentHitPoints;
+		float got = 0;
+		e.getDelegates.delegate_combat_hitTaken += h => got = h.hitPower;
+		w.player.getModifierHandler.ChangeModifierStat(CharacterModifierHandler.ModifierStatType.AllDamageDone, 50);
+		CombatHandler.HitCharacter(e, Hit(w.player, 10));
+		Assert.Equal(15, got, 2);
+		Assert.Equal(hp - 15, e.getCharacterData.currentHitPoints, 1);
+		got = 0;
+		var ally = Enemy(new Vector3(-2, 1, 0));
+		CombatHandler.HitCharacter(ally, Hit(e, 10));
+		Assert.False(CombatHandler.CanHitTarget(new AffectTargets(), false, false));
+		Assert.True(CombatHandler.CanHitTarget(new AffectTargets(), true, false));
+		Assert.Equal(ally.getCharacterData.maximumHitPoints, ally.getCharacterData.currentHitPoints);
+	}
+
+	[Fact]
+	public void C6_AffectTargets()
+	{
+		var (w, e) = World();
+		var prop = new GameObject("Prop");
+		prop.tag = "Prop";
+		var t = new AffectTargets();
+		Assert.True(t.CanAffectTransform(true, prop.transform));
+		Assert.False(t.CanAffectTransform(true, w.player.transform));
+		Assert.True(t.CanAffectTransform(true, e.transform));
+		Assert.False(t.CanAffectTransform(e, e.transform));
+		Assert.Equal(50, new HitParameters(new HitParametersConstructorArg(HitParametersConstructorEnum.HitPower, 50)).hitPower);
+		var h = new HitParameters(new HitParametersConstructorArg(HitParametersConstructorEnum.Hitter, w.player), new HitParametersConstructorArg(HitParametersConstructorEnum.CanBeParried, true));
+		Assert.Same(w.player, h.hitter);
+		Assert.True(h.canBeParried);
+	}
+
+	[Fact]
+	public void C17_TimedModifiers()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		var m = e.getModifierHandler;
+		var fx = ScriptableObject.CreateInstance<Profile_ModifierEffect>();
+		Profile_ModifierEffect added = null, removed = null;
+		m.delegate_timedModifierEffectAdded += (p, c, x, n) => added = p;
+		m.delegate_timedModifierEffectRemoved += p => removed = p;
+		var active = m.ApplyTimedModifier(fx, 5);
+		Assert.Same(active, added);
+		Assert.Same(fx, active.originalProfile);
+		Assert.Contains(active, m.getActiveTimedModifiers);
+		EngineLoop.Run(290);
+		Assert.Null(removed);
+		EngineLoop.Run(20);
+		Assert.Same(active, removed);
+		Assert.Empty(m.getActiveTimedModifiers);
+		float v = 0;
+		m.delegate_ModifierValueChanged += (k, n) => v = n;
+		m.ChangeModifierStat(CharacterModifierHandler.ModifierStatType.AllDamageDone, 10);
+		Assert.Equal(10, m.GetModifierValue(CharacterModifierHandler.ModifierStatType.AllDamageDone));
+		Assert.Equal(10, v);
+		var onDamage = ScriptableObject.CreateInstance<Profile_ModifierEffect>();
+		object exit = onDamage.getExitConditions;
+		SceneLoader.Set(exit, "OnTakingDamage", true);
+		SceneLoader.Set(onDamage, "exitConditions", exit);
+		var live = m.ApplyTimedModifier(onDamage, 30);
+		e.getDelegates.delegate_combat_onDamageTaken(0);
+		Assert.Contains(live, m.getActiveTimedModifiers);
+		e.getDelegates.delegate_combat_onDamageTaken(5);
+		Assert.DoesNotContain(live, m.getActiveTimedModifiers);
+		live.IncreaseStacksCount(2);
+		Assert.Equal(3, live.getStacksCount);
+	}
+
+	static T Prop<T>(Vector3 at, Action<T> set = null) where T : MonoBehaviour
+	{
+		var go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		go.transform.position = at;
+		go.AddComponent<BoxCollider>();
+		var c = go.AddComponent<T>();
+		set?.Invoke(c);
+		go.SetActive(true);
+		return c;
+	}
+
+	[Fact]
+	public void C7_SimpleHitables()
+	{
+		var (w, e) = World();
+		int hits = 0, kills = 0;
+		var ev = Prop<Gameplay_SimpleHitableEvent>(Vector3.zero);
+		((UnityEngine.Events.UnityEvent)SceneLoader.Get(ev, "onHit")).AddListener(() => hits++);
+		CombatHandler.HitTarget(ev, Hit(w.player, 5));
+		Assert.Equal(1, hits);
+		var k = Prop<Gameplay_SimpleKillable>(Vector3.zero, c => SceneLoader.Set(c, "canBeHitByPlayerOnly", true));
+		k.onKillEvents.AddListener(() => kills++);
+		CombatHandler.HitTarget(k, Hit(e, 50));
+		CombatHandler.HitTarget(k, Hit(w.player, 20));
+		Assert.Equal(0, kills);
+		CombatHandler.HitTarget(k, Hit(w.player, 20));
+		Assert.Equal(1, kills);
+		EngineLoop.Step();
+		Assert.True(k == null);
+	}
+
+	[Fact]
+	public void C8_DamageNumbers()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		var texts = CombatTextHandler.instance.GetComponentsInChildren<TMPro.TextMeshPro>(true);
+		Assert.Equal(10, texts.Length);
+		e.getCombatHandler.TakeDamage(25);
+		var shown = Array.FindAll(texts, t => t.gameObject.activeSelf);
+		Assert.Single(shown);
+		Assert.Equal("25", shown[0].text);
+		Assert.True(shown[0].GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Pop"));
+		e.getCombatHandler.TakeDamage(10);
+		Assert.Contains(texts, t => t.gameObject.activeSelf && t.text == "35");
+		CombatTextHandler.instance.PopDamageText(Vector3.zero, 1, "x");
+		Assert.Equal(2, Array.FindAll(texts, t => t.gameObject.activeSelf).Length);
+		EngineLoop.Run(100);
+		Assert.DoesNotContain(texts, t => t.gameObject.activeSelf);
+	}
+
+	internal static ProjectileHandler Projectile(Vector3 at, CharacterHandler owner)
+	{
+		var prefab = EngineLoop.CreatePrefab("Projectile");
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<SphereCollider>().radius = 0.2f;
+		prefab.AddComponent<ProjectileHandler>().hitPower = 10;
+		var p = Object.Instantiate(prefab, at, Quaternion.identity).GetComponent<ProjectileHandler>();
+		p.Init(owner);
+		return p;
+	}
+
+	[Fact]
+	public void C9_Projectile()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		errors.Clear();
+		var k = Prop<Gameplay_SimpleKillable>(new Vector3(3, 5, 0));
+		var p = Projectile(new Vector3(0, 5, 0), e);
+		IHitable hit = null;
+		int launched = 0;
+		p.delegate_onLaunch += () => launched++;
+		p.delegate_onHit += h => hit = h;
+		p.LaunchProjectile(new Vector3(5, 0, 0), ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
+		Assert.Equal(new Vector3(5, 0, 0), p.getRigidbody.velocity);
+		Assert.False(p.getRigidbody.useGravity);
+		Assert.Equal(1, launched);
+		EngineLoop.Run(45);
+		Assert.Same(k, hit);
+		Assert.Equal(20f, (float)SceneLoader.Get(k, "hp"));
+		EngineLoop.Run(3);
+		Assert.True(p == null);
+		var stray = Projectile(new Vector3(0, 20, 0), e);
+		stray.SetLifetime(0.5f);
+		stray.LaunchProjectile(Vector3.up, ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
+		EngineLoop.Run(35);
+		Assert.True(stray == null);
+		Assert.Empty(errors);
+	}
+}

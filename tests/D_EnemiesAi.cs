@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+using State = Data_AIBehaviour_State;
+
+public class D_EnemiesAi
+{
+	// A component as a prefab holds it: each null serialized reference to an engine part gets a child object carrying it.
+	static T Wire<T>(T c, GameObject go) where T : Object
+	{
+		for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				var ft = f.FieldType;
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as Object != null || ft.IsAbstract
+					|| ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
+				var child = new GameObject(f.Name);
+				child.transform.SetParent(go.transform, false);
+				f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+			}
+		return c;
+	}
+
+	static T Asset<T>(params object[] fields) where T : ScriptableObject
+	{
+		var a = ScriptableObject.CreateInstance<T>();
+		a.name = typeof(T).Name;
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(a, (string)fields[i], fields[i + 1]);
+		return a;
+	}
+
+	static State.StateIntention Si(Data_AIBehaviour_Intention i) => new State.StateIntention { aiIntention = i };
+
+	static State StateOf(params Data_AIBehaviour_Intention[] intentions) => Asset<State>("actions", intentions.Select(Si).ToArray());
+
+	// An enemy as its prefab would be: CharacterHandler, its Data_Character and graphic prefab, AIController.
+	static CharacterHandler Enemy(float x, State state, Action<Data_Character> data = null, params Type[] extra)
+	{
+		var d = ScriptableObject.CreateInstance<Data_Character>();
+		d.characterName = "Enemy";
+		d.aiStartingState = state;
+		var g = EngineLoop.CreatePrefab("Enemy Graphic");
+		g.AddComponent<Animator>().Play("Idle"); // the controller's default state
+		d.characterGraphicHandlerPrefab = Wire(g.AddComponent<CharacterGraphicHandler>(), g);
+		Wire(g.AddComponent<CharacterEffects>(), g);
+		d.aiParameters.defaultWeaponMain = Asset<Data_Item_Equipable_Weapon>("reachRange", 1f);
+		data?.Invoke(d);
+		var go = new GameObject("Enemy");
+		go.SetActive(false);
+		go.layer = LayerMask.NameToLayer("Character");
+		go.tag = "Character";
+		go.transform.position = new Vector3(x, 1, 0);
+		foreach (var t in new[] { typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Syncer), typeof(CharacterHandler), typeof(AIController) }.Concat(extra))
+			go.AddComponent(t);
+		foreach (var c in go.GetComponents<MonoBehaviour>()) Wire(c, go);
+		SceneLoader.Set(go.GetComponent<CharacterHandler>(), "characterData", d);
+		go.SetActive(true);
+		return go.GetComponent<CharacterHandler>();
+	}
+
+	static readonly List<string> errors = new List<string>();
+	static D_EnemiesAi() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
+
+	static GameWorld World()
+	{
+		EngineLoop.Reset();
+		var w = GameWorld.Build();
+		w.player.tag = "Character";
+		errors.Clear();
+		return w;
+	}
+
+	static Data_Character_Action Act(string state, float length = -1) => Asset<Data_Character_Action>("animationStateName", state, "solidActionLength", length);
+
+	static State.ConditionsSet[] When(State.ConditionType c, float f = 0, bool b = true)
+		=> new[] { new State.ConditionsSet { conditions = new[] { new State.ConditionsSet.Condition { condition = c, floatValue = f, boolValue = b } } } };
+
+	static bool Playing(CharacterHandler c, string state) => c.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName(state) || c.getCharacterAnimator.GetNextAnimatorStateInfo(0).IsName(state);
+
+	static void Ok() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+
+	[Fact]
+	public void D1_EnemyBrain()
+	{
+		var w = World();
+		var chase = StateOf(Asset<Data_AIBehaviour_Intention_MoveToTarget>("limitMovementTime", false));
+		var alarmed = StateOf();
+		var e = Enemy(-5, chase);
+		var trigger = new GameObject("Change State");
+		trigger.SetActive(false);
+		trigger.layer = 2;
+		trigger.AddComponent<BoxCollider>().isTrigger = true;
+		trigger.transform.position = new Vector3(-3, 1, 0);
+		var change = trigger.AddComponent<Prototype_ChangeState>();
+		SceneLoader.Set(change, "target", e.getAiController);
+		SceneLoader.Set(change, "newState", alarmed);
+		SceneLoader.Set(change, "doOnce", true);
+		trigger.SetActive(true);
+		CharacterHandler seen = null;
+		EngineLoop.Run(20);
+		Assert.Equal(chase, e.getAiController.getCurrentState);
+		e.getAiController.delegate_targetChanged += t => seen = t;
+		EngineLoop.Run(200);
+		Assert.Equal(w.player, seen);
+		Assert.Equal(w.player, e.getAiController.getAiKnowledge.currentTarget);
+		Assert.True(e.transform.position.x > -3.5f);
+		Assert.Equal(alarmed, e.getAiController.getCurrentState);
+		Assert.False(trigger.activeSelf);
+		Ok();
+	}
+
+	// A calm enemy far from the player, running only the given intention.
+	static CharacterHandler Idle(float x = -10, Action<Data_Character> data = null)
+	{
+		var e = Enemy(x, StateOf(), data);
+		EngineLoop.Run(20);
+		return e;
+	}
+
+	[Fact]
+	public void D2_WanderAround()
+	{
+		World();
+		var wander = Asset<Data_AIBehaviour_Intention_WanderAround>("wanderCheckTimer", 0.2f, "wanderFrequency", 1f, "exitConditions", When(State.ConditionType.TimeInIntentionLarger, 1.5f),
+			"randomMovementSpeeds", new[] { new Data_AIBehaviour_Intention_MoveToTarget.RandomMovementSpeed { probability = 1, speedMultiplier = 0.5f } });
+		var e = Enemy(-10, StateOf(wander));
+		bool over = false;
+		EngineLoop.Run(20);
+		e.getAiController.delegate_intentionOver += () => over = true;
+		EngineLoop.Run(30);
+		Assert.Equal(0.5f, e.getMovementHandler.speedMultipliers["Intention Movement"]);
+		Assert.True(e.getAiController.getIsMovingToTargetPoint);
+		EngineLoop.Run(100);
+		Assert.True(over);
+		Assert.NotEqual(-10f, e.transform.position.x, 1);
+		Ok();
+	}
+
+	[Fact]
+	public void D3_ActionIntentions()
+	{
+		World();
+		var e = Idle();
+		var ai = e.getAiController;
+		var attack = Asset<Data_AIBehaviour_Intention_Attack>("attackData", new Data_AIBehaviour_Intention_Attack.AttackData { attackAction = Act("Slash") });
+		ai.ExecuteIntention(attack);
+		Assert.True(Playing(e, "Slash") && ai.isTakingAction);
+		EngineLoop.Run(70);
+		Assert.Null(ai.getCurrentIntention);
+
+		var done = new List<string>();
+		e.getDelegates.delegate_actionExecuted += a => done.Add(a.getAnimationStateName);
+		var options = Activator.CreateInstance(typeof(Data_AIBehaviour_Intention_ActionSequence).GetNestedType("ActionOptions", BindingFlags.NonPublic));
+		SceneLoader.Set(options, "actions", new[] { Act("Jab", 0.2f) });
+		var arr = Array.CreateInstance(options.GetType(), 1);
+		arr.SetValue(options, 0);
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_ActionSequence>("firstAction", Act("Open", 0.2f), "lastAction", Act("Close", 0.2f), "repeatedAction", arr));
+		EngineLoop.Run(120);
+		Assert.Equal(new[] { "Open", "Jab", "Jab", "Jab", "Close" }, done);
+		Assert.Null(ai.getCurrentIntention);
+
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_ConditionedAnimationLoop>("playState", "Spin", "exitConditions", When(State.ConditionType.TimeInIntentionLarger, 0.5f)));
+		EngineLoop.Run(20);
+		Assert.True(Playing(e, "Spin"));
+		EngineLoop.Run(30);
+		Assert.Null(ai.getCurrentIntention);
+		Assert.True(Playing(e, "Idle"));
+		Ok();
+	}
+
+	[Fact]
+	public void D4_MoveIntentions()
+	{
+		World();
+		var e = Idle();
+		var ai = e.getAiController;
+		var moves = e.getMovementHandler.speedMultipliers;
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_Move>("distanceRange", new Vector2(1.5f, 1.5f),
+			"randomMovementSpeeds", new[] { new Data_AIBehaviour_Intention_MoveToTarget.RandomMovementSpeed { probability = 1, speedMultiplier = 2f } }));
+		Assert.True(ai.getIsMovingToTargetPoint && moves["Intention Movement"] == 2f);
+		EngineLoop.Run(90);
+		Assert.Equal(-8.5f, e.transform.position.x, 0);
+		Assert.Null(ai.getCurrentIntention);
+		Assert.False(moves.ContainsKey("Intention Movement"));
+
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_MoveToStartingPoint>());
+		EngineLoop.Run(90);
+		Assert.Equal(-10f, e.transform.position.x, 0);
+		Ok();
+	}
+
+	[Fact]
+	public void D5_MoveToTargetAndNewWeapon()
+	{
+		var w = World();
+		var e = Idle();
+		var ai = e.getAiController;
+		ai.getAiKnowledge.currentTarget = w.player;
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_MoveToTarget>("limitMovementTime", false,
+			"randomMovementSpeeds", new[] { new Data_AIBehaviour_Intention_MoveToTarget.RandomMovementSpeed { probability = 1, speedMultiplier = 1.5f } }));
+		Assert.Equal(1.5f, e.getMovementHandler.speedMultipliers["Intention Movement"]);
+		for (int i = 0; i < 600 && ai.getCurrentIntention != null; i++) EngineLoop.Step();
+		Assert.Null(ai.getCurrentIntention);
+		Assert.True(Mathf.Abs(e.transform.position.x) < e.getWeaponReachRange + 0.2f);
+		Assert.False(e.getMovementHandler.speedMultipliers.ContainsKey("Intention Movement"));
+
+		var sword = Asset<Data_Item_Equipable_Weapon>();
+		EngineLoop.Run(5);
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_NewWeapon>("newWeapon", sword));
+		Assert.Equal(sword, e.getCurrentWeaponEquipped);
+		Ok();
+	}
+
+	[Fact]
+	public void D6_ShiftMovement()
+	{
+		var w = World();
+		var e = Idle(-5);
+		var ai = e.getAiController;
+		ai.getAiKnowledge.currentTarget = w.player;
+		var done = new List<string>();
+		e.getDelegates.delegate_actionExecuted += a => done.Add(a.getAnimationStateName);
+		int layer = e.gameObject.layer;
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_ShiftMovement>("shiftStartAction", Act("Leap"), "shiftEndAction", Act("Land"), "shiftEndDelayTime", 0f, "ghostLayerDelayTime", 0.2f));
+		EngineLoop.Run(35);
+		Assert.False(e.getCharacterCollider.enabled);
+		Assert.Equal(LayerMask.NameToLayer("CharacterGhost"), e.gameObject.layer);
+		EngineLoop.Run(45);
+		Assert.True(Mathf.Abs(e.transform.position.x) < 0.2f);
+		Assert.Equal(new[] { "Leap", "Land" }, done);
+		Assert.True(e.getCharacterCollider.enabled);
+		EngineLoop.Run(20);
+		Assert.Equal(layer, e.gameObject.layer);
+		Ok();
+	}
+
+	[Fact]
+	public void D7_Rush()
+	{
+		World();
+		var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+		wall.size = new Vector3(1, 4, 4);
+		wall.transform.position = new Vector3(-4, 3, 0);
+		var e = Idle();
+		var shaker = EZCameraShake.CameraShaker.Instance;
+		int shakes = shaker.ShakeInstances.Count;
+		var done = new List<string>();
+		e.getDelegates.delegate_actionExecuted += a => done.Add(a.getAnimationStateName);
+		float speed = e.getCharacterData.movementModule.movementSpeed;
+		e.getAiController.ExecuteIntention(Asset<Data_AIBehaviour_Intention_Rush>("rushMovementSpeed", 8f, "wallKnockdown", false, "action_bumpWall", Act("Bump", 0.5f)));
+		for (int i = 0; i < 200 && done.Count == 0; i++) EngineLoop.Step();
+		Assert.Equal(new[] { "Bump" }, done);
+		Assert.InRange(e.transform.position.x, -7f, -6f);
+		Assert.True(shaker.ShakeInstances.Count > shakes);
+		EngineLoop.Run(90);
+		Assert.Null(e.getAiController.getCurrentIntention);
+		Assert.Equal(speed, e.getCharacterData.movementModule.movementSpeed);
+		Ok();
+	}
+
+	static void Walk(float direction, int frames)
+	{
+		HostInput.SetAxis("MoveDirection", direction);
+		EngineLoop.Run(frames);
+		HostInput.SetAxis("MoveDirection", 0);
+	}
+
+	// A trigger volume as a level holds it: a box collider and the volume component, with its fields set before it wakes.
+	static T Volume<T>(float x, float width, params object[] fields) where T : MonoBehaviour
+	{
+		var go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		go.transform.position = new Vector3(x, 2, 0);
+		var box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(width, 4, 4);
+		var v = go.AddComponent<T>();
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(v, (string)fields[i], fields[i + 1]);
+		go.SetActive(true);
+		return v;
+	}
+
+	[Fact]
+	public void D8_SleepingEnemyWakes()
+	{
+		var w = World();
+		var e = Enemy(-6, StateOf());
+		var volume = Volume<Volume_AI_TogglePractical>(-2.5f, 1, "affectedTargets", new List<AIController> { e.getAiController },
+			"sleepIntention", Asset<Data_AIBehaviour_Intention_TogglePractical>("resumeAction", Act("Wake", 0.5f)));
+		EngineLoop.Run(30);
+		Assert.True(e.getAiController.isSleeping);
+		Assert.False(e.getIsPractial);
+		Assert.True(e.isProtected);
+		Assert.Equal(LayerMask.NameToLayer("CharacterGhost"), e.gameObject.layer);
+		Walk(-1, 40);
+		Console.Error.WriteLine("D8 " + w.player.transform.position + " " + e.transform.position);
+		Assert.False(e.getAiController.isSleeping);
+		Assert.True(e.getIsPractial && Playing(e, "Wake"));
+		Assert.False(volume.enabled || volume.GetComponent<BoxCollider>().enabled);
+		Ok();
+	}
+
+	[Fact]
+	public void D9_AiVolumes()
+	{
+		var w = World();
+		var chase = StateOf(Asset<Data_AIBehaviour_Intention_MoveToTarget>("limitMovementTime", false));
+		var e = Idle();
+		var guard = Enemy(8, StateOf());
+		EngineLoop.Run(20);
+		var (alert, calm) = (StateOf(), StateOf());
+		Volume<Volume_AI_Action>(-2.5f, 1, "affectedTargets", new List<AIController> { e.getAiController }, "changeState", chase);
+		Volume<Volume_AI_TargetAndAct>(-2.5f, 1, "aiCharacters", new List<AIController> { guard.getAiController }, "inState", alert, "outState", calm);
+		Volume<Volume_AI_Leash>(-7, 0.5f, "affectedTargets", new List<AIController> { e.getAiController });
+		Walk(-1, 40);
+		Assert.Equal(chase, e.getAiController.getCurrentState);
+		Assert.Equal(w.player, guard.getAiController.getAiKnowledge.currentTarget);
+		Assert.True(guard.getAiController.blockAutoTargeting);
+		Assert.Equal(alert, guard.getAiController.getCurrentState);
+		Console.Error.WriteLine("D9 " + w.player.transform.position + " " + e.transform.position);
+		Walk(1, 40);
+		Console.Error.WriteLine("D9 " + w.player.transform.position + " " + e.transform.position);
+		Assert.Equal(calm, guard.getAiController.getCurrentState);
+		Assert.False(guard.getAiController.blockAutoTargeting);
+		Assert.Null(e.getAiController.getAiKnowledge.currentTarget);
+		EngineLoop.Run(120);
+		Assert.Equal(-10, e.transform.position.x, 0);
+		Ok();
+	}
+}
