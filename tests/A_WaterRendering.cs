@@ -22,7 +22,6 @@ public class A_WaterRendering
     internal static GameWorld World()
     {
         var w = GameWorld.Build();
-        w.player.tag = "Character";
         EngineLoop.Run(150);
         return w;
     }
@@ -279,6 +278,25 @@ public class A_WaterRendering
         EngineLoop.Run(200);
         Assert.False(shake.IsShaking);
         Assert.Empty(CameraShaker.Instance.ShakeInstances);
+
+        var block = Volume<Volume_Player_BlockCameraLookHeight>(Far);
+        bool LooksUp()
+        {
+            HostInput.SetAxis("LookHeight", 1f);
+            EngineLoop.Run(60);
+            bool looks = proCamera.CameraOffsets.ContainsKey("Look");
+            HostInput.SetAxis("LookHeight", 0f);
+            EngineLoop.Run(5);
+            return looks;
+        }
+        Enter(block);
+        Assert.False(LooksUp());
+        GUI_ControlPanel.instance.OpenMenu(3);
+        GUI_ControlPanel.instance.CloseMenu();
+        EngineLoop.Run(10);
+        Assert.False(LooksUp());
+        Enter(block, false);
+        Assert.True(LooksUp());
     }
 
     [Fact]
@@ -304,7 +322,7 @@ public class A_WaterRendering
     }
 
     [Fact]
-    public void A16_SetWorldZ()
+    public void A16_TransformHelpers()
     {
         EngineLoop.Reset();
         var parent = new GameObject("Parent").transform;
@@ -418,7 +436,7 @@ public class A_WaterRendering
     }
 
     [Fact]
-    public void A19_AutoClearTrail()
+    public void A19_VfxSpawnHelpers()
     {
         EngineLoop.Reset();
         var go = new GameObject("Slash Trail");

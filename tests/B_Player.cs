@@ -78,7 +78,9 @@ public class B_Player
 		Assert.Equal(Player.getCharacterData.movementModule.jumpPowerGround, Player.getRigidBody.velocity.y);
 		Assert.False(Player.Jump());
 		Assert.Equal(1, jumps);
+		EngineLoop.Run(5);
 		for (int i = 0; i < 200 && !Player.onGround; i++) host.Feed("");
+		EngineLoop.Run(5);
 
 		// A fall higher than the damaging height hurts on landing.
 		Player.transform.position += Vector3.up * 10;
@@ -173,7 +175,7 @@ public class B_Player
 	public void B6_LedgeClimb()
 	{
 		var host = Start();
-		var ledge = Box("Ledge", new Vector3(4, 1.5f, 0), new Vector3(2, 2, 10));
+		var ledge = Box("Ledge", new Vector3(4, 3.25f, 0), new Vector3(2, 4.5f, 10));
 		HostInput.SetAxis("MoveDirection", 1);
 		host.Feed("Jump");
 		for (int i = 0; i < 120 && !Player.getIsClimbing; i++) EngineLoop.Step();
@@ -183,7 +185,7 @@ public class B_Player
 		EngineLoop.Run(60);
 		Assert.False(Player.getIsClimbing);
 		Assert.True(Player.onGround);
-		Assert.Equal(2.5f, Player.transform.position.y, 1);
+		Assert.Equal(5.5f, Player.transform.position.y, 2);
 		Assert.Empty(errors);
 	}
 
@@ -212,6 +214,7 @@ public class B_Player
 		Assert.True(Player.onGround);
 		Assert.Equal(4, Player.transform.position.y, 1);
 		HostInput.SetAxis("LookHeight", -1);
+		host.Feed("");
 		host.Feed("Jump");
 		HostInput.SetAxis("LookHeight", 0);
 		Assert.Contains(platform, Player.getPassthroughHandler.getCurrentlyIgnoredGrounds);
@@ -230,7 +233,7 @@ public class B_Player
 	public void B9_Reform()
 	{
 		var host = Start();
-		var enemy = C_Combat.Enemy(new Vector3(6.5f, 1, 0));
+		var enemy = C_Combat.Enemy(new Vector3(7, 1, 0));
 		EngineLoop.Run(5);
 		var reform = Character_CustomModule_Player_ReformHandler.instance;
 		var to = new Vector3(6, 1, 0);
@@ -307,6 +310,110 @@ public class B_Player
 		graphic.Dash_FadeIn();
 		EngineLoop.Step();
 		Assert.True(head.activeSelf);
+		Assert.Empty(errors);
+	}
+
+	// A talent as its asset holds it (one rank, the family it comes from), acquired by the player.
+	static void Acquire(Data_Talent t)
+	{
+		var rank = new Data_Talent.RanksData();
+		SceneLoader.Set(rank, "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]);
+		SceneLoader.Set(t, "ranksData", new[] { rank });
+		SceneLoader.Set(t, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
+		PlayerData_Talents.instance.SetTalentRank(t, 0);
+	}
+
+	[Fact]
+	public void B10_Absorb()
+	{
+		var host = Start();
+		var absorb = Character_CustomModule_Player_Absorb.instance;
+		var go = new GameObject("Pullable");
+		go.SetActive(false);
+		var pullable = go.AddComponent<Gameplay_SimplePullEvent>();
+		int pulled = 0;
+		var e = new UnityEngine.Events.UnityEvent();
+		e.AddListener(() => pulled++);
+		SceneLoader.Set(pullable, "onPullEvent", e);
+		go.transform.position = new Vector3(3, 2, 0);
+		go.SetActive(true);
+		Attributes.currentStaminaPoints = 100;
+		var modes = new List<bool>();
+		absorb.delegate_onAbsorbMode += modes.Add;
+
+		// Without the talent the ability is refused.
+		host.Feed("Pull 1 5");
+		Assert.Empty(modes);
+
+		Acquire((Data_Talent)SceneLoader.Get(absorb, "requiredTalent"));
+		host.Feed("Pull 1 20");
+		Assert.True(absorb.isAbsorbActive);
+		Feed(host, "", "", "", "");
+		Assert.False(absorb.isAbsorbActive);
+		Assert.Equal(1, pulled);
+		Assert.Equal(new[] { true, false }, modes);
+		Assert.Equal(70, Attributes.currentStaminaPoints, 0);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B11_Parry()
+	{
+		var host = Start();
+		var enemy = C_Combat.Enemy(new Vector3(1.5f, 1, 0));
+		var parry = Character_CustomModule_Player_Parry.instance;
+		var seen = new List<string>();
+		parry.delegate_onParryStart += c => seen.Add("start " + c.name);
+		parry.delegate_onParryRelease += c => seen.Add("release " + c.name);
+		EngineLoop.Run(30);
+		host.Feed("Parry");
+		Assert.True(Player.getCombatHandler.getIsOnParryStance);
+		var hit = new HitParameters { hitter = enemy, hitPower = 10, canBeParried = true, isMeleeHit = true };
+		Player.getCombatHandler.TakeHit(hit);
+		Assert.Equal(new[] { "start Enemy" }, seen);
+		Assert.Equal(100, Player.getCharacterData.currentHitPoints);
+		Assert.True(Player.getRigidBody.isKinematic && enemy.getRigidBody.isKinematic);
+		EngineLoop.Run(60);
+		Assert.Equal(new[] { "start Enemy", "release Enemy" }, seen);
+		Assert.Equal(0.75f, Attributes.breath, 2);
+		Assert.False(Player.getRigidBody.isKinematic);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B5_Ladder()
+	{
+		var host = Start();
+		var go = new GameObject("Ladder");
+		go.SetActive(false);
+		go.layer = LayerMask.NameToLayer("Ignore Raycast");
+		go.transform.position = new Vector3(2, 4, 0);
+		var box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(1, 6, 1);
+		var ladder = go.AddComponent<LadderHandler>();
+		foreach (var f in new[] { "upPoint", "downPoint" })
+		{
+			var t = new GameObject(f).transform;
+			t.SetParent(go.transform, false);
+			SceneLoader.Set(ladder, f, t);
+		}
+		foreach (var f in new[] { "AttachSEP_Wall", "DetachSEP_Wall", "AttachSEP_Ladder", "DetachSEP_Ladder" })
+			SceneLoader.Set(ladder, f, ScriptableObject.CreateInstance<Profile_SoundEffect>());
+		ladder.UpdatePointsPosition();
+		go.SetActive(true);
+		Player.transform.position = new Vector3(2, 1, 0);
+		host.Feed("LookHeight 1 30");
+		Assert.Same(ladder, Player.getMovementHandler.currentLadder);
+		Assert.True(Player.getRigidBody.isKinematic);
+		Assert.Equal(1, Player.getCharacterAnimator.GetFloat("Climb Type"));
+
+		// Down and jump lets go.
+		HostInput.SetAxis("LookHeight", -1);
+		host.Feed("Jump");
+		HostInput.SetAxis("LookHeight", 0);
+		Assert.Null(Player.getMovementHandler.currentLadder);
+		Assert.False(Player.getRigidBody.isKinematic);
 		Assert.Empty(errors);
 	}
 }

@@ -43,6 +43,12 @@ public class C_Combat
 			t.SetParent(g.transform, false);
 			d.characterGraphicHandlerPrefab.getBodySockets.Add((CharacterGraphicHandler.BodySocket)Row(typeof(CharacterGraphicHandler.BodySocket), "socketName", s, "socketTransform", t));
 		}
+		var point = new GameObject("Hitable Point");
+		point.transform.SetParent(g.transform, false);
+		var pc = point.AddComponent<CapsuleCollider>();
+		pc.isTrigger = true;
+		pc.center = Vector3.up;
+		point.AddComponent<Gameplay_HitablePoint>();
 		data?.Invoke(d);
 		var ch = go.GetComponent<CharacterHandler>();
 		SceneLoader.Set(ch, "characterData", d);
@@ -301,6 +307,8 @@ public class C_Combat
 		CombatTextHandler.instance.PopDamageText(Vector3.zero, 1, "x");
 		Assert.Equal(2, Array.FindAll(texts, t => t.gameObject.activeSelf).Length);
 		EngineLoop.Run(100);
+		Assert.True(Array.Find(texts, t => t.gameObject.activeSelf).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Fade"));
+		EngineLoop.Run(60);
 		Assert.DoesNotContain(texts, t => t.gameObject.activeSelf);
 	}
 
@@ -341,6 +349,53 @@ public class C_Combat
 		stray.LaunchProjectile(Vector3.up, ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
 		EngineLoop.Run(35);
 		Assert.True(stray == null);
+		Assert.Empty(errors);
+	}
+
+	// A weapon prefab as the game holds it: WeaponGraphicHandler, its hit triggers (WeaponGraphic_Collider) and swing trail.
+	internal static GameObject WeaponPrefab()
+	{
+		var g = EngineLoop.CreatePrefab("Weapon Graphic");
+		var w = g.AddComponent<WeaponGraphicHandler>();
+		var triggers = new GameObject("Hit Triggers");
+		triggers.transform.SetParent(g.transform, false);
+		var box = triggers.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(2, 1, 1);
+		triggers.AddComponent<WeaponGraphic_Collider>();
+		SceneLoader.Set(w, "hitTriggers", triggers.transform);
+		Wire(w, g);
+		return g;
+	}
+
+	[Fact]
+	public void C12_WeaponHitWindow()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		errors.Clear();
+		var weapon = Object.Instantiate(WeaponPrefab(), e.GetGraphicSocket("HandRight").getSocketTransform);
+		var wg = weapon.GetComponent<WeaponGraphicHandler>();
+		wg.Init(e, e.getGraphicHandler, e.getCurrentWeaponEquipped, false, 0);
+		EngineLoop.Step();
+		var triggers = (Transform)SceneLoader.Get(wg, "hitTriggers");
+		Assert.False(triggers.gameObject.activeSelf);
+		var item = ScriptableObject.CreateInstance<Data_AnimationEvent_Item>();
+		SceneLoader.Set(item, "autoHitFront", false);
+		SceneLoader.Set(item.getHitParameters, "hitPowerMultiplier", 1f);
+		int hits = 0;
+		var k = Prop<Gameplay_SimpleKillable>(new Vector3(20, 20, 0));
+		k.onKillEvents.AddListener(() => hits++);
+		SceneLoader.Set(k, "hp", 1f);
+		e.getGraphicHandler.Item(item);
+		EngineLoop.Step();
+		Assert.True(triggers.gameObject.activeSelf && wg.getIsHitting);
+		Assert.True(((Transform)SceneLoader.Get(wg, "onSwingGraphic")).gameObject.activeSelf);
+		k.transform.position = triggers.position;
+		EngineLoop.Run(2);
+		Assert.Equal(1, hits);
+		EngineLoop.Run(12);
+		Assert.False(triggers.gameObject.activeSelf || wg.getIsHitting);
 		Assert.Empty(errors);
 	}
 }

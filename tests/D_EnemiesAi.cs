@@ -274,6 +274,7 @@ public class D_EnemiesAi
 	{
 		var go = new GameObject(typeof(T).Name);
 		go.SetActive(false);
+		go.layer = LayerMask.NameToLayer("Volume");
 		go.transform.position = new Vector3(x, 2, 0);
 		var box = go.AddComponent<BoxCollider>();
 		box.isTrigger = true;
@@ -289,7 +290,7 @@ public class D_EnemiesAi
 	{
 		var w = World();
 		var e = Enemy(-6, StateOf());
-		var volume = Volume<Volume_AI_TogglePractical>(-2.5f, 1, "affectedTargets", new List<AIController> { e.getAiController },
+		var volume = Volume<Volume_AI_TogglePractical>(-2, 1, "affectedTargets", new List<AIController> { e.getAiController },
 			"sleepIntention", Asset<Data_AIBehaviour_Intention_TogglePractical>("resumeAction", Act("Wake", 0.5f)));
 		EngineLoop.Run(30);
 		Assert.True(e.getAiController.isSleeping);
@@ -297,7 +298,6 @@ public class D_EnemiesAi
 		Assert.True(e.isProtected);
 		Assert.Equal(LayerMask.NameToLayer("CharacterGhost"), e.gameObject.layer);
 		Walk(-1, 40);
-		Console.Error.WriteLine("D8 " + w.player.transform.position + " " + e.transform.position);
 		Assert.False(e.getAiController.isSleeping);
 		Assert.True(e.getIsPractial && Playing(e, "Wake"));
 		Assert.False(volume.enabled || volume.GetComponent<BoxCollider>().enabled);
@@ -315,20 +315,189 @@ public class D_EnemiesAi
 		var (alert, calm) = (StateOf(), StateOf());
 		Volume<Volume_AI_Action>(-2.5f, 1, "affectedTargets", new List<AIController> { e.getAiController }, "changeState", chase);
 		Volume<Volume_AI_TargetAndAct>(-2.5f, 1, "aiCharacters", new List<AIController> { guard.getAiController }, "inState", alert, "outState", calm);
-		Volume<Volume_AI_Leash>(-7, 0.5f, "affectedTargets", new List<AIController> { e.getAiController });
+		Volume<Volume_AI_Leash>(-8.5f, 0.5f, "affectedTargets", new List<AIController> { e.getAiController });
 		Walk(-1, 40);
 		Assert.Equal(chase, e.getAiController.getCurrentState);
 		Assert.Equal(w.player, guard.getAiController.getAiKnowledge.currentTarget);
 		Assert.True(guard.getAiController.blockAutoTargeting);
 		Assert.Equal(alert, guard.getAiController.getCurrentState);
-		Console.Error.WriteLine("D9 " + w.player.transform.position + " " + e.transform.position);
 		Walk(1, 40);
-		Console.Error.WriteLine("D9 " + w.player.transform.position + " " + e.transform.position);
 		Assert.Equal(calm, guard.getAiController.getCurrentState);
 		Assert.False(guard.getAiController.blockAutoTargeting);
 		Assert.Null(e.getAiController.getAiKnowledge.currentTarget);
+		EngineLoop.Run(60);
+		Assert.InRange(e.transform.position.x, -9, -8);
+		Ok();
+	}
+
+	static object Row(Type t, params object[] fields)
+	{
+		var o = Activator.CreateInstance(t, true);
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(o, (string)fields[i], fields[i + 1]);
+		return o;
+	}
+
+	static Array Rows(Type t, params object[] rows)
+	{
+		var a = Array.CreateInstance(t, rows.Length);
+		for (int i = 0; i < rows.Length; i++) a.SetValue(rows[i], i);
+		return a;
+	}
+
+	static Data_AIBehaviour_Intention Bow(string state = "Bow") => Asset<Data_AIBehaviour_Intention_ConditionedAnimationLoop>("playState", state, "exitConditions", When(State.ConditionType.TimeInIntentionLarger, 0.3f));
+
+	[Fact]
+	public void D10_ScriptedSequenceAndMimicry()
+	{
+		World();
+		var a = Idle(-10);
+		var b = Idle(-8);
+		var row = typeof(Gameplay_ScriptedActionSequence).GetNestedType("ExecutionData", BindingFlags.NonPublic);
+		var go = new GameObject("Sequence");
+		go.SetActive(false);
+		var seq = go.AddComponent<Gameplay_ScriptedActionSequence>();
+		SceneLoader.Set(seq, "executedIntention", Bow());
+		SceneLoader.Set(seq, "executionData", Rows(row, Row(row, "targetCharacter", a), Row(row, "targetCharacter", b, "overrideExecutedIntention", Bow("Wave"))));
+		go.SetActive(true);
+		EngineLoop.Run(115);
+		Assert.False(Playing(a, "Bow"));
+		EngineLoop.Run(10);
+		Assert.True(Playing(a, "Bow") && !Playing(b, "Wave"));
 		EngineLoop.Run(120);
-		Assert.Equal(-10, e.transform.position.x, 0);
+		Assert.True(Playing(b, "Wave"));
+
+		var mimic = Enemy(-12, StateOf(), null, typeof(Gameplay_Character_AI_MimicIntentions));
+		SceneLoader.Set(mimic.GetComponent<Gameplay_Character_AI_MimicIntentions>(), "mimicTarget", a.getAiController);
+		SceneLoader.Set(mimic.GetComponent<Gameplay_Character_AI_MimicIntentions>(), "mimicDelay", 0.5f);
+		EngineLoop.Run(60);
+		a.getAiController.ExecuteIntention(Bow("Salute"));
+		EngineLoop.Run(20);
+		Assert.False(Playing(mimic, "Salute"));
+		EngineLoop.Run(15);
+		Assert.True(Playing(mimic, "Salute"));
+		Ok();
+	}
+
+	[Fact]
+	public void D11_Patrol()
+	{
+		World();
+		var e = Idle(-10);
+		var go = new GameObject("Patrol");
+		go.SetActive(false);
+		var patrol = go.AddComponent<Gameplay_AI_Patrol>();
+		SceneLoader.Set(patrol, "characterHandler", e);
+		SceneLoader.Set(patrol, "pauseOnPoint", new Vector2(0.5f, 0.5f));
+		SceneLoader.Set(patrol, "targetPoints", new[] { -12f, -7f }.Select(x => { var t = new GameObject("Point").transform; t.position = new Vector3(x, 1, 0); return t; }).ToArray());
+		patrol.randomMovementSpeeds = new[] { new Gameplay_AI_Patrol.RandomMovementSpeed { probability = 1, speedMultiplier = 0.5f } };
+		go.SetActive(true);
+		EngineLoop.Run(5);
+		Assert.Equal(0.5f, e.getMovementHandler.speedMultipliers["Patrol Movement"]);
+		float least = 0;
+		for (int i = 0; i < 300; i++) { EngineLoop.Step(); least = Mathf.Min(least, e.transform.position.x); }
+		Assert.InRange(least, -12f, -11.2f);
+		Assert.InRange(e.transform.position.x, -11f, -6.5f);
+		Ok();
+	}
+
+	[Fact]
+	public void D12_TargetSide()
+	{
+		var w = World();
+		Data_AIBehaviour_Intention turn = Bow(), back = Bow(), keep = Bow();
+		var e = Idle(3, d => Wire(d.characterGraphicHandlerPrefab.gameObject.AddComponent<Character_UpdateGraphicTargetSide>(), null));
+		var side = e.getGraphicHandler.GetComponent<Character_UpdateGraphicTargetSide>();
+		SceneLoader.Set(side, "reverseSideIntentions", new List<Data_AIBehaviour_Intention> { back });
+		SceneLoader.Set(side, "cancelChangeSideIntentions", new List<Data_AIBehaviour_Intention> { keep });
+		var ai = e.getAiController;
+		ai.getAiKnowledge.currentTarget = w.player;
+		float Side() => e.getCharacterAnimator.GetFloat("Target Side");
+		ai.ExecuteIntention(turn);
+		Assert.Equal(-1, Side());
+		ai.ForceExecuteIntention(back);
+		Assert.Equal(1, Side());
+		ai.ForceExecuteIntention(keep);
+		EngineLoop.Step();
+		Assert.Equal(1, Side());
+		Ok();
+	}
+
+	[Fact]
+	public void D13_BehaviourModules()
+	{
+		World();
+		var grunt = Idle(-5);
+		var panic = StateOf();
+		var e = Idle(-2.15f, d => {
+			var zone = new GameObject("Damage Zone");
+			zone.transform.SetParent(d.characterGraphicHandlerPrefab.transform, false);
+			zone.AddComponent<BoxCollider>().isTrigger = true;
+			zone.AddComponent<Volume_DamageZone>();
+			d.modulePackages.customModules = new Character_CustomModule[] { Asset<Character_CustomModule_SetupDamageZone>(), Asset<Character_CustomModule_SlowNearAiTarget>(),
+				Asset<Character_CustomModule_StateOnNearbyDeath>("stateOnTrigger", panic) };
+		});
+		Assert.Equal(e, SceneLoader.Get(e.getGraphicHandler.GetComponentInChildren<Volume_DamageZone>(), "owner"));
+		EngineLoop.Run(100);
+		Assert.Equal(0.5f, e.getMovementHandler.speedMultipliers["Slow Near Target"], 1);
+		grunt.Kill();
+		EngineLoop.Run(5);
+		Assert.Equal(panic, e.getAiController.getCurrentState);
+		Ok();
+	}
+
+	static Action<Data_Character> Modules(params Character_CustomModule[] modules) => d => d.modulePackages.customModules = modules;
+
+	[Fact]
+	public void D14_PulledEnemy()
+	{
+		var w = World();
+		var e = Idle(-4, Modules(Asset<Character_CustomModule_Flying_OnAbsorbPull>("pullVulnerable_action", Act("Pulled", 0.5f), "appliesPullDirectionToAnim", true)));
+		e.SetFacingDirectionInstant(false);
+		e.getAiController.ExecuteIntention(Bow());
+		var pulls = SyncHandler.GetGlobalFlagValue("Achievement Count: PullPrey");
+		e.OnAbsorb(w.player, w.player.transform.position + Vector3.up);
+		Assert.Null(e.getAiController.getCurrentIntention);
+		Assert.True(Playing(e, "Pulled"));
+		Assert.Equal(1, e.getCharacterAnimator.GetFloat("Pull Direction"));
+		Assert.Equal(pulls + 1, SyncHandler.GetGlobalFlagValue("Achievement Count: PullPrey"));
+		EngineLoop.Run(40);
+		Assert.Equal(-3, e.transform.position.x, 1);
+		Assert.Equal(1, e.getFacingDirection);
+
+		var flyer = Idle(-8, Modules(Asset<Character_CustomModule_Flying_OnAbsorbPull_SelfPull>()));
+		flyer.OnAbsorb(w.player, w.player.transform.position + Vector3.up);
+		Assert.True(flyer.getIsStunned);
+		EngineLoop.Run(60);
+		Assert.True(w.player.transform.position.x < -6);
+		Ok();
+	}
+
+	[Fact]
+	public void D15_MiscModules()
+	{
+		var w = World();
+		var e = Idle(-3, Modules(Asset<Character_CustomModule_HyperArmorOnStagger>(), Asset<Character_CustomModule_DestroyNearPlayerParry>()));
+		e.getCombatHandler.TakeStagger(50, Vector3.right, 1);
+		Assert.False(e.hasHyperarmor);
+		e.getCombatHandler.TakeStagger(50, Vector3.right, 1);
+		Assert.True(e.hasHyperarmor);
+
+		var faller = Enemy(-8, StateOf(), Modules(Asset<Character_CustomModule_KillOnFall>()));
+		faller.transform.position = new Vector3(-8, 9, 0);
+		bool fell = false;
+		faller.getDelegates.delegate_fallDamageTaken += f => fell = true;
+		EngineLoop.Run(120);
+		Assert.True(fell);
+		Assert.False(faller.getIsAlive);
+
+		var parry = Character_CustomModule_Player_Parry.instance;
+		parry.delegate_onParryRelease += c => Console.Error.WriteLine("P released " + e.transform.position + " " + (parry == w.player.getCustomModule<Character_CustomModule_Player_Parry>()));
+		parry.Parry_Block(e);
+		Console.Error.WriteLine("P didRelease " + SceneLoader.Get(parry, "didRelease"));
+		parry.ParryRelease();
+		Assert.True(e.getIsAlive);
+		for (int i = 0; i < 10; i++) { EngineLoop.Run(10); Console.Error.WriteLine("P " + e.getIsAlive + " " + e.getCombatHandler.isHitFrozen + " " + SceneLoader.Get(e.getCustomModule<Character_CustomModule_DestroyNearPlayerParry>(), "killAtTime") + " " + Time.time); }
+		Assert.False(e.getIsAlive);
 		Ok();
 	}
 }

@@ -107,12 +107,12 @@ public class G_ProgressSave
     }
 
     // The checkpoint options menu as the HUD scene holds it (I17): grow, upgrade and teleport panels and their buttons.
-    static GUI_CheckpointOptionsMenu CheckpointMenu()
+    static GUI_CheckpointOptionsMenu CheckpointMenu(GameObject teleportPanel = null)
     {
         var go = Inactive("Checkpoint Menu");
         go.AddComponent<Animator>();
         var buttons = Enumerable.Range(0, 3).Select(i => { var b = new GameObject("Button " + i); b.transform.SetParent(go.transform); return b.AddComponent<UnityEngine.UI.Button>(); }).ToArray();
-        var menu = Wired<GUI_CheckpointOptionsMenu>(go, ("panelCarriers", new[] { new GameObject("Grow"), new GameObject("Upgrade"), new GameObject("Teleport") }), ("panelButtons", buttons));
+        var menu = Wired<GUI_CheckpointOptionsMenu>(go, ("panelCarriers", new[] { new GameObject("Grow"), new GameObject("Upgrade"), teleportPanel ?? new GameObject("Teleport") }), ("panelButtons", buttons));
         new GameObject("Selection").AddComponent<UISelectionUtilities>();
         go.SetActive(true);
         return menu;
@@ -342,5 +342,233 @@ public class G_ProgressSave
         EngineLoop.Run(2);
         Assert.True(CheckpointAltar.GetClosestCheckpointToPoint(new Vector3(79, 0, 0)).getIsActive);
         Assert.Equal(100, SyncHandler.getGeneralData.currentCheckpoint_id);
+    }
+
+    [Fact]
+    public void G9_NervepassActivatesAndCarriesThePlayer()
+    {
+        var w = World();
+        var flag = Asset<GlobalSyncerFlag>("Nervepass Desert");
+        var board = Inactive("Kin Message Board");
+        Wired<GUI_KinMessageBoard>(board);
+        board.SetActive(true);
+        var npcGo = Inactive("Nervepass NPC", new Vector3(20, 1, 0));
+        npcGo.AddComponent<BoxCollider>().isTrigger = true;
+        SceneLoader.Set(npcGo.AddComponent<Syncer>(), "syncerID", 41);
+        var mouth = new GameObject("Mouth").transform;
+        mouth.position = new Vector3(21, 1, 0);
+        var npc = Wired<NpcHandler>(npcGo, ("scriptPoints", new[] { mouth }));
+        ((GameObject)SceneLoader.Get(npc, "targetNpc")).AddComponent<Animator>();
+        var go = Inactive("Nervepass", new Vector3(20, 1, 0));
+        var pass = Wired<Gameplay_Nervepass>(go, ("npcHandler", npc), ("ownerFlag", flag));
+        var root = new GameObject("Root").AddComponent<Animator>();
+        root.transform.SetParent((Transform)SceneLoader.Get(pass, "lockedRootsCarrier"));
+        npcGo.SetActive(true);
+        go.SetActive(true);
+        EngineLoop.Run(5);
+        Assert.True(((GameObject)SceneLoader.Get(pass, "isInactiveCarrier")).activeSelf);
+        Assert.True(((ParticleSystem)SceneLoader.Get(pass, "ps_inactive")).isPlaying);
+
+        pass.Activate();
+        pass.RevealInMap();
+        Assert.Equal(1, flag.GetFlagValue());
+        Assert.True(root.GetCurrentAnimatorStateInfo(0).IsName("Dissolve"));
+        Assert.True(((Animator)SceneLoader.Get(pass, "nervepassAnimator")).GetCurrentAnimatorStateInfo(0).IsName("Active"));
+        Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Achievement Count: NervepassActivate"));
+        Assert.Equal(20f, ((Vector2)SyncHandler.getGeneralData.mapData_markers["Nervepass: Nervepass Desert"]).x);
+
+        var destination = new GameObject("Hub Nervepass").transform;
+        destination.position = new Vector3(-40, 1, 0);
+        SceneLoader.Set(GameHandler.instance, "nervepassPoint", new[] { destination });
+        npc.NervepassActivate(0);
+        EngineLoop.Run(400);
+        Assert.Equal(-40f, w.player.transform.position.x, 1);
+        Assert.False(LevelManager.instance.getIsMovingToNewPosition);
+        Assert.True(errors.Count == 0, string.Join("\n", errors.Take(2)));
+    }
+
+    [Fact]
+    public void G10_TeleportMenuPagesAndTravels()
+    {
+        var w = World();
+        var areas = Enumerable.Range(0, 7).Select(i => "AreaTitle/Area" + i).ToArray();
+        var cd = typeof(GlobalParameters.References).GetNestedType("CheckpointData", System.Reflection.BindingFlags.NonPublic);
+        var data = System.Array.CreateInstance(cd, 7);
+        for (int i = 0; i < 7; i++)
+        {
+            var row = System.Activator.CreateInstance(cd, true);
+            SceneLoader.Set(row, "areaNameTerm", areas[i]);
+            SceneLoader.Set(row, "checkpointPosition", new Vector3(30 + 10 * i, 1, 0));
+            SceneLoader.Set(row, "areaSprite", Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
+            data.SetValue(row, i);
+        }
+        SceneLoader.Set(w.parameters.getReferences, "checkpointsData", data);
+        SyncHandler.getGeneralData.unlockedCheckpoints.AddRange(areas);
+        var destination = Altar(300, areas[6], new Vector3(90, 1, 0));
+
+        var panel = Inactive("Teleport Menu");
+        var frames = Enumerable.Range(0, 5).Select(i =>
+        {
+            var f = new GameObject("Frame " + i);
+            f.SetActive(false);
+            f.transform.SetParent(panel.transform);
+            var frame = Wired<GUI_Menu_TeleportMenu_PointFrame>(f, ("selectableComponent", f.AddComponent<UnityEngine.UI.Button>()));
+            f.SetActive(true);
+            return frame;
+        }).ToArray();
+        var teleport = Wired<GUI_Menu_TeleportMenu>(panel, ("pointFrames", frames), ("pageCountSprites", new[] { new GameObject("P1").AddComponent<UnityEngine.UI.Image>(), new GameObject("P2").AddComponent<UnityEngine.UI.Image>() }));
+        var menu = CheckpointMenu(panel);
+        EngineLoop.Run(3);
+        menu.OpenMenu();
+        menu.OpenPanel(2);
+        EngineLoop.Step();
+        Assert.Equal("1/2", ((TMPro.TextMeshProUGUI)SceneLoader.Get(teleport, "pagesText")).text);
+        Press("NextCategory");
+        Assert.Equal("2/2", ((TMPro.TextMeshProUGUI)SceneLoader.Get(teleport, "pagesText")).text);
+        Assert.Equal(areas[5], SceneLoader.Get(frames[0], "area"));
+        Assert.Null(SceneLoader.Get(frames[2], "area"));
+        Assert.False(((GameObject)SceneLoader.Get(frames[2], "isUnlockedCarrier")).activeSelf);
+        UnityEngine.EventSystems.EventSystemHost.Click(frames[2].gameObject);
+        EngineLoop.Step();
+        Assert.True(((GameObject)SceneLoader.Get(menu, "graphicCarrier")).activeSelf);
+
+        UnityEngine.EventSystems.EventSystemHost.Click(frames[1].gameObject);
+        EngineLoop.Run(500);
+        Assert.False(((GameObject)SceneLoader.Get(menu, "graphicCarrier")).activeSelf);
+        Assert.Equal(90f, w.player.transform.position.x, 1);
+        Assert.Equal(300, SyncHandler.getGeneralData.currentCheckpoint_id);
+        Assert.True(destination.getIsActive);
+        Assert.True(Character_CustomModule_PlayerController.instance.inputActive);
+        Assert.True(errors.Count == 0, string.Join("\n", errors.Take(2)));
+    }
+
+    [Fact]
+    public void G11_SessionControlEndingsAndTheLockedCheats()
+    {
+        var folder = Folder();
+        var w = World(folder);
+        Assert.Equal(Application.version, ((TMPro.TMP_Text)SceneLoader.Get(GameHandler.instance, "gameVersionText")).text);
+        GameHandler.instance.GiveCurrencies();
+        Assert.Equal(10000, PlayerData_Inventory.instance.getCurrencyAmount);
+        Assert.Equal(10, PlayerData_Hunt.instance.getHuntPoints);
+        HostInput.SetKey(KeyCode.LeftControl, true);
+        HostInput.SetKey(KeyCode.F5, true);
+        EngineLoop.Step();
+        HostInput.ClearAll();
+        HostInput.SetKey(KeyCode.F4, true);
+        EngineLoop.Step();
+        HostInput.ClearAll();
+        Assert.False(GameHandler.instance.testMode);
+        Assert.False(w.player.invincible);
+
+        var ending = Asset<GlobalSyncerFlag>("Game Ending");
+        SceneLoader.Set(GameHandler.instance, "gsf_gameEnding", ending);
+        SceneLoader.Set(GameHandler.instance, "achiev_ending_kinship", Asset<Data_Achievement>("Kinship", ("defaultID", "ENDING_KINSHIP")));
+        EngineLoop.Run(70);
+        GameHandler.instance.GameFinished(0);
+        EngineLoop.Step();
+        Assert.Equal("Credits Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Contains("ENDING_KINSHIP", Steamworks.SteamUserStats.AchievementRequests);
+
+        w = World(folder);
+        Assert.Equal(80512, SyncHandler.getGeneralData.currentCheckpoint_id);
+        Assert.Equal(SyncHandler.instance.getGameEndingDestroyPoint.position, (Vector3)SyncHandler.getGeneralData.currentCheckpoint_position);
+        Assert.Equal(0, SyncHandler.GetGlobalFlagValue("To Apply Ending Destroy"));
+        Assert.Equal(0, SyncHandler.GetGlobalFlagValue("Game Ending"));
+        Assert.Equal(1f, SyncHandler.getGeneralData.highestGameLevelFinished);
+
+        var settings = Inactive("Settings");
+        settings.AddComponent<SettingsManager>();
+        settings.SetActive(true);
+        settings.GetComponent<SettingsManager>().ReturnToMenu();
+        EngineLoop.Run(30);
+        Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
+        EngineLoop.Run(40);
+        Assert.Equal("Main Menu Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.True(errors.Count == 0, string.Join("\n", errors.Take(2)));
+    }
+
+    // A level scene as the build holds it: a lever with its Syncer.
+    static void LevelScene(string name) => SceneLoader.Register(name, () =>
+    {
+        var lever = Synced<Syncer>("Lever", 9);
+        lever.transform.position = new Vector3(40, 1, 0);
+        lever.gameObject.SetActive(true);
+    });
+
+    static Syncer Lever() => Object.FindObjectsOfType<Syncer>().FirstOrDefault(s => s.name == "Lever");
+
+    [Fact]
+    public void G12_SceneStreamingKeepsItsStateAndTeleportPlacesThePlayer()
+    {
+        var w = World();
+        LevelScene("_01_Cave");
+        var log = new List<string>();
+        var lm = LevelManager.instance;
+        lm.onStartLoadingLevel += n => log.Add("start " + n);
+        lm.onFinishLoadingLevel += n => log.Add("finish " + n);
+        lm.onReloadGame += () => log.Add("reload");
+        lm.AddEngagedScene("_01_Cave");
+        EngineLoop.Run(10);
+        Assert.Equal(new[] { "start _01_Cave", "finish _01_Cave" }, log);
+        Assert.Contains("_01_Cave", LevelManager.getReadyScenes);
+        Assert.Equal("_01_Cave", Lever().gameObject.scene.name);
+        Lever().SetFlagValue("Pulled", 1);
+
+        lm.RemoveEngagedScene("_01_Cave");
+        EngineLoop.Run(10);
+        Assert.Null(Lever());
+        Assert.DoesNotContain("_01_Cave", LevelManager.getReadyScenes);
+        Assert.Equal(1, SyncHandler.getGeneralData.savedSyncData["_01_Cave"].Single(d => d.id == 9).customFlags["Pulled"]);
+        lm.AddEngagedScene("_01_Cave");
+        EngineLoop.Run(10);
+        Assert.Equal(1, Lever().GetFlagValue("Pulled"));
+
+        lm.TeleportPlayerToPosition(new Vector3(60, 5, 0));
+        EngineLoop.Run(5);
+        Assert.True(lm.getIsMovingToNewPosition);
+        EngineLoop.Run(300);
+        Assert.False(lm.getIsMovingToNewPosition);
+        Assert.Equal("reload", log[^1]);
+        Assert.Null(Lever());
+        Assert.Equal(new Vector3(60, 1, 0), w.player.transform.position);
+        Assert.True(errors.Count == 0, string.Join("\n", errors.Take(2)));
+    }
+
+    [Fact]
+    public void G13_SceneVolumesStreamByTheCameraAndTogglers()
+    {
+        World();
+        new GameObject("Volumed Mechanic Handler", typeof(VolumedMechanicHandler));
+        LevelScene("_02_Desert");
+        var go = Inactive("Desert Scene Volume", new Vector3(40, 1, 0));
+        go.transform.localScale = new Vector3(5, 5, 1);
+        var volume = go.AddComponent<Effect_Volumed_Scene>();
+        SceneLoader.Set(volume, "sceneName", "_02_Desert");
+        go.SetActive(true);
+        var toggler = Inactive("Desert Toggler", new Vector3(40, 1, 0));
+        toggler.AddComponent<BoxCollider>().size = new Vector3(30, 30, 10);
+        SceneLoader.Set(toggler.AddComponent<Volume_VolumedScenesToggler>(), "affectedVols", new List<Effect_Volumed_Scene> { volume });
+        toggler.SetActive(true);
+        EngineLoop.Run(70);
+        Assert.DoesNotContain("_02_Desert", LevelManager.instance.getEngagedScenes);
+        Assert.Empty(Effect_Volumed_Scene.GetSceneVolumesAtPoint(Vector2.zero));
+        Assert.False(go.activeSelf);
+
+        var player = Character_CustomModule_PlayerController.playerCharacter.transform;
+        player.position = new Vector3(38, 1, 0);
+        Camera.main.transform.position = new Vector3(40, 1, -10);
+        EngineLoop.Run(70);
+        Assert.True(go.activeSelf);
+        Assert.Equal(new[] { volume }, Effect_Volumed_Scene.GetSceneVolumesAtPoint(new Vector2(40, 1)));
+        Assert.Contains("_02_Desert", LevelManager.instance.getEngagedScenes);
+        Assert.Contains("_02_Desert", LevelManager.getReadyScenes);
+
+        player.position = new Vector3(0, 1, 0);
+        Camera.main.transform.position = new Vector3(0, 1, -10);
+        EngineLoop.Run(130);
+        Assert.DoesNotContain("_02_Desert", LevelManager.instance.getEngagedScenes);
+        Assert.Null(Lever());
+        Assert.True(errors.Count == 0, string.Join("\n", errors.Take(2)));
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
@@ -20,11 +21,14 @@ public class H_LevelObjects
 
     static void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
-    static GameWorld World()
+    // The "Game" scene loaded from the save folder (a new one when none is given); a second call with the same folder,
+    // after Reload(), is the next start of the game.
+    static GameWorld World(string folder = null)
     {
         EngineLoop.Reset();
         errors.Clear();
-        var w = GameWorld.Build();
+        ids = 0;
+        var w = GameWorld.Build(folder);
         // What the player's prefab and the parameters asset hold that GameWorld leaves out.
         w.player.tag = "Character";
         SceneLoader.Set(w.player.getGraphicHandler, "deathAnimation", "Death");
@@ -41,10 +45,71 @@ public class H_LevelObjects
         box.isTrigger = true;
         box.size = new Vector3(2, 3, 4);
         go.transform.position = new Vector3(x, 2, 0);
+        return Make<T>(go, fields);
+    }
+
+    // An object of the scene: its component with fields set before Awake; ("Syncer", null) adds a Syncer, ("Wire", null)
+    // gives each other engine part it holds (GameObject, Animator, ParticleSystem...) a child carrying it; each Syncer
+    // gets the next ID, as the editor gives them (the same build order, the same IDs on the next load).
+    static T Make<T>(GameObject go, params (string f, object v)[] fields) where T : Component
+    {
+        go.SetActive(false);
         var t = go.AddComponent<T>();
-        foreach (var (f, v) in fields) SceneLoader.Set(t, f, v);
+        foreach (var (f, v) in fields) if (f == "Syncer") Syncer(go); else if (f != "Wire") SceneLoader.Set(t, f, v);
+        if (fields.Any(p => p.f == "Wire")) C_Combat.Wire(t, go);
+        if (go.GetComponent<Syncer>() is Syncer s) SceneLoader.Set(s, "syncerID", ++ids);
         go.SetActive(true);
         return t;
+    }
+
+    static string NewFolder() => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "grime-h-" + System.Guid.NewGuid().ToString("N"));
+
+    // Quitting saves the game; the test then starts it again with World(folder).
+    static void Quit()
+    {
+        NoErrors();
+        EngineLoop.Quit();
+    }
+
+    static int ids;
+    static Syncer Syncer(GameObject go) => go.GetComponent<Syncer>() ?? go.AddComponent<Syncer>();
+
+    public class Count { public int n; }
+    // Counts the calls of a UnityEvent field, as a listener wired in the scene would see them.
+    static Count On(object target, string field)
+    {
+        var c = new Count();
+        ((UnityEvent)SceneLoader.Get(target, field)).AddListener(() => c.n++);
+        return c;
+    }
+
+    static GlobalSyncerFlag Flag(string name)
+    {
+        var f = ScriptableObject.CreateInstance<GlobalSyncerFlag>();
+        f.name = name;
+        return f;
+    }
+
+    // A [Serializable] row of a private nested type (an inspector array's element), its fields set.
+    static System.Array Rows(System.Type owner, string type, params (string f, object v)[][] rows)
+    {
+        var t = owner.GetNestedType(type, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+        var a = System.Array.CreateInstance(t, rows.Length);
+        for (int i = 0; i < rows.Length; i++)
+        {
+            var o = System.Activator.CreateInstance(t, true);
+            foreach (var (f, v) in rows[i]) SceneLoader.Set(o, f, v);
+            a.SetValue(o, i);
+        }
+        return a;
+    }
+
+    static void Press(string button)
+    {
+        HostInput.SetButton(button, true);
+        EngineLoop.Step();
+        HostInput.SetButton(button, false);
+        EngineLoop.Step();
     }
 
     static void Walk(GameWorld w, float x, int frames = 10)
@@ -136,12 +201,300 @@ public class H_LevelObjects
         Assert.Null(move.safeReformPoint);
         Assert.Equal(0, Character_CustomModule_PlayerController.instance.getBlockMobilityConsumables);
 
-        Volume<Volume_ForcePush>(15);
-        Walk(w, 15, 2);
+        // Jumping into an updraft.
+        Volume<Volume_ForcePush>(15).transform.position = new Vector3(15, 6, 0);
+        w.player.transform.position = new Vector3(15, 6, 0);
+        EngineLoop.Run(3);
         Assert.True(w.player.getRigidBody.velocity.y > 15, $"{w.player.getRigidBody.velocity} {w.player.transform.position}");
         for (int i = 0; i < 300 && w.player.getRigidBody.velocity.y > 0; i++) EngineLoop.Step();
         EngineLoop.Run(2);
         Assert.True(move.getEnterAirPoint.y > 20, $"{move.getEnterAirPoint}");
+        NoErrors();
+    }
+
+    [Fact]
+    public void H4_SimplePlayerVolumes()
+    {
+        var w = World();
+        var pc = Character_CustomModule_PlayerController.instance;
+        var lamp = new GameObject("Lamp").transform;
+        var toggle = Volume<Gameplay_ToggleTransforms>(5, ("toggledTransforms", new[] { lamp }));
+        var lockIn = Volume<Gameplay_PlayerControl>(5);
+        var timer = Volume<Gameplay_StartDemoTimer>(5);
+        Walk(w, 5);
+        Assert.False(pc.inputActive);
+        Assert.False(lamp.gameObject.activeSelf);
+        Walk(w, 10, 40);
+        Assert.True(pc.inputActive);
+        Assert.True(lamp.gameObject.activeSelf);
+        Assert.True((bool)SceneLoader.Get(timer, "wasFired"));
+
+        SceneLoader.Set(toggle, "toggleOnVolumExit", false);
+        Walk(w, 5);
+        // Destroying the volume sends OnDisable, whose exit flips the objects back, as in the game.
+        Assert.True(toggle == null && lamp.gameObject.activeSelf);
+        lockIn.gameObject.SetActive(false);
+        Assert.True(pc.inputActive);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H5_EventAndFlagVolumes()
+    {
+        var w = World();
+        var simple = Volume<Volume_SimpleEvent>(5, ("Syncer", null), ("enterExecutionDelay", 0.5f), ("waitForOnGround", true));
+        var started = On(simple, "onStartEvent");
+        var entered = On(simple, "simpleEvent");
+        var flag = Flag("Bridge Lowered");
+        var setter = Volume<Volume_Syncer_SetGlobalFlag>(5, ("flag", flag), ("flagValue", 2));
+        var set = On(setter, "onSetEvent");
+        var plain = Volume<Volume_SimpleOnTriggerEvent>(5, ("triggerFromLayers", (LayerMask)LayerMask.GetMask("Character")), ("playerOnly", true));
+        var touched = On(plain, "event_onCollisionEnter");
+        EngineLoop.Step();
+        Assert.Equal(1, started.n);
+        Walk(w, 5, 20);
+        Assert.Equal(0, entered.n);
+        Assert.Equal(2, flag.GetFlagValue());
+        Assert.False(setter.gameObject.activeSelf);
+        Assert.Equal((1, 1), (set.n, touched.n));
+        EngineLoop.Run(20);
+        Assert.Equal(1, entered.n);
+        Assert.Equal(1, simple.GetComponent<Syncer>().GetFlagValue("Disabled"));
+        Assert.False(simple.gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H6_PersistedOneShotEvents()
+    {
+        var folder = NewFolder();
+        var w = World(folder);
+        var v = Volume<Prototype_CallEventOnTriggerEnter>(5, ("Syncer", null), ("eventExecutionDelay", 0.5f), ("syncTrigger", true));
+        var ge = Make<GE_Generic_External_Events_Extras>(new GameObject("Gate Events"));
+        var fired = On(v, "onEnterEvent");
+        Walk(w, 5, 10);
+        Assert.Equal(0, fired.n);
+        Assert.Equal(1, v.GetComponent<Syncer>().GetFlagValue("Did Trigger"));
+        EngineLoop.Run(30);
+        Walk(w, 10, 40);
+        Walk(w, 5, 10);
+        Assert.Equal(1, fired.n);
+        ge.EnableSyncerFlag();
+        Quit();
+
+        w = World(folder);
+        v = Volume<Prototype_CallEventOnTriggerEnter>(5, ("Syncer", null), ("syncTrigger", true));
+        ge = Make<GE_Generic_External_Events_Extras>(new GameObject("Gate Events"));
+        fired = On(v, "onEnterEvent");
+        var enabled = On(ge, "ifFlagEnabled");
+        EngineLoop.Step();
+        Assert.Equal((1, 1), (fired.n, enabled.n));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H7_WorldFlagEventGlue()
+    {
+        World();
+        var flag = Flag("Palace Gate");
+        flag.SetFlagValue(2);
+        var onStart = Make<Gameplay_EventOnStartPerGlobalSyncerFlag>(new GameObject("On Start"), ("flag", flag), ("requiredValue", 2));
+        var onChange = Make<Gameplay_EventOnSyncerFlagChange>(new GameObject("On Change"), ("flag", flag), ("requiredValue", 3));
+        var parts = new[] { new GameObject("A"), new GameObject("B"), new GameObject("C") };
+        foreach (var g in parts) g.SetActive(false);
+        var enabler = Make<Gameplay_IncrementalEnabler>(new GameObject("Enabler"), ("Syncer", null), ("gameObjects", parts));
+        var (started, changed, first, last) = (On(onStart, "firedEvent"), On(onChange, "firedEvent"), On(enabler, "eventAtFirstIncrement"), On(enabler, "eventAtLastIncrement"));
+        EngineLoop.Step();
+        Assert.Equal(1, started.n);
+        flag.IncreaseFlagValue();
+        Assert.Equal(1, changed.n);
+        for (int i = 0; i < 3; i++) enabler.IncrementIndex();
+        Assert.All(parts, g => Assert.True(g.activeSelf));
+        Assert.Equal(3, enabler.GetComponent<Syncer>().GetFlagValue("IncrementalEnabler_Value"));
+        Assert.Equal((1, 1), (first.n, last.n));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H8_PersistedDestruction()
+    {
+        var folder = NewFolder();
+        for (int load = 0; load < 2; load++)
+        {
+            World(folder);
+            var (wall, rubble) = (new GameObject("Wall").transform, new GameObject("Rubble").transform);
+            rubble.gameObject.SetActive(false);
+            var d = Make<Gameplay_SyncDestruction>(new GameObject("Destructible"), ("disableTargets", new[] { wall }), ("enableTargets", new[] { rubble }));
+            EngineLoop.Step();
+            Assert.Equal(load == 1, rubble.gameObject.activeSelf);
+            Assert.Equal(load == 0, wall.gameObject.activeSelf);
+            d.SetDestroyed();
+            Quit();
+        }
+    }
+
+    [Fact]
+    public void H9_Interaction()
+    {
+        var w = World();
+        var use = Volume<Gameplay_EventOnInteract>(5, ("Syncer", null));
+        var used = On(use, "interactionEvent");
+        Walk(w, 5);
+        var prompt = (TMPro.TextMeshPro)SceneLoader.Get(InteractionHandler.instance, "messageText");
+        Assert.Equal(use, InteractionHandler.instance.getCurrentInteractable);
+        Assert.True(prompt.gameObject.activeSelf && prompt.transform.position == use.transform.position);
+        Press("Interact");
+        Assert.Null(InteractionHandler.instance.getCurrentInteractable);
+        Assert.Equal(0, used.n);
+        EngineLoop.Run(60);
+        Assert.Equal(1, used.n);
+        Assert.Equal(1, use.GetComponent<Syncer>().GetFlagValue("Did Trigger"));
+
+        var point = new GameObject("Exit").transform;
+        point.position = new Vector3(40, 1, 0);
+        Volume<Gameplay_Teleporter>(15, ("teleportPoint", point), ("interactionDelay", 0f));
+        Walk(w, 15);
+        Press("Interact");
+        for (int i = 0; i < 600 && LevelManager.instance.getIsMovingToNewPosition; i++) EngineLoop.Step();
+        Assert.Equal(40, w.player.transform.position.x, 2);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H11_SpeechVolume()
+    {
+        var w = World();
+        var npc = C_Combat.Enemy(new Vector3(8, 1, 0));
+        var lines = Rows(typeof(Volume_Character_SpeechText), "SpeechData", new[] { ("targetCharacter", (object)npc), ("text", "Hello"), ("textDuration", 1f) },
+            new[] { ("delayTime", (object)2f), ("text", "Bye"), ("textDuration", 1f) });
+        Volume<Volume_Character_SpeechText>(5, ("speechData", lines));
+        var bubble = (TMPro.TextMeshProUGUI)SceneLoader.Get(npc, "speechText");
+        Walk(w, 5, 2);
+        Assert.Equal("Hello", bubble.text);
+        EngineLoop.Run(60);
+        Assert.Equal("Hello", bubble.text);
+        EngineLoop.Run(70);
+        Assert.Equal("Bye", bubble.text);
+        NoErrors();
+    }
+
+    static GameObject At(string name, float x, float y, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.transform.position = new Vector3(x, y, 0);
+        return go;
+    }
+
+    // An endless shaft of two sections wrapping between its up and down points.
+    static ModularElevator Shaft(float x)
+    {
+        var shaft = At("Shaft", x, 0);
+        var (carrier, up, down) = (At("Parts", x, 0, shaft.transform).transform, At("Up", x, 8, shaft.transform).transform, At("Down", x, -8, shaft.transform).transform);
+        At("Part 0", x, 0, carrier);
+        At("Part 1", x, 7.95f, carrier);
+        return Make<ModularElevator>(shaft, ("partsCarrier", carrier), ("upPoint", up), ("downPoint", down), ("sectionHeight", 7.9f));
+    }
+
+    static Prototype_Script_Elevator Elevator(float x, int count)
+    {
+        var platform = At("Elevator Platform", x, 5);
+        var car = At("Elevator", x, 0, platform.transform);
+        car.AddComponent<BoxCollider>();
+        return Make<Prototype_Script_Elevator>(car, ("floors", Enumerable.Range(0, count).Select(i => At("Floor " + i, x, 10 * i)).ToList()), ("speed", 600f));
+    }
+
+    [Fact]
+    public void H12_Elevators()
+    {
+        var w = World();
+        var elevator = Elevator(60, 2);
+        var platform = elevator.transform.parent;
+        Assert.Equal(0, platform.transform.position.y);
+        var (activated, reached) = (On(elevator, "onActivateEvent"), On(elevator, "onReachEvent"));
+        var moves = new List<string>();
+        elevator.delegate_moveStart += () => moves.Add("start");
+        elevator.delegate_moveEnd += () => moves.Add("end");
+        EngineLoop.Step();
+        elevator.StartMoveToFloor(1);
+        EngineLoop.Run(60);
+        Assert.Equal(10, platform.transform.position.y, 1);
+        Assert.Equal((1, 1, 1), (activated.n, reached.n, elevator.getCurrentFloor));
+        Assert.Equal(new[] { "start", "end" }, moves);
+
+        var key = ScriptableObject.CreateInstance<Data_Item>();
+        var lever = Volume<Prototype_Script_ElevatorLever>(15, ("target", elevator), ("floor", 1), ("item", key));
+        lever.CallElevator();
+        Assert.False(elevator.getIsMoving);
+
+        var setter = Volume<Volume_ElevatorFloorSetter>(5, ("targetElevator", elevator), ("floorNumber", 0));
+        var set = On(setter, "invokeEvent");
+        Walk(w, 5);
+        Assert.Equal((0, 0f, 1), (elevator.getCurrentFloor, platform.transform.position.y, set.n));
+
+        var modular = Shaft(80);
+        var parts = ((Transform)SceneLoader.Get(modular, "partsCarrier")).Cast<Transform>().ToArray();
+        EngineLoop.Run(3);
+        Assert.True(parts[0].localPosition.y > 0);
+        Assert.Equal(-7.9f + parts[0].localPosition.y, parts[1].localPosition.y, 3);
+        NoErrors();
+    }
+
+    static bool Playing(Animator a, string state) => a.GetCurrentAnimatorStateInfo(0).IsName(state);
+
+    // The player's pull (the Absorb ability, its talent acquired) held and released, as the host feeds it.
+    static void Pull(GameWorld w)
+    {
+        var absorb = Character_CustomModule_Player_Absorb.instance;
+        var talent = (Data_Talent)SceneLoader.Get(absorb, "requiredTalent");
+        if (!PlayerData_Talents.instance.IsTalentAquired(talent))
+        {
+            var rank = new Data_Talent.RanksData();
+            SceneLoader.Set(rank, "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]);
+            SceneLoader.Set(talent, "ranksData", new[] { rank });
+            SceneLoader.Set(talent, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
+            PlayerData_Talents.instance.SetTalentRank(talent, 0);
+        }
+        Character_CustomModule_PlayerAttributesHandler.instance.currentStaminaPoints = 100;
+        var host = new Host(w, _ => { });
+        host.Feed("Pull 1 20");
+        for (int i = 0; i < 4; i++) host.Feed("");
+    }
+
+    [Fact]
+    public void H13_PalaceElevatorQuest()
+    {
+        var w = World();
+        var elevator = Elevator(60, 4);
+        var (floor, mid, ambush) = (Flag("Floor"), Flag("Mid"), Flag("Ambush"));
+        var blocker = new GameObject("Mid Blocker").AddComponent<Animator>();
+        var head = new GameObject("Head").AddComponent<MeshRenderer>();
+        head.material = new Material(Shader.Find("Head"));
+        var go = new GameObject("Palace Elevator");
+        go.SetActive(false);
+        var handler = go.AddComponent<Gameplay_PalaceElevatorHandler>();
+        var up = Volume<Gameplay_PalaceElevator_Lever_Control>(20, ("moveUp", true), ("controlHandler", handler), ("Wire", null));
+        var down = Volume<Gameplay_PalaceElevator_Lever_Control>(5, ("controlHandler", handler), ("Wire", null));
+        var summon = Make<Gameplay_PalaceElevator_Lever_Summon>(At("Summon Lever", 3, 2), ("floorIndex", 2), ("controlHandler", handler), ("Wire", null));
+        summon.gameObject.AddComponent<Animator>();
+        Make<Gameplay_PalaceElevatorHandler>(go, ("elevatorFlag_currentFloor", floor), ("floorFlag_basement", Flag("Basement")), ("floorFlag_mid", mid), ("floorFlag_high", Flag("High")),
+            ("elevatorBlockers_basement", new Animator[0]), ("elevatorBlockers_mid", new[] { blocker }), ("elevatorBlockers_high", new Animator[0]), ("leverUp", up), ("leverDown", down),
+            ("elevatorHandler", elevator), ("elevatorChain_left", Shaft(90)), ("elevatorChain_right", Shaft(100)), ("mainHeadRenderer", head), ("elevatorInvasionGSF", ambush),
+            ("elevatorInvasion_firstTime", new CharacterHandler[0]), ("elevatorInvasion_secondTime", new CharacterHandler[0]), ("Wire", null));
+        EngineLoop.Run(20);
+        Assert.Equal(1, elevator.getCurrentFloor);
+
+        Pull(w);
+        Assert.True(Playing(blocker, "Open"));
+        Assert.Equal((1, 2, 1), (mid.GetFlagValue(), floor.GetFlagValue(), ambush.GetFlagValue()));
+        EngineLoop.Run(60);
+        Assert.Equal(2, elevator.getCurrentFloor);
+
+        Walk(w, 5);
+        Press("Interact");
+        EngineLoop.Run(120);
+        Assert.Equal((1, 1), (floor.GetFlagValue(), elevator.getCurrentFloor));
+        Assert.True(Playing((Animator)SceneLoader.Get(down, "leverAnimator"), "Use"));
         NoErrors();
     }
 }

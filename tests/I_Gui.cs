@@ -25,15 +25,8 @@ public class I_Gui
         return go;
     }
 
-    // Builds a component as a scene holds it: its serialized fields set before Awake/OnEnable.
-    static T Build<T>(params object[] fields) where T : Component
-    {
-        var go = Go(typeof(T).Name, null, false);
-        var c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(c, (string)fields[i], fields[i + 1]);
-        go.SetActive(true);
-        return c;
-    }
+    // A component on its own object as a scene holds it: its serialized fields set before Awake/OnEnable.
+    static T Build<T>(params object[] fields) where T : MonoBehaviour => Widget<T>(Go(typeof(T).Name, null, false), fields);
 
     static T Set<T>(T c, params object[] fields) where T : Component
     {
@@ -166,9 +159,11 @@ public class I_Gui
         EngineLoop.Step();
     }
 
+    // A pad plugged in and pressed, or unplugged and the mouse moved.
     static void UseController(bool pad)
     {
         if (pad && ReInput.controllers.joystickCount == 0) ReInput.HostConnectJoystick("Pad", "Button A");
+        if (!pad) foreach (var j in ReInput.controllers.Joysticks.ToArray()) ReInput.HostDisconnectJoystick(j);
         if (pad) HostInput.SetButton("Button A", true); else HostInput.mousePosition += Vector3.one;
         EngineLoop.Step();
         HostInput.SetButton("Button A", false);
@@ -260,6 +255,7 @@ public class I_Gui
         Assert.Equal(top.gameObject, EventSystem.current.currentSelectedGameObject);
         EngineLoop.Run(10);
         Assert.Equal(low.gameObject, EventSystem.current.currentSelectedGameObject);
+        UseController(false);
         NoErrors();
     }
 
@@ -286,8 +282,8 @@ public class I_Gui
     {
         Reset();
         var banner = MessageBanner();
-        var carrier = (RectTransform)SceneLoader.Get(banner, "graphicCarrier");
-        var normal = (TextMeshProUGUI)SceneLoader.Get(banner, "text_normal");
+        var carrier = (RectTransform)Get(banner, "graphicCarrier");
+        var normal = (TextMeshProUGUI)Get(banner, "text_normal");
         var group = banner.GetComponent<CanvasGroup>();
         Assert.False(carrier.gameObject.activeSelf);
         UIMessageHandler.instance.WriteMessage(UIMessageHandler.MessageType.Normal, new Volume_Message.MessageSetting("Hello", 2, UIMessageHandler.WriteMode.Override));
@@ -299,7 +295,7 @@ public class I_Gui
         Assert.Equal(0f, group.alpha);
         Assert.False(carrier.gameObject.activeSelf);
 
-        var kin = (TextMeshProUGUI)SceneLoader.Get(banner, "text_kin");
+        var kin = (TextMeshProUGUI)Get(banner, "text_kin");
         banner.WriteMessage(UIMessageHandler.MessageType.Kin, new Volume_Message.MessageSetting("Kin speaks", -1, UIMessageHandler.WriteMode.Override));
         EngineLoop.Run(3);
         Assert.True(kin.transform.parent.gameObject.activeSelf);
@@ -376,11 +372,21 @@ public class I_Gui
         vsync.onValueChanged.AddPersistentListener(v => window.SetVSync());
         EngineLoop.Step();
         dropdown.value = 1;
+        dropdown.value = 0;
         EventSystemHost.Click(vsync.gameObject);
         window.OnApply();
-        Assert.Equal(1920, Screen.width);
+        Assert.Equal(1280, Screen.width);
         Assert.Equal(1, QualitySettings.vSyncCount);
         Assert.False(Screen.fullScreen);
+        Screen.SetResolution(1920, 1080, true);
+
+        var quality = Ui<TMP_Dropdown>("Quality");
+        var basic = Build<BasicSettingsManager>("brightnessSlider", Ui<Slider>("Brightness"), "qualityPresetsDropdown", quality);
+        quality.onValueChanged.AddPersistentListener(v => basic.ChangeQualitySetting());
+        Assert.Equal("Custom", quality.options[0].text);
+        quality.value = 3;
+        Assert.Equal(3, QualitySettings.GetQualityLevel());
+        QualitySettings.SetQualityLevel(5);
         NoErrors();
     }
 
@@ -438,13 +444,13 @@ public class I_Gui
             "allKeybindsButtons", rows, "duplicateBindingWarning", warning);
         panel.SetActive(true);
         EngineLoop.Run(2);
-        var jumpText = (TextMeshProUGUI)SceneLoader.Get(rows[0], "inputNameText");
+        var jumpText = (TextMeshProUGUI)Get(rows[0], "inputNameText");
         Assert.Equal("Space", jumpText.text);
         Assert.False(warning.activeSelf);
 
         EventSystemHost.Click(rows[0].gameObject);
         Assert.True(selector.activeSelf);
-        Assert.Equal("Jump", ((TextMeshProUGUI)SceneLoader.Get(mapper, "keybindSelector_actionName")).text);
+        Assert.Equal("Jump", Text(mapper, "keybindSelector_actionName"));
         HostInput.SetKey(KeyCode.F, true);
         EngineLoop.Run(3);
         HostInput.SetKey(KeyCode.F, false);
@@ -481,15 +487,15 @@ public class I_Gui
         foreach (var f in new[] { "levelText", "areaText", "playTimeText" }) Set(frame, f, Ui<TextMeshProUGUI>(f, go.transform));
         go.SetActive(true);
         Build<MainMenu_CharacterSelection>("characterFrames", new[] { frame }, "deleteConfirmationWindow", Go("Delete?"));
-        Assert.True(((GameObject)SceneLoader.Get(frame, "isEmptryCarrier")).activeSelf);
+        Assert.True(((GameObject)Get(frame, "isEmptryCarrier")).activeSelf);
 
         frame.SetCharacterInfo(0, 5, "", null, 3720, "slot0");
-        Assert.True(((GameObject)SceneLoader.Get(frame, "isFilledCarrier")).activeSelf);
-        Assert.Equal("Level 5", ((TextMeshProUGUI)SceneLoader.Get(frame, "levelText")).text);
-        Assert.Equal("Pillar", ((TextMeshProUGUI)SceneLoader.Get(frame, "areaText")).text);
-        Assert.Equal("1 hour, 2 minutes", ((TextMeshProUGUI)SceneLoader.Get(frame, "playTimeText")).text);
+        Assert.True(((GameObject)Get(frame, "isFilledCarrier")).activeSelf);
+        Assert.Equal("Level 5", Text(frame, "levelText"));
+        Assert.Equal("Pillar", Text(frame, "areaText"));
+        Assert.Equal("1 hour, 2 minutes", Text(frame, "playTimeText"));
         EventSystemHost.Select(go);
-        Assert.True(((GameObject)SceneLoader.Get(frame, "onSelectedGraphic")).activeSelf);
+        Assert.True(((GameObject)Get(frame, "onSelectedGraphic")).activeSelf);
         EventSystemHost.Click(go);
         Assert.Equal("slot0", SyncHandler.currentCharacterFileName);
         EngineLoop.Step();
@@ -538,7 +544,7 @@ public class I_Gui
             foreach (var f in new[] { "graphicCarrier", "status_inProgress", "status_learned" }) Set(node, f, Go(f, node.transform));
             return node;
         }).ToArray();
-        GameObject Part(int i, string f) => (GameObject)SceneLoader.Get(nodes[i], f);
+        GameObject Part(int i, string f) => (GameObject)Get(nodes[i], f);
         PlayerData_Talents.instance.SetTalentRank(talents[0], 0);
         PlayerData_Hunt.instance.SetAbsorbCount(talents[1].getUnlockedByFamily, 1);
         tree.SetActive(true);
@@ -546,7 +552,7 @@ public class I_Gui
         Assert.True(Part(0, "status_learned").activeSelf);
         Assert.True(Part(1, "status_inProgress").activeSelf && !Part(1, "status_learned").activeSelf);
         Assert.False(Part(2, "graphicCarrier").activeSelf);
-        var name = (TextMeshProUGUI)SceneLoader.Get(handler, "talentNameText");
+        var name = (TextMeshProUGUI)Get(handler, "talentNameText");
         EventSystemHost.Select(nodes[1].gameObject);
         Assert.Equal("???", name.text);
         EventSystemHost.Select(null);
@@ -577,8 +583,8 @@ public class I_Gui
         Set(frame, "talentIconImage", Ui<Image>("Icon", go.transform), "rankImages", ranks, "rankSprite_aquired", got, "rankSprite_notAquired", missing, "upgradeTextColor_canUpgrade", Color.yellow);
         go.SetActive(true);
         frame.SetTalent(talent);
-        Assert.Equal("Lurker", ((TextMeshProUGUI)SceneLoader.Get(frame, "nameText")).text);
-        var cost = (TextMeshProUGUI)SceneLoader.Get(frame, "upgradeCostText");
+        Assert.Equal("Lurker", Text(frame, "nameText"));
+        var cost = (TextMeshProUGUI)Get(frame, "upgradeCostText");
         Assert.Equal("2", cost.text);
         Assert.Equal(Color.yellow, cost.color);
         Assert.Equal(new[] { got, missing, missing }, ranks.Select(r => r.sprite));
@@ -610,8 +616,8 @@ public class I_Gui
         SceneLoader.Set(ore, "nameTerm", "Item/Ore");
         PlayerData_Inventory.instance.GiveItem(ore, 2);
         var shown = slots.Single(m => m.getLifetime > 0);
-        Assert.Equal("Alluring Ore", ((TextMeshProUGUI)SceneLoader.Get(shown, "itemName")).text);
-        Assert.Equal("x2", ((TextMeshProUGUI)SceneLoader.Get(shown, "quantityAmount")).text);
+        Assert.Equal("Alluring Ore", Text(shown, "itemName"));
+        Assert.Equal("x2", Text(shown, "quantityAmount"));
         Assert.Equal(7f, shown.getLifetime);
         EngineLoop.Run(60);
         Assert.Equal(1f, shown.GetComponent<CanvasGroup>().alpha);
@@ -621,7 +627,7 @@ public class I_Gui
         var talent = Talent("Lurker", 1, "Family/Lurker");
         SceneLoader.Set(talent, "huntsRequired", 3);
         PlayerData_Hunt.instance.IncreaseAbsorbCount(talent.getUnlockedByFamily);
-        Assert.Contains(slots, m => m.gameObject.activeSelf && ((TextMeshProUGUI)SceneLoader.Get(m, "itemName")).text == "Lurker: 1 / 3");
+        Assert.Contains(slots, m => m.gameObject.activeSelf && Text(m, "itemName") == "Lurker: 1 / 3");
         NoErrors();
     }
 
@@ -669,6 +675,8 @@ public class I_Gui
         Assert.Equal(0f, Time.timeScale);
         Assert.True(paused == true && GUI_ControlPanel.getGameIsPaused && panel.getIsMenuOpen);
         Assert.Equal(new[] { false, false, true, false }, panels.Select(p => p.activeSelf));
+        Press("MenuPanelNext");
+        Assert.Equal(new[] { false, false, false, true }, panels.Select(p => p.activeSelf));
         panel.CloseMenu();
         Assert.Equal(1f, Time.timeScale);
         Assert.True(paused == false && !GUI_ControlPanel.getGameIsPaused && !panel.getIsMenuOpen);
@@ -764,6 +772,7 @@ public class I_Gui
         fade.FadeScreenOut(true, 1, false);
         fade.FadeScreenOut(true, 1, false);
         Assert.False(loading.activeSelf || tooltip.activeSelf);
+        GUI_FadeScreenHandler.didShowSavingTooltip = -1;
         NoErrors();
     }
 
@@ -913,6 +922,8 @@ public class I_Gui
         HostInput.SetAxis("Map", 0);
         UseController(true);
         Assert.False(GUI_ControllerDisconnectedWarning.getIsWarningActive || graphic.activeSelf);
+        UnityEngine.Object.DestroyImmediate(warning.gameObject);
+        UseController(false);
         NoErrors();
     }
 
@@ -1236,6 +1247,7 @@ public class I_Gui
         Assert.Equal(0, attributes.GetAttributeRank(health));
         Assert.Equal(cost + 10, inventory.getCurrencyAmount);
         Assert.Equal(0, PlayerData_Hunt.instance.getRefundPoints);
+        UseController(false);
         NoErrors();
     }
 

@@ -320,6 +320,7 @@ public class CharacterCombatHandler : MonoBehaviour
         }
 
         HandleHPBarVisibility();
+        HandleBlockDuration();
         HandleHpBarDeltaDrain();
         HandleKnockdown();
         WhileOnGrabUpdate();
@@ -2381,7 +2382,7 @@ public class CharacterCombatHandler : MonoBehaviour
 
         isBlocking = false;
         blockEndTime = -1f;
-        delegates.delegate_onBlockStanceEnd();
+        delegates.delegate_onBlockStanceEnd?.Invoke();
     }
 
     private void OnHitTakenWhileBlocking(CharacterHandler hitterCharacter)

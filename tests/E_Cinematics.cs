@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using Com.LuisPedroFonseca.ProCamera2D;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class E_Cinematics
+{
+	static readonly List<string> errors = new List<string>();
+	static E_Cinematics() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
+
+	static GameWorld World() { EngineLoop.Reset(); errors.Clear(); return GameWorld.Build(); }
+
+	// An object as its scene holds it: the components' null engine-part references wired to children, fields set before Awake.
+	static T Build<T>(GameObject go, params object[] fields) where T : Component
+	{
+		bool was = go.activeSelf;
+		go.SetActive(false);
+		var c = go.GetComponent<T>() ?? go.AddComponent<T>();
+		if (c is MonoBehaviour m) C_Combat.Wire(m, go);
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(c, (string)fields[i], fields[i + 1]);
+		go.SetActive(was);
+		return c;
+	}
+
+	static T Scene<T>(string name, params object[] fields) where T : Component => Build<T>(new GameObject(name), fields);
+
+	static void Frames(float seconds) => EngineLoop.Run(Mathf.CeilToInt(seconds * 60));
+
+	// The credits scene: the screen's animator, music and widgets, its fade screen.
+	static Gameplay_CreditsScreen credits;
+	static GlobalSyncerFlag Finishing()
+	{
+		var ending = Asset<GlobalSyncerFlag>("Game Ending");
+		foreach (var (f, v) in new (string, object)[] { ("gsf_gameEnding", ending), ("achiev_ending_kinship", Asset<Data_Achievement>("Kinship")), ("achiev_ending_weakness", Asset<Data_Achievement>("Weakness")) })
+			SceneLoader.Set(GameHandler.instance, f, v);
+		SceneLoader.Register("Credits Scene", CreditsScene);
+		return ending;
+	}
+	static T Asset<T>(string name) where T : ScriptableObject { var a = ScriptableObject.CreateInstance<T>(); a.name = name; return a; }
+	static void CreditsScene()
+	{
+		Scene<GUI_FadeScreenHandler>("Fade Screen");
+		credits = Scene<Gameplay_CreditsScreen>("Credits");
+		SceneLoader.Set(credits, "music", credits.gameObject.AddComponent<AudioSource>());
+	}
+
+	[Fact]
+	public void E22_CreditsScreen()
+	{
+		World();
+		var ending = Finishing();
+		GameHandler.instance.GameFinished(1);
+		Assert.Equal(1, ending.GetFlagValue());
+		EngineLoop.Run(2);
+		Assert.Equal("Credits Scene", SceneManager.GetActiveScene().name);
+		var anim = (Animator)SceneLoader.Get(credits, "creditsAnimator");
+		var indicator = (GameObject)SceneLoader.Get(credits, "accelerationIndicator");
+		credits.EnableAcceleration();
+		HostInput.SetButton("Jump", true);
+		EngineLoop.Step();
+		Assert.Equal(4f, anim.speed);
+		Assert.True(indicator.activeSelf);
+		HostInput.SetButton("Jump", false);
+		EngineLoop.Step();
+		Assert.Equal(1f, anim.speed);
+		Assert.False(indicator.activeSelf);
+		HostInput.SetKey(KeyCode.Escape, true);
+		EngineLoop.Step();
+		HostInput.SetKey(KeyCode.Escape, false);
+		Assert.True(((Animator)SceneLoader.Get(GUI_FadeScreenHandler.instance, "screenFadeAnimator")).GetCurrentAnimatorStateInfo(0).IsName("Fade Out"));
+		Frames(1.2f);
+		Assert.Equal("Main Menu Scene", SceneManager.GetActiveScene().name);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void E22_CreditsAfterTheKinshipEndingOfferToContinue()
+	{
+		World();
+		Finishing();
+		GameHandler.instance.GameFinished(0);
+		EngineLoop.Run(2);
+		Assert.True(Gameplay_CreditsScreen.gameFinished);
+		HostInput.SetKey(KeyCode.Escape, true);
+		Frames(1.5f);
+		HostInput.SetKey(KeyCode.Escape, false);
+		Assert.Equal("Credits Scene", SceneManager.GetActiveScene().name);
+		credits.Button_ContinuePlaying();
+		Frames(1.5f);
+		Assert.Equal("Game", SceneManager.GetActiveScene().name);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void E21_GrabCinematic()
+	{
+		var w = World();
+		var cam = Camera.main.gameObject;
+		cam.AddComponent<ProCamera2DCinematics>();
+		var grab = Build<Gameplay_GrabCinematic>(cam, "shakeHandler", cam.AddComponent<ProCamera2DShake>());
+		EngineLoop.Step();
+		var socket = new GameObject("Grab Socket").transform;
+		w.player.getCombatHandler.GrabStart(socket);
+		Gameplay_GrabCinematic.instance.StartGrabCinematic();
+		var shake = cam.GetComponent<ProCamera2DShake>();
+		Assert.True(cam.GetComponent<ProCamera2DCinematics>().IsPlaying);
+		Frames(0.4f);
+		Assert.True(shake.IsShaking);
+		w.player.getCombatHandler.GrabEnd(Vector3.zero, 1);
+		EngineLoop.Step();
+		Assert.False(cam.GetComponent<ProCamera2DCinematics>().IsPlaying);
+		Assert.Empty(errors);
+	}
+
+	// The camera's cinematic components, as the "Game" scene holds them, with the special-notification widgets.
+	static Gameplay_Cinematic_Kill KillCinematic()
+	{
+		var cam = Camera.main.gameObject;
+		cam.AddComponent<ProCamera2DCinematics>();
+		var notes = new GameObject("Notifications");
+		var anims = new Animator[4];
+		for (int i = 0; i < 4; i++) anims[i] = new GameObject("Notification " + i).AddComponent<Animator>();
+		Build<GUI_SpecialNotificationHandler>(notes, "notificationAnimators", anims);
+		var kill = Build<Gameplay_Cinematic_Kill>(cam);
+		EngineLoop.Run(2);
+		return kill;
+	}
+
+	[Fact]
+	public void E20_CombatCinematics()
+	{
+		World();
+		var kill = KillCinematic();
+		Character_CustomModule_Player_Parry.instance.Parry_Block(null);
+		Assert.Equal(0.01f, Time.timeScale);
+		Assert.Equal(0.01f * 0.02f, Time.fixedDeltaTime, 5);
+		EngineLoop.Run(4);
+		Assert.Equal(0.1f, Time.timeScale);
+		EngineLoop.Run(6);
+		Assert.Equal(0.2f, Time.timeScale);
+		EngineLoop.Run(4);
+		Assert.Equal(1f, Time.timeScale);
+		var at = new Vector3(3, 2, 0);
+		kill.PlayKillEffect(true, at, true);
+		Frames(0.25f);
+		var pse = (ParticleSystem)SceneLoader.Get(kill, "boss_pse");
+		Assert.Equal(at, pse.transform.position);
+		Assert.True(pse.isPlaying);
+		Assert.Equal(0.05f, Time.timeScale);
+		Frames(3.1f);
+		Assert.Equal(1f, Time.timeScale);
+		var notes = (Animator[])SceneLoader.Get(GUI_SpecialNotificationHandler.instance, "notificationAnimators");
+		Assert.True(notes[3].GetCurrentAnimatorStateInfo(0).IsName("Play"));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void E20_SlowMotionHoldsWhileTheMenuIsOpenAndCanBeBlocked()
+	{
+		World();
+		var kill = KillCinematic();
+		kill.blockCombatSlowMotion = true;
+		kill.CombatSlowMotion(Gameplay_Cinematic_Kill.SlowMotionType.DashEchoTrigger);
+		Assert.Equal(1f, Time.timeScale);
+		kill.blockCombatSlowMotion = false;
+		kill.CombatSlowMotion(Gameplay_Cinematic_Kill.SlowMotionType.DashEchoTrigger);
+		Assert.Equal(0.2f, Time.timeScale);
+		GUI_ControlPanel.instance.OpenMenu();
+		Frames(1);
+		Assert.True(GUI_ControlPanel.instance.getIsMenuOpen);
+		Assert.NotEqual(1f, Time.timeScale);
+		GUI_ControlPanel.instance.CloseMenu();
+		Frames(0.5f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void E20_ParryCinematicUnlessACameraPositioningVolumeIsActive()
+	{
+		var w = World();
+		var cam = Camera.main.gameObject;
+		var cinematics = cam.AddComponent<ProCamera2DCinematics>();
+		var target = new GameObject("Cinematic Target");
+		target.AddComponent<ProCamera2DShake>();
+		Build<Gameplay_ParryCinematic>(cam, "cinematicTarget", target.transform);
+		var volume = new GameObject("Camera Volume");
+		volume.SetActive(false);
+		volume.AddComponent<BoxCollider>().isTrigger = true;
+		volume.GetComponent<BoxCollider>().size = Vector3.one * 10;
+		volume.AddComponent<Volume_CameraPositioning>();
+		volume.transform.position = w.player.transform.position;
+		volume.SetActive(true);
+		EngineLoop.Run(3);
+		Gameplay_ParryCinematic.instance.StartParryCinematic();
+		Assert.False(cinematics.IsPlaying);
+		volume.SetActive(false);
+		EngineLoop.Step();
+		Gameplay_ParryCinematic.instance.StartParryCinematic();
+		Assert.True(cinematics.IsPlaying);
+		Assert.Empty(errors);
+	}
+}

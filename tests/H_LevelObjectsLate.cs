@@ -1,0 +1,290 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using TMPro;
+using UnityEngine.UI;
+using UnityEngine;
+using Xunit;
+
+public class H_LevelObjectsLate
+{
+    static readonly List<string> errors = new List<string>();
+    static H_LevelObjectsLate() => Debug.onLog += l => { if (l.StartsWith("Error:")) errors.Add(l); };
+
+    static void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+
+    static GameWorld World(string folder = null)
+    {
+        EngineLoop.Reset();
+        errors.Clear();
+        return GameWorld.Build(folder);
+    }
+
+    // An object as a scene holds it: built inactive at x with a trigger box and its Syncer, fields set before Awake.
+    static T Volume<T>(float x, int syncerID, params (string f, object v)[] fields) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        var box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(2, 3, 4);
+        go.transform.position = new Vector3(x, 2, 0);
+        if (syncerID > 0) SceneLoader.Set(go.AddComponent<Syncer>(), "syncerID", syncerID);
+        var t = go.AddComponent<T>();
+        foreach (var (f, v) in fields) SceneLoader.Set(t, f, v);
+        Parts(t);
+        go.SetActive(true);
+        return t;
+    }
+
+    // The parts a prefab holds under an object: each empty serialized engine part (animator, particles, audio...) on its own child.
+    static T Parts<T>(T c) where T : Component
+    {
+        for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var ft = f.FieldType;
+                if (f.GetValue(c) as Object != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                var child = new GameObject(f.Name);
+                child.transform.SetParent(c.transform, false);
+                if (ft == typeof(GameObject)) f.SetValue(c, child);
+                else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly && !ft.IsAbstract) f.SetValue(c, ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+                else Object.DestroyImmediate(child);
+            }
+        return c;
+    }
+
+    // The world map as the "Map" scene object holds it: pieces A and B under the "Caves" reveal group, C outside it.
+    static Image[] Map()
+    {
+        Object.DestroyImmediate(MapHandler.instance.gameObject);
+        var go = new GameObject("Map");
+        go.SetActive(false);
+        var world = new GameObject("World Map", typeof(RectTransform)).transform;
+        var caves = new GameObject("Caves", typeof(RectTransform)).transform;
+        world.SetParent(go.transform, false);
+        caves.SetParent(world, false);
+        var pieces = new List<Image>();
+        foreach (var n in new[] { "A", "B", "C" })
+        {
+            var piece = new GameObject("Map Darken " + n, typeof(RectTransform), typeof(Image));
+            piece.transform.SetParent(n == "C" ? world : caves, false);
+            pieces.Add(piece.GetComponent<Image>());
+        }
+        var map = go.AddComponent<MapHandler>();
+        SceneLoader.Set(map, "worldMapTransform", world);
+        SceneLoader.Set(map, "skyAttractionPointTransform", world);
+        SceneLoader.Set(map, "revealGroupsCarriers", new Dictionary<string, Transform> { { "Caves", caves } });
+        go.SetActive(true);
+        EngineLoop.Step();
+        return pieces.ToArray();
+    }
+
+    // The HUD's message banner: a text per message kind under its graphic carrier.
+    static TextMeshProUGUI Banner()
+    {
+        var go = new GameObject("Messages");
+        go.SetActive(false);
+        var banner = go.AddComponent<UIMessageHandler>();
+        SceneLoader.Set(banner, "alphaController", go.AddComponent<CanvasGroup>());
+        var carrier = new GameObject("Graphic", typeof(RectTransform)).transform;
+        carrier.SetParent(go.transform, false);
+        SceneLoader.Set(banner, "graphicCarrier", carrier);
+        foreach (var kind in new[] { "normal", "kin", "specialItem", "huntPoint" })
+        {
+            var text = new GameObject(kind, typeof(TextMeshProUGUI), typeof(UI_InputizeText));
+            text.transform.SetParent(carrier, false);
+            SceneLoader.Set(banner, "messageCarrier_" + kind, text);
+            SceneLoader.Set(banner, "text_" + kind, text.GetComponent<TextMeshProUGUI>());
+        }
+        Parts(banner);
+        go.SetActive(true);
+        return (TextMeshProUGUI)SceneLoader.Get(banner, "text_normal");
+    }
+
+    static float Hp(GameWorld w) => w.player.getCharacterData.currentHitPoints;
+
+    static Volume_DamageZone DamageZone(Transform parent)
+    {
+        var zone = Volume<Volume_DamageZone>(0, 0);
+        zone.transform.SetParent(parent, false);
+        zone.transform.localPosition = Vector3.zero;
+        SceneLoader.Set(zone.hitParameters, "hitPowerMultiplier", 10f);
+        return zone;
+    }
+
+    static Rigidbody Body(string name, Vector3 at, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.transform.position = at;
+        go.AddComponent<SphereCollider>().radius = 0.4f;
+        return go.AddComponent<Rigidbody>();
+    }
+
+    static void Walk(GameWorld w, float x, int frames = 10)
+    {
+        var p = w.player.transform.position;
+        w.player.transform.position = new Vector3(x, p.y, p.z);
+        EngineLoop.Run(frames);
+    }
+
+    [Fact]
+    public void H35_AnalyticProgressReport()
+    {
+        var w = World();
+        var v = Volume<Volume_AnalyticProgressReport>(5, 35, ("reportName", "Cave"));
+        var syncer = v.GetComponent<Syncer>();
+        Walk(w, 5);
+        var file = Path.Combine(Application.persistentDataPath, "Progress Logs", "Progress Report Game-Cave.txt");
+        Assert.True(File.Exists(file), string.Join("\n", errors));
+        var text = File.ReadAllText(file);
+        Assert.Contains("Level: ", text);
+        Assert.Contains("Current Mass Amount: 0", text);
+        Assert.Contains("Main Weapon: ", text);
+        Assert.False(v.gameObject.activeSelf);
+        Assert.Equal(1, syncer.GetFlagValue("Death Count"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H34_ExposeMapTile()
+    {
+        var w = World();
+        var pieces = Map();
+        Volume<Volume_ExposeMapTile>(5, 34, ("mapPieceNames", new[] { "Map Darken A", "Map Darken C" }));
+        Walk(w, 5);
+        // No beacon has opened the pieces to view yet, so they are kept for when one does.
+        Assert.Equal(new[] { true, false, true }, MapHandler.instance.getFutureRevealData);
+        Assert.True(pieces[0].enabled);
+        MapHandler.instance.EnableMapReveal("Caves", false);
+        Assert.Equal(new[] { false, true, true }, new[] { pieces[0].enabled, pieces[1].enabled, pieces[2].enabled });
+        NoErrors();
+    }
+
+    [Fact]
+    public void H33_Beacon()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "grime-h33-" + System.Guid.NewGuid().ToString("N"));
+        var w = World(folder);
+        var pieces = Map();
+        var text = Banner();
+        var counter = ScriptableObject.CreateInstance<GlobalSyncerFlag>();
+        counter.name = "Beacons Lit";
+        var say = new[] { new Volume_Message.MessageSetting("The caves are charted", 2, UIMessageHandler.WriteMode.Override) };
+        var message = Volume<Volume_Message>(60, 330, ("messages", say));
+        BeaconHandler Beacon() => Volume<BeaconHandler>(5, 33, ("revealGroup", "Caves"), ("gsfCounter", counter), ("onActivateMessage", message));
+        var beacon = Beacon();
+        Walk(w, 5);
+        HostInput.SetButton("Interact", true);
+        EngineLoop.Step();
+        HostInput.SetButton("Interact", false);
+        EngineLoop.Run(65);
+        var anim = (Animator)SceneLoader.Get(beacon, "anim");
+        Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("Activate"), string.Join("\n", errors));
+        Assert.True(pieces[0].enabled);
+        EngineLoop.Run(125);
+        Assert.False(pieces[0].enabled || pieces[1].enabled);
+        Assert.Equal(1, counter.GetFlagValue());
+        Assert.Equal(1, beacon.GetComponent<Syncer>().GetFlagValue("Did Activate"));
+        EngineLoop.Run(250);
+        Assert.False(message.gameObject.activeSelf);
+        Assert.Equal("The caves are charted", text.text);
+        NoErrors();
+
+        EngineLoop.Quit();
+        World(folder);
+        beacon = Beacon();
+        EngineLoop.Run(2);
+        Assert.True(((Animator)SceneLoader.Get(beacon, "anim")).GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+        Assert.True(((AudioSource)SceneLoader.Get(beacon, "playWhileActiveAudio")).gameObject.activeSelf);
+        Assert.Equal(1, counter.GetFlagValue());
+        NoErrors();
+    }
+
+    [Fact]
+    public void H31_KillPlaneAndStartAsleep()
+    {
+        var w = World();
+        var eraser = Volume<EraseOnEnter>(5, 0);
+        eraser.transform.position = new Vector3(5, -30, 0);
+        eraser.GetComponent<BoxCollider>().size = new Vector3(40, 2, 10);
+        var rock = Body("Rock", new Vector3(5, -27, 0));
+        w.player.transform.position = new Vector3(8, -30, 0);
+        EngineLoop.Run(2);
+        Assert.InRange(w.player.transform.position.y, -1, 1);
+        Assert.Equal(Vector3.zero, w.player.getRigidBody.velocity);
+        EngineLoop.Run(60);
+        Assert.True(rock == null);
+
+        var pile = new GameObject("Debris Pile");
+        pile.SetActive(false);
+        var stones = new[] { Body("Stone", new Vector3(20, 6, 0), pile.transform), Body("Stone", new Vector3(21, 6, 0), pile.transform) };
+        pile.AddComponent<ForcedPhysicSleep>();
+        pile.SetActive(true);
+        EngineLoop.Run(20);
+        Assert.All(stones, s => Assert.True(s.IsSleeping() && s.transform.position.y == 6));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H30_FallingRockTrap()
+    {
+        var w = World();
+        EngineLoop.Run(130); // the opening's 2 s of protection
+        var trap = new GameObject("Falling Rock Trap");
+        trap.SetActive(false);
+        var rock = new GameObject("Rock").transform;
+        rock.SetParent(trap.transform, false);
+        rock.position = new Vector3(5, 9, 0);
+        var target = new GameObject("Target").transform;
+        target.position = new Vector3(5, 1.5f, 0);
+        var zone = DamageZone(rock);
+        zone.gameObject.SetActive(false);
+        var t = Parts(trap.AddComponent<Trap_FallingRock_ExternalTrigger>());
+        foreach (var (f, v) in new (string, object)[] { ("rock", rock), ("targetTransform", target), ("damageZone", zone.transform), ("warningAnim", "Warning"), ("speed", 10f) })
+            SceneLoader.Set(t, f, v);
+        trap.SetActive(true);
+        Walk(w, 5);
+        float hp = Hp(w);
+        t.Triggered();
+        EngineLoop.Run(20);
+        Assert.True(((Animator)SceneLoader.Get(t, "animator")).GetCurrentAnimatorStateInfo(0).IsName("Warning"));
+        Assert.False(zone.gameObject.activeSelf);
+        EngineLoop.Run(30);
+        Assert.True(zone.gameObject.activeSelf && rock.position.y < 9);
+        EngineLoop.Run(40);
+        Assert.True(Hp(w) < hp);
+        Assert.Equal(1.5f, rock.position.y, 2);
+        Assert.False(zone.gameObject.activeSelf);
+        EngineLoop.Run(20);
+        Assert.False(rock.gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H29_DamagingRigidbody()
+    {
+        var w = World();
+        EngineLoop.Run(130);
+        var log = DamageZone(null);
+        log.gameObject.SetActive(false);
+        log.transform.position = new Vector3(12, 2, 0);
+        var body = log.gameObject.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        SceneLoader.Set(log.gameObject.AddComponent<Prototype_DamagingRigidbody>(), "killOnStop", true);
+        log.gameObject.SetActive(true);
+        Walk(w, 6, 2);
+        Assert.False(log.enabled);
+        float hp = Hp(w);
+        body.velocity = new Vector3(-10, 0, 0);
+        EngineLoop.Run(5);
+        Assert.True(log.enabled);
+        EngineLoop.Run(40);
+        Assert.True(Hp(w) < hp);
+        body.velocity = Vector3.zero;
+        EngineLoop.Run(2);
+        Assert.True(log == null);
+        NoErrors();
+    }
+}

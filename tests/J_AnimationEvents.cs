@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class J_AnimationEvents
+{
+	static readonly List<string> errors = new List<string>();
+	static J_AnimationEvents() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
+
+	static (GameWorld w, CharacterHandler enemy) World(float x = 2)
+	{
+		var r = C_Combat.World(x);
+		EngineLoop.Run(3);
+		errors.Clear();
+		return r;
+	}
+
+	static T Asset<T>(params object[] fields) where T : ScriptableObject
+	{
+		var a = ScriptableObject.CreateInstance<T>();
+		a.name = typeof(T).Name;
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(a, (string)fields[i], fields[i + 1]);
+		return a;
+	}
+
+	[Fact]
+	public void J1_GraphicEventDispatch()
+	{
+		var (w, e) = World();
+		var pg = w.player.getGraphicHandler;
+		var item = Asset<Data_AnimationEvent_Item>();
+		Data_AnimationEvent_Item got = null;
+		int any = 0;
+		pg.delegate_onItemEvent += i => got = i;
+		pg.delegate_onAnyAnimationEvent += () => any++;
+		pg.Item(item);
+		Assert.Same(item, got);
+		Assert.Same(item, pg.getLastAE_Item);
+		Assert.Equal(1, any);
+		var eg = e.getGraphicHandler;
+		eg.delegate_onItemEvent += i => got = null;
+		eg.Item(item);
+		Assert.Same(item, got);
+		EngineLoop.Step();
+		Assert.Null(got);
+		float hp = e.getCharacterData.currentHitPoints;
+		w.player.transform.position = new Vector3(1, 1, 0);
+		pg.Area(Asset<Data_AnimationEvent_Area>("offset", new Vector3(1, 0.5f, 0), "effectRadius", 1f));
+		Assert.True(e.getCharacterData.currentHitPoints < hp);
+		Assert.NotNull(pg.GetGraphicSocket("Head").getSocketTransform);
+		Assert.Empty(errors);
+	}
+}
+
+public class J_AnimationEvents_Special
+{
+	static T Asset<T>(params object[] fields) where T : ScriptableObject
+	{
+		var a = ScriptableObject.CreateInstance<T>();
+		a.name = typeof(T).Name;
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(a, (string)fields[i], fields[i + 1]);
+		return a;
+	}
+
+	// An enemy's clip event: queued by its graphic and run in the graphic's LateUpdate.
+	static void Clip(CharacterHandler c, Data_AnimationEvent_Special e)
+	{
+		c.getGraphicHandler.Special(e);
+		EngineLoop.Step();
+	}
+
+	[Fact]
+	public void J2_SpecialEvents()
+	{
+		var (w, e) = C_Combat.World();
+		EngineLoop.Run(3);
+		Clip(e, Asset<Data_AnimationEvent_Special_CharacterGhostLayer>("duration", 0.5f));
+		Assert.Equal(LayerMask.NameToLayer("CharacterGhost"), e.gameObject.layer);
+		EngineLoop.Run(40);
+		Assert.Equal(LayerMask.NameToLayer("Character"), e.gameObject.layer);
+		var fx = ScriptableObject.CreateInstance<Profile_ModifierEffect>();
+		Clip(e, Asset<Data_AnimationEvent_Special_GiveModifierEffect>("effect", fx));
+		Assert.Contains(e.getModifierHandler.getActiveTimedModifiers, m => m.originalProfile == fx);
+		Clip(e, Asset<Data_AnimationEvent_Special_ChangeColliderDimensions>("newRadius", 0.7f, "newHeight", 3f));
+		Assert.Equal(0.7f, e.getCharacterCollider.radius);
+		Assert.Equal(3f, e.getCharacterCollider.height);
+		var act = Asset<Data_Character_Action>("animationStateName", "Slam");
+		Clip(e, Asset<Data_AnimationEvent_Special_ExecuteAction>("action", act));
+		Assert.Same(act, e.getCurrentCharacterAction);
+	}
+
+	[Fact]
+	public void J3_StateAndFacing()
+	{
+		var (w, e) = C_Combat.World();
+		EngineLoop.Run(3);
+		Clip(e, Asset<Data_AnimationEvent_Special_CombatModifiers>("durationBasedOn", Enum.Parse(typeof(Data_AnimationEvent_Special_CombatModifiers).GetNestedType("DurationBasedOn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public), "FixedValue"), "givesProtection", true));
+		Assert.True(e.isProtected);
+		EngineLoop.Run(65);
+		Assert.False(e.isProtected);
+		Clip(e, Asset<Data_AnimationEvent_Special_ToggleRigidbodyKinematic>("setKinematic", true));
+		Assert.True(e.getRigidBody.isKinematic);
+		e.getAiController.getAiKnowledge.currentTarget = w.player;
+		Assert.Equal(1, e.getFacingDirection);
+		Clip(e, Asset<Data_AnimationEvent_Special_TurnCharacter>("towardsTarget", true));
+		Assert.Equal(-1, e.getFacingDirection);
+		var near = new GameObject("Near").transform; near.position = new Vector3(3, 1, 0);
+		var far = new GameObject("Far").transform; far.position = new Vector3(9, 1, 0);
+		SceneLoader.Set(e, "teleportPoints", new[] { near, far });
+		e.getGraphicHandler.Special(Asset<Data_AnimationEvent_Special_TeleportToPoint>());
+		EngineLoop.Step();
+		Assert.Equal(far.position, e.transform.position);
+	}
+
+	[Fact]
+	public void J6_GrabSequence()
+	{
+		var (w, e) = C_Combat.World(1f);
+		EngineLoop.Run(120);
+		e.FaceTowardsTransform(w.player.transform, true);
+		var onGrab = Asset<Data_Character_Action>("animationStateName", "Grab Hold");
+		Assert.True(e.ExecuteAction(Asset<Data_Character_Action>("animationStateName", "Grab Attack")));
+		Clip(e, Asset<Data_AnimationEvent_Special_Grab_Catch>("onGrabAction", onGrab, "grabWeaponIndex", -1, "grabSize", new Vector2(1, 0.5f)));
+		Assert.Same(w.player, e.getCombatHandler.getCurrentlyGrabbedCharacter);
+		Assert.Same(e.GetGraphicSocket("HandRight").getSocketTransform, w.player.getGraphicCarrier.parent);
+		Assert.Same(onGrab, e.getCurrentCharacterAction);
+		Clip(e, Asset<Data_AnimationEvent_Special_Grab_ChangeSocket>());
+		Assert.Same(e.GetGraphicSocket("HandLeft").getSocketTransform, w.player.getGraphicCarrier.parent);
+		float hp = w.player.getCharacterData.currentHitPoints;
+		Clip(e, Asset<Data_AnimationEvent_Special_Grab_Damage>("damageMultiplier", 2f));
+		Assert.Equal(hp - 2 * e.getCharacterData.getCurrentPhysicalAttackPower, w.player.getCharacterData.currentHitPoints, 1);
+		Clip(e, Asset<Data_AnimationEvent_Special_Grab_Release>());
+		Assert.Null(e.getCombatHandler.getCurrentlyGrabbedCharacter);
+		Assert.Equal(new Vector3(-5, 3, 0), w.player.getRigidBody.velocity);
+	}
+
+	[Fact]
+	public void J7_DeflectWindows()
+	{
+		var (w, e) = C_Combat.World();
+		EngineLoop.Run(3);
+		var parry = Asset<Data_AnimationEvent_Special_Deflect>("deflectType", Nested("DeflectType", "Parry"));
+		Clip(e, parry);
+		float hp = e.getCharacterData.currentHitPoints;
+		HitParameters Melee() { var h = new HitParameters { hitter = w.player, hitPower = 10, canBeParried = true, isMeleeHit = true }; return h; }
+		e.getCombatHandler.TakeHit(Melee());
+		Assert.Equal(hp, e.getCharacterData.currentHitPoints);
+		EngineLoop.Run(20);
+		e.getCombatHandler.TakeHit(Melee());
+		Assert.Equal(hp - 10, e.getCharacterData.currentHitPoints, 1);
+		Clip(e, Asset<Data_AnimationEvent_Special_Deflect>("deflectType", Nested("DeflectType", "Block"), "blockDirection", Nested("BlockDirection", "BackDirection")));
+		Assert.True(e.getCombatHandler.getIsBlocking);
+		Assert.Equal(-e.getFacingDirection, (int)SceneLoader.Get(e.getCombatHandler, "blockingDirection"));
+		EngineLoop.Run(15);
+		Assert.False(e.getCombatHandler.getIsBlocking);
+		Toggle(true);
+		Clip(e, Asset<Data_AnimationEvent_Special_Deflect>("deflectType", Nested("DeflectType", "Block")));
+		EngineLoop.Run(15);
+		Assert.True(e.getCombatHandler.getIsBlocking);
+		Toggle(false);
+	}
+
+	static void Toggle(bool extended)
+	{
+		object t = GlobalParameters.instance.getGeneralToggles;
+		SceneLoader.Set(t, "ExtendParryTimeframeActive", extended);
+		SceneLoader.Set(GlobalParameters.instance, "generalToggles", t);
+	}
+
+	static object Nested(string type, string value) => Enum.Parse(typeof(Data_AnimationEvent_Special_Deflect).GetNestedType(type, System.Reflection.BindingFlags.NonPublic), value);
+
+	[Fact]
+	public void J10_CustomEventHooks()
+	{
+		var (w, e) = C_Combat.World();
+		var go = new GameObject("Cutscene Prop");
+		go.SetActive(false);
+		var anim = go.AddComponent<Animator>();
+		var ev = go.AddComponent<Animation_CustomEvents>();
+		var part = new GameObject("Part").transform;
+		part.gameObject.SetActive(false);
+		var group = Activator.CreateInstance(typeof(Animation_CustomEvents).GetNestedType("TargetGroup", System.Reflection.BindingFlags.NonPublic));
+		SceneLoader.Set(group, "targets", new[] { part });
+		var groups = Array.CreateInstance(group.GetType(), 1);
+		groups.SetValue(group, 0);
+		SceneLoader.Set(ev, "targetGroups", groups);
+		int awoke = 0;
+		((UnityEngine.Events.UnityEvent)SceneLoader.Get(ev, "onAwakeAction")).AddListener(() => awoke++);
+		go.SetActive(true);
+		Assert.Equal(1, awoke);
+		go.SendMessage("TurnTargetGroupOn", (object)0);
+		Assert.True(part.gameObject.activeSelf);
+		go.SendMessage("SetNPCStateToValue", 3);
+		Assert.Equal(3, anim.GetInteger("State"));
+		anim.Play("Idle");
+		go.SendMessage("TurnBack", 0.3f);
+		EngineLoop.Run(30);
+		Assert.Equal(180f, go.transform.localEulerAngles.y, 1);
+		go.transform.position = e.transform.position;
+		float hp = e.getCharacterData.currentHitPoints;
+		var area = Asset<Data_AnimationEvent_Area>("effectRadius", 1.5f);
+		SceneLoader.Set(area.getHitParameters, "hitPowerMultiplier", 5f);
+		go.SendMessage("Area", area);
+		Assert.True(e.getCharacterData.currentHitPoints < hp);
+		go.transform.SetParent(e.getGraphicCarrier, false);
+		go.SendMessage("DisableCharacter");
+		Assert.False(e.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J12_PropAnimatorHelpers()
+	{
+		EngineLoop.Reset();
+		var go = new GameObject("Door");
+		go.SetActive(false);
+		var anim = go.AddComponent<Animator>();
+		var p = go.AddComponent<PlayAnimatorStateByName>();
+		SceneLoader.Set(p, "stateToPlay", "Open");
+		SceneLoader.Set(p, "setState", true);
+		SceneLoader.Set(p, "state", 2);
+		SceneLoader.Set(p, "animatorSpeed", 0.5f);
+		go.AddComponent<SetRandomVaseArmIdle>();
+		go.SetActive(true);
+		Assert.Equal(0.5f, anim.speed);
+		Assert.Equal(2, anim.GetInteger("State"));
+		Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("Open"));
+		EngineLoop.Step();
+		Assert.Contains(anim.GetFloat("RandomIdle"), new[] { 0f, 1f, 2f, 3f });
+		var sep = new GameObject("Ambient").AddComponent<PlaySEPByRef>();
+		Assert.False(sep.enabled);
+	}
+}
