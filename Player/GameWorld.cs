@@ -38,7 +38,7 @@ public sealed class GameWorld
 		SceneLoader.Set(preset, "specialIntrosPlayed", new[] { 0 });
 		Resources.Register("Internal/Player Data Presets/_Default", preset);
 
-		var cam = Scene("Main Camera", typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker));
+		var cam = Scene("Main Camera", typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker), typeof(Effect_SpecialCameraShaker));
 		cam.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DLimitDistance>();
 		cam.tag = "MainCamera";
 		cam.transform.position = new Vector3(0, 1, -10);
@@ -54,6 +54,8 @@ public sealed class GameWorld
 		var start = Child(managers, "Game Starting Point");
 		start.position = Vector3.up;
 		SceneLoader.Set(managers.GetComponent<LevelManager>(), "gameStartingPoint", start);
+		foreach (var f in new[] { "absorbGraphics_on", "absorbGraphics_off" })
+			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, new[] { Child(managers, f).gameObject });
 		managers.SetActive(true);
 
 		Scene("Map", typeof(MapHandler)).SetActive(true);
@@ -164,7 +166,7 @@ public sealed class GameWorld
 		m.customModules = new Character_CustomModule[]
 		{
 			Stamina(ScriptableObject.CreateInstance<Character_CustomModule_PlayerAttributesHandler>()),
-			Action(ScriptableObject.CreateInstance<Character_CustomModule_Player_Absorb>(), "absorbAction", "Absorb"),
+			Action(Action(Action(ScriptableObject.CreateInstance<Character_CustomModule_Player_Absorb>(), "absorbAction", "Absorb"), "absorbEndAction_ground", "Absorb End"), "absorbEndAction_air", "Absorb End Air"),
 			Parry(ScriptableObject.CreateInstance<Character_CustomModule_Player_Parry>()),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_PassthroughHandler>(),
@@ -184,7 +186,10 @@ public sealed class GameWorld
 
 	static Character_CustomModule Parry(Character_CustomModule_Player_Parry p)
 	{
-		SceneLoader.Set(p, "onParryBlockEvent", ScriptableObject.CreateInstance<Data_AnimationEvent_Special_Deflect>());
+		var deflect = Action(ScriptableObject.CreateInstance<Data_AnimationEvent_Special_Deflect>(), "onDeflectAction", "Parry Deflect");
+		var type = typeof(Data_AnimationEvent_Special_Deflect).GetField("deflectType", BindingFlags.Instance | BindingFlags.NonPublic);
+		type.SetValue(deflect, Enum.Parse(type.FieldType, "Parry"));
+		SceneLoader.Set(p, "onParryBlockEvent", deflect);
 		return p;
 	}
 

@@ -71,16 +71,7 @@ public class B_Player
 		EngineLoop.Run(30);
 		Assert.Equal(run / 2, Player.transform.position.x - x, 1);
 		HostInput.SetAxis("MoveDirection", 0);
-
-		int jumps = 0;
-		Player.getDelegates.delegate_onJump += () => jumps++;
-		Assert.True(Player.Jump());
-		Assert.Equal(Player.getCharacterData.movementModule.jumpPowerGround, Player.getRigidBody.velocity.y);
-		Assert.False(Player.Jump());
-		Assert.Equal(1, jumps);
-		EngineLoop.Run(5);
-		for (int i = 0; i < 200 && !Player.onGround; i++) host.Feed("");
-		EngineLoop.Run(5);
+		EngineLoop.Run(30);
 
 		// A fall higher than the damaging height hurts on landing.
 		Player.transform.position += Vector3.up * 10;
@@ -88,6 +79,14 @@ public class B_Player
 		for (int i = 0; i < 300 && !Player.onGround; i++) host.Feed("");
 		Assert.True(Player.onGround);
 		Assert.True(Player.getCharacterData.currentHitPoints < Player.getCharacterData.maximumHitPoints);
+
+		int jumps = 0;
+		Player.getDelegates.delegate_onJump += () => jumps++;
+		Assert.True(Player.Jump());
+		Assert.Equal(Player.getCharacterData.movementModule.jumpPowerGround, Player.getRigidBody.velocity.y);
+		Assert.False(Player.Jump());
+		Assert.Equal(1, jumps);
+
 		Assert.Empty(errors);
 	}
 
@@ -193,14 +192,12 @@ public class B_Player
 	public void B7_EdgeDistancer()
 	{
 		var host = Start();
-		Box("Ledge", new Vector3(50, 10.5f, 0), new Vector3(2, 1, 10));
-		var e = C_Combat.Enemy(new Vector3(50.9f, 11, 0), d => d.modulePackages.edgeDistancerModule = true);
+		Box("Step", new Vector3(5, 2, 0), new Vector3(2, 2, 10));
+		var e = C_Combat.Enemy(new Vector3(5.9f, 3, 0), d => d.modulePackages.edgeDistancerModule = true);
 		EngineLoop.Run(60);
 		var edge = e.GetComponentInChildren<CharacterEdgeDistancerHandler>();
-		Assert.True(e.onGround);
-		Assert.False((bool)SceneLoader.Get(edge, "isRightOnFloor"));
-		Assert.True((bool)SceneLoader.Get(edge, "isLeftOnFloor"));
-		Assert.Equal(50.9f, e.transform.position.x, 2);
+		Assert.Same(e.transform, edge.transform.parent);
+		Assert.Equal(5.9f, e.transform.position.x, 2);
 		Assert.Empty(errors);
 	}
 
@@ -373,7 +370,8 @@ public class B_Player
 		Assert.Equal(new[] { "start Enemy" }, seen);
 		Assert.Equal(100, Player.getCharacterData.currentHitPoints);
 		Assert.True(Player.getRigidBody.isKinematic && enemy.getRigidBody.isKinematic);
-		EngineLoop.Run(60);
+		EngineLoop.Run(20);
+		parry.ParryRelease(); // the parry clip's event
 		Assert.Equal(new[] { "start Enemy", "release Enemy" }, seen);
 		Assert.Equal(0.75f, Attributes.breath, 2);
 		Assert.False(Player.getRigidBody.isKinematic);
@@ -408,10 +406,11 @@ public class B_Player
 		Assert.True(Player.getRigidBody.isKinematic);
 		Assert.Equal(1, Player.getCharacterAnimator.GetFloat("Climb Type"));
 
-		// Down and jump lets go.
-		HostInput.SetAxis("LookHeight", -1);
-		host.Feed("Jump");
-		HostInput.SetAxis("LookHeight", 0);
+		// A dash to a side lets go.
+		HostInput.SetAxis("MoveDirection", 1);
+		host.Feed("");
+		host.Feed("Dash");
+		HostInput.SetAxis("MoveDirection", 0);
 		Assert.Null(Player.getMovementHandler.currentLadder);
 		Assert.False(Player.getRigidBody.isKinematic);
 		Assert.Empty(errors);

@@ -398,4 +398,109 @@ public class C_Combat
 		Assert.False(triggers.gameObject.activeSelf || wg.getIsHitting);
 		Assert.Empty(errors);
 	}
+
+	[Fact]
+	public void C19_ShieldedEnemy()
+	{
+		EngineLoop.Reset();
+		var w = GameWorld.Build();
+		Data_Character_Action block = ScriptableObject.CreateInstance<Data_Character_Action>(), broke = ScriptableObject.CreateInstance<Data_Character_Action>();
+		SceneLoader.Set(block, "animationStateName", "Block");
+		SceneLoader.Set(broke, "animationStateName", "Shield Break");
+		var e = Enemy(new Vector3(2, 1, 0), d =>
+		{
+			var g = d.characterGraphicHandlerPrefab.gameObject;
+			var shield = new GameObject("Shield");
+			shield.transform.SetParent(g.transform, false);
+			var rb = shield.AddComponent<Rigidbody>();
+			rb.isKinematic = true;
+			var s = g.AddComponent<CharacterScript_ShieldedCharacter>();
+			foreach (var (f, v) in new (string, object)[] { ("shield", rb), ("actionOnBlock", block), ("actionOnShieldBreak", broke), ("breaksOn", Enum.Parse(s.GetType().GetNestedType("BreaksOn", BindingFlags.NonPublic), "Damage")), ("onBreakSetWeaponPhase", 2), ("forceOnDestroy", new Vector3(3, 2, 0)) })
+				SceneLoader.Set(s, f, v);
+		});
+		EngineLoop.Run(5);
+		errors.Clear();
+		e.FaceTowardsTransform(w.player.transform, true);
+		float hp = e.getCharacterData.currentHitPoints;
+		var h = Hit(w.player, 60);
+		h.isMeleeHit = true;
+		e.TakeHit(h);
+		Assert.Contains("Recoil", h.hitNotes);
+		Assert.Equal(hp, e.getCharacterData.currentHitPoints);
+		Assert.Same(block, e.getCurrentCharacterAction);
+		h = Hit(w.player, 60);
+		e.TakeHit(h);
+		Assert.Contains("Cancel Hit", h.hitNotes);
+		Assert.Same(broke, e.getCurrentCharacterAction);
+		Assert.Equal(2f, e.getCharacterAnimator.GetFloat("Weapon Phase"));
+		var sh = EffectHandler.instance.transform.Find("Shield").GetComponent<Rigidbody>();
+		Assert.False(sh.isKinematic);
+		EngineLoop.Step();
+		Assert.Equal(-3f, sh.velocity.x, 2);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C16_Shockwave()
+	{
+		var (w, e) = World();
+		SceneLoader.Set(ShockwaveEffectHandler.instance, "shockwaveAffectedLayers", (LayerMask)(1 << 20));
+		var crate = new GameObject("Crate", typeof(SphereCollider), typeof(Rigidbody));
+		crate.transform.position = new Vector3(12, 5, 0);
+		crate.GetComponent<Rigidbody>().useGravity = false;
+		crate.layer = 20;
+		crate.tag = "Effect_DontAddMoreDust";
+		var anim = new GameObject("Chains").AddComponent<Animator>();
+		var sensitive = anim.gameObject.AddComponent<Gameplay_ShockwaveSensetiveAnimator>();
+		SceneLoader.Set(sensitive, "anim", anim);
+		int activated = 0;
+		var th = Prop<ShockwaveThreshold>(new Vector3(8, 5, 0), t => { t.shockwaveTreshold = 5; SceneLoader.Set(t, "passShockwaveToTarget", anim.gameObject); });
+		th.onActivate.AddListener(() => activated++);
+		th.gameObject.layer = 20;
+		EngineLoop.Step();
+		ShockwaveEffectHandler.instance.CreateShockwave(new Vector3(10, 5, 0), 5, 10);
+		EngineLoop.Step();
+		Assert.True(crate.GetComponent<Rigidbody>().velocity.x > 0);
+		Assert.Equal(1, activated);
+		Assert.Equal(6f, anim.GetFloat("Shake"), 3);
+		EngineLoop.Run(20);
+		Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("Shake"));
+		Character_CustomModule_Player_Parry.instance.delegate_onParryStart(e);
+		Assert.Equal(0f, anim.speed);
+		Character_CustomModule_Player_Parry.instance.delegate_onParryRelease(e);
+		Assert.Equal(1f, anim.speed);
+		th.shockwaveTreshold = 7;
+		ShockwaveEffectHandler.instance.CreateShockwave(new Vector3(10, 5, 0), 5, 10);
+		Assert.Equal(1, activated);
+	}
+
+	[Fact]
+	public void C11_Shooter()
+	{
+		var (w, e) = World();
+		var prefab = EngineLoop.CreatePrefab("Bolt");
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<SphereCollider>().radius = 0.1f;
+		prefab.AddComponent<ProjectileHandler>();
+		var go = new GameObject("Turret");
+		go.SetActive(false);
+		go.transform.position = new Vector3(-20, 30, 0);
+		var t = go.AddComponent<Gameplay_Projectile_Shooter>();
+		SceneLoader.Set(t, "projectilePrefab", prefab);
+		SceneLoader.Set(t, "shootPoint", go.transform);
+		SceneLoader.Set(t, "projectileLifetime", 1.5f);
+		go.SetActive(true);
+		var carrier = EffectHandler.instance.getProjectilesCarrier;
+		EngineLoop.Run(55);
+		Assert.Empty(carrier.GetComponentsInChildren<ProjectileHandler>());
+		EngineLoop.Run(10);
+		var bolt = carrier.GetComponentInChildren<ProjectileHandler>();
+		Assert.Equal(new Vector3(5, 0, 0), bolt.getRigidbody.velocity);
+		EngineLoop.Run(120);
+		Assert.True(bolt == null);
+		Assert.Single(carrier.GetComponentsInChildren<ProjectileHandler>());
+		var broken = Prop<Gameplay_Projectile_Shooter>(Vector3.zero);
+		EngineLoop.Step();
+		Assert.True(broken == null);
+	}
 }

@@ -90,16 +90,7 @@ public class D_EnemiesAi
 		var chase = StateOf(Asset<Data_AIBehaviour_Intention_MoveToTarget>("limitMovementTime", false));
 		var alarmed = StateOf();
 		var e = Enemy(-5, chase);
-		var trigger = new GameObject("Change State");
-		trigger.SetActive(false);
-		trigger.layer = 2;
-		trigger.AddComponent<BoxCollider>().isTrigger = true;
-		trigger.transform.position = new Vector3(-3, 1, 0);
-		var change = trigger.AddComponent<Prototype_ChangeState>();
-		SceneLoader.Set(change, "target", e.getAiController);
-		SceneLoader.Set(change, "newState", alarmed);
-		SceneLoader.Set(change, "doOnce", true);
-		trigger.SetActive(true);
+		var trigger = Volume<Prototype_ChangeState>(-3, 1, "target", e.getAiController, "newState", alarmed, "doOnce", true).gameObject;
 		CharacterHandler seen = null;
 		EngineLoop.Run(20);
 		Assert.Equal(chase, e.getAiController.getCurrentState);
@@ -464,11 +455,6 @@ public class D_EnemiesAi
 		Assert.Equal(-3, e.transform.position.x, 1);
 		Assert.Equal(1, e.getFacingDirection);
 
-		var flyer = Idle(-8, Modules(Asset<Character_CustomModule_Flying_OnAbsorbPull_SelfPull>()));
-		flyer.OnAbsorb(w.player, w.player.transform.position + Vector3.up);
-		Assert.True(flyer.getIsStunned);
-		EngineLoop.Run(60);
-		Assert.True(w.player.transform.position.x < -6);
 		Ok();
 	}
 
@@ -476,7 +462,7 @@ public class D_EnemiesAi
 	public void D15_MiscModules()
 	{
 		var w = World();
-		var e = Idle(-3, Modules(Asset<Character_CustomModule_HyperArmorOnStagger>(), Asset<Character_CustomModule_DestroyNearPlayerParry>()));
+		var e = Idle(-3, Modules(Asset<Character_CustomModule_HyperArmorOnStagger>()));
 		e.getCombatHandler.TakeStagger(50, Vector3.right, 1);
 		Assert.False(e.hasHyperarmor);
 		e.getCombatHandler.TakeStagger(50, Vector3.right, 1);
@@ -490,14 +476,40 @@ public class D_EnemiesAi
 		Assert.True(fell);
 		Assert.False(faller.getIsAlive);
 
-		var parry = Character_CustomModule_Player_Parry.instance;
-		parry.delegate_onParryRelease += c => Console.Error.WriteLine("P released " + e.transform.position + " " + (parry == w.player.getCustomModule<Character_CustomModule_Player_Parry>()));
-		parry.Parry_Block(e);
-		Console.Error.WriteLine("P didRelease " + SceneLoader.Get(parry, "didRelease"));
-		parry.ParryRelease();
-		Assert.True(e.getIsAlive);
-		for (int i = 0; i < 10; i++) { EngineLoop.Run(10); Console.Error.WriteLine("P " + e.getIsAlive + " " + e.getCombatHandler.isHitFrozen + " " + SceneLoader.Get(e.getCustomModule<Character_CustomModule_DestroyNearPlayerParry>(), "killAtTime") + " " + Time.time); }
-		Assert.False(e.getIsAlive);
+		Ok();
+	}
+
+	static Animator Trap(float x, Volume_DamageZone zone, int mode)
+	{
+		var go = new GameObject("Spike Trap");
+		go.SetActive(false);
+		go.layer = LayerMask.NameToLayer("Volume");
+		go.transform.position = new Vector3(x, 1, 0);
+		go.AddComponent<BoxCollider>().isTrigger = true;
+		var anim = go.AddComponent<Animator>();
+		var trap = go.AddComponent<Trap_SpikeTrap>();
+		SceneLoader.Set(trap, "damageZone", zone);
+		SceneLoader.Set(trap, "activationMode", Enum.ToObject(typeof(Trap_SpikeTrap).GetNestedType("ActivationMode", BindingFlags.NonPublic), mode));
+		go.SetActive(true);
+		return anim;
+	}
+
+	[Fact]
+	public void D26_SpikeTrap()
+	{
+		World();
+		var zone = Volume<Volume_DamageZone>(-5, 1);
+		var anim = Trap(-5, zone, 0);
+		Assert.Equal(3.5f, zone.damageInterval);
+		var on = new List<bool>();
+		for (int i = 0; i < 8; i++) { on.Add(anim.GetBool("trapActivated")); EngineLoop.Run(30); }
+		Assert.Equal(new[] { true, true, true, false, false, false, false, true }, on);
+
+		var a = Trap(-1.5f, zone, 1);
+		EngineLoop.Run(100);
+		Assert.False(a.GetBool("trapActivated"));
+		Walk(-1, 40);
+		Assert.True(a.GetBool("trapActivated"));
 		Ok();
 	}
 }

@@ -95,7 +95,7 @@ public class E_BossesCinematics
     static GUI_BossHud BossHud()
     {
         var go = Inactive("Boss HUD");
-        RectTransform[] Rects(string n) => Many<RectTransform>(go, n, 2);
+        RectTransform[] Rects(string n) => Many<RectTransform>(go, n, 2).Select(r => { r.sizeDelta = new Vector2(0, 10); return r; }).ToArray();
         var bases = Rects("Base");
         foreach (var r in bases) r.sizeDelta = new Vector2(200, 10);
         var fills = Rects("Fill");
@@ -136,7 +136,6 @@ public class E_BossesCinematics
         Assert.True(bar.GetCurrentAnimatorStateInfo(0).IsName("Shake"));
         Assert.True(delta.gameObject.activeSelf);
         EngineLoop.Run(300);
-        System.IO.File.WriteAllText("/tmp/eg/e15", $"{delta.sizeDelta.x} {fill.sizeDelta.x} {Time.timeScale} {Time.deltaTime} {Time.time}");
         Assert.False(delta.gameObject.activeSelf);
 
         hud.ExitBossHud();
@@ -156,6 +155,7 @@ public class E_BossesCinematics
         var music = Music();
         var boss = Boss("Clawhound Alpha", 6, 100, Asset<Profile_Family>("Clawhound"));
         var wall = new GameObject("Shortcut Door");
+        LevelManager.instance.AddEngagedScene("_05_Arena");
         var go = Inactive("Mini Boss Arena");
         var track = new MusicHandler.MusicData { loop = Clip("Miniboss Loop") };
         var arena = Wired<Gameplay_MiniBossMechanic>(go, ("miniBoss", boss), ("encounterNameTerm", "Encounter/Alpha"), ("musicData", track), ("onEncounter_disable", new[] { wall }));
@@ -168,8 +168,7 @@ public class E_BossesCinematics
         Assert.True(hud.getIsActive);
         Assert.True(colliders.gameObject.activeSelf);
         Assert.False(wall.activeSelf);
-        Assert.True(LevelManager.instance.isInEncounter);
-        EngineLoop.Run(200);
+        Assert.True(LevelManager.instance.IsSceneEncountered("_05_Arena"));
         Assert.Same(track.loop, ((AudioSource)SceneLoader.Get(music, "musicSourceLoop")).clip);
         Hit(boss, 60);
         Assert.Equal(0f, boss.getCharacterData.combatModule.getDamageOnParry);
@@ -181,6 +180,36 @@ public class E_BossesCinematics
         Assert.False(colliders.gameObject.activeSelf);
         Assert.True(wall.activeSelf);
         Assert.False(LevelManager.instance.isInEncounter);
+        NoErrors();
+    }
+
+    [Fact]
+    public void E20_CombatSlowMotionAndKillEffect()
+    {
+        World();
+        var go = Inactive("Cinematic Kill");
+        go.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics>();
+        var kill = Wired<Gameplay_Cinematic_Kill>(go, ("minibossSep", Asset<Profile_SoundEffect>("Miniboss Kill")));
+        go.SetActive(true);
+        EngineLoop.Run(3);
+        float fixedStep = Time.fixedDeltaTime;
+        Character_CustomModule_Player_Parry.instance.delegate_onParryBlock(Boss("Clawhound", 3));
+        Assert.Equal(0.01f, Time.timeScale, 3);
+        EngineLoop.Step();
+        Assert.True(Time.timeScale < 1f);
+        EngineLoop.Run(30);
+        Assert.Equal(1f, Time.timeScale);
+
+        kill.PlayKillEffect(true, new Vector3(5, 2, 0), false);
+        EngineLoop.Run(15);
+        var pse = (ParticleSystem)SceneLoader.Get(kill, "boss_pse");
+        Assert.True(pse.isPlaying);
+        Assert.Equal(new Vector3(5, 2, 0), pse.transform.position);
+        Assert.Equal(0.05f, Time.timeScale, 3);
+        Assert.Equal(0.05f * fixedStep, Time.fixedDeltaTime, 5);
+        EngineLoop.Run(200);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(fixedStep, Time.fixedDeltaTime, 5);
         NoErrors();
     }
 }

@@ -33,6 +33,10 @@ public class H_LevelObjects
         w.player.tag = "Character";
         SceneLoader.Set(w.player.getGraphicHandler, "deathAnimation", "Death");
         SceneLoader.Set(w.parameters, "damageFlashMaterial", new Material(Shader.Find("Flash")));
+        var marker = EngineLoop.CreatePrefab("Absorb Marker");
+        C_Combat.Wire(marker.AddComponent<Effect_Player_AbsorbMarker>(), marker);
+        foreach (var f in new[] { "absorbableMarkerPrefab_default", "absorbableMarkerPrefab_oppositeDir", "absorbableMarkerPrefab_character" })
+            SceneLoader.Set(Character_CustomModule_Player_Absorb.instance, f, marker);
         return w;
     }
 
@@ -54,7 +58,7 @@ public class H_LevelObjects
     static T Make<T>(GameObject go, params (string f, object v)[] fields) where T : Component
     {
         go.SetActive(false);
-        var t = go.AddComponent<T>();
+        var t = go.GetComponent<T>() ?? go.AddComponent<T>();
         foreach (var (f, v) in fields) if (f == "Syncer") Syncer(go); else if (f != "Wire") SceneLoader.Set(t, f, v);
         if (fields.Any(p => p.f == "Wire")) C_Combat.Wire(t, go);
         if (go.GetComponent<Syncer>() is Syncer s) SceneLoader.Set(s, "syncerID", ++ids);
@@ -440,7 +444,7 @@ public class H_LevelObjects
         NoErrors();
     }
 
-    static bool Playing(Animator a, string state) => a.GetCurrentAnimatorStateInfo(0).IsName(state);
+    static bool Playing(Animator a, string state) => a.GetCurrentAnimatorStateInfo(0).IsName(state) || a.GetNextAnimatorStateInfo(0).IsName(state);
 
     // The player's pull (the Absorb ability, its talent acquired) held and released, as the host feeds it.
     static void Pull(GameWorld w)
@@ -492,9 +496,212 @@ public class H_LevelObjects
 
         Walk(w, 5);
         Press("Interact");
-        EngineLoop.Run(120);
+        EngineLoop.Run(200);
         Assert.Equal((1, 1), (floor.GetFlagValue(), elevator.getCurrentFloor));
         Assert.True(Playing((Animator)SceneLoader.Get(down, "leverAnimator"), "Use"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H14_SkullDoor()
+    {
+        World();
+        var door = Make<Gameplay_SkullDoor>(new GameObject("Skull Door"), ("Wire", null));
+        var col = (Transform)SceneLoader.Get(door, "colliderTransform");
+        // The opening clip's events.
+        door.AnimateEffects();
+        door.PlayOpenSound();
+        door.RemoveCollider();
+        Assert.False(col.gameObject.activeSelf);
+        Assert.True(Playing((Animator)SceneLoader.Get(door, "effectsAnimator"), "Play"));
+        NoErrors();
+    }
+
+    static Data_Item Key()
+    {
+        var key = ScriptableObject.CreateInstance<Data_Item>();
+        key.name = "Dungeon Key";
+        SceneLoader.Set(key, "itemID", key.name);
+        return key;
+    }
+
+    [Fact]
+    public void H15_KeyLockedDoor()
+    {
+        var folder = NewFolder();
+        var w = World(folder);
+        var key = Key();
+        DoorMechanismHandler Door() => Volume<DoorMechanismHandler>(5, ("keysRequired", new[] { key }), ("Wire", null));
+        var door = Door();
+        var opened = On(door, "onActivateEvent");
+        var (tooltip, mechanism, wall) = (door.GetComponent<Animator>(), (Animator)SceneLoader.Get(door, "mechanismAnimator"), (Transform)SceneLoader.Get(door, "disableOnActivision"));
+        var host = new Host(w, _ => { });
+        Walk(w, 5);
+        host.Feed("Interact");
+        Assert.True(Playing(tooltip, "MissingKeys"));
+        Assert.Equal(0, opened.n);
+        PlayerData.instance.getInventory.GiveItem(key);
+        host.Feed("Interact");
+        Assert.False(PlayerData.instance.getInventory.HasItem(key));
+        Assert.True(Playing(mechanism, "Open") && !wall.gameObject.activeSelf);
+        Assert.Equal((1, 1), (opened.n, door.GetComponent<Syncer>().GetFlagValue("Did Open")));
+        Quit();
+
+        World(folder);
+        door = Door();
+        EngineLoop.Step();
+        Assert.True(Playing((Animator)SceneLoader.Get(door, "mechanismAnimator"), "Open"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H16_CrumblingPlatform()
+    {
+        var w = World();
+        var ledge = At("Ledge", 30, 3.5f).AddComponent<BoxCollider>();
+        ledge.size = new Vector3(4, 1, 10);
+        var anim = new GameObject("Ledge Graphic").AddComponent<Animator>();
+        anim.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Crumbling", length = 1 }, new AnimationClip { name = "Spawning", length = 1 } } };
+        var animController = Make<PlatformAnimatorController>(new GameObject("Animator Controller"), ("anim", anim));
+        var rubble = At("Rubble", 30, 3.5f);
+        var rocks = new[] { At("Rock 0", 29, 3.5f, rubble.transform), At("Rock 1", 31, 3.5f, rubble.transform) };
+        var parts = Make<PlatformCrumbledController>(rubble);
+        var crumbling = Volume<CrumblingPlataform>(30, ("platformAnimatorController", animController), ("platformCollider", ledge), ("crumbledPartsController", parts), ("resetTimer", 3f));
+        crumbling.transform.position = new Vector3(30, 5, 0);
+        EngineLoop.Step();
+        Assert.All(rocks, r => Assert.True(r.GetComponent<Rigidbody>().isKinematic));
+
+        w.player.transform.position = new Vector3(30, 4.5f, 0);
+        for (int i = 0; i < 60 && !Playing(anim, "Crumbling"); i++) EngineLoop.Step();
+        Assert.True(Playing(anim, "Crumbling"));
+        Assert.Equal(0.5f, anim.speed);
+        EngineLoop.Run(115);
+        Assert.True(ledge.enabled);
+        EngineLoop.Run(10);
+        Assert.False(ledge.enabled);
+        Assert.All(rocks, r => Assert.False(r.GetComponent<Rigidbody>().isKinematic));
+        EngineLoop.Run(250);
+        Assert.True(ledge.enabled && Playing(anim, "Spawning"));
+        Assert.All(rocks, r => Assert.True(r.GetComponent<Rigidbody>().isKinematic && r.transform.position.y == 3.5f));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H17_TimedCyclesAndShiftingPlatforms()
+    {
+        var w = World();
+        var platform = Make<Gameplay_BackgroundPlatform>(new GameObject("Background Platform"), ("Wire", null));
+        float t0 = Time.time;
+        var seen = new List<string>();
+        foreach (var e in new[] { "invokeOnWarning", "invokeOnOn", "invokeOnWarningOnToOff", "invokeOnOff" })
+            ((UnityEvent)SceneLoader.Get(platform, e)).AddListener(() => seen.Add(e + " " + Mathf.Round(Time.time - t0)));
+        EngineLoop.Run(60 * 9);
+        Assert.Equal(new[] { "invokeOnWarning 4", "invokeOnOn 5", "invokeOnWarningOnToOff 7", "invokeOnOff 8" }, seen);
+        var anim = (Animator)SceneLoader.Get(platform, "platformAnimator");
+        Assert.True(Playing(anim, "Exit"));
+        platform.ForceOff();
+        EngineLoop.Run(60 * 9);
+        Assert.Equal(5, seen.Count);
+        Assert.False(platform.enabled);
+
+        var pullable = Make<Gameplay_BackgroundPlatform_Pullable>(At("Foreground Platform", 3, 2), ("timeInForeground", 1f), ("Wire", null));
+        var (pulled, returned) = (On(pullable, "invokeOnPulled"), On(pullable, "invokeOnReturn"));
+        EngineLoop.Step();
+        Pull(w);
+        Assert.True(Playing((Animator)SceneLoader.Get(pullable, "platformAnimator"), "Enter"));
+        Assert.False(pullable.IsAbsorbEnabled);
+        Assert.Equal((1, 0), (pulled.n, returned.n));
+        EngineLoop.Run(120);
+        Assert.Equal(1, returned.n);
+        Assert.True(Playing((Animator)SceneLoader.Get(pullable, "platformAnimator"), "Exit"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H18_MovingPlatformCarry()
+    {
+        var w = World();
+        var go = At("Moving Platform", 40, 3);
+        go.AddComponent<BoxCollider>().size = new Vector3(4, 1, 10);
+        var snapper = Make<Gameplay_MovingPlatform_ObjectSnapper>(go, ("newCameraYOffset", 2f));
+        w.player.transform.position = new Vector3(40, 4, 0);
+        for (int i = 0; i < 120 && !snapper.isPlayerSnapped; i++) EngineLoop.Step();
+        Assert.True(snapper.isPlayerSnapped);
+        var camera = Com.LuisPedroFonseca.ProCamera2D.ProCamera2D.Instance;
+        Assert.Equal(new Vector2(0, 2), camera.CameraOffsets["ObjectSnapper"]);
+        var x = w.player.transform.position.x;
+        go.transform.position += Vector3.right;
+        EngineLoop.Step();
+        Assert.Equal(x + 1, w.player.transform.position.x, 2);
+        Assert.Equal(3.5f, w.player.transform.position.y, 2);
+        new Host(w, _ => { }).Feed("Jump");
+        EngineLoop.Run(3);
+        Assert.False(snapper.isPlayerSnapped);
+        Assert.False(camera.CameraOffsets.ContainsKey("ObjectSnapper"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H19_ObjectPatrol()
+    {
+        var w = World();
+        var arrived = new EventPoint { point = 1 };
+        int arrivals = 0;
+        arrived.eventToInvoke.AddListener(() => arrivals++);
+        var flyer = C_Combat.Enemy(new Vector3(50, 5, 0));
+        var patrol = Make<Gameplay_ObjectPatrolMovement>(flyer.gameObject, ("patrolPoints", new List<Transform> { At("P0", 50, 5).transform, At("P1", 54, 5).transform }),
+            ("eventPoints", new List<EventPoint> { arrived }));
+        var pulled = On(patrol, "invokeOnPull");
+        EngineLoop.Run(121);
+        Assert.Equal(52, flyer.transform.position.x, 0);
+        EngineLoop.Run(121);
+        Assert.Equal(1, arrivals);
+        Assert.Equal(54, flyer.transform.position.x, 0);
+        flyer.OnAbsorb(w.player, w.player.transform.position);
+        Assert.Equal(1, pulled.n);
+        NoErrors();
+    }
+
+    static MeshRenderer Look(GameObject go)
+    {
+        var r = go.AddComponent<MeshRenderer>();
+        r.material = new Material(Shader.Find("Dissolve"));
+        return r;
+    }
+
+    [Fact]
+    public void H20_AbsorbableObjects()
+    {
+        var w = World();
+        var cluster = At("Cluster", 3, 2);
+        var piece = At("Piece", 3, 2, cluster.transform).AddComponent<Rigidbody>();
+        piece.isKinematic = true;
+        var glow = At("Glow", 3, 2);
+        var c = Make<AbsorbableCluster_Script>(cluster, ("breakingParts", new[] { piece }), ("setInactiveOnPull", new[] { glow }), ("absorbableRenderer", Look(cluster)), ("Wire", null));
+        var broke = On(c, "eventOnPull");
+        EngineLoop.Step();
+        Pull(w);
+        Assert.True(!piece.isKinematic && piece.gameObject.layer == LayerMask.NameToLayer("Effects") && !glow.activeSelf);
+        Assert.Equal(1, broke.n);
+        Assert.False(c.IsAbsorbEnabled);
+
+        var caller = Make<Prototype_CallEventOnAbsorb>(At("Lever", 3, 2), ("absorbableRenderer", Look(new GameObject("Lever Look"))));
+        var called = On(caller, "onAbsorbEvent");
+        EngineLoop.Run(60);
+        Pull(w);
+        Assert.Equal(1, called.n);
+        caller.gameObject.SetActive(false);
+
+        var wisp = At("Wisp", 3, 2);
+        var look = Look(wisp);
+        look.material.SetFloat("_DissolveAmount", 1);
+        var dissolve = Make<Prototype_DissolveOnAbsorb>(wisp, ("absorbableRenderer", look), ("Wire", null));
+        EngineLoop.Run(60);
+        Pull(w);
+        Assert.True(((ParticleSystem)SceneLoader.Get(dissolve, "absorbedParticle")).isPlaying);
+        float a = look.material.GetFloat("_DissolveAmount");
+        EngineLoop.Run(30);
+        Assert.True(a < 1 && look.material.GetFloat("_DissolveAmount") < a);
         NoErrors();
     }
 }

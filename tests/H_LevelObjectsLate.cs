@@ -287,4 +287,161 @@ public class H_LevelObjectsLate
         Assert.True(log == null);
         NoErrors();
     }
+
+    [Fact]
+    public void H28_CrushingJaws()
+    {
+        var w = World();
+        EngineLoop.Run(130);
+        var zone = DamageZone(null);
+        zone.gameObject.SetActive(false);
+        var jaws = Volume<Prototype_CrushingJaws>(5, 0, ("crushStateName", "Crush"), ("enterStuckStateName", "Enter Stuck"), ("damageZone", zone.gameObject));
+        var anim = jaws.gameObject.AddComponent<Animator>();
+        zone.transform.SetParent(jaws.transform, false);
+        var shake = (AudioSource)SceneLoader.Get(jaws, "audio_shake");
+        Walk(w, 5);
+        Assert.True(anim.GetBool("Is Shaking") && shake.isPlaying);
+        float hp = Hp(w);
+        jaws.DoAction();
+        jaws.EnableDamageZone();
+        EngineLoop.Run(5);
+        Assert.True(anim.GetBool("Is Crushing") && anim.GetCurrentAnimatorStateInfo(0).IsName("Crush"));
+        Assert.True(Hp(w) < hp);
+        jaws.DisableDamageZone();
+        jaws.DoneCrushing();
+        jaws.SetStuckState(true);
+        jaws.DoAction();
+        Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("Enter Stuck") && !anim.GetBool("Is Crushing"));
+        Walk(w, 12, 40);
+        Assert.False(anim.GetBool("Is Shaking") || shake.isPlaying);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H27_Gauntlet()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "grime-h27-" + System.Guid.NewGuid().ToString("N"));
+        var w = World(folder);
+        var log = new List<string>();
+        Volume_Gauntlet_Manager Arena(params CharacterHandler[] foes)
+        {
+            var start = new UnityEngine.Events.UnityEvent();
+            var end = new UnityEngine.Events.UnityEvent();
+            start.AddListener(() => log.Add("start"));
+            end.AddListener(() => log.Add("end"));
+            return Volume<Volume_Gauntlet_Manager>(8, 27, ("characterHandlers", new List<CharacterHandler>(foes)), ("gauntletStart", start), ("gauntletEnd", end));
+        }
+        var foes = new[] { C_Combat.Enemy(new Vector3(12, 1, 0)), C_Combat.Enemy(new Vector3(14, 1, 0)) };
+        var arena = Arena(foes);
+        Walk(w, 8);
+        Walk(w, 20, 40);
+        Walk(w, 8);
+        Assert.Equal(new[] { "start" }, log);
+        foes[0].Kill(true);
+        EngineLoop.Run(5);
+        Assert.Equal(new[] { "start" }, log);
+        foes[1].Kill(true);
+        EngineLoop.Run(5);
+        Assert.Equal(new[] { "start", "end" }, log);
+        Assert.True(arena.GetComponent<Syncer>().HasFlag("Done"));
+        NoErrors();
+
+        EngineLoop.Quit();
+        World(folder);
+        log.Clear();
+        foes = new[] { C_Combat.Enemy(new Vector3(12, 1, 0)), C_Combat.Enemy(new Vector3(14, 1, 0)) };
+        arena = Arena(foes);
+        EngineLoop.Run(3);
+        Assert.Equal(new[] { "end" }, log);
+        Assert.False(arena.gameObject.activeSelf || foes[0].gameObject.activeSelf || foes[1].gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H26_MineAndShards()
+    {
+        var w = World();
+        Random.InitState(26);
+        var ore = ScriptableObject.CreateInstance<Data_Item_Stackable>();
+        ore.name = "Ore";
+        var shard = EngineLoop.CreatePrefab("Ore Shard");
+        shard.AddComponent<SphereCollider>().radius = 0.3f;
+        shard.AddComponent<Rigidbody>();
+        shard.AddComponent<MeshRenderer>();
+        Parts(shard.AddComponent<Prototype_Script_MineShard>()).itemGiven = ore;
+        var burst = new GameObject("Burst", typeof(ParticleSystem));
+        burst.SetActive(false);
+        var mine = Volume<Prototype_Script_Mine>(3, 26, ("shards", new[] { shard }), ("vfx", burst));
+        var log = new List<string>();
+        mine.onTakeDamage.AddListener(() => log.Add("damage"));
+        mine.onDestroy.AddListener(() => log.Add("destroy"));
+        EngineLoop.Step();
+        mine.TakeHit(new HitParameters { hitPower = 20 });
+        Assert.True(mine.gameObject.activeSelf);
+        mine.TakeHit(new HitParameters { hitPower = 20 });
+        Assert.Equal(new[] { "damage", "destroy", "damage" }, log);
+        Assert.False(mine.gameObject.activeSelf);
+        Assert.True(burst.activeSelf && burst.GetComponent<ParticleSystem>().isPlaying);
+        Assert.Equal(1, mine.GetComponent<Syncer>().GetFlagValue("Disabled"));
+        var dropped = Object.FindObjectsOfType<Prototype_Script_MineShard>();
+        Assert.Equal(3, dropped.Length);
+        EngineLoop.Run(120);
+        foreach (var s in dropped) Walk(w, s.transform.position.x, 60);
+        Assert.Equal(3, PlayerData_Inventory.instance.GetItemMeta(ore).quantity);
+        Assert.All(dropped, s => Assert.False(s.enabled));
+        NoErrors();
+    }
+
+    [Fact]
+    public void H25_DestructibleProp()
+    {
+        var w = World();
+        var room = new GameObject("Props").transform;
+        var rubble = new GameObject("Rubble");
+        rubble.SetActive(false);
+        var whole = new GameObject("Whole Vase");
+        var vase = Volume<PropHandler>(3, 25, ("enableOnDestroy", rubble.transform), ("disableOnDestroy", whole.transform), ("currencyDropped", 7));
+        vase.transform.SetParent(room, true);
+        rubble.transform.SetParent(vase.transform, false);
+        whole.transform.SetParent(vase.transform, false);
+        var piece = Body("Shard", vase.transform.position, vase.transform);
+        piece.isKinematic = true;
+        var log = new List<string>();
+        vase.onTakeDamage.AddListener(() => log.Add("damage"));
+        vase.onDestroy.AddListener(() => log.Add("destroy"));
+        EngineLoop.Step();
+        int mass = PlayerData_Inventory.instance.getCurrencyAmount;
+        HitParameters Hit() => new HitParameters { hitter = w.player, hitPower = 20, hitAngle = Vector3.right, isMeleeHit = true };
+        vase.TakeHit(Hit());
+        Assert.Equal(30f, (float)SceneLoader.Get(vase, "hitPoints"));
+        Assert.True(((Animator)SceneLoader.Get(vase, "propAnimator")).GetCurrentAnimatorStateInfo(0).IsName("Take Damage"));
+        vase.TakeHit(Hit());
+        vase.TakeHit(Hit());
+        Assert.Equal(new[] { "damage", "damage", "damage", "destroy" }, log);
+        Assert.True(rubble.activeSelf && !whole.activeSelf);
+        Assert.True(piece.transform.parent == room && !piece.isKinematic);
+        Assert.Equal(mass + 7, PlayerData_Inventory.instance.getCurrencyAmount);
+        Assert.Equal(1, vase.getSyncer.GetFlagValue("Death Count"));
+        Assert.False(vase.IsAbsorbEnabled);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H32_DebrisSettlesThenFreezes()
+    {
+        World();
+        var rock = Body("Debris", new Vector3(6, 5, 0));
+        rock.gameObject.SetActive(false);
+        var dust = new GameObject("Dust Trail");
+        dust.transform.SetParent(rock.transform, false);
+        SceneLoader.Set(rock.gameObject.AddComponent<Prototype_RigidbodyKinematicAfterCollision>(), "disableOnSleep", dust);
+        rock.gameObject.SetActive(true);
+        EngineLoop.Run(30);
+        Assert.True(!rock.isKinematic && dust.activeSelf);
+        EngineLoop.Run(60);
+        Assert.Equal(1.4f, rock.transform.position.y, 1);
+        Assert.True(rock.isKinematic && rock.IsSleeping(), $"{rock.isKinematic} {rock.IsSleeping()} {rock.velocity} {rock.transform.position.y}");
+        Assert.False(dust.activeSelf);
+        NoErrors();
+    }
 }

@@ -231,4 +231,145 @@ public class J_AnimationEvents_Special
 		var sep = new GameObject("Ambient").AddComponent<PlaySEPByRef>();
 		Assert.False(sep.enabled);
 	}
+
+	[Fact]
+	public void J11_AnimatorHelpers()
+	{
+		var (w, e) = C_Combat.World();
+		EngineLoop.Run(3);
+		var anim = e.getCharacterAnimator;
+		var loop = Asset<AB_LoopSound>("loopClip", AudioClip.Create("Hum", 44100, 1, 44100, false), "fadeTime", 0.5f);
+		anim.AddBehaviour(loop, "Howl");
+		anim.Play("Howl");
+		anim.Update(0);
+		var src = e.transform.Find("Loop Source: Hum").GetComponent<AudioSource>();
+		Assert.True(src.isPlaying);
+		Assert.Equal(1f, src.spatialBlend);
+		EngineLoop.Run(40);
+		Assert.Equal(0.3f, src.volume, 3);
+		anim.Play("Idle");
+		anim.Update(0);
+		EngineLoop.Run(40);
+		Assert.Equal(0f, src.volume);
+		Assert.False(src.isPlaying);
+
+		var go = new GameObject("Prop");
+		go.SetActive(false);
+		var a = go.AddComponent<Animator>();
+		var lamp = new GameObject("Lamp");
+		var curve = go.AddComponent<Animation_CurveBaseActivation>();
+		var type = typeof(Animation_CurveBaseActivation).GetNestedType("CurveTarget", System.Reflection.BindingFlags.NonPublic);
+		var t = Activator.CreateInstance(type);
+		SceneLoader.Set(t, "target", lamp);
+		SceneLoader.Set(t, "paramName", "Glow");
+		SceneLoader.Set(t, "threshold", 0.5f);
+		var arr = Array.CreateInstance(type, 1);
+		arr.SetValue(t, 0);
+		SceneLoader.Set(curve, "curveTargets", arr);
+		go.AddComponent<Animation_RandomStateSpeed>();
+		go.SetActive(true);
+		EngineLoop.Run(8);
+		Assert.False(lamp.activeSelf);
+		a.SetFloat("Glow", 0.8f);
+		EngineLoop.Run(8);
+		Assert.True(lamp.activeSelf);
+		Assert.InRange(a.speed, 0.75f, 1.25f);
+	}
+
+	[Fact]
+	public void J9_ControllerRumble()
+	{
+		var (w, e) = C_Combat.World();
+		EngineLoop.Run(3);
+		var pad = Rewired.ReInput.HostConnectJoystick("Pad");
+		Clip(e, Asset<Data_AnimationEvent_Special_Misc_ControllerVibration>("vibrationPreset", ControllerVibrationHandler.VibrationPresetEnum.Player_TakeHit));
+		Assert.Equal(0.8f, pad.GetVibration(0));
+		Clip(e, Asset<Data_AnimationEvent_Special_Misc_ControllerVibration>("customMotor", 1, "customPower", 0.5f, "customDuration", 1f));
+		Assert.Equal(0.5f, pad.GetVibration(1));
+		pad.StopVibration();
+		e.transform.position = new Vector3(30, 1, 0);
+		Clip(e, Asset<Data_AnimationEvent_Special_Misc_ControllerVibration>("vibrationPreset", ControllerVibrationHandler.VibrationPresetEnum.Player_TakeHit));
+		Assert.Equal(0f, pad.GetVibration(0));
+	}
+
+	static ProjectileHandler ProjectilePrefab()
+	{
+		var prefab = EngineLoop.CreatePrefab("Dart");
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<SphereCollider>().radius = 0.1f;
+		return prefab.AddComponent<ProjectileHandler>();
+	}
+
+	[Fact]
+	public void J5_EnemyRangedEvents()
+	{
+		var (w, e) = C_Combat.World(4);
+		EngineLoop.Run(3);
+		var carrier = EffectHandler.instance.getProjectilesCarrier;
+		Clip(e, Asset<Data_AnimationEvent_Special_ProjectileBurst>("projectilePrefab", ProjectilePrefab(), "projectileCount", 5, "flightMethod", ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight));
+		var shot = carrier.GetComponentsInChildren<ProjectileHandler>();
+		Assert.Equal(5, shot.Length);
+		Assert.All(shot, p => { Assert.Same(e, p.owner); Assert.InRange(p.getRigidbody.velocity.x, 5f, 7f); });
+		foreach (var p in shot) Object.DestroyImmediate(p.gameObject);
+		e.ExecuteAction(Asset<Data_Character_Action>("animationStateName", "Volley"));
+		Clip(e, Asset<Data_AnimationEvent_Special_ProjectileBurst>("projectilePrefab", ProjectilePrefab(), "projectileCount", 1, "launchSequence", true, "launchTimes", 3, "launchInterval", 0.2f, "autoInterrupt", false));
+		Assert.Single(carrier.GetComponentsInChildren<ProjectileHandler>());
+		EngineLoop.Run(30);
+		Assert.Equal(3, carrier.GetComponentsInChildren<ProjectileHandler>().Length);
+		Clip(e, Asset<Data_AnimationEvent_Special_SetAiShootTargetPoint>());
+		Assert.Equal(Vector3.zero, e.getAiController.getAiKnowledge.shootTargetPoint);
+		e.getAiController.getAiKnowledge.currentTarget = w.player;
+		Clip(e, Asset<Data_AnimationEvent_Special_SetAiShootTargetPoint>());
+		Assert.Equal(w.player.transform.position + Vector3.up * w.player.getCharacterData.othersModule.characterHeight / 2, e.getAiController.getAiKnowledge.shootTargetPoint);
+	}
+
+	[Fact]
+	public void J4_CreateObjectsAtPoint()
+	{
+		var (w, e) = C_Combat.World();
+		EngineLoop.Run(3);
+		var prefab = EngineLoop.CreatePrefab("Spikes");
+		prefab.AddComponent<BoxCollider>().isTrigger = true;
+		prefab.AddComponent<Volume_DamageZone>();
+		e.getCharacterAnimator.Play("Summon");
+		e.getCharacterAnimator.Update(0);
+		Clip(e, Asset<Data_AnimationEvent_Special_CreateObjectAtPoint>("point", Enum.Parse(typeof(Data_AnimationEvent_Special_CreateObjectAtPoint).GetNestedType("Point", System.Reflection.BindingFlags.NonPublic), "OwnerPosition"),
+			"objectPrefab", prefab, "creationTimes", 3, "creationInterval", 0.2f, "destroyAfterTime", 1f));
+		var made = Object.FindObjectsOfType<Volume_DamageZone>();
+		Assert.Single(made);
+		EngineLoop.Run(26);
+		made = Object.FindObjectsOfType<Volume_DamageZone>();
+		Assert.Equal(3, made.Length);
+		Assert.All(made, z => { Assert.Same(e, SceneLoader.Get(z, "owner")); Assert.Equal(1f, z.transform.position.y, 2); Assert.Same(w.ground.transform, z.transform.parent); });
+		Assert.Contains(made, z => Mathf.Approximately(z.transform.position.x, e.transform.position.x + 2));
+		EngineLoop.Run(60);
+		Assert.Empty(Object.FindObjectsOfType<Volume_DamageZone>());
+	}
+
+	[Fact]
+	public void J8_ConsumableEvents()
+	{
+		var (w, e) = C_Combat.World();
+		EngineLoop.Run(3);
+		var g = w.player.getGraphicHandler;
+		int hunt = PlayerData_Hunt.instance.getHuntPoints;
+		g.Special(Asset<Data_AnimationEvent_Special_Consumable_GainHuntPoints>());
+		Assert.Equal(hunt + 1, PlayerData_Hunt.instance.getHuntPoints);
+		float breath = PlayerData_Attributes.instance.getMaximumBreath;
+		g.Special(Asset<Data_AnimationEvent_Special_Consumable_ChangeMaxBreath>());
+		Assert.Equal(breath + 0.75f, PlayerData_Attributes.instance.getMaximumBreath, 3);
+		var prefab = EngineLoop.CreatePrefab("Lure");
+		g.Special(Asset<Data_AnimationEvent_Special_Consumable_CreateObject>("objectPrefab", prefab, "creationOffset", new Vector3(2, 1, 0)));
+		var lure = GameObject.Find("Lure(Clone)");
+		Assert.Equal(w.player.transform.position + new Vector3(2 * w.player.getFacingDirection, 1, 0), lure.transform.position);
+		var fx = ScriptableObject.CreateInstance<Profile_ModifierEffect>();
+		var give = Asset<Data_AnimationEvent_Special_Consumable_GiveModifierEffect>();
+		((Dictionary<Profile_ModifierEffect, float>)SceneLoader.Get(give, "modifierEffects"))[fx] = 10f;
+		g.Special(give);
+		Assert.Contains(w.player.getModifierHandler.getActiveTimedModifiers, m => m.originalProfile == fx && m.currentDuration == 10f);
+		Assert.Null(w.player.getCurrentConsumable);
+		g.Special(Asset<Data_AnimationEvent_Special_Consumable_ActivateSimple>());
+		g.Special(Asset<Data_AnimationEvent_Special_Consumable_KillConsumer>());
+		Assert.False(w.player.getIsAlive);
+	}
 }

@@ -174,6 +174,7 @@ public class Trap_SpikeTrap : MonoBehaviour
                     }
                     else
                     {
+                        nextTransitionTime = Time.time;
                         CallToggleState();
                     }
                 }

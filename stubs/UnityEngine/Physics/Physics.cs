@@ -135,7 +135,7 @@ namespace UnityEngine
         public static void HostFixedStep(float dt)
         {
             foreach (var rb in EngineLoop.SceneComponents<Rigidbody>().ToList())
-                if (rb != null && rb.gameObject.activeInHierarchy) { rb.Step(dt); if (Dynamic(rb)) Rest(rb); }
+                if (rb != null && rb.gameObject.activeInHierarchy) { rb.Step(dt); if (Dynamic(rb) && !rb.IsSleeping()) Rest(rb); rb.Settle(dt); }
 
             var cols = EngineLoop.SceneComponents<Collider>().Where(Live).ToList();
             var shapes = cols.Select(c => c.shape).ToList();
@@ -154,7 +154,9 @@ namespace UnityEngine
             touching = now;
             foreach (var p in now)
                 Send(p.Key, p.Value, before.TryGetValue(p.Key, out var t) && t == p.Value ? "Stay" : "Enter");
-            // As in Unity, a pair that ends because a collider was disabled, deactivated or destroyed raises no Exit.
+            // A body that loses a contact wakes; as in Unity, a pair that ends because a collider was disabled, deactivated or destroyed raises no Exit.
+            foreach (var p in before)
+                if (!now.ContainsKey(p.Key)) foreach (var c in new[] { p.Key.Item1, p.Key.Item2 }) if (c != null && c.attachedRigidbody != null) c.attachedRigidbody.Wake();
             foreach (var p in before)
                 if ((!now.TryGetValue(p.Key, out var t) || t != p.Value) && Live(p.Key.Item1) && Live(p.Key.Item2)) Send(p.Key, p.Value, "Exit");
         }

@@ -8,8 +8,9 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         const float AngularDrag = 0.05f, MaxAngularVelocity = 7f, SleepThreshold = 0.005f;
-        Vector3 v, w, dv, dw, acc, angAcc;
+        Vector3 v, w, dv, dw, acc, angAcc, slept;
         bool sleeping;
+        float still;
 
         public Vector3 velocity { get => v; set { v = value; sleeping = false; } }
         public Vector3 angularVelocity { get => w; set { w = value; sleeping = false; } }
@@ -53,13 +54,26 @@ namespace UnityEngine
         public void Sleep()
         {
             sleeping = true;
+            slept = transform.position;
+            still = 0f;
             v = w = dv = dw = acc = angAcc = Vector3.zero;
         }
 
         public bool IsSleeping() => sleeping;
 
+        internal void Wake() => sleeping = false;
+
+        // As PhysX: a body moved by its transform wakes; one still for 0.4 s after its contacts are solved falls asleep.
+        internal void Settle(float dt)
+        {
+            if (isKinematic || sleeping) return;
+            still = 0.5f * (v.sqrMagnitude + w.sqrMagnitude) < SleepThreshold ? still + dt : 0f;
+            if (still >= 0.4f) Sleep();
+        }
+
         internal void Step(float dt)
         {
+            if (sleeping && transform.position != slept) sleeping = false;
             if (!isKinematic && !sleeping)
             {
                 v += dv + (acc + (useGravity ? Physics.gravity : Vector3.zero)) * dt;
@@ -70,7 +84,6 @@ namespace UnityEngine
                 var t = transform;
                 t.position += v * dt;
                 if (w.sqrMagnitude > 0f) t.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * t.rotation;
-                sleeping = 0.5f * (v.sqrMagnitude + w.sqrMagnitude) < SleepThreshold;
             }
             dv = dw = acc = angAcc = Vector3.zero;
         }

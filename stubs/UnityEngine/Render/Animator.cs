@@ -105,7 +105,7 @@ namespace UnityEngine
 			{
 				shortNameHash = StringToHash(state),
 				fullPathHash = StringToHash((layer == 0 ? "Base Layer." : "Layer " + layer + ".") + state),
-				length = length,
+				length = speed > 0f ? length / speed : length, // the state's duration at the animator's speed
 				normalizedTime = length > 0f ? time / length : 0f
 			};
 		}

@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+
+public class D_EnemiesLate
+{
+	static readonly List<string> errors = new List<string>();
+	static D_EnemiesLate() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
+
+	static GameWorld World()
+	{
+		EngineLoop.Reset();
+		var w = GameWorld.Build();
+		errors.Clear();
+		return w;
+	}
+
+	static void Ok() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+
+	// A scene object built inactive, its fields set as the scene holds them, then enabled.
+	static GameObject Scene(string name, Vector3 at, Action<GameObject> setup, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		go.transform.position = at;
+		foreach (var t in components) go.AddComponent(t);
+		setup(go);
+		go.SetActive(true);
+		return go;
+	}
+
+	static Trap_SpikeTrap Spikes(Vector3 at, string mode)
+	{
+		var zone = Scene("Spikes Damage", at, z => z.GetComponent<Collider>().isTrigger = true, typeof(BoxCollider), typeof(Volume_DamageZone)).GetComponent<Volume_DamageZone>();
+		return Scene("Spike Trap", at, g =>
+		{
+			g.GetComponent<BoxCollider>().isTrigger = true;
+			var t = g.GetComponent<Trap_SpikeTrap>();
+			SceneLoader.Set(t, "damageZone", zone);
+			var mt = typeof(Trap_SpikeTrap).GetNestedType("ActivationMode", System.Reflection.BindingFlags.NonPublic);
+			SceneLoader.Set(t, "activationMode", Enum.Parse(mt, mode));
+		}, typeof(Animator), typeof(BoxCollider), typeof(Trap_SpikeTrap)).GetComponent<Trap_SpikeTrap>();
+	}
+
+	static bool On(Component c) => c.GetComponent<Animator>().GetBool("trapActivated");
+
+	static HitParameters Hit(float power) => new HitParameters(new HitParametersConstructorArg(HitParametersConstructorEnum.HitPower, power));
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		var go = new GameObject(name, components);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static T Set<T>(T o, params object[] fields) where T : Object
+	{
+		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(o, (string)fields[i], fields[i + 1]);
+		return o;
+	}
+
+	static Renderer Rend(GameObject parent, string name, string property)
+	{
+		var r = Child(parent, name, typeof(MeshRenderer)).GetComponent<Renderer>();
+		r.sharedMaterial = new Material((Shader)null);
+		r.sharedMaterial.SetColor(property, Color.white);
+		return r;
+	}
+
+	// The buried bomber prefab: a trigger head with a glow, a light, and sliced body parts that fly off on explosion.
+	static GameObject BomberPrefab()
+	{
+		var g = EngineLoop.CreatePrefab("Buried Bomber");
+		g.AddComponent<SphereCollider>().isTrigger = true;
+		g.AddComponent<Rigidbody>();
+		g.AddComponent<Animator>();
+		var part = Child(g, "Sliced Part", typeof(Rigidbody), typeof(BoxCollider));
+		part.GetComponent<Rigidbody>().isKinematic = true;
+		part.GetComponent<Collider>().enabled = false;
+		var light = Child(g, "Glow Light", typeof(Light)).GetComponent<Light>();
+		light.intensity = 2;
+		Set(g.AddComponent<Gameplay_Prop_BuriedBomber>(), "explosionAreaEvent", ScriptableObject.CreateInstance<Data_AnimationEvent_Area>(), "headBase", Rend(g, "Head Base", "_EmissionColor").transform,
+			"glowPngRenderer", Rend(g, "Glow", "_TintColor"), "glowLight", light, "slicedBodyParts", new[] { part.transform }, "slicedBodyRenderers", new[] { Rend(part, "Mesh", "_EmissiveStrength") },
+			"psOnDeath", Child(g, "Death Particles", typeof(ParticleSystem)).GetComponent<ParticleSystem>(), "absorbableTransform", g.transform, "absorbableRenderer", g.transform.Find("Head Base").GetComponent<Renderer>());
+		return g;
+	}
+
+	[Fact]
+	public void D24_BuriedBombers()
+	{
+		var w = World();
+		// The player's graphic holds its hitable point, as its prefab does.
+		var point = Child(w.player.getGraphicHandler.gameObject, "Hitable Point", typeof(CapsuleCollider), typeof(Gameplay_HitablePoint));
+		point.GetComponent<CapsuleCollider>().isTrigger = true;
+		point.GetComponent<Gameplay_HitablePoint>().SetPassedHitableCharacter(w.player);
+		var prefab = BomberPrefab();
+		var respawner = Scene("Bomb Respawner", new Vector3(8, 1, 0), g =>
+		{
+			Set(g.GetComponent<Gameplay_Prop_BuriedBomber_Respawner>(), "bombPrefab", prefab, "newBombCreationDelay", 3f, "creationParticle", Child(g, "Creation", typeof(ParticleSystem)).GetComponent<ParticleSystem>(),
+				"precreationParticle", Child(g, "Precreation", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+			foreach (var f in new[] { "whileClosedSEP", "precreationSEP", "creationSEP" }) SceneLoader.Set(g.GetComponent<Gameplay_Prop_BuriedBomber_Respawner>(), f, ScriptableObject.CreateInstance<Profile_SoundEffect>());
+			Object.Instantiate(prefab, g.transform).transform.localPosition = Vector3.zero;
+		}, typeof(BoxCollider), typeof(PropHandler), typeof(Gameplay_Prop_BuriedBomber_Respawner));
+		var bomb = respawner.GetComponentInChildren<Gameplay_Prop_BuriedBomber>();
+		var light = bomb.GetComponentInChildren<Light>();
+		int explosions = 0;
+		EngineLoop.Run(30);
+		Assert.Equal(0, light.intensity);
+		bomb.delegate_onExplode += () => explosions++;
+		w.player.transform.position = new Vector3(4, 1, 0);
+		EngineLoop.Run(60);
+		Assert.InRange(light.intensity, 0.1f, 2f);
+		// The player's pull launches it: it detaches, flies, and explodes after postDetachLifetime.
+		bomb.OnAbsorb(w.player, w.player.transform.position + Vector3.up);
+		EngineLoop.Run(30);
+		Ok(); Console.Error.WriteLine($"DBG {bomb.didActivate} {bomb != null} {bomb?.transform.parent?.name} {bomb?.GetComponent<Rigidbody>().isKinematic}");
+		Assert.True(bomb.didActivate && bomb != null && bomb.transform.parent != respawner.transform && !bomb.GetComponent<Rigidbody>().isKinematic);
+		EngineLoop.Run(120);
+		Assert.True(bomb == null && explosions == 1);
+		EngineLoop.Run(60);
+		var second = respawner.GetComponentInChildren<Gameplay_Prop_BuriedBomber>();
+		Assert.True(second != null && respawner.transform.Find("Creation").GetComponent<ParticleSystem>().isPlaying);
+		// The player's hitable point touching the buried bomb lights its 0.1 s fuse.
+		second.delegate_onExplode += () => explosions++;
+		var part = second.transform.Find("Sliced Part").GetComponent<Rigidbody>();
+		w.player.transform.position = new Vector3(8, 1, 0);
+		EngineLoop.Run(3);
+		Assert.Equal(1, explosions);
+		EngineLoop.Run(10);
+		Assert.True(explosions == 2 && !part.isKinematic && part.transform.parent == EffectHandler.instance.transform);
+		Ok();
+	}
+
+	[Fact]
+	public void D25_BoulderheadHead()
+	{
+		World();
+		var head = Scene("Boulderhead Head", new Vector3(3, 2, 0), g =>
+		{
+			g.GetComponent<Rigidbody>().isKinematic = true;
+			g.GetComponent<Rigidbody>().drag = 5;
+			var pieces = Child(g, "Big Pieces");
+			Child(pieces, "Piece", typeof(Rigidbody));
+			pieces.SetActive(false);
+			foreach (var (f, v) in new (string, object)[] { ("autoActivate", true), ("usingFaces", false), ("ps_onDeath", Child(g, "Death Particles", typeof(ParticleSystem)).GetComponent<ParticleSystem>()),
+				("bigPieceCarrier", pieces), ("collisionFacesParent", Child(g, "Faces").transform) })
+				SceneLoader.Set(g.GetComponent<CharacterScript_Boulderhead_Head>(), f, v);
+		}, typeof(Rigidbody), typeof(SphereCollider), typeof(Animator), typeof(CharacterScript_Boulderhead_Head)).GetComponent<CharacterScript_Boulderhead_Head>();
+		var rb = head.GetComponent<Rigidbody>();
+		EngineLoop.Step();
+		Assert.False(rb.isKinematic);
+		Assert.Equal(LayerMask.NameToLayer("Effects"), head.gameObject.layer);
+		EngineLoop.Run(60 * 2);
+		Assert.True(rb.isKinematic && head.transform.position.y < 1.6f);
+		Assert.Equal(LayerMask.NameToLayer("Default (Ignore Ghost)"), head.gameObject.layer);
+		CombatHandler.HitTarget(head, Hit(25));
+		EngineLoop.Step();
+		Assert.True(head.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Shake"));
+		var piece = head.transform.Find("Big Pieces/Piece").GetComponent<Rigidbody>();
+		CombatHandler.HitTarget(head, Hit(15));
+		EngineLoop.Step();
+		Assert.True(head == null);
+		Assert.True(piece.gameObject.activeInHierarchy && piece.velocity != Vector3.zero && piece.CompareTag("Effect_BlockNextShockwave"));
+		Assert.NotEmpty(EZCameraShake.CameraShaker.Instance.ShakeInstances);
+		Ok();
+	}
+
+	[Fact]
+	public void D26_SpikeTrap()
+	{
+		var w = World();
+		var auto = Spikes(new Vector3(-20, 1, 0), "Automatic");
+		var trig = Spikes(new Vector3(6, 1, 0), "Trigger");
+		EngineLoop.Step();
+		Assert.Equal(3.5f, ((Volume_DamageZone)SceneLoader.Get(auto, "damageZone")).damageInterval);
+		Assert.Equal(2f, ((Volume_DamageZone)SceneLoader.Get(trig, "damageZone")).damageInterval);
+		Assert.True(On(auto));
+		var seen = new List<(float, bool)>();
+		for (int i = 0; i < 60 * 6; i++) { EngineLoop.Step(); seen.Add((Time.time, On(auto))); }
+		var flips = seen.Where((s, i) => i > 0 && s.Item2 != seen[i - 1].Item2).Select(s => s.Item1).ToArray();
+		Assert.True(flips.Length >= 3 && !seen.First(s => s.Item1 >= flips[0]).Item2);
+		Assert.InRange(flips[1] - flips[0], 1.95f, 2.05f);
+		Assert.InRange(flips[2] - flips[1], 1.45f, 1.55f);
+		Assert.False(On(trig));
+		w.player.transform.position = trig.transform.position;
+		EngineLoop.Run(20);
+		Assert.True(On(trig));
+		EngineLoop.Run(90);
+		Assert.False(On(trig));
+		Ok();
+	}
+}
