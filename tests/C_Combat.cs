@@ -503,4 +503,108 @@ public class C_Combat
 		EngineLoop.Step();
 		Assert.True(broken == null);
 	}
+
+	static Data_Talent Ranked(Data_Talent t, float amount)
+	{
+		var rank = Activator.CreateInstance(typeof(Data_Talent.RanksData), true);
+		SceneLoader.Set(rank, "passiveModifierAmount", amount);
+		SceneLoader.Set(rank, "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]);
+		SceneLoader.Set(t, "ranksData", new[] { (Data_Talent.RanksData)rank });
+		SceneLoader.Set(t, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
+		PlayerData_Talents.instance.SetTalentRank(t, 0);
+		return t;
+	}
+
+	[Fact]
+	public void C18_TalentsInCombat()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		errors.Clear();
+		var talents = Character_CustomModule_Player_TalentsHandler.instance;
+		var parry = Character_CustomModule_Player_Parry.instance;
+		w.player.getCharacterData.currentHitPoints = 50;
+		parry.delegate_onParryRelease(e);
+		Assert.Equal(50, w.player.getCharacterData.currentHitPoints);
+		Ranked((Data_Talent)SceneLoader.Get(talents, "talent_parryHeal"), 20);
+		parry.delegate_onParryRelease(e);
+		Assert.Equal(50 + 0.2f * w.player.getCharacterData.maximumHitPoints, w.player.getCharacterData.currentHitPoints, 2);
+		Assert.Equal(0, talents.getRepelDamage);
+		SceneLoader.Set(talents, "damageAmounts_parryBlock", new[] { new Vector2(30, 1) });
+		Ranked((Data_Talent)SceneLoader.Get(talents, "talent_parryBlock_damage"), 1);
+		Assert.Equal(30, talents.getRepelDamage, 2);
+		float hp = e.getCharacterData.currentHitPoints;
+		parry.delegate_onParryBlock(e);
+		Assert.Equal(hp - 30, e.getCharacterData.currentHitPoints, 1);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C20_LaserBeam()
+	{
+		var (w, e) = World();
+		var wall = new GameObject("Wall", typeof(BoxCollider));
+		wall.transform.position = new Vector3(8.5f, 5, 0);
+		var k = Prop<Gameplay_SimpleKillable>(new Vector3(4, 5, 0), c => { c.GetComponent<BoxCollider>().isTrigger = true; c.gameObject.layer = 20; });
+		var prefab = EngineLoop.CreatePrefab("Laser");
+		var laser = Wire(prefab.AddComponent<Gameplay_LaserHandler>(), prefab);
+		var line = new GameObject("Beam").AddComponent<LineRenderer>();
+		line.transform.SetParent(((Transform)SceneLoader.Get(laser, "lineRenderersCarrier")), false);
+		var beam = Object.Instantiate(prefab, new Vector3(0, 5, 0), Quaternion.identity).GetComponent<Gameplay_LaserHandler>();
+		var hits = new List<IHitable>();
+		beam.delegate_onHittingObjects += h => hits.AddRange(h);
+		EngineLoop.Run(10);
+		var lr = beam.GetComponentInChildren<LineRenderer>();
+		Assert.Equal(8f, lr.GetPosition(3).x, 3);
+		Assert.Equal(8f, ((ParticleSystem)SceneLoader.Get(beam, "burnEffect")).transform.position.x, 3);
+		Assert.Empty(hits);
+		EngineLoop.Run(15);
+		Assert.Contains(k, hits);
+		beam.StopHitting();
+		hits.Clear();
+		EngineLoop.Run(5);
+		Assert.Empty(hits);
+	}
+
+	// A scene object: the component with its engine parts wired as the scene holds them.
+	static T Scene<T>(params Type[] more) where T : MonoBehaviour
+	{
+		var go = new GameObject(typeof(T).Name, more);
+		go.SetActive(false);
+		var c = Wire(go.AddComponent<T>(), go);
+		go.SetActive(true);
+		return c;
+	}
+
+	[Fact]
+	public void C15_DashEcho()
+	{
+		var (w, e) = World();
+		Scene<Gameplay_Cinematic_Kill>(typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics));
+		var col = new GameObject("Echo", typeof(BoxCollider)).GetComponent<BoxCollider>();
+		col.gameObject.SetActive(false);
+		col.isTrigger = true;
+		var echo = Wire(col.gameObject.AddComponent<Gameplay_Talent_ClawhoundEcho>(), col.gameObject);
+		SceneLoader.Set(echo, "talent_clawhound", Ranked(ScriptableObject.CreateInstance<Data_Talent>(), 25));
+		SceneLoader.Set(echo, "sep_Force", ScriptableObject.CreateInstance<Profile_SoundEffect>());
+		SceneLoader.Set(echo, "talent_damagingEcho", ScriptableObject.CreateInstance<Data_Talent>());
+		col.gameObject.SetActive(true);
+		EngineLoop.Run(130);
+		errors.Clear();
+		var stamina = Character_CustomModule_PlayerAttributesHandler.instance;
+		stamina.AdjustStamina(-50);
+		HostInput.SetAxis("MoveDirection", 1);
+		HostInput.SetButton("Dash", true);
+		EngineLoop.Step();
+		HostInput.ClearAll();
+		Assert.True(col.enabled);
+		float before = stamina.currentStaminaPoints;
+		Assert.InRange(w.player.transform.position.x - col.transform.position.x, 0f, 1f);
+		var h = Hit(e, 10);
+		h.isMeleeHit = true;
+		CombatHandler.HitTarget(echo, h);
+		Assert.Equal(before + 25, stamina.currentStaminaPoints, 1);
+		Assert.False(col.enabled);
+		Assert.Empty(errors);
+	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
@@ -40,7 +41,7 @@ public class D_EnemiesLate
 			g.GetComponent<BoxCollider>().isTrigger = true;
 			var t = g.GetComponent<Trap_SpikeTrap>();
 			SceneLoader.Set(t, "damageZone", zone);
-			var mt = typeof(Trap_SpikeTrap).GetNestedType("ActivationMode", System.Reflection.BindingFlags.NonPublic);
+			var mt = typeof(Trap_SpikeTrap).GetNestedType("ActivationMode", BindingFlags.NonPublic);
 			SceneLoader.Set(t, "activationMode", Enum.Parse(mt, mode));
 		}, typeof(Animator), typeof(BoxCollider), typeof(Trap_SpikeTrap)).GetComponent<Trap_SpikeTrap>();
 	}
@@ -88,6 +89,92 @@ public class D_EnemiesLate
 		return g;
 	}
 
+	// A component as a prefab holds it: each null serialized reference to an engine part gets a child object carrying it (as D_EnemiesAi does).
+	static T Wire<T>(T c, GameObject go) where T : Object
+	{
+		for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				var ft = f.FieldType;
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as Object != null || ft.IsAbstract
+					|| ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
+				var child = Child(go, f.Name);
+				f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
+			}
+		return c;
+	}
+
+	// An enemy as its prefab would be (as D_EnemiesAi builds it): CharacterHandler, its Data_Character and graphic prefab, AIController; placed facing the player.
+	static CharacterHandler Enemy(float x, Data_AIBehaviour_State state, GameObject graphic)
+	{
+		var d = ScriptableObject.CreateInstance<Data_Character>();
+		d.characterName = "Enemy";
+		d.aiStartingState = state;
+		graphic.AddComponent<Animator>().Play("Idle");
+		d.characterGraphicHandlerPrefab = Wire(graphic.AddComponent<CharacterGraphicHandler>(), graphic);
+		Wire(graphic.AddComponent<CharacterEffects>(), graphic);
+		d.aiParameters.defaultWeaponMain = Set(ScriptableObject.CreateInstance<Data_Item_Equipable_Weapon>(), "reachRange", 1f);
+		return Scene("Enemy", new Vector3(x, 1, 0), go =>
+		{
+			go.layer = LayerMask.NameToLayer("Character");
+			go.tag = "Character";
+			foreach (var c in go.GetComponents<MonoBehaviour>()) Wire(c, go);
+			SceneLoader.Set(go.GetComponent<CharacterHandler>(), "characterData", d);
+			var facing = typeof(CharacterHandler).GetField("startingFacingDirection", BindingFlags.Instance | BindingFlags.NonPublic);
+			facing.SetValue(go.GetComponent<CharacterHandler>(), Enum.ToObject(facing.FieldType, x > 0 ? -1 : 1));
+		}, typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider),
+			typeof(Syncer), typeof(CharacterHandler), typeof(AIController)).GetComponent<CharacterHandler>();
+	}
+
+	static Data_AIBehaviour_State Chase()
+	{
+		var move = Set(ScriptableObject.CreateInstance<Data_AIBehaviour_Intention_MoveToTarget>(), "limitMovementTime", false);
+		return Set(ScriptableObject.CreateInstance<Data_AIBehaviour_State>(), "actions", new[] { new Data_AIBehaviour_State.StateIntention { aiIntention = move } });
+	}
+
+	// The bomber enemy's graphic prefab with its head: a trigger sphere that glows, inflates, and bursts into sliced parts.
+	static GameObject BomberGraphic()
+	{
+		var g = EngineLoop.CreatePrefab("Bomber Graphic");
+		var h = Child(g, "Head", typeof(SphereCollider), typeof(Rigidbody), typeof(Animator));
+		h.transform.localPosition = Vector3.up;
+		var part = Child(h, "Sliced Part", typeof(Rigidbody), typeof(BoxCollider));
+		part.transform.localPosition = Vector3.up * 0.3f;
+		part.GetComponent<Rigidbody>().isKinematic = true;
+		Set(h.AddComponent<CharacterScript_BomberHead>(), "instantExplode", false, "inflationDuration", 1f, "explosionAreaEvent", ScriptableObject.CreateInstance<Data_AnimationEvent_Area>(),
+			"inflationLight", Child(h, "Light", typeof(Light)).GetComponent<Light>(), "headBase", Rend(h, "Head Base", "_EmissionColor").transform, "glowPngRenderer", Rend(h, "Glow", "_TintColor"),
+			"slicedBodyParts", new[] { part.transform }, "slicedBodyRenderers", new[] { Rend(part, "Mesh", "_EmissiveStrength") }, "absorbableTransform", h.transform);
+		return g;
+	}
+
+	[Fact]
+	public void D23_Bomber()
+	{
+		var w = World();
+		var bomber = Enemy(5.5f, Chase(), BomberGraphic());
+		var other = Enemy(-5.5f, Chase(), BomberGraphic());
+		bool entered = false;
+		var trap = Scene("Bomb Destroyer", new Vector3(-3.5f, 1.5f, 0), g =>
+		{
+			g.GetComponent<BoxCollider>().isTrigger = true;
+			g.GetComponent<Prototype_DestroyBomb>().onEnterEvent.AddListener(() => entered = true);
+		}, typeof(BoxCollider), typeof(Prototype_DestroyBomb));
+		EngineLoop.Run(20);
+		var head = bomber.GetComponentInChildren<CharacterScript_BomberHead>();
+		var light = head.GetComponentInChildren<Light>();
+		var part = head.transform.Find("Sliced Part").GetComponent<Rigidbody>();
+		float glow = 0;
+		for (int i = 0; i < 600 && head != null && light.intensity < 1.8f; i++) { EngineLoop.Step(); glow = Mathf.Max(glow, light.intensity); }
+		Ok(); Assert.Equal("", $"DBG {bomber.transform.position} {bomber.getAiController.getAiKnowledge.currentTarget} {head.enabled} {w.player.transform.position} {light.intensity} {Time.time}");
+		Assert.True(glow > 0);
+		Assert.True(head.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Explode") || head.GetComponent<Animator>().GetNextAnimatorStateInfo(0).IsName("Explode"));
+		EngineLoop.Run(10);
+		Assert.True(head == null && bomber.getCharacterData.currentHitPoints <= 0);
+		Assert.True(!part.isKinematic && part.transform.parent == EffectHandler.instance.transform);
+		Assert.True(entered && !trap.activeSelf && other.GetComponentInChildren<CharacterScript_BomberHead>() == null);
+		Ok();
+	}
+
 	[Fact]
 	public void D24_BuriedBombers()
 	{
@@ -113,12 +200,11 @@ public class D_EnemiesLate
 		w.player.transform.position = new Vector3(4, 1, 0);
 		EngineLoop.Run(60);
 		Assert.InRange(light.intensity, 0.1f, 2f);
-		// The player's pull launches it: it detaches, flies, and explodes after postDetachLifetime.
+		// The player's pull launches it: it detaches, flies, and explodes on contact or after postDetachLifetime.
 		bomb.OnAbsorb(w.player, w.player.transform.position + Vector3.up);
-		EngineLoop.Run(30);
-		Ok(); Console.Error.WriteLine($"DBG {bomb.didActivate} {bomb != null} {bomb?.transform.parent?.name} {bomb?.GetComponent<Rigidbody>().isKinematic}");
-		Assert.True(bomb.didActivate && bomb != null && bomb.transform.parent != respawner.transform && !bomb.GetComponent<Rigidbody>().isKinematic);
-		EngineLoop.Run(120);
+		EngineLoop.Step();
+		Assert.True(bomb.didActivate && bomb.transform.parent == EffectHandler.instance.transform && !bomb.GetComponent<Rigidbody>().isKinematic);
+		EngineLoop.Run(150);
 		Assert.True(bomb == null && explosions == 1);
 		EngineLoop.Run(60);
 		var second = respawner.GetComponentInChildren<Gameplay_Prop_BuriedBomber>();

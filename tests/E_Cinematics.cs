@@ -146,7 +146,7 @@ public class E_Cinematics
 		kill.PlayKillEffect(true, at, true);
 		Frames(0.25f);
 		var pse = (ParticleSystem)SceneLoader.Get(kill, "boss_pse");
-		Assert.Equal(at.ToString(), pse.transform.position.ToString() + Time.timeScale);
+		Assert.True(Vector3.Distance(at, pse.transform.position) < 1e-4f);
 		Assert.True(pse.isPlaying);
 		Assert.Equal(0.05f, Time.timeScale);
 		Frames(3.1f);

@@ -704,4 +704,213 @@ public class H_LevelObjects
         Assert.True(a < 1 && look.material.GetFloat("_DissolveAmount") < a);
         NoErrors();
     }
+
+    static Profile_SoundEffect Sound() => ScriptableObject.CreateInstance<Profile_SoundEffect>();
+
+    [Fact]
+    public void H21_PullableEnvironment()
+    {
+        var w = World();
+        var lampGo = At("Lamp", 2.5f, 3.2f);
+        lampGo.SetActive(false);
+        lampGo.AddComponent<SphereCollider>().radius = 0.3f;
+        var show = At("Lamp AOE", 2.5f, 3.2f, lampGo.transform);
+        show.SetActive(false);
+        var lamp = Make<Prototype_Lamp>(lampGo, ("Syncer", null), ("rb", lampGo.AddComponent<Rigidbody>()), ("syncer", Syncer(lampGo)), ("OnPullSEP", Sound()), ("OnCollisionSEP", Sound()),
+            ("onCollisionAreaEvent", ScriptableObject.CreateInstance<Data_AnimationEvent_Area>()), ("onCollisionShow", show.transform), ("absorbableRenderer", Look(lampGo)), ("Wire", null));
+        EngineLoop.Run(60);
+        Assert.True(lampGo.GetComponent<Rigidbody>().isKinematic);
+        Pull(w);
+        Assert.Equal(1, lampGo.GetComponent<Syncer>().GetFlagValue("Death Count"));
+        EngineLoop.Run(60);
+        Assert.False(lampGo.activeSelf);
+        Assert.True(show.activeSelf);
+        Assert.True(show.transform.position.y < 2);
+
+        var toothGo = At("Tooth", 3, 2);
+        var graphic = At("Tooth Graphic", 3, 2, toothGo.transform).AddComponent<Animator>();
+        var tarfall = At("Tarfall", 3, 5).transform;
+        var tooth = Make<Prototype_PullableTooth>(toothGo, ("pullDirection", AbsorbableLockedDirection.None), ("pullOutStateName", "Out"), ("retractedStateName", "In"), ("stayTime", 2f),
+            ("targetTarfall", tarfall), ("tarfallBlockedScale", new Vector3(1, 0, 1)), ("absorbableRenderer", Look(toothGo)));
+        var (toothOut, toothIn) = (On(tooth, "invokeOnPull"), On(tooth, "invokeOnRetracted"));
+        EngineLoop.Run(60);
+        Pull(w);
+        Assert.True(Playing(graphic, "Out") && toothOut.n == 1 && tarfall.localScale.y == 0);
+        EngineLoop.Run(130);
+        Assert.True(Playing(graphic, "In") && toothIn.n == 1 && tarfall.localScale == Vector3.one);
+        toothGo.SetActive(false);
+
+        var rootGo = At("Nerve Root", 3, 2);
+        var node = At("Node", 3, 2, rootGo.transform).transform;
+        var root = Make<Prototype_NerveRootPullable>(rootGo, ("node", node), ("leftTopTarget", At("Left", 1, 2).transform), ("rightBottomTarget", At("Right", 5, 2).transform),
+            ("SEP_OnPulled", Sound()), ("SEP_OnShake", Sound()), ("SEP_OnReturn", Sound()), ("absorbableRenderer", Look(rootGo)));
+        var rooted = On(root, "invokeOnPull");
+        EngineLoop.Run(60);
+        Pull(w);
+        EngineLoop.Run(60);
+        Assert.Equal(1, rooted.n);
+        Assert.Equal(1, node.position.x, 1);
+        EngineLoop.Run(150);
+        Assert.Equal(3, node.position.x, 1);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H22_PullableLevelObjects()
+    {
+        var w = World();
+        var sign = At("Pull Sign", 3, 2);
+        var look = Look(sign);
+        look.material.SetFloat("_EmissionMultiplier", 0.5f);
+        var simple = Make<Gameplay_SimplePullEvent>(sign, ("affectedRenderer", look));
+        var pulled = On(simple, "onPullEvent");
+        EngineLoop.Run(60);
+        Assert.Equal(2, look.material.GetFloat("_EmissionMultiplier"));
+        Pull(w);
+        Assert.Equal(1, pulled.n);
+        Assert.False(simple.IsAbsorbEnabled);
+        Assert.Equal(0.5f, look.material.GetFloat("_EmissionMultiplier"));
+
+        Gameplay_BackgroundPlatform wall = null;
+        Gameplay_Prop_GateBall Ball()
+        {
+            var holder = new GameObject("Walls");
+            wall = Make<Gameplay_BackgroundPlatform>(At("Wall", 10, 2, holder.transform), ("Wire", null));
+            var go = At("Gate Ball", 3, 2);
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<Animator>();
+            return Make<Gameplay_Prop_GateBall>(go, ("Syncer", null), ("wallHolder", holder), ("absorbableRenderer", Look(go)), ("explosionAreaEvent", ScriptableObject.CreateInstance<Data_AnimationEvent_Area>()));
+        }
+        var ball = Ball();
+        var detached = On(ball, "onDetachEvent");
+        EngineLoop.Run(60);
+        ball.TakeHit(new HitParameters());
+        Pull(w);
+        Assert.Equal(1, detached.n);
+        Assert.False(ball.GetComponent<Rigidbody>().isKinematic);
+        Assert.True(Playing(ball.GetComponent<Animator>(), "Disconnect"));
+        Assert.Equal(1, ball.GetComponent<Syncer>().GetFlagValue("Did Detach"));
+
+        // A detached ball stays detached on the next load (here in a game whose player has no talents to reload).
+        var folder = NewFolder();
+        w = World(folder);
+        ball = Ball();
+        EngineLoop.Step();
+        ball.OnAbsorb(w.player, Vector3.up);
+        Quit();
+        World(folder);
+        ball = Ball();
+        EngineLoop.Run(2);
+        Assert.False(ball.gameObject.activeSelf);
+        Assert.False(wall.enabled);
+        NoErrors();
+    }
+
+    [Fact]
+    public void H24_RockPuzzle()
+    {
+        var folder = NewFolder();
+        for (int load = 0; load < 2; load++)
+        {
+            var w = World(folder);
+            var (rockGo, fallen) = (At("Rock", 3, 6), At("Fallen Rock", 3, 1));
+            var rock = Make<Prototype_CallEventOnAbsorb>(rockGo, ("startAbsorbEnabled", false), ("absorbableRenderer", Look(rockGo)));
+            var go = new GameObject("Rock Drop");
+            go.SetActive(false);
+            var puzzle = Make<GE_RoadToPalace_RockDrop>(go, ("syncer", Syncer(go)), ("rock", rock), ("target_HasBeenPulled", fallen.transform));
+            rock.onAbsorbEvent.AddListener(puzzle.SetHasBeenPulled);
+            var replayed = On(puzzle, "onSyncerLoad_HasBeenPulledEvents");
+            EngineLoop.Step();
+            if (load == 1)
+            {
+                Assert.Equal(1, replayed.n);
+                Assert.Equal(1, rockGo.transform.position.y);
+                break;
+            }
+            puzzle.IncrementUnlocks();
+            Assert.False(rock.IsAbsorbEnabled);
+            puzzle.IncrementUnlocks();
+            Assert.True(rock.IsAbsorbEnabled);
+            Assert.Equal(2, go.GetComponent<Syncer>().GetFlagValue("Locks Unlocked"));
+            rock.OnAbsorb(w.player, Vector3.up);
+            Assert.Equal(1, go.GetComponent<Syncer>().GetFlagValue("Has Been Pulled?"));
+            Quit();
+        }
+        NoErrors();
+    }
+
+    [Fact]
+    public void H23_RailPlatformPuzzle()
+    {
+        var w = World();
+        var rails = new GameObject("Rail System");
+        rails.SetActive(false);
+        var system = rails.AddComponent<Gameplay_PullableRailSystem>();
+        Gameplay_PullableRailSystem_Point Point(string name, float x, Gameplay_PullableRailSystem_Point.PointType type) =>
+            Make<Gameplay_PullableRailSystem_Point>(At(name, x, 2.5f, rails.transform), ("pointType", type), ("railHandler", system));
+        var (a, b) = (Point("A", 4, Gameplay_PullableRailSystem_Point.PointType.Starting), Point("B", -1, 0));
+        SceneLoader.Set(a, "connectedPoints", new[] { b, null, null, null });
+        SceneLoader.Set(b, "connectedPoints", new[] { null, a, null, null });
+        var platformGo = At("Rail Platform", 4, 2.5f);
+        platformGo.AddComponent<Animator>();
+        var platform = Make<Gameplay_PullableRailSystem_Platform>(platformGo, ("railHandler", system), ("platformCollider", platformGo.AddComponent<BoxCollider>()), ("absorbableRenderer", Look(platformGo)), ("Wire", null));
+        var lever = Volume<Gameplay_EventOnInteract>(30);
+        lever.gameObject.AddComponent<Animator>();
+        Make<Gameplay_PullableRailSystem>(rails, ("pausedLeverOnStart", lever), ("pullablePlatform", platform), ("startingPoints", new List<Gameplay_PullableRailSystem_Point> { a }),
+            ("railPoints", new List<Gameplay_PullableRailSystem_Point> { a, b }), ("sep_platformCreation", Sound()), ("sep_platformDissolve", Sound()), ("sep_leverToggle", Sound()), ("Wire", null));
+        EngineLoop.Run(60);
+        Assert.False((bool)SceneLoader.Get(lever, "_canInteract"));
+
+        Pull(w);
+        Assert.True((bool)SceneLoader.Get(lever, "_canInteract"));
+        Assert.True(Playing(lever.GetComponent<Animator>(), "Resume"));
+        Assert.True(platformGo.transform.position.x < 4);
+        EngineLoop.Run(240);
+        Assert.Equal(-1, platformGo.transform.position.x, 3);
+
+        Volume<Gameplay_PullableRailSystem_Volume>(10, ("railSystem", system));
+        Walk(w, 10);
+        Assert.Equal(4, platformGo.transform.position.x, 3);
+        NoErrors();
+    }
+
+    // A row of an inspector array as the serializer creates it: its events, arrays and [Serializable] parts made.
+    static T Serialized<T>(T row)
+    {
+        foreach (var f in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            if (f.GetValue(row) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                f.SetValue(row, f.FieldType.IsArray ? System.Array.CreateInstance(f.FieldType.GetElementType(), 0) : f.FieldType == typeof(string) ? "" :
+                    f.FieldType.IsDefined(typeof(System.SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(f.FieldType) ? System.Activator.CreateInstance(f.FieldType, true) : null);
+        return row;
+    }
+
+    [Fact]
+    public void H10_NpcDialogue()
+    {
+        var w = World();
+        foreach (var t in new[] { typeof(GUI_DialogOptionsHandler), typeof(GUI_KinMessageBoard), typeof(UIMessageHandler) })
+            C_Combat.Wire((MonoBehaviour)new GameObject(t.Name).AddComponent(t), GameObject.Find(t.Name));
+        NpcHandler.SpeechData Line(string text) { var l = Serialized(new NpcHandler.SpeechData()); l.textLine = text; return l; }
+        var talk = Serialized(new NpcHandler.Dialog { dialogName = "A", onFinishAction = NpcHandler.Dialog.OnFinishAction.ExitDialog });
+        SceneLoader.Set(talk, "speechData", new[] { Line("Hello there."), Line("Farewell.") });
+        var npc = Volume<NpcHandler>(5, ("Syncer", null), ("dialog", new[] { talk }), ("bindCharacter", false), ("Wire", null));
+        var ended = 0;
+        talk.onEndDialogEvent.AddListener(() => ended++);
+        var text = (TMPro.TextMeshProUGUI)SceneLoader.Get(npc, "speechTextComponent");
+        Walk(w, 5);
+        Press("Interact");
+        EngineLoop.Run(120);
+        Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
+        Assert.Equal("Hello there.", text.text);
+        var host = new Host(w, _ => { });
+        for (int i = 0; i < 2; i++) { host.Feed("ContinueDialog"); EngineLoop.Run(120); }
+        Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
+        Assert.Equal(1, ended);
+
+        var gift = Key();
+        npc.GiveItem(gift);
+        npc.GiveItem(gift);
+        Assert.Equal(1, PlayerData.instance.getInventory.getItemMetas.Where(m => m.getItem == gift).Sum(m => m.quantity));
+        NoErrors();
+    }
 }

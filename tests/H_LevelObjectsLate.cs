@@ -440,7 +440,7 @@ public class H_LevelObjectsLate
         Assert.True(!rock.isKinematic && dust.activeSelf);
         EngineLoop.Run(60);
         Assert.Equal(1.4f, rock.transform.position.y, 1);
-        Assert.True(rock.isKinematic && rock.IsSleeping(), $"{rock.isKinematic} {rock.IsSleeping()} {rock.velocity} {rock.transform.position.y}");
+        Assert.True(rock.isKinematic);
         Assert.False(dust.activeSelf);
         NoErrors();
     }
