@@ -202,6 +202,29 @@ public class C_Combat
 		Assert.False(CombatHandler.CanHitTarget(new AffectTargets(), false, false));
 		Assert.True(CombatHandler.CanHitTarget(new AffectTargets(), true, false));
 		Assert.Equal(ally.getCharacterData.maximumHitPoints, ally.getCharacterData.currentHitPoints);
+		var point = e.GetComponentInChildren<Gameplay_HitablePoint>();
+		Assert.Same(e, point.getPassHitCharacter);
+		point.canBeHitFromRight = false;
+		point.hitParamsNotes.Add("Eye");
+		hp = e.getCharacterData.currentHitPoints;
+		var seen = new List<string>();
+		e.getDelegates.delegate_combat_hitTaken += h => seen.AddRange(h.hitNotes);
+		CombatHandler.HitTarget(point, Hit(w.player, 10));
+		Assert.Contains("Eye", seen);
+		Assert.Equal(hp - 15, e.getCharacterData.currentHitPoints, 1);
+		w.player.transform.position = new Vector3(4, 1, 0);
+		CombatHandler.HitTarget(point, Hit(w.player, 10));
+		Assert.Equal(hp - 15, e.getCharacterData.currentHitPoints, 1);
+		var guard = new GameObject("Seal");
+		guard.SetActive(false);
+		var until = guard.AddComponent<Gameplay_IndestructibleUntil>();
+		SceneLoader.Set(until, "target", e.transform);
+		SceneLoader.Set(until, "charactersDie", new[] { ally });
+		guard.SetActive(true);
+		EngineLoop.Step();
+		Assert.True(e.invincible);
+		ally.Kill();
+		Assert.False(e.invincible);
 	}
 
 	[Fact]
@@ -605,6 +628,92 @@ public class C_Combat
 		CombatHandler.HitTarget(echo, h);
 		Assert.Equal(before + 25, stamina.currentStaminaPoints, 1);
 		Assert.False(col.enabled);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C13_WeaponAbility()
+	{
+		EngineLoop.Reset();
+		var w = GameWorld.Build();
+		var buff = ScriptableObject.CreateInstance<Profile_ModifierEffect>();
+		var e = Enemy(new Vector3(3, 1, 0), d =>
+		{
+			var g = WeaponPrefab();
+			SceneLoader.Set(g.AddComponent<Gameplay_Item_PryingSickle>(), "specialBuffTME", buff);
+			d.aiParameters.defaultWeaponMain.weaponGraphics = new[] { new Data_Item_Equipable_Weapon.WeaponGraphics(g, "HandRight") };
+		});
+		EngineLoop.Run(5);
+		errors.Clear();
+		Assert.Single(e.getCurrentlyEquippedWeaponGraphicHandlers);
+		var activate = ScriptableObject.CreateInstance<Data_AnimationEvent_Special_ActivateWeapon>();
+		SceneLoader.Set(activate, "activateName", "Activate");
+		e.getGraphicHandler.Special(activate);
+		EngineLoop.Step();
+		var d0 = e.getCharacterData;
+		Assert.Equal(0.8f * d0.maximumHitPoints, d0.currentHitPoints, 1);
+		var fx = e.getModifierHandler.getActiveTimedModifiers.Find(m => m.originalProfile == buff);
+		Assert.Equal(30f, fx.maxDuration);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C10_ProjectileBomb()
+	{
+		var (w, e) = World(6);
+		EngineLoop.Run(3);
+		errors.Clear();
+		var wall = new GameObject("Wall", typeof(BoxCollider));
+		wall.transform.position = new Vector3(5, 1.5f, 0);
+		var p = Projectile(new Vector3(1, 1.5f, 0), w.player);
+		p.gameObject.SetActive(false);
+		var area = ScriptableObject.CreateInstance<Data_AnimationEvent_Area>();
+		SceneLoader.Set(area, "effectRadius", 2.5f);
+		SceneLoader.Set(area.getHitParameters, "multipliersAreRawValues", true);
+		SceneLoader.Set(area.getHitParameters, "hitPowerMultiplier", 12f);
+		SceneLoader.Set(p.gameObject.AddComponent<Projectile_Bomb>(), "area", area);
+		p.gameObject.SetActive(true);
+		EngineLoop.Step();
+		float hp = e.getCharacterData.currentHitPoints;
+		p.LaunchProjectile(new Vector3(8, 0, 0), ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
+		EngineLoop.Run(40);
+		Assert.Equal(hp - 12, e.getCharacterData.currentHitPoints, 1);
+		Assert.True(p == null);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C14_FingerBladeShots()
+	{
+		EngineLoop.Reset();
+		var w = GameWorld.Build();
+		var shoot = ScriptableObject.CreateInstance<Data_Character_Action>();
+		SceneLoader.Set(shoot, "animationStateName", "Stab");
+		SceneLoader.Set(shoot, "solidActionLength", 2f);
+		var burst = ScriptableObject.CreateInstance<Data_AnimationEvent_Special_ProjectileBurst>();
+		SceneLoader.Set(burst, "projectilePrefab", EngineLoop.CreatePrefab("Needle").AddComponent<Rigidbody>().gameObject.AddComponent<ProjectileHandler>());
+		SceneLoader.Set(burst, "projectileCount", 2);
+		var e = Enemy(new Vector3(3, 1, 0), d =>
+		{
+			var g = WeaponPrefab();
+			var f = g.AddComponent<Gameplay_Item_Weapon_FingerBlade>();
+			SceneLoader.Set(f, "shootActions_normal", new List<Data_Character_Action> { shoot });
+			SceneLoader.Set(f, "shootEventNormal", burst);
+			d.aiParameters.defaultWeaponMain.weaponGraphics = new[] { new Data_Item_Equipable_Weapon.WeaponGraphics(g, "HandRight") };
+		});
+		EngineLoop.Run(5);
+		errors.Clear();
+		var item = ScriptableObject.CreateInstance<Data_AnimationEvent_Item>();
+		SceneLoader.Set(item, "autoHitFront", false);
+		Assert.True(e.ExecuteAction(shoot));
+		e.getGraphicHandler.Item(item);
+		EngineLoop.Step();
+		var triggers = (Transform)SceneLoader.Get(e.getCurrentlyEquippedWeaponGraphicHandlers[0], "hitTriggers");
+		Prop<Gameplay_SimpleKillable>(triggers.position);
+		EngineLoop.Run(4);
+		var shots = EffectHandler.instance.getProjectilesCarrier.GetComponentsInChildren<ProjectileHandler>();
+		Assert.Equal(2, shots.Length);
+		Assert.All(shots, s => Assert.Same(e, s.owner));
 		Assert.Empty(errors);
 	}
 }

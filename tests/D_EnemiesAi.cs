@@ -10,7 +10,7 @@ using State = Data_AIBehaviour_State;
 public class D_EnemiesAi
 {
 	// A component as a prefab holds it: each null serialized reference to an engine part gets a child object carrying it.
-	static T Wire<T>(T c, GameObject go) where T : Object
+	internal static T Wire<T>(T c, GameObject go) where T : Object
 	{
 		for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
 			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -25,7 +25,7 @@ public class D_EnemiesAi
 		return c;
 	}
 
-	static T Asset<T>(params object[] fields) where T : ScriptableObject
+	internal static T Asset<T>(params object[] fields) where T : ScriptableObject
 	{
 		var a = ScriptableObject.CreateInstance<T>();
 		a.name = typeof(T).Name;
@@ -35,10 +35,13 @@ public class D_EnemiesAi
 
 	static State.StateIntention Si(Data_AIBehaviour_Intention i) => new State.StateIntention { aiIntention = i };
 
-	static State StateOf(params Data_AIBehaviour_Intention[] intentions) => Asset<State>("actions", intentions.Select(Si).ToArray());
+	internal static State StateOf(params Data_AIBehaviour_Intention[] intentions) => Asset<State>("actions", intentions.Select(Si).ToArray());
 
 	// An enemy as its prefab would be: CharacterHandler, its Data_Character and graphic prefab, AIController.
-	static CharacterHandler Enemy(float x, State state, Action<Data_Character> data = null, params Type[] extra)
+	internal static CharacterHandler Enemy(float x, State state, Action<Data_Character> data = null, params Type[] extra) => Enemy(new GameObject("Enemy"), x, state, data, extra);
+
+	// The same built into a given object (a prefab root from EngineLoop.CreatePrefab stays unwoken).
+	internal static CharacterHandler Enemy(GameObject go, float x, State state, Action<Data_Character> data, params Type[] extra)
 	{
 		var d = ScriptableObject.CreateInstance<Data_Character>();
 		d.characterName = "Enemy";
@@ -49,7 +52,6 @@ public class D_EnemiesAi
 		Wire(g.AddComponent<CharacterEffects>(), g);
 		d.aiParameters.defaultWeaponMain = Asset<Data_Item_Equipable_Weapon>("reachRange", 1f);
 		data?.Invoke(d);
-		var go = new GameObject("Enemy");
 		go.SetActive(false);
 		go.layer = LayerMask.NameToLayer("Character");
 		go.tag = "Character";
@@ -65,7 +67,7 @@ public class D_EnemiesAi
 	static readonly List<string> errors = new List<string>();
 	static D_EnemiesAi() => Debug.onLog += l => { if (l.StartsWith("Error")) errors.Add(l); };
 
-	static GameWorld World()
+	internal static GameWorld World()
 	{
 		EngineLoop.Reset();
 		var w = GameWorld.Build();
@@ -74,14 +76,14 @@ public class D_EnemiesAi
 		return w;
 	}
 
-	static Data_Character_Action Act(string state, float length = -1) => Asset<Data_Character_Action>("animationStateName", state, "solidActionLength", length);
+	internal static Data_Character_Action Act(string state, float length = -1) => Asset<Data_Character_Action>("animationStateName", state, "solidActionLength", length);
 
 	static State.ConditionsSet[] When(State.ConditionType c, float f = 0, bool b = true)
 		=> new[] { new State.ConditionsSet { conditions = new[] { new State.ConditionsSet.Condition { condition = c, floatValue = f, boolValue = b } } } };
 
-	static bool Playing(CharacterHandler c, string state) => c.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName(state) || c.getCharacterAnimator.GetNextAnimatorStateInfo(0).IsName(state);
+	internal static bool Playing(CharacterHandler c, string state) => c.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName(state) || c.getCharacterAnimator.GetNextAnimatorStateInfo(0).IsName(state);
 
-	static void Ok() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+	internal static void Ok() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
 	[Fact]
 	public void D1_EnemyBrain()
@@ -105,7 +107,7 @@ public class D_EnemiesAi
 	}
 
 	// A calm enemy far from the player, running only the given intention.
-	static CharacterHandler Idle(float x = -10, Action<Data_Character> data = null)
+	internal static CharacterHandler Idle(float x = -10, Action<Data_Character> data = null)
 	{
 		var e = Enemy(x, StateOf(), data);
 		EngineLoop.Run(20);
@@ -321,14 +323,14 @@ public class D_EnemiesAi
 		Ok();
 	}
 
-	static object Row(Type t, params object[] fields)
+	internal static object Row(Type t, params object[] fields)
 	{
 		var o = Activator.CreateInstance(t, true);
 		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(o, (string)fields[i], fields[i + 1]);
 		return o;
 	}
 
-	static Array Rows(Type t, params object[] rows)
+	internal static Array Rows(Type t, params object[] rows)
 	{
 		var a = Array.CreateInstance(t, rows.Length);
 		for (int i = 0; i < rows.Length; i++) a.SetValue(rows[i], i);
@@ -436,7 +438,7 @@ public class D_EnemiesAi
 		Ok();
 	}
 
-	static Action<Data_Character> Modules(params Character_CustomModule[] modules) => d => d.modulePackages.customModules = modules;
+	internal static Action<Data_Character> Modules(params Character_CustomModule[] modules) => d => d.modulePackages.customModules = modules;
 
 	[Fact]
 	public void D14_PulledEnemy()

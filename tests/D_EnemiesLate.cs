@@ -151,26 +151,28 @@ public class D_EnemiesLate
 	public void D23_Bomber()
 	{
 		var w = World();
-		var bomber = Enemy(5.5f, Chase(), BomberGraphic());
-		var other = Enemy(-5.5f, Chase(), BomberGraphic());
+		var bomber = Enemy(0.9f, Chase(), BomberGraphic());
+		var other = Enemy(-6, Chase(), BomberGraphic());
+		EngineLoop.Run(20);
+		var head = bomber.GetComponentInChildren<CharacterScript_BomberHead>();
+		var part = head.transform.Find("Sliced Part").GetComponent<Rigidbody>();
+		var light = head.GetComponentInChildren<Light>();
+		bool inflated = false;
+		for (int i = 0; i < 600 && head != null; i++)
+		{
+			EngineLoop.Step();
+			inflated |= head != null && light.intensity > 0 && head.GetComponent<Animator>().GetNextAnimatorStateInfo(0).IsName("Explode");
+		}
+		Assert.True(inflated && head == null && bomber.getCharacterData.currentHitPoints <= 0);
+		Assert.True(!part.isKinematic && part.transform.parent == EffectHandler.instance.transform);
+		// A bomb-destroying trigger that closes on a bomber's head bursts it.
 		bool entered = false;
-		var trap = Scene("Bomb Destroyer", new Vector3(-3.5f, 1.5f, 0), g =>
+		var trap = Scene("Bomb Destroyer", other.GetComponentInChildren<CharacterScript_BomberHead>().transform.position, g =>
 		{
 			g.GetComponent<BoxCollider>().isTrigger = true;
 			g.GetComponent<Prototype_DestroyBomb>().onEnterEvent.AddListener(() => entered = true);
 		}, typeof(BoxCollider), typeof(Prototype_DestroyBomb));
-		EngineLoop.Run(20);
-		var head = bomber.GetComponentInChildren<CharacterScript_BomberHead>();
-		var light = head.GetComponentInChildren<Light>();
-		var part = head.transform.Find("Sliced Part").GetComponent<Rigidbody>();
-		float glow = 0;
-		for (int i = 0; i < 600 && head != null && light.intensity < 1.8f; i++) { EngineLoop.Step(); glow = Mathf.Max(glow, light.intensity); }
-		Ok(); Assert.Equal("", $"DBG {bomber.transform.position} {bomber.getAiController.getAiKnowledge.currentTarget} {head.enabled} {w.player.transform.position} {light.intensity} {Time.time}");
-		Assert.True(glow > 0);
-		Assert.True(head.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Explode") || head.GetComponent<Animator>().GetNextAnimatorStateInfo(0).IsName("Explode"));
-		EngineLoop.Run(10);
-		Assert.True(head == null && bomber.getCharacterData.currentHitPoints <= 0);
-		Assert.True(!part.isKinematic && part.transform.parent == EffectHandler.instance.transform);
+		EngineLoop.Run(2);
 		Assert.True(entered && !trap.activeSelf && other.GetComponentInChildren<CharacterScript_BomberHead>() == null);
 		Ok();
 	}

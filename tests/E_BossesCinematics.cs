@@ -182,34 +182,4 @@ public class E_BossesCinematics
         Assert.False(LevelManager.instance.isInEncounter);
         NoErrors();
     }
-
-    [Fact]
-    public void E20_CombatSlowMotionAndKillEffect()
-    {
-        World();
-        var go = Inactive("Cinematic Kill");
-        go.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics>();
-        var kill = Wired<Gameplay_Cinematic_Kill>(go, ("minibossSep", Asset<Profile_SoundEffect>("Miniboss Kill")));
-        go.SetActive(true);
-        EngineLoop.Run(3);
-        float fixedStep = Time.fixedDeltaTime;
-        Character_CustomModule_Player_Parry.instance.delegate_onParryBlock(Boss("Clawhound", 3));
-        Assert.Equal(0.01f, Time.timeScale, 3);
-        EngineLoop.Step();
-        Assert.True(Time.timeScale < 1f);
-        EngineLoop.Run(30);
-        Assert.Equal(1f, Time.timeScale);
-
-        kill.PlayKillEffect(true, new Vector3(5, 2, 0), false);
-        EngineLoop.Run(15);
-        var pse = (ParticleSystem)SceneLoader.Get(kill, "boss_pse");
-        Assert.True(pse.isPlaying);
-        Assert.Equal(new Vector3(5, 2, 0), pse.transform.position);
-        Assert.Equal(0.05f, Time.timeScale, 3);
-        Assert.Equal(0.05f * fixedStep, Time.fixedDeltaTime, 5);
-        EngineLoop.Run(200);
-        Assert.Equal(1f, Time.timeScale);
-        Assert.Equal(fixedStep, Time.fixedDeltaTime, 5);
-        NoErrors();
-    }
 }

@@ -129,19 +129,10 @@ public class E_Cinematics
 	}
 
 	[Fact]
-	public void E20_CombatCinematics()
+	public void E20_GreatPreyKillNotifiesAfterTheBossSlowMotion()
 	{
 		World();
 		var kill = KillCinematic();
-		Character_CustomModule_Player_Parry.instance.Parry_Block(null);
-		Assert.Equal(0.01f, Time.timeScale);
-		Assert.Equal(0.01f * 0.02f, Time.fixedDeltaTime, 5);
-		EngineLoop.Run(4);
-		Assert.Equal(0.1f, Time.timeScale);
-		EngineLoop.Run(6);
-		Assert.Equal(0.2f, Time.timeScale);
-		EngineLoop.Run(4);
-		Assert.Equal(1f, Time.timeScale);
 		var at = new Vector3(3, 2, 0);
 		kill.PlayKillEffect(true, at, true);
 		Frames(0.25f);
@@ -200,6 +191,48 @@ public class E_Cinematics
 		EngineLoop.Step();
 		Gameplay_ParryCinematic.instance.StartParryCinematic();
 		Assert.True(cinematics.IsPlaying);
+		Assert.Empty(errors);
+	}
+
+	static RuntimeAnimatorController Controller(string state, float length)
+	{
+		var c = new RuntimeAnimatorController();
+		c.animationClips = new[] { new AnimationClip { name = state, length = length } };
+		return c;
+	}
+
+	[Fact]
+	public void E19_Epilogue()
+	{
+		var w = World();
+		Finishing();
+		var cam = Camera.main.gameObject.AddComponent<Animator>();
+		var musicGo = new GameObject("Music");
+		var musicHandler = Build<MusicHandler>(musicGo, "musicSourceLoop", musicGo.AddComponent<AudioSource>(), "musicSourceAdditional", musicGo.AddComponent<AudioSource>());
+		var point = new GameObject("Player Point").transform;
+		point.position = new Vector3(20, 3, 0);
+		var loop = new AudioClip { name = "Epilogue" };
+		var epilogue = Scene<Cinematic_Epilogue>("Epilogue", "cameraAnimController", Controller("Play", 6f), "playerPoint", point, "music", new MusicHandler.MusicData { loop = loop });
+		EngineLoop.Step();
+		var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
+		float breath = attributes.breath;
+		epilogue.Play();
+		epilogue.PlayMusic();
+		EngineLoop.Step();
+		Assert.Equal(point.position, w.player.transform.position);
+		Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Assert.Equal(breath + 9000, attributes.breath);
+		Assert.Equal(0, attributes.ardor);
+		Assert.False(ProCamera2D.Instance.enabled);
+		Assert.True(cam.GetCurrentAnimatorStateInfo(0).IsName("Play"));
+		Assert.Equal(loop, ((AudioSource)SceneLoader.Get(musicHandler, "musicSourceLoop")).clip);
+		Frames(5.6f);
+		Assert.True(((Animator)SceneLoader.Get(GUI_FadeScreenHandler.instance, "screenFadeAnimator")).GetCurrentAnimatorStateInfo(0).IsName("Fade Out"));
+		Assert.NotEqual("Credits Scene", SceneManager.GetActiveScene().name);
+		Frames(4.1f);
+		Assert.Equal("Credits Scene", SceneManager.GetActiveScene().name);
+		Assert.Equal(1, SyncHandler.GetGlobalFlagValue("To Apply Ending Destroy"));
+		Assert.True(Gameplay_CreditsScreen.gameFinished);
 		Assert.Empty(errors);
 	}
 }

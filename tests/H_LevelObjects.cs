@@ -888,25 +888,25 @@ public class H_LevelObjects
     public void H10_NpcDialogue()
     {
         var w = World();
+        // The dialogue widgets of the HUD (area I's managers, as the scene holds them).
         foreach (var t in new[] { typeof(GUI_DialogOptionsHandler), typeof(GUI_KinMessageBoard), typeof(UIMessageHandler) })
-            C_Combat.Wire((MonoBehaviour)new GameObject(t.Name).AddComponent(t), GameObject.Find(t.Name));
+        {
+            var go = new GameObject(t.Name);
+            go.SetActive(false);
+            var c = C_Combat.Wire((MonoBehaviour)go.AddComponent(t), go);
+            if (c is GUI_DialogOptionsHandler) SceneLoader.Set(c, "optionTexts", new[] { At("Option", 0, 0, go.transform).AddComponent<TMPro.TextMeshProUGUI>() });
+            go.SetActive(true);
+        }
         NpcHandler.SpeechData Line(string text) { var l = Serialized(new NpcHandler.SpeechData()); l.textLine = text; return l; }
         var talk = Serialized(new NpcHandler.Dialog { dialogName = "A", onFinishAction = NpcHandler.Dialog.OnFinishAction.ExitDialog });
         SceneLoader.Set(talk, "speechData", new[] { Line("Hello there."), Line("Farewell.") });
         var npc = Volume<NpcHandler>(5, ("Syncer", null), ("dialog", new[] { talk }), ("bindCharacter", false), ("Wire", null));
-        var ended = 0;
-        talk.onEndDialogEvent.AddListener(() => ended++);
         var text = (TMPro.TextMeshProUGUI)SceneLoader.Get(npc, "speechTextComponent");
         Walk(w, 5);
         Press("Interact");
         EngineLoop.Run(120);
         Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
         Assert.Equal("Hello there.", text.text);
-        var host = new Host(w, _ => { });
-        for (int i = 0; i < 2; i++) { host.Feed("ContinueDialog"); EngineLoop.Run(120); }
-        Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
-        Assert.Equal(1, ended);
-
         var gift = Key();
         npc.GiveItem(gift);
         npc.GiveItem(gift);

@@ -50,18 +50,11 @@ public class J_AnimationEvents
 		pg.Area(Asset<Data_AnimationEvent_Area>("offset", new Vector3(1, 0.5f, 0), "effectRadius", 1f));
 		Assert.True(e.getCharacterData.currentHitPoints < hp);
 		Assert.NotNull(pg.GetGraphicSocket("Head").getSocketTransform);
+		int destroyed = 0;
+		eg.delegate_onGraphicDestroy += () => destroyed++;
+		e.Kill();
+		Assert.Equal(1, destroyed);
 		Assert.Empty(errors);
-	}
-}
-
-public class J_AnimationEvents_Special
-{
-	static T Asset<T>(params object[] fields) where T : ScriptableObject
-	{
-		var a = ScriptableObject.CreateInstance<T>();
-		a.name = typeof(T).Name;
-		for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(a, (string)fields[i], fields[i + 1]);
-		return a;
 	}
 
 	// An enemy's clip event: queued by its graphic and run in the graphic's LateUpdate.
@@ -74,8 +67,7 @@ public class J_AnimationEvents_Special
 	[Fact]
 	public void J2_SpecialEvents()
 	{
-		var (w, e) = C_Combat.World();
-		EngineLoop.Run(3);
+		var (w, e) = World();
 		Clip(e, Asset<Data_AnimationEvent_Special_CharacterGhostLayer>("duration", 0.5f));
 		Assert.Equal(LayerMask.NameToLayer("CharacterGhost"), e.gameObject.layer);
 		EngineLoop.Run(40);
@@ -89,13 +81,13 @@ public class J_AnimationEvents_Special
 		var act = Asset<Data_Character_Action>("animationStateName", "Slam");
 		Clip(e, Asset<Data_AnimationEvent_Special_ExecuteAction>("action", act));
 		Assert.Same(act, e.getCurrentCharacterAction);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
 	public void J3_StateAndFacing()
 	{
-		var (w, e) = C_Combat.World();
-		EngineLoop.Run(3);
+		var (w, e) = World();
 		Clip(e, Asset<Data_AnimationEvent_Special_CombatModifiers>("durationBasedOn", Enum.Parse(typeof(Data_AnimationEvent_Special_CombatModifiers).GetNestedType("DurationBasedOn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public), "FixedValue"), "givesProtection", true));
 		Assert.True(e.isProtected);
 		EngineLoop.Run(65);
@@ -112,13 +104,14 @@ public class J_AnimationEvents_Special
 		e.getGraphicHandler.Special(Asset<Data_AnimationEvent_Special_TeleportToPoint>());
 		EngineLoop.Step();
 		Assert.Equal(far.position, e.transform.position);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
 	public void J6_GrabSequence()
 	{
-		var (w, e) = C_Combat.World(1f);
-		EngineLoop.Run(120);
+		var (w, e) = World(1f);
+		EngineLoop.Run(117);
 		e.FaceTowardsTransform(w.player.transform, true);
 		var onGrab = Asset<Data_Character_Action>("animationStateName", "Grab Hold");
 		Assert.True(e.ExecuteAction(Asset<Data_Character_Action>("animationStateName", "Grab Attack")));
@@ -134,13 +127,13 @@ public class J_AnimationEvents_Special
 		Clip(e, Asset<Data_AnimationEvent_Special_Grab_Release>());
 		Assert.Null(e.getCombatHandler.getCurrentlyGrabbedCharacter);
 		Assert.Equal(new Vector3(-5, 3, 0), w.player.getRigidBody.velocity);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
 	public void J7_DeflectWindows()
 	{
-		var (w, e) = C_Combat.World();
-		EngineLoop.Run(3);
+		var (w, e) = World();
 		var parry = Asset<Data_AnimationEvent_Special_Deflect>("deflectType", Nested("DeflectType", "Parry"));
 		Clip(e, parry);
 		float hp = e.getCharacterData.currentHitPoints;
@@ -160,6 +153,7 @@ public class J_AnimationEvents_Special
 		EngineLoop.Run(15);
 		Assert.True(e.getCombatHandler.getIsBlocking);
 		Toggle(false);
+		Assert.Empty(errors);
 	}
 
 	static void Toggle(bool extended)
@@ -174,7 +168,7 @@ public class J_AnimationEvents_Special
 	[Fact]
 	public void J10_CustomEventHooks()
 	{
-		var (w, e) = C_Combat.World();
+		var (w, e) = World();
 		var go = new GameObject("Cutscene Prop");
 		go.SetActive(false);
 		var anim = go.AddComponent<Animator>();
@@ -207,6 +201,7 @@ public class J_AnimationEvents_Special
 		go.transform.SetParent(e.getGraphicCarrier, false);
 		go.SendMessage("DisableCharacter");
 		Assert.False(e.gameObject.activeSelf);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
@@ -235,8 +230,7 @@ public class J_AnimationEvents_Special
 	[Fact]
 	public void J11_AnimatorHelpers()
 	{
-		var (w, e) = C_Combat.World();
-		EngineLoop.Run(3);
+		var (w, e) = World();
 		var anim = e.getCharacterAnimator;
 		var loop = Asset<AB_LoopSound>("loopClip", AudioClip.Create("Hum", 44100, 1, 44100, false), "fadeTime", 0.5f);
 		anim.AddBehaviour(loop, "Howl");
@@ -274,13 +268,13 @@ public class J_AnimationEvents_Special
 		EngineLoop.Run(8);
 		Assert.True(lamp.activeSelf);
 		Assert.InRange(a.speed, 0.75f, 1.25f);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
 	public void J9_ControllerRumble()
 	{
-		var (w, e) = C_Combat.World();
-		EngineLoop.Run(3);
+		var (w, e) = World();
 		var pad = Rewired.ReInput.HostConnectJoystick("Pad");
 		Clip(e, Asset<Data_AnimationEvent_Special_Misc_ControllerVibration>("vibrationPreset", ControllerVibrationHandler.VibrationPresetEnum.Player_TakeHit));
 		Assert.Equal(0.8f, pad.GetVibration(0));
@@ -290,6 +284,7 @@ public class J_AnimationEvents_Special
 		e.transform.position = new Vector3(30, 1, 0);
 		Clip(e, Asset<Data_AnimationEvent_Special_Misc_ControllerVibration>("vibrationPreset", ControllerVibrationHandler.VibrationPresetEnum.Player_TakeHit));
 		Assert.Equal(0f, pad.GetVibration(0));
+		Assert.Empty(errors);
 	}
 
 	static ProjectileHandler ProjectilePrefab()
@@ -303,8 +298,7 @@ public class J_AnimationEvents_Special
 	[Fact]
 	public void J5_EnemyRangedEvents()
 	{
-		var (w, e) = C_Combat.World(4);
-		EngineLoop.Run(3);
+		var (w, e) = World(4);
 		var carrier = EffectHandler.instance.getProjectilesCarrier;
 		Clip(e, Asset<Data_AnimationEvent_Special_ProjectileBurst>("projectilePrefab", ProjectilePrefab(), "projectileCount", 5, "flightMethod", ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight));
 		var shot = carrier.GetComponentsInChildren<ProjectileHandler>();
@@ -321,13 +315,13 @@ public class J_AnimationEvents_Special
 		e.getAiController.getAiKnowledge.currentTarget = w.player;
 		Clip(e, Asset<Data_AnimationEvent_Special_SetAiShootTargetPoint>());
 		Assert.Equal(w.player.transform.position + Vector3.up * w.player.getCharacterData.othersModule.characterHeight / 2, e.getAiController.getAiKnowledge.shootTargetPoint);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
 	public void J4_CreateObjectsAtPoint()
 	{
-		var (w, e) = C_Combat.World();
-		EngineLoop.Run(3);
+		var (w, e) = World();
 		var prefab = EngineLoop.CreatePrefab("Spikes");
 		prefab.AddComponent<BoxCollider>().isTrigger = true;
 		prefab.AddComponent<Volume_DamageZone>();
@@ -344,13 +338,13 @@ public class J_AnimationEvents_Special
 		Assert.Contains(made, z => Mathf.Approximately(z.transform.position.x, e.transform.position.x + 2));
 		EngineLoop.Run(60);
 		Assert.Empty(Object.FindObjectsOfType<Volume_DamageZone>());
+		Assert.Empty(errors);
 	}
 
 	[Fact]
 	public void J8_ConsumableEvents()
 	{
-		var (w, e) = C_Combat.World();
-		EngineLoop.Run(3);
+		var (w, e) = World();
 		var g = w.player.getGraphicHandler;
 		int hunt = PlayerData_Hunt.instance.getHuntPoints;
 		g.Special(Asset<Data_AnimationEvent_Special_Consumable_GainHuntPoints>());
@@ -371,5 +365,6 @@ public class J_AnimationEvents_Special
 		g.Special(Asset<Data_AnimationEvent_Special_Consumable_ActivateSimple>());
 		g.Special(Asset<Data_AnimationEvent_Special_Consumable_KillConsumer>());
 		Assert.False(w.player.getIsAlive);
+		Assert.Empty(errors);
 	}
 }
