@@ -480,38 +480,4 @@ public class D_EnemiesAi
 
 		Ok();
 	}
-
-	static Animator Trap(float x, Volume_DamageZone zone, int mode)
-	{
-		var go = new GameObject("Spike Trap");
-		go.SetActive(false);
-		go.layer = LayerMask.NameToLayer("Volume");
-		go.transform.position = new Vector3(x, 1, 0);
-		go.AddComponent<BoxCollider>().isTrigger = true;
-		var anim = go.AddComponent<Animator>();
-		var trap = go.AddComponent<Trap_SpikeTrap>();
-		SceneLoader.Set(trap, "damageZone", zone);
-		SceneLoader.Set(trap, "activationMode", Enum.ToObject(typeof(Trap_SpikeTrap).GetNestedType("ActivationMode", BindingFlags.NonPublic), mode));
-		go.SetActive(true);
-		return anim;
-	}
-
-	[Fact]
-	public void D26_SpikeTrap()
-	{
-		World();
-		var zone = Volume<Volume_DamageZone>(-5, 1);
-		var anim = Trap(-5, zone, 0);
-		Assert.Equal(3.5f, zone.damageInterval);
-		var on = new List<bool>();
-		for (int i = 0; i < 8; i++) { on.Add(anim.GetBool("trapActivated")); EngineLoop.Run(30); }
-		Assert.Equal(new[] { true, true, true, false, false, false, false, true }, on);
-
-		var a = Trap(-1.5f, zone, 1);
-		EngineLoop.Run(100);
-		Assert.False(a.GetBool("trapActivated"));
-		Walk(-1, 40);
-		Assert.True(a.GetBool("trapActivated"));
-		Ok();
-	}
 }

@@ -50,6 +50,12 @@ public class D_EnemiesMid
 		float full = b.getCharacterData.currentHitPoints;
 		a.getCombatHandler.TakeDamage(10);
 		Assert.Equal(full - 10, b.getCharacterData.currentHitPoints);
+		var link = a.GetComponent<Gameplay_Character_LinkHP>();
+		link.StopLinking();
+		EngineLoop.Run(5);
+		a.getCombatHandler.TakeDamage(5);
+		Assert.Equal(full - 10, b.getCharacterData.currentHitPoints);
+		link.StartLinking();
 		EngineLoop.Run(5);
 		a.getCombatHandler.TakeDamage(full);
 		Assert.False(b.getIsAlive);
@@ -68,13 +74,23 @@ public class D_EnemiesMid
 	// The player parries a hit from the given enemy (parry pressed, the enemy's hit lands, the parry clip's release event), as in the game.
 	static void ParryHitFrom(GameWorld w, CharacterHandler e)
 	{
-		EngineLoop.Run(30);
 		HostInput.SetButton("Parry", true);
 		EngineLoop.Step();
 		HostInput.SetButton("Parry", false);
 		w.player.getCombatHandler.TakeHit(new HitParameters { hitter = e, hitPower = 10, canBeParried = true, isMeleeHit = true });
 		EngineLoop.Run(20);
 		Character_CustomModule_Player_Parry.instance.ParryRelease();
+	}
+
+	// A hitable point of the graphic prefab: a trigger collider with its notes.
+	static Gameplay_HitablePoint Hitable(GameObject graphic, List<string> notes)
+	{
+		var p = new GameObject("Hitable Point");
+		p.transform.SetParent(graphic.transform, false);
+		p.AddComponent<BoxCollider>().isTrigger = true;
+		var h = p.AddComponent<Gameplay_HitablePoint>();
+		h.hitParamsNotes = notes;
+		return h;
 	}
 
 	[Fact]
@@ -88,14 +104,7 @@ public class D_EnemiesMid
 			var g = d.characterGraphicHandlerPrefab.gameObject;
 			var crab = g.AddComponent<CharacterScript_Crab>();
 			foreach (var side in new[] { "center", "right", "left" })
-			{
-				var p = new GameObject(side);
-				p.transform.SetParent(g.transform, false);
-				p.AddComponent<BoxCollider>().isTrigger = true;
-				var h = p.AddComponent<Gameplay_HitablePoint>();
-				h.hitParamsNotes = side == "center" ? new List<string> { "Recoil If Right", "Recoil If Left" } : new List<string> { "Recoil" };
-				SceneLoader.Set(crab, side + "Hitable", h);
-			}
+				SceneLoader.Set(crab, side + "Hitable", Hitable(g, side == "center" ? new List<string> { "Recoil If Right", "Recoil If Left" } : new List<string> { "Recoil" }));
 			Set(Wire(crab, g), "grabAttackEventLeft_grab", grab, "grabAttackEventRight_grab", grab, "grabAttackEventLeft_item", claw, "grabAttackEventRight_item", claw);
 		});
 		var c = e.getGraphicHandler.GetComponent<CharacterScript_Crab>();
@@ -225,6 +234,7 @@ public class D_EnemiesMid
 		var c = e.getGraphicHandler.GetComponent<CharacterScript_MasterApprentice>();
 		c.CreateDancingWeapons();
 		var rb = Object.FindObjectsOfType<Rigidbody>().Single(r => r.name.StartsWith("Dancing Weapons"));
+		EngineLoop.Step();
 		Assert.True(rb.transform.parent == arena && rb.velocity.x > 0);
 		Assert.Equal(blades, e.getCurrentWeaponEquipped);
 		c.StoreDancingWeaponTargetPosition();
@@ -243,6 +253,74 @@ public class D_EnemiesMid
 		Assert.Equal(Vector3.zero, rb.velocity);
 		EngineLoop.Run(5);
 		Assert.True(Playing(e, "Fall"));
+		Ok();
+	}
+
+	[Fact]
+	public void D21_ShellLurker()
+	{
+		var w = World();
+		var (shut, open, recoil) = (new List<string> { "Deflect" }, new List<string> { "Recoil" }, StateOf());
+		var e = Idle(3, d =>
+		{
+			var g = d.characterGraphicHandlerPrefab.gameObject;
+			Set(g.AddComponent<CharacterScript_ShellLurker>(), "hitablePoint", Hitable(g, open), "hitableNotes_inStance", shut, "hitableNotes_outStance", open, "onParryState", recoil);
+		});
+		var lurker = e.getGraphicHandler.GetComponent<CharacterScript_ShellLurker>();
+		var point = e.getGraphicHandler.GetComponentInChildren<Gameplay_HitablePoint>();
+		lurker.StanceEnter();
+		Assert.Equal(shut, point.hitParamsNotes);
+		ParryHitFrom(w, e);
+		Assert.Equal(recoil, e.getAiController.getCurrentState);
+		Assert.Equal(open, point.hitParamsNotes);
+		Ok();
+	}
+
+	[Fact]
+	public void D22_Servants()
+	{
+		var w = World();
+		var dropped = StateOf();
+		var e = Idle(-4, d =>
+		{
+			var g = d.characterGraphicHandlerPrefab.gameObject;
+			var hammer = new GameObject("Hammer").AddComponent<Rigidbody>();
+			hammer.transform.SetParent(g.transform, false);
+			hammer.isKinematic = true;
+			Set(g.AddComponent<CharacterScript_Servant>(), "hammerRigidbody", hammer, "hammerDropState", dropped, "hammerDropAction", Act("Drop", 0.5f),
+				"hammerForceOnDestroy", new Vector3(2, 3, 0), "hammerRenderers", new Renderer[] { hammer.gameObject.AddComponent<MeshRenderer>() });
+		});
+		var rb = e.getGraphicHandler.transform.Find("Hammer").GetComponent<Rigidbody>();
+		e.OnAbsorb(w.player, w.player.transform.position + Vector3.up);
+		Assert.True(rb.transform.parent == EffectHandler.instance.transform && !rb.isKinematic);
+		Assert.Equal(dropped, e.getAiController.getCurrentState);
+		Assert.True(Playing(e, "Drop"));
+		EngineLoop.Step();
+		Assert.Equal(2f * e.getFacingDirection, rb.velocity.x, 1);
+		float Stagger() => e.getCharacterAnimator.GetFloat("Stagger State");
+		e.getCombatHandler.TakeStagger(50, Vector3.right, 1);
+		Assert.Equal(0, Stagger());
+		EngineLoop.Run(60);
+		e.getCombatHandler.TakeStagger(50, Vector3.right, 1);
+		Assert.Equal(1, Stagger());
+		Assert.True(e.getIsAlive);
+		e.getCombatHandler.TakeDamage(1);
+		Assert.False(e.getIsAlive);
+
+		var bomber = Idle(-3, d =>
+		{
+			var g = d.characterGraphicHandlerPrefab.gameObject;
+			Hitable(g, new List<string>());
+			Set(Wire(g.AddComponent<CharacterScript_ServantBomber>(), g), "explosionEvent", Asset<Data_AnimationEvent_Area>());
+		});
+		bomber.SetFacingDirectionInstant(false);
+		EngineLoop.Run(5);
+		CombatHandler.HitTarget(bomber.getGraphicHandler.GetComponentInChildren<Gameplay_HitablePoint>(), new HitParameters { hitter = w.player, hitPower = 1 });
+		Assert.True(bomber.getGraphicHandler.transform.Find("psOnBackstab").GetComponent<ParticleSystem>().isPlaying);
+		EngineLoop.Run(85);
+		Assert.True(bomber.getIsAlive);
+		EngineLoop.Run(10);
+		Assert.False(bomber.getIsAlive);
 		Ok();
 	}
 }

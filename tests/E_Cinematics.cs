@@ -129,10 +129,19 @@ public class E_Cinematics
 	}
 
 	[Fact]
-	public void E20_GreatPreyKillNotifiesAfterTheBossSlowMotion()
+	public void E20_CombatCinematics()
 	{
 		World();
 		var kill = KillCinematic();
+		Character_CustomModule_Player_Parry.instance.Parry_Block(null);
+		Assert.Equal(0.01f, Time.timeScale);
+		Assert.Equal(0.01f * 0.02f, Time.fixedDeltaTime, 5);
+		EngineLoop.Run(4);
+		Assert.Equal(0.1f, Time.timeScale);
+		EngineLoop.Run(6);
+		Assert.Equal(0.2f, Time.timeScale);
+		EngineLoop.Run(4);
+		Assert.Equal(1f, Time.timeScale);
 		var at = new Vector3(3, 2, 0);
 		kill.PlayKillEffect(true, at, true);
 		Frames(0.25f);
@@ -215,13 +224,13 @@ public class E_Cinematics
 		var epilogue = Scene<Cinematic_Epilogue>("Epilogue", "cameraAnimController", Controller("Play", 6f), "playerPoint", point, "music", new MusicHandler.MusicData { loop = loop });
 		EngineLoop.Step();
 		var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
-		float breath = attributes.breath;
+		attributes.breath = 0;
 		epilogue.Play();
 		epilogue.PlayMusic();
 		EngineLoop.Step();
 		Assert.Equal(point.position, w.player.transform.position);
 		Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
-		Assert.Equal(breath + 9000, attributes.breath);
+		Assert.Equal(PlayerData_Attributes.instance.getMaximumBreath, attributes.breath);
 		Assert.Equal(0, attributes.ardor);
 		Assert.False(ProCamera2D.Instance.enabled);
 		Assert.True(cam.GetCurrentAnimatorStateInfo(0).IsName("Play"));
@@ -233,6 +242,80 @@ public class E_Cinematics
 		Assert.Equal("Credits Scene", SceneManager.GetActiveScene().name);
 		Assert.Equal(1, SyncHandler.GetGlobalFlagValue("To Apply Ending Destroy"));
 		Assert.True(Gameplay_CreditsScreen.gameFinished);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void E18_FirstIntro()
+	{
+		var w = World();
+		var cam = Camera.main.gameObject.AddComponent<Animator>();
+		Build<GUI_SkipTimer>(new GameObject("Skip Timer"));
+		var body = new GameObject("Main_char_Source:Player_body_02").transform;
+		body.SetParent(w.player.getGraphicHandler.transform, false);
+		foreach (var n in new[] { "arm_L", "arm_R", "body_01", "leg_L", "leg_R" })
+			new GameObject("Main_char_Source:Player_" + n).transform.SetParent(body, false);
+		var intro = Scene<Cinematic_FirstIntroHandler>("First Intro", "cameraAnimController", Controller("Play Intro 1", 30f), "titanAnimators", new[] { new GameObject("Titan").AddComponent<Animator>() });
+		var points = new Dictionary<string, Transform>();
+		foreach (var (f, x) in new[] { ("playerStartingPoint", 5f), ("playerDropPoint", 8f), ("introCrawlPoint", 10f), ("introCrouchPoint", 12f) })
+			(points[f] = (Transform)SceneLoader.Get(intro, f)).position = new Vector3(x, 1, 0);
+		EngineLoop.Step();
+		SyncHandler.getGeneralData.globalFlags.Remove("Special Intro 0");
+		LevelManager.instance.TeleportPlayerToPosition(Vector3.zero, false, true, true, false, 0);
+		for (int i = 0; i < 600 && !cam.GetCurrentAnimatorStateInfo(0).IsName("Play Intro 1"); i++) EngineLoop.Step();
+		Assert.True(LevelManager.instance.IsSceneEncountered("_01_Tutorial_00"));
+		Assert.False(GUIHandler.instance.isHudIn);
+		Assert.True(w.player.getRigidBody.isKinematic);
+		Assert.Equal(points["playerStartingPoint"].position, w.player.transform.position);
+		Assert.Equal(w.player.getCharacterData.maximumHitPoints * 0.5f, w.player.getCharacterData.currentHitPoints);
+		HostInput.SetButton("Jump", true);
+		Frames(2.7f);
+		HostInput.SetButton("Jump", false);
+		EngineLoop.Step();
+		Assert.False(w.player.getRigidBody.isKinematic);
+		Assert.Equal(points["playerDropPoint"].position.x, w.player.transform.position.x, 3);
+		Frames(6.6f);
+		HostInput.SetAxis("MoveDirection", 1);
+		EngineLoop.Step();
+		Assert.Equal(1f, w.player.getCharacterAnimator.GetFloat("Movement Order"));
+		foreach (var x in new[] { 10.5f, 12.5f })
+		{
+			w.player.transform.position = new Vector3(x, 1, 0);
+			EngineLoop.Run(2);
+		}
+		HostInput.SetAxis("MoveDirection", 0);
+		Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Frames(5.6f);
+		Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Special Intro 0"));
+		Assert.False(LevelManager.instance.isInEncounter);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void E17_SpaceEruptionWalkTo()
+	{
+		var w = World();
+		var eruption = Scene<Cinematic_SpaceEruption>("Space Eruption", "cinematicMoveToSpeed", 2f);
+		var point = (Transform)SceneLoader.Get(eruption, "cinematicPoint");
+		point.position = new Vector3(w.player.transform.position.x + 1, 1, 0);
+		var camera = (GameObject)SceneLoader.Get(eruption, "cinematicCameraPositioning");
+		bool reached = false;
+		((UnityEngine.Events.UnityEvent)SceneLoader.Get(eruption, "onReachEvent")).AddListener(() => reached = true);
+		EngineLoop.Step();
+		Assert.False(camera.activeSelf);
+		eruption.Play();
+		EngineLoop.Run(2);
+		Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Assert.True(camera.activeSelf);
+		Frames(0.7f);
+		Assert.InRange(point.position.x - w.player.transform.position.x, 0f, 0.11f);
+		Assert.True(w.player.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName("Space Eruption") || w.player.getCharacterAnimator.GetNextAnimatorStateInfo(0).IsName("Space Eruption"));
+		Frames(2.1f);
+		Assert.True(reached);
+		Frames(6.1f);
+		Assert.False(camera.activeSelf);
+		Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
 		Assert.Empty(errors);
 	}
 }

@@ -500,6 +500,7 @@ public class I_Gui
         Assert.Equal("slot0", SyncHandler.currentCharacterFileName);
         EngineLoop.Step();
         Assert.Equal("Game Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        SyncHandler.currentCharacterFileName = "";
         NoErrors();
     }
 

@@ -21,4 +21,4 @@ public interface IAbsorbable
 
 public enum AbsorbableLockedDirection { None, Up, Down, Left, Right }
 
-public enum MarkerType { None, Default, Graphical, OppositeDirection, Invisible = None }
+public enum MarkerType { None, Graphical, OppositeDirection, Default = Graphical, Invisible = None }

@@ -235,7 +235,8 @@ namespace UnityEngine
 		public static float time => (float)(inFixed ? ft : t);
 		public static float deltaTime => inFixed ? fixedDeltaTime : dt;
 		public static float fixedTime => (float)ft;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		static float fdt = 0.02f;
+		public static float fixedDeltaTime { get => fdt; set => fdt = Mathf.Max(value, 0.0001f); }
 		public static float timeScale { get; set; } = 1f;
 		public static float unscaledTime => (float)ut;
 		public static float unscaledDeltaTime => udt;

@@ -3,7 +3,6 @@ public enum HitParametersConstructorEnum
     Hitter,
     AffectedTargets,
     HitPower,
-    damageAmount,
     StaggerPower,
     FreezeDuration,
     TargetSpecificMultipliers,
@@ -28,5 +27,6 @@ public enum HitParametersConstructorEnum
     CrushingHitPoint,
     HitSound,
     FeedbackShake,
-    HitNotes
+    HitNotes,
+    damageAmount = HitPower
 }
