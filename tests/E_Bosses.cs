@@ -176,11 +176,7 @@ public class E_Bosses
 		npc.gameObject.AddComponent<Syncer>();
 		((Component)SceneLoader.Get(npc, "speechTextComponent")).gameObject.AddComponent<TextJitterHandler>();
 		Transform[] Rings(string n) => Enumerable.Range(0, 2).Select(i => { var r = new GameObject(n + i); r.SetActive(n == "Ring"); return r.transform; }).ToArray();
-		var cam = Camera.main.gameObject;
-		cam.SetActive(false);
-		cam.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics>();
-		SceneLoader.Set(C_Combat.Wire(cam.AddComponent<Gameplay_Cinematic_Kill>(), cam), "minibossSep", Asset<Profile_SoundEffect>());
-		cam.SetActive(true);
+		KillCinematic();
 		var bind = new GameObject("Bind Point").transform;
 		bind.position = w.player.transform.position + Vector3.right;
 		var intro = Scene<Gameplay_Boss_Shidra_Intro>("Shidra Intro", ("shidraNpcHandler", npc), ("bindPoint", bind), ("deviceRings", Rings("Ring")), ("deviceRings_striking", Rings("Striking")),
@@ -233,7 +229,7 @@ public class E_Bosses
 		Assert.True(w.player.getCharacterData.maximumHitPoints < maxHp);
 		Until(() => flag.GetFlagValue() == 1, 2000, "Parry", "ContinueDialog");
 		Assert.Equal(maxHp, w.player.getCharacterData.maximumHitPoints);
-		Assert.True(((GameObject)SceneLoader.Get(intro, "fightCarrier")).activeSelf, string.Join("\n", errors.Take(1)));
+		Assert.True(((GameObject)SceneLoader.Get(intro, "fightCarrier")).activeSelf);
 		Assert.True(GUI_BossHud.instance.getIsActive, "hud");
 		Assert.True(shidra.gameObject.activeSelf);
 		NoErrors();
@@ -678,23 +674,33 @@ public class E_Bosses
 		NoErrors();
 	}
 
+	// The Performer's stage as its scene holds it: the performer (graphic with CharacterScript_Performer), the bell, elevator, dance waves, spotlights and its NPC.
+	static (Gameplay_Boss_Performer enc, CharacterHandler performer, NpcHandler npc, Transform waves) Performer(Transform[] points, GameObject dancer)
+	{
+		var performer = C_Combat.Enemy(new Vector3(10, 1, 0), d => C_Combat.Wire(Row(d.characterGraphicHandlerPrefab.gameObject.AddComponent<CharacterScript_Performer>(), ("dancer_prefab", dancer),
+			("dancer_retargetPSPrefab", Prefab<ParticleSystem>("Retarget PS")), ("dancer_launchForce", 8f), ("dancer_launchUpwardsForce", 10f)), d.characterGraphicHandlerPrefab.gameObject));
+		var waves = new GameObject("Dance Waves").transform;
+		for (int i = 0; i < 3; i++) new GameObject("Wave " + i).transform.SetParent(waves);
+		var (left, right) = (new GameObject("Left Boundary").transform, new GameObject("Right Boundary").transform);
+		(left.position, right.position) = (new Vector3(-20, 0, 0), new Vector3(30, 0, 0));
+		var stage = new GameObject("Dance Phase Position").transform;
+		stage.position = new Vector3(10, 1, 0);
+		var dialog = new NpcHandler.Dialog { onEnterDialogEvent = new UnityEngine.Events.UnityEvent(), alternativeSpeechOptions = new NpcHandler.Dialog.AlternativeSpeechDataOptions[0] };
+		var npc = Scene<NpcHandler>("Performer NPC", ("autoSetup", false), ("dialog", new[] { dialog }), ("bindCharacter", false));
+		var sep = Asset<Profile_SoundEffect>();
+		var enc = Scene<Gameplay_Boss_Performer>("Performer Encounter", ("performerCharacter", performer), ("performerGlobalFlag", Flag("Performer")), ("npcHandler", npc), ("danceWaveCarrier", waves),
+			("sceneBoundry_leftCollider", left), ("performerDancePhasePosition", stage), ("sceneBoundry_rightCollider", right), ("performerDancePhaseIntention", Asset<Data_AIBehaviour_Intention_TogglePractical>()),
+			("performerDancePhaseWeapon", Asset<Data_Item_Equipable_Weapon>()), ("performerDancePhaseWeapon_over", Asset<Data_Item_Equipable_Weapon>()), ("elevatorMovementSep", sep), ("crowdCheerSEP", sep),
+			("defeatKneelIntention", Brief()), ("defeatRetreatIntention", Brief()), ("defeatState", Asset<Data_AIBehaviour_State>()), ("floorDuration", 0.5f), ("dancerCreationPoints", points));
+		return (enc, performer, npc, waves);
+	}
+
 	[Fact]
 	public void E12_PerformerFromBellToDefeat()
 	{
 		var w = World();
 		var hud = BossHud();
-		var performer = C_Combat.Enemy(new Vector3(10, 1, 0), d => C_Combat.Wire(d.characterGraphicHandlerPrefab.gameObject.AddComponent<CharacterScript_Performer>(), d.characterGraphicHandlerPrefab.gameObject));
-		var waves = new GameObject("Dance Waves").transform;
-		for (int i = 0; i < 3; i++) new GameObject("Wave " + i).transform.SetParent(waves);
-		var (left, right) = (new GameObject("Left Boundary").transform, new GameObject("Right Boundary").transform);
-		(left.position, right.position) = (new Vector3(-20, 0, 0), new Vector3(30, 0, 0));
-		var dialog = new NpcHandler.Dialog { onEnterDialogEvent = new UnityEngine.Events.UnityEvent(), alternativeSpeechOptions = new NpcHandler.Dialog.AlternativeSpeechDataOptions[0] };
-		var npc = Scene<NpcHandler>("Performer NPC", ("autoSetup", false), ("dialog", new[] { dialog }), ("bindCharacter", false));
-		var sep = Asset<Profile_SoundEffect>();
-		var enc = Scene<Gameplay_Boss_Performer>("Performer Encounter", ("performerCharacter", performer), ("performerGlobalFlag", Flag("Performer")), ("npcHandler", npc), ("danceWaveCarrier", waves),
-			("sceneBoundry_leftCollider", left), ("sceneBoundry_rightCollider", right), ("performerDancePhaseIntention", Asset<Data_AIBehaviour_Intention_TogglePractical>()),
-			("performerDancePhaseWeapon", Asset<Data_Item_Equipable_Weapon>()), ("performerDancePhaseWeapon_over", Asset<Data_Item_Equipable_Weapon>()), ("elevatorMovementSep", sep), ("crowdCheerSEP", sep),
-			("defeatKneelIntention", Brief()), ("defeatRetreatIntention", Brief()), ("defeatState", Asset<Data_AIBehaviour_State>()), ("floorDuration", 0.5f), ("dancerCreationPoints", new Transform[0]));
+		var (enc, performer, npc, waves) = Performer(new Transform[0], null);
 		EngineLoop.Run(10);
 		var bell = (Animator)SceneLoader.Get(enc, "bellAnimator");
 		var elevator = (Animator)SceneLoader.Get(enc, "elevatorAnimator");
@@ -719,6 +725,73 @@ public class E_Bosses
 		enc.AbsorbSceneEnd();
 		Assert.Equal(-1337, SyncHandler.getGeneralData.currentCheckpoint_id);
 		Assert.True(((GameObject)SceneLoader.Get(enc, "bossEnvStatus_afterAbsorb")).activeSelf);
+		NoErrors();
+	}
+
+	[Fact]
+	public void E13_PerformerDancersCreatedLaunchedAndParried()
+	{
+		var w = World();
+		BossHud();
+		var dancer = EngineLoop.CreatePrefab("Dancer");
+		dancer.AddComponent<SphereCollider>().radius = 0.4f;
+		dancer.AddComponent<Rigidbody>().useGravity = false;
+		var zone = new GameObject("Damager", typeof(BoxCollider));
+		zone.transform.SetParent(dancer.transform, false);
+		var damager = C_Combat.Wire(zone.AddComponent<Volume_DamageZone>(), zone);
+		C_Combat.Wire(Row(dancer.AddComponent<CharacterScript_Performer_Dancer>(), ("damager", damager), ("sep_launch", Asset<Profile_SoundEffect>())), dancer);
+		var points = new[] { 8f, 12f }.Select(x => { var t = new GameObject("Dancer Point").transform; t.position = new Vector3(x, 3, 0); return t; }).ToArray();
+		var (enc, performer, _, _) = Performer(points, dancer);
+		EngineLoop.Run(10);
+		var script = performer.getGraphicHandler.GetComponent<CharacterScript_Performer>();
+		script.CreateDancers();
+		EngineLoop.Run(2);
+		var dancers = Object.FindObjectsOfType<CharacterScript_Performer_Dancer>().OrderBy(d => d.transform.position.x).ToArray();
+		Assert.Equal(2, dancers.Length);
+		Assert.Equal(2, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name.StartsWith("Retarget PS")));
+		script.OrderDancers_Upwards();
+		script.gameObject.SendMessage("LaunchDancers");
+		var zones = dancers.Select(d => (Volume_DamageZone)SceneLoader.Get(d, "damager")).ToArray();
+		Assert.Equal(55f, zones[0].hitParameters.getHitPowerMultiplier);
+		EngineLoop.Run(3);
+		Assert.True(dancers[0].GetComponent<Rigidbody>().velocity.y > 0);
+
+		dancers[0].transform.position = w.player.transform.position + Vector3.right;
+		Character_CustomModule_Player_Parry.instance.delegate_onEnterParryStance();
+		Assert.True(((Animator)SceneLoader.Get(dancers[0], "dancerAnimator")).GetCurrentAnimatorStateInfo(0).IsName("Parry Block"));
+		EngineLoop.Run(3);
+		Assert.True(dancers[0].GetComponent<Rigidbody>().velocity.x > 0);
+		EngineLoop.Run(150);
+		Assert.Equal(20f, zones[1].hitParameters.getHitPowerMultiplier);
+		script.DestroyDancers();
+		Assert.All(dancers, d => Assert.False(d.gameObject.activeSelf));
+		NoErrors();
+	}
+
+	[Fact]
+	public void E6_BeatenVultureLiesHeadlessWhereItFell()
+	{
+		World();
+		Flag("Vulture").SetFlagValue(1);
+		Flag("Vulture Pos X").SetFlagValue(17);
+		var (enc, vulture, _, _, _) = Vulture();
+		EngineLoop.Run(10);
+		Assert.Equal(17f, vulture.transform.position.x);
+		Assert.False(((Transform)SceneLoader.Get(vulture.getGraphicHandler.GetComponent<CharacterScript_Vulture>(), "headJoint")).gameObject.activeSelf);
+		Assert.False(((GameObject)SceneLoader.Get(enc, "isAliveContent")).activeSelf);
+		NoErrors();
+	}
+
+	[Fact]
+	public void E12_AbsorbedPerformerLeavesOnlyTheAfterStage()
+	{
+		World();
+		Flag("Performer").SetFlagValue(1);
+		var (enc, _, _, _) = Performer(new Transform[0], null);
+		EngineLoop.Run(5);
+		Assert.True(((GameObject)SceneLoader.Get(enc, "bossEnvStatus_afterAbsorb")).activeSelf);
+		Assert.False(((GameObject)SceneLoader.Get(enc, "bossEnvStatus_beforeAbsorb")).activeSelf);
+		Assert.False(((GameObject)SceneLoader.Get(enc, "bossPhaseCarrier_core")).activeSelf);
 		NoErrors();
 	}
 }
