@@ -9,22 +9,6 @@ using State = Data_AIBehaviour_State;
 
 public class D_EnemiesAi
 {
-	// A component as a prefab holds it: each null serialized reference to an engine part gets a child object carrying it.
-	internal static T Wire<T>(T c, GameObject go) where T : Object
-	{
-		for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				var ft = f.FieldType;
-				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as Object != null || ft.IsAbstract
-					|| ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
-				var child = new GameObject(f.Name);
-				child.transform.SetParent(go.transform, false);
-				f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
-			}
-		return c;
-	}
-
 	internal static T Asset<T>(params object[] fields) where T : ScriptableObject
 	{
 		var a = ScriptableObject.CreateInstance<T>();
@@ -48,8 +32,8 @@ public class D_EnemiesAi
 		d.aiStartingState = state;
 		var g = EngineLoop.CreatePrefab("Enemy Graphic");
 		g.AddComponent<Animator>().Play("Idle"); // the controller's default state
-		d.characterGraphicHandlerPrefab = Wire(g.AddComponent<CharacterGraphicHandler>(), g);
-		Wire(g.AddComponent<CharacterEffects>(), g);
+		d.characterGraphicHandlerPrefab = C_Combat.Wire(g.AddComponent<CharacterGraphicHandler>(), g);
+		C_Combat.Wire(g.AddComponent<CharacterEffects>(), g);
 		d.aiParameters.defaultWeaponMain = Asset<Data_Item_Equipable_Weapon>("reachRange", 1f);
 		data?.Invoke(d);
 		go.SetActive(false);
@@ -58,7 +42,7 @@ public class D_EnemiesAi
 		go.transform.position = new Vector3(x, 1, 0);
 		foreach (var t in new[] { typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Syncer), typeof(CharacterHandler), typeof(AIController) }.Concat(extra))
 			go.AddComponent(t);
-		foreach (var c in go.GetComponents<MonoBehaviour>()) Wire(c, go);
+		foreach (var c in go.GetComponents<MonoBehaviour>()) C_Combat.Wire(c, go);
 		SceneLoader.Set(go.GetComponent<CharacterHandler>(), "characterData", d);
 		go.SetActive(true);
 		return go.GetComponent<CharacterHandler>();
@@ -398,7 +382,7 @@ public class D_EnemiesAi
 	{
 		var w = World();
 		Data_AIBehaviour_Intention turn = Bow(), back = Bow(), keep = Bow();
-		var e = Idle(3, d => Wire(d.characterGraphicHandlerPrefab.gameObject.AddComponent<Character_UpdateGraphicTargetSide>(), null));
+		var e = Idle(3, d => C_Combat.Wire(d.characterGraphicHandlerPrefab.gameObject.AddComponent<Character_UpdateGraphicTargetSide>(), null));
 		var side = e.getGraphicHandler.GetComponent<Character_UpdateGraphicTargetSide>();
 		SceneLoader.Set(side, "reverseSideIntentions", new List<Data_AIBehaviour_Intention> { back });
 		SceneLoader.Set(side, "cancelChangeSideIntentions", new List<Data_AIBehaviour_Intention> { keep });

@@ -89,21 +89,6 @@ public class D_EnemiesLate
 		return g;
 	}
 
-	// A component as a prefab holds it: each null serialized reference to an engine part gets a child object carrying it (as D_EnemiesAi does).
-	static T Wire<T>(T c, GameObject go) where T : Object
-	{
-		for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				var ft = f.FieldType;
-				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) as Object != null || ft.IsAbstract
-					|| ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
-				var child = Child(go, f.Name);
-				f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
-			}
-		return c;
-	}
-
 	// An enemy as its prefab would be (as D_EnemiesAi builds it): CharacterHandler, its Data_Character and graphic prefab, AIController; placed facing the player.
 	static CharacterHandler Enemy(float x, Data_AIBehaviour_State state, GameObject graphic)
 	{
@@ -111,14 +96,14 @@ public class D_EnemiesLate
 		d.characterName = "Enemy";
 		d.aiStartingState = state;
 		graphic.AddComponent<Animator>().Play("Idle");
-		d.characterGraphicHandlerPrefab = Wire(graphic.AddComponent<CharacterGraphicHandler>(), graphic);
-		Wire(graphic.AddComponent<CharacterEffects>(), graphic);
+		d.characterGraphicHandlerPrefab = C_Combat.Wire(graphic.AddComponent<CharacterGraphicHandler>(), graphic);
+		C_Combat.Wire(graphic.AddComponent<CharacterEffects>(), graphic);
 		d.aiParameters.defaultWeaponMain = Set(ScriptableObject.CreateInstance<Data_Item_Equipable_Weapon>(), "reachRange", 1f);
 		return Scene("Enemy", new Vector3(x, 1, 0), go =>
 		{
 			go.layer = LayerMask.NameToLayer("Character");
 			go.tag = "Character";
-			foreach (var c in go.GetComponents<MonoBehaviour>()) Wire(c, go);
+			foreach (var c in go.GetComponents<MonoBehaviour>()) C_Combat.Wire(c, go);
 			SceneLoader.Set(go.GetComponent<CharacterHandler>(), "characterData", d);
 			var facing = typeof(CharacterHandler).GetField("startingFacingDirection", BindingFlags.Instance | BindingFlags.NonPublic);
 			facing.SetValue(go.GetComponent<CharacterHandler>(), Enum.ToObject(facing.FieldType, x > 0 ? -1 : 1));

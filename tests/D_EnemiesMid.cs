@@ -105,7 +105,7 @@ public class D_EnemiesMid
 			var crab = g.AddComponent<CharacterScript_Crab>();
 			foreach (var side in new[] { "center", "right", "left" })
 				SceneLoader.Set(crab, side + "Hitable", Hitable(g, side == "center" ? new List<string> { "Recoil If Right", "Recoil If Left" } : new List<string> { "Recoil" }));
-			Set(Wire(crab, g), "grabAttackEventLeft_grab", grab, "grabAttackEventRight_grab", grab, "grabAttackEventLeft_item", claw, "grabAttackEventRight_item", claw);
+			Set(C_Combat.Wire(crab, g), "grabAttackEventLeft_grab", grab, "grabAttackEventRight_grab", grab, "grabAttackEventLeft_item", claw, "grabAttackEventRight_item", claw);
 		});
 		var c = e.getGraphicHandler.GetComponent<CharacterScript_Crab>();
 		var seen = new List<ScriptableObject>();
@@ -224,7 +224,7 @@ public class D_EnemiesMid
 			var retarget = EngineLoop.CreatePrefab("Retarget");
 			retarget.AddComponent<ParticleSystem>();
 			var row = typeof(CharacterScript_MasterApprentice).GetNestedType("FlashIntentions", System.Reflection.BindingFlags.NonPublic);
-			Set(Wire(g.AddComponent<CharacterScript_MasterApprentice>(), g), "dancingWeapons_prefab", weapons, "dancingWeapons_retargetPSPrefab", retarget, "dancingWeapons_aiWeapon", blades,
+			Set(C_Combat.Wire(g.AddComponent<CharacterScript_MasterApprentice>(), g), "dancingWeapons_prefab", weapons, "dancingWeapons_retargetPSPrefab", retarget, "dancingWeapons_aiWeapon", blades,
 				"dancingWeapons_launchForce", 4f, "dancingWeapons_accelerationSpeed", 2f, "flashChance_action", 1f, "flashState", duel, "dontFlashOnIntention", Asset<Data_AIBehaviour_Intention_Attack>(),
 				"flashIntentions", Rows(row, Row(row, "chance", 1f, "intention", Loop("Blink"))), "whileFloatingHit_intention", Loop("Fall"));
 		});
@@ -311,7 +311,7 @@ public class D_EnemiesMid
 		{
 			var g = d.characterGraphicHandlerPrefab.gameObject;
 			Hitable(g, new List<string>());
-			Set(Wire(g.AddComponent<CharacterScript_ServantBomber>(), g), "explosionEvent", Asset<Data_AnimationEvent_Area>());
+			Set(C_Combat.Wire(g.AddComponent<CharacterScript_ServantBomber>(), g), "explosionEvent", Asset<Data_AnimationEvent_Area>());
 		});
 		bomber.SetFacingDirectionInstant(false);
 		EngineLoop.Run(5);
