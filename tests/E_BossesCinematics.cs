@@ -45,19 +45,8 @@ public class E_BossesCinematics
 
     static T Wire<T>(T c, params (string f, object v)[] fields) where T : Component
     {
-        var go = c.gameObject;
         foreach (var (f, v) in fields) SceneLoader.Set(c, f, v);
-        for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                var ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) as Object != null || ft.IsAbstract
-                    || ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
-                var child = new GameObject(f.Name);
-                child.transform.SetParent(go.transform, false);
-                f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.GetComponent(ft) ?? child.AddComponent(ft));
-            }
-        return c;
+        return C_Combat.Wire(c, c.gameObject);
     }
 
     static T[] Many<T>(GameObject parent, string name, int n) where T : Component =>

@@ -52,17 +52,7 @@ public class G_ProgressSave
     {
         var c = go.GetComponent<T>() ?? go.AddComponent<T>();
         foreach (var (f, v) in fields) SceneLoader.Set(c, f, v);
-        for (var t = typeof(T); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
-            foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-            {
-                var ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) as Object != null || ft.IsAbstract
-                    || ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
-                var child = new GameObject(f.Name);
-                child.transform.SetParent(go.transform, false);
-                f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.GetComponent(ft) ?? child.AddComponent(ft));
-            }
-        return c;
+        return C_Combat.Wire(c, go);
     }
 
     static T PrefabWith<T>(string name) where T : Component => EngineLoop.CreatePrefab(name).AddComponent<T>();
