@@ -60,17 +60,7 @@ public class F_ItemsInventory
     static T Wired<T>(GameObject go = null) where T : MonoBehaviour
     {
         if (!go) (go = new GameObject(typeof(T).Name)).SetActive(false);
-        var c = go.AddComponent<T>();
-        for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                var ft = f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) != null || ft.IsAbstract
-                    || ft != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly)) continue;
-                var child = UI<Transform>(go, f.Name).gameObject;
-                f.SetValue(c, ft == typeof(GameObject) ? child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
-            }
-        return c;
+        return C_Combat.Wire(go.AddComponent<T>(), go);
     }
 
     static T UI<T>(GameObject parent, string name = "UI") where T : Component

@@ -38,21 +38,7 @@ public class H_LevelObjectsLate
     }
 
     // The parts a prefab holds under an object: each empty serialized engine part (animator, particles, audio...) on its own child.
-    static T Parts<T>(T c) where T : Component
-    {
-        for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                var ft = f.FieldType;
-                if (f.GetValue(c) as Object != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
-                var child = new GameObject(f.Name);
-                child.transform.SetParent(c.transform, false);
-                if (ft == typeof(GameObject)) f.SetValue(c, child);
-                else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly && !ft.IsAbstract) f.SetValue(c, ft == typeof(Transform) ? child.transform : child.AddComponent(ft));
-                else Object.DestroyImmediate(child);
-            }
-        return c;
-    }
+    static T Parts<T>(T c) where T : Component => C_Combat.Wire(c, c.gameObject);
 
     // The world map as the "Map" scene object holds it: pieces A and B under the "Caves" reveal group, C outside it.
     static Image[] Map()

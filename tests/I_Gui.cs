@@ -122,15 +122,7 @@ public class I_Gui
     static T Wire<T>(T c, params object[] fields) where T : MonoBehaviour
     {
         Set(c, fields);
-        for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-            {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(c) as UnityEngine.Object != null) continue;
-                if (f.FieldType == typeof(GameObject)) f.SetValue(c, Go(f.Name, c.transform));
-                else if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.Assembly == typeof(GameObject).Assembly && !f.FieldType.IsAbstract)
-                    f.SetValue(c, Go(f.Name, c.transform).AddComponent(f.FieldType));
-            }
-        return c;
+        return C_Combat.Wire(c, c.gameObject);
     }
 
     static object Get(object o, string field) => SceneLoader.Get(o, field);
