@@ -193,11 +193,16 @@ public class B_Player
 	{
 		var host = Start();
 		Box("Step", new Vector3(5, 2, 0), new Vector3(2, 2, 10));
-		var e = C_Combat.Enemy(new Vector3(5.9f, 3, 0), d => d.modulePackages.edgeDistancerModule = true);
+		var e = C_Combat.Enemy(new Vector3(5.9f, 3, 0), d => { d.modulePackages.edgeDistancerModule = true; d.othersModule.characterWidth = 0.5f; });
 		EngineLoop.Run(60);
 		var edge = e.GetComponentInChildren<CharacterEdgeDistancerHandler>();
-		Assert.Same(e.transform, edge.transform.parent);
-		Assert.Equal(5.9f, e.transform.position.x, 2);
+		(bool, bool) Flags() => ((bool)SceneLoader.Get(edge, "isRightOnFloor"), (bool)SceneLoader.Get(edge, "isLeftOnFloor"));
+		// Facing the step's edge: the ground ends ahead, not behind.
+		Assert.Equal((1, true), (e.getFacingDirection, e.onGround));
+		Assert.Equal((false, true), Flags());
+		e.transform.position = new Vector3(10, 1, 0);
+		EngineLoop.Run(60);
+		Assert.Equal((true, true), Flags());
 		Assert.Empty(errors);
 	}
 
@@ -400,19 +405,84 @@ public class B_Player
 			SceneLoader.Set(ladder, f, ScriptableObject.CreateInstance<Profile_SoundEffect>());
 		ladder.UpdatePointsPosition();
 		go.SetActive(true);
-		Player.transform.position = new Vector3(2, 1, 0);
+		Box("Ledge", new Vector3(3.65f, 6.5f, 0), new Vector3(2.7f, 1, 10));
+		Player.transform.position = new Vector3(1.6f, 1, 0);
 		host.Feed("LookHeight 1 30");
 		Assert.Same(ladder, Player.getMovementHandler.currentLadder);
 		Assert.True(Player.getRigidBody.isKinematic);
 		Assert.Equal(1, Player.getCharacterAnimator.GetFloat("Climb Type"));
 
+		// Holding up climbs as the climb clip's "Scripted Root Movement" curve drives it (the test plays the clip's part).
+		var anim = Player.getCharacterAnimator;
+		anim.SetFloat("Scripted Root Movement", 1);
+		host.Feed("LookHeight 1 10");
+		Assert.True(Player.transform.position.y > 2);
+
+		// Down and Jump let go.
+		HostInput.SetAxis("LookHeight", -1);
+		host.Feed("");
+		host.Feed("Jump");
+		HostInput.SetAxis("LookHeight", 0);
+		anim.SetFloat("Scripted Root Movement", 0);
+		Assert.Null(Player.getMovementHandler.currentLadder);
+		for (int i = 0; i < 120 && !Player.onGround; i++) host.Feed("");
+		EngineLoop.Run(30);
+
+		// Reaching the up point climbs over onto the ledge. (Stepping aside first: grabbing within a frame's reach of the
+		// ladder's foot ends MoveCharacterToLadder inside StartCoroutine, its handle then stays set and Update stops.)
+		host.Feed("MoveDirection -1 15");
+		host.Feed("LookHeight 1 30");
+		anim.SetFloat("Scripted Root Movement", 1);
+		host.Feed("LookHeight 1 60");
+		anim.SetFloat("Scripted Root Movement", 0);
+		EngineLoop.Run(60);
+		Assert.Null(Player.getMovementHandler.currentLadder);
+		Assert.True(Player.onGround);
+		Assert.Equal(new Vector3(2.4f, 7, 0), Player.transform.position);
+
 		// A dash to a side lets go.
+		Player.transform.position = new Vector3(1.6f, 1, 0);
+		EngineLoop.Run(30);
+		host.Feed("LookHeight 1 30");
+		Assert.Same(ladder, Player.getMovementHandler.currentLadder);
 		HostInput.SetAxis("MoveDirection", 1);
 		host.Feed("");
 		host.Feed("Dash");
 		HostInput.SetAxis("MoveDirection", 0);
 		Assert.Null(Player.getMovementHandler.currentLadder);
 		Assert.False(Player.getRigidBody.isKinematic);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void B16_IdleJointRotator()
+	{
+		var host = Start();
+		var joints = new[] { "rightClaw", "rightShoulderRoll", "rightElbow", "rightWirst", "leftClaw", "leftShoulderRoll", "leftElbow", "leftWirst" };
+		var heavy = new CharacterScript_Character_IdleJointRotator.RotationPresetData { preset = CharacterScript_Character_IdleJointRotator.RotationPresets.HeavyRightShoulder, influenceAmount = 0.8f, blendingSpeed = 3 };
+		for (int i = 0; i < 8; i++) SceneLoader.Set(heavy, joints[i] + "Rotation", Quaternion.Euler(10 * i + 10, 0, 0));
+		SceneLoader.Set(GlobalParameters.instance, "rotationPresetDatas", new[] { new CharacterScript_Character_IdleJointRotator.RotationPresetData(), heavy });
+
+		// The player graphic's arm joints and the rotator on it, as its prefab holds them.
+		var graphic = Player.getGraphicHandler;
+		var rotator = graphic.gameObject.AddComponent<CharacterScript_Character_IdleJointRotator>();
+		foreach (var j in joints)
+		{
+			var t = new GameObject(j).transform;
+			t.SetParent(graphic.transform, false);
+			SceneLoader.Set(rotator, j, t.gameObject.AddComponent<CharacterGraphicHandler_JointOffset>());
+		}
+		host.Feed("");
+		var inv = PlayerData_Inventory.instance;
+		inv.getEquippedItems.EquipItem(inv.GiveItem(D_EnemiesAi.Asset<Data_Item_Equipable_Weapon_Melee>("rotationPreset", heavy.preset)));
+		host.Feed("");
+		Quaternion Idle(int i) => ((CharacterGraphicHandler_JointOffset)SceneLoader.Get(rotator, joints[i])).idleQuaternion;
+		for (int i = 0; i < 8; i++) Assert.Equal(Quaternion.Euler(10 * i + 10, 0, 0), Idle(i));
+		Assert.Equal((0.8f, 3f), ((float)SceneLoader.Get(graphic, "_idleJointInfluenceAmount"), (float)SceneLoader.Get(graphic, "_idleJointBlendingSpeed")));
+
+		inv.getEquippedItems.UnequipSlot(PlayerData_Inventory.EquipmentSlot.MainWeapon);
+		for (int i = 0; i < 8; i++) Assert.Equal(Quaternion.identity, Idle(i));
+		Assert.Equal((0f, 5f), ((float)SceneLoader.Get(graphic, "_idleJointInfluenceAmount"), (float)SceneLoader.Get(graphic, "_idleJointBlendingSpeed")));
 		Assert.Empty(errors);
 	}
 }

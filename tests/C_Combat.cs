@@ -646,14 +646,138 @@ public class C_Combat
 		EngineLoop.Run(5);
 		errors.Clear();
 		Assert.Single(e.getCurrentlyEquippedWeaponGraphicHandlers);
-		var activate = ScriptableObject.CreateInstance<Data_AnimationEvent_Special_ActivateWeapon>();
-		SceneLoader.Set(activate, "activateName", "Activate");
-		e.getGraphicHandler.Special(activate);
+		Send(e, "Activate");
 		EngineLoop.Step();
 		var d0 = e.getCharacterData;
 		Assert.Equal(0.8f * d0.maximumHitPoints, d0.currentHitPoints, 1);
 		var fx = e.getModifierHandler.getActiveTimedModifiers.Find(m => m.originalProfile == buff);
 		Assert.Equal(30f, fx.maxDuration);
+		Assert.Empty(errors);
+	}
+
+	// The animation event of the caster's clip that sends a message to the weapon it holds.
+	static void Send(CharacterHandler caster, string message) => caster.getGraphicHandler.Special(D_EnemiesAi.Asset<Data_AnimationEvent_Special_ActivateWeapon>("activateName", message));
+
+	// The player's weapon with its ability: an item carrying the weapon graphic, given and equipped from the inventory.
+	static T Equip<T>(Action<T> set = null) where T : MonoBehaviour
+	{
+		var g = WeaponPrefab();
+		var c = g.AddComponent<T>();
+		set?.Invoke(c);
+		Wire(c, g);
+		// The menu's player preview, which the scene holds and GameWorld lacks.
+		SceneLoader.Set(GUI_ControlPanel.instance, "playerPreviewGraphicHandler", Object.Instantiate(Character_CustomModule_PlayerController.playerCharacter.getCharacterData.characterGraphicHandlerPrefab));
+		var inv = PlayerData_Inventory.instance;
+		inv.getEquippedItems.EquipItem(inv.GiveItem(D_EnemiesAi.Asset<Data_Item_Equipable_Weapon_Melee>("weaponGraphics", new[] { new Data_Item_Equipable_Weapon.WeaponGraphics(g, "HandRight") })));
+		EngineLoop.Run(3);
+		errors.Clear();
+		return Character_CustomModule_PlayerController.playerCharacter.getCurrentlyEquippedWeaponGraphicHandlers[0].GetComponent<T>();
+	}
+
+	static Profile_ModifierEffect Stacking(string name)
+	{
+		var p = D_EnemiesAi.Asset<Profile_ModifierEffect>("canStack", true);
+		p.name = name;
+		return p;
+	}
+
+	[Fact]
+	public void C13_Crossblades()
+	{
+		EngineLoop.Reset();
+		var w = GameWorld.Build();
+		var e = Enemy(new Vector3(2, 1, 0), d => d.combatModule.maximumPoisePoints = 300);
+		var parry = D_EnemiesAi.Act("Crossblades Parry");
+		Equip<Gameplay_Item_Crossblades>(c => { SceneLoader.Set(c, "parryAction", parry); SceneLoader.Set(c, "parryCEP", D_EnemiesAi.Asset<Profile_CombatEffect>()); });
+		float hp = w.player.getCharacterData.currentHitPoints;
+		Send(w.player, "Activate");
+		EngineLoop.Run(20);
+		var h = Hit(e, 10);
+		h.isMeleeHit = h.canBeParried = true;
+		w.player.TakeHit(h);
+		Assert.Contains("Recoil", h.hitNotes);
+		Assert.Same(parry, w.player.getCurrentCharacterAction);
+		Assert.Equal(200, e.getCharacterData.currentPoisePoints, 1);
+		Assert.Equal(hp, w.player.getCharacterData.currentHitPoints);
+		Send(w.player, "Activate");
+		EngineLoop.Run(80);
+		h = Hit(e, 10);
+		h.isMeleeHit = h.canBeParried = true;
+		w.player.TakeHit(h);
+		Assert.DoesNotContain("Recoil", h.hitNotes);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C13_DiscardedDevice()
+	{
+		var (w, e) = World();
+		var burn = Stacking("Combustion");
+		Equip<Gameplay_Item_DiscardedDevice>(d => { SceneLoader.Set(d, "me_combustion", burn); SceneLoader.Set(d, "me_projectilesBurst", Stacking("Burst")); SceneLoader.Set(d, "me_talentsBuffer", Stacking("Buffer")); });
+		w.player.getGraphicHandler.Item(D_EnemiesAi.Asset<Data_AnimationEvent_Item>("autoHitFront", false));
+		e.transform.position = ((Transform)SceneLoader.Get(w.player.getCurrentlyEquippedWeaponGraphicHandlers[0], "hitTriggers")).position;
+		EngineLoop.Run(3);
+		Assert.Contains(e, w.player.getWeaponHittedCharacters);
+		var fx = e.getModifierHandler.ApplyTimedModifier(burn, 10, 10, 3);
+		EngineLoop.Run(60);
+		Send(w.player, "Activate");
+		Assert.Equal(6, fx.getStacksCount);
+		Assert.Equal(10, fx.currentDuration, 2);
+		Assert.Single(e.getModifierHandler.getActiveTimedModifiers);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void C13_Lantern()
+	{
+		var (w, e) = World(4);
+		var burn = Stacking("Combustion");
+		var fire = EngineLoop.CreatePrefab("Combustion");
+		fire.AddComponent<SphereCollider>().isTrigger = true;
+		fire.AddComponent<Volume_DamageZone>().instantDamage = false;
+		Equip<Gameplay_Item_Lantern>(l =>
+		{
+			SceneLoader.Set(l, "activateFunction", Enum.ToObject(typeof(Gameplay_Item_Lantern).GetNestedType("ActivateFunction", BindingFlags.NonPublic), 1));
+			SceneLoader.Set(l, "tme_combustion", burn);
+			SceneLoader.Set(l, "combustionPrefab", fire);
+		});
+		e.getModifierHandler.ApplyTimedModifier(burn, 10, 10, 3);
+		float hp = e.getCharacterData.currentHitPoints;
+		Send(w.player, "ActivateLantern");
+		Assert.NotNull(e.GetGraphicSocket("Head").getSocketTransform.GetComponentInChildren<Volume_DamageZone>());
+		Assert.Equal(0, e.getModifierHandler.TimedModifierStacksCount(burn));
+		EngineLoop.Run(25);
+		Assert.Equal(hp, e.getCharacterData.currentHitPoints);
+		EngineLoop.Run(10);
+		Assert.Equal(hp - Gameplay_Item_Lantern.GetCombustionDamage(3), e.getCharacterData.currentHitPoints, 1);
+		Assert.Empty(errors);
+	}
+
+	// The Ascended Greatsword's echo: Activate places the echo at the player; an enemy's melee hit on it within 0.5 s triggers the sword.
+	[Fact]
+	public void C15_WeaponEcho()
+	{
+		var (w, e) = World();
+		Scene<Gameplay_Cinematic_Kill>(typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics));
+		var echo = Scene<Gameplay_Item_WeaponEchoTrigger>(typeof(BoxCollider));
+		var col = echo.GetComponent<BoxCollider>();
+		col.isTrigger = true;
+		var swing = D_EnemiesAi.Act("Greatsword Echo");
+		Equip<Gameplay_Item_AscendedGreatsword>(s => SceneLoader.Set(s, "onTriggerAction", swing));
+		Assert.False(col.enabled);
+		Send(w.player, "Activate");
+		Assert.True(col.enabled);
+		Assert.Equal(w.player.transform.position, echo.transform.position);
+		EngineLoop.Run(35);
+		Assert.False(col.enabled);
+		Send(w.player, "Activate");
+		var h = Hit(e, 10);
+		h.isMeleeHit = true;
+		CombatHandler.HitTarget(echo, h);
+		Assert.False(col.enabled);
+		Assert.Same(swing, w.player.getCurrentCharacterAction);
+		Assert.True(w.player.isProtected && w.player.hasHyperarmor);
+		Assert.Equal(0.2f, Time.timeScale, 3);
 		Assert.Empty(errors);
 	}
 

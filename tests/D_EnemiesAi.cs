@@ -171,6 +171,39 @@ public class D_EnemiesAi
 	}
 
 	[Fact]
+	public void D4_KeepDistanceJumpLeap()
+	{
+		var w = World();
+		UnityEngine.Random.InitState(1); // the jumps' sideways impulses are random
+		var e = Idle();
+		var ai = e.getAiController;
+		ai.getAiKnowledge.currentTarget = w.player;
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_MoveToKeepDistance>("distanceKept", 6f, "stopMovementAfter", new Vector2(3, 3)));
+		EngineLoop.Run(170);
+		Assert.Equal(-6f, e.transform.position.x, 0);
+		EngineLoop.Run(20);
+		Assert.Null(ai.getCurrentIntention);
+
+		int jumps = 0;
+		float x = e.transform.position.x;
+		e.getDelegates.delegate_onJump += () => jumps++;
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_JumpAround>("jumpTimes", new Vector2(2, 2), "randomDirectionMultiplier", 0.1f, "autoFinishIntention", true));
+		for (int i = 0; i < 600 && ai.getCurrentIntention != null; i++) EngineLoop.Step();
+		Assert.Equal(2, jumps);
+		Assert.NotEqual(x, e.transform.position.x, 1);
+		// The leap launches from the jump: on the ground CharacterMovementHandler's rest check puts the body to sleep, dropping the impulse.
+		var done = new List<string>();
+		e.getDelegates.delegate_actionExecuted += a => done.Add(a.getAnimationStateName);
+		ai.ExecuteIntention(Asset<Data_AIBehaviour_Intention_Leap>("action_leap", Act("Leap", 3), "action_land", Act("Land", 0.3f), "launchDelayTime", 0.1f));
+		EngineLoop.Run(20);
+		Assert.True(e.getMovementHandler.getRigidbody.velocity.x > 0 && e.gameObject.layer == LayerMask.NameToLayer("CharacterGhost"));
+		for (int i = 0; i < 600 && ai.getCurrentIntention != null; i++) EngineLoop.Step();
+		Assert.Equal(new[] { "Leap", "Land" }, done);
+		Assert.True(e.getMovementHandler.getOnGround && e.gameObject.layer == LayerMask.NameToLayer("Character"));
+		Ok();
+	}
+
+	[Fact]
 	public void D5_MoveToTargetAndNewWeapon()
 	{
 		var w = World();
@@ -462,6 +495,33 @@ public class D_EnemiesAi
 		Assert.True(fell);
 		Assert.False(faller.getIsAlive);
 
+		// A player parry within 4 units kills the enemy 0-0.3 s after its release, once the parry's 1 s hit freeze on others ends (the parry pulls the player to the hitter, at -3).
+		var (near, far) = (Idle(-6, Modules(Asset<Character_CustomModule_DestroyNearPlayerParry>())), Idle(6, Modules(Asset<Character_CustomModule_DestroyNearPlayerParry>())));
+		bool aliveAtRelease = false;
+		Character_CustomModule_Player_Parry.instance.delegate_onParryRelease += h => aliveAtRelease = near.getIsAlive;
+		D_EnemiesMid.ParryHitFrom(w, e);
+		EngineLoop.Run(45);
+		Assert.True(aliveAtRelease && !near.getIsAlive && far.getIsAlive);
+
+		// On death the listed visual option leaves the graphic for the character's parent and gets the message.
+		var helmet = EngineLoop.CreatePrefab("Helmet");
+		helmet.AddComponent<Gameplay_SimpleKillable>();
+		var knight = Idle(-10, d =>
+		{
+			var head = new GameObject("Head").transform;
+			head.SetParent(d.characterGraphicHandlerPrefab.transform, false);
+			SceneLoader.Set(d.characterGraphicHandlerPrefab, "visualOptions", new[] { new CharacterGraphicHandler.VisualOptions { attachmentTarget = head, visualPrefabs = new[] { helmet } } });
+			Modules(Asset<Character_CustomModule_UnparentVisualOption>("unparentIndexes", new[] { 0 }, "messageSent", "Kill"))(d);
+		});
+		var room = new GameObject("Room").transform;
+		knight.transform.SetParent(room);
+		var worn = knight.GetComponentInChildren<Gameplay_SimpleKillable>();
+		Transform killedUnder = null;
+		worn.onKillEvents.AddListener(() => killedUnder = worn.transform.parent);
+		Assert.Equal("Head", worn.transform.parent.name);
+		knight.Kill();
+		EngineLoop.Step();
+		Assert.True(room == killedUnder && worn == null);
 		Ok();
 	}
 }

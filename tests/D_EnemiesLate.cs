@@ -71,10 +71,10 @@ public class D_EnemiesLate
 		return r;
 	}
 
-	// The buried bomber prefab: a trigger head with a glow, a light, and sliced body parts that fly off on explosion.
-	static GameObject BomberPrefab()
+	// The buried bomber prefab (or a part of one, g): a trigger head with a glow, a light, and sliced body parts that fly off on explosion.
+	static GameObject BomberPrefab(GameObject g = null)
 	{
-		var g = EngineLoop.CreatePrefab("Buried Bomber");
+		g ??= EngineLoop.CreatePrefab("Buried Bomber");
 		g.AddComponent<SphereCollider>().isTrigger = true;
 		g.AddComponent<Rigidbody>();
 		g.AddComponent<Animator>();
@@ -192,7 +192,7 @@ public class D_EnemiesLate
 		EngineLoop.Step();
 		Assert.True(bomb.didActivate && bomb.transform.parent == EffectHandler.instance.transform && !bomb.GetComponent<Rigidbody>().isKinematic);
 		EngineLoop.Run(150);
-		Assert.True(bomb == null && explosions == 1);
+		Assert.True(bomb == null && explosions == 1 && respawner.GetComponentInChildren<Gameplay_Prop_BuriedBomber>() == null);
 		EngineLoop.Run(60);
 		var second = respawner.GetComponentInChildren<Gameplay_Prop_BuriedBomber>();
 		Assert.True(second != null && respawner.transform.Find("Creation").GetComponent<ParticleSystem>().isPlaying);
@@ -204,6 +204,44 @@ public class D_EnemiesLate
 		Assert.Equal(1, explosions);
 		EngineLoop.Run(10);
 		Assert.True(explosions == 2 && !part.isKinematic && part.transform.parent == EffectHandler.instance.transform);
+		Ok();
+	}
+
+	[Fact]
+	public void D24_VolatileCrawler()
+	{
+		var w = World();
+		Gameplay_Prop_BuriedBomber Crawler(float x) => D_EnemiesAi.Idle(x, d =>
+		{
+			var g = d.characterGraphicHandlerPrefab.gameObject;
+			D_EnemiesMid.Hitable(g, new List<string>()).gameObject.layer = LayerMask.NameToLayer("Character");
+			var bomb = BomberPrefab(Child(g, "Bomb")).GetComponent<Gameplay_Prop_BuriedBomber>();
+			bomb.transform.localPosition = Vector3.up * 2;
+			Set(g.AddComponent<CharacterScript_VolatileCrawler>(), "graphicHandler", d.characterGraphicHandlerPrefab, "bombHandler", bomb);
+		}).GetComponentInChildren<Gameplay_Prop_BuriedBomber>();
+		var bombs = new[] { Crawler(-5), Crawler(-10), Crawler(4) };
+		var booms = new float[3];
+		for (int i = 0; i < 3; i++) { int j = i; bombs[j].delegate_onExplode += () => booms[j] = Time.time; }
+		float t0 = Time.time;
+		// A backstab lights the bomb, bursting 1.5 s later; the crawler's death drops it, bursting 0.65 s later.
+		var stabbed = bombs[0].GetComponentInParent<CharacterHandler>();
+		stabbed.SetFacingDirectionInstant(false);
+		CombatHandler.HitTarget(stabbed.GetComponentInChildren<Gameplay_HitablePoint>(), new HitParameters { hitter = w.player, hitPower = 1 });
+		bombs[1].GetComponentInParent<CharacterHandler>().Kill();
+		Assert.True(bombs[1].transform.parent == EffectHandler.instance.transform);
+		EngineLoop.Run(100);
+		Assert.InRange(booms[0] - t0, 1.5f, 1.55f);
+		Assert.InRange(booms[1] - t0, 0.65f, 0.7f);
+		// Touching the player (within 0.2 units) bursts it only in the leap's contact window, opened by an animation event.
+		var leaper = bombs[2].GetComponentInParent<CharacterHandler>();
+		SceneLoader.Set(leaper.getMovementHandler, "initialZ", 0f); // its graphic's random depth offset (up to 0.35) set to the player's plane
+		EngineLoop.Run(10);
+		leaper.transform.position = w.player.transform.position;
+		EngineLoop.Step();
+		Assert.Equal(0, booms[2]);
+		leaper.getGraphicHandler.SendMessage("EnableExplodeOnContact");
+		EngineLoop.Step();
+		Assert.Equal(Time.time, booms[2]);
 		Ok();
 	}
 

@@ -72,7 +72,7 @@ public class D_EnemiesMid
 	}
 
 	// The player parries a hit from the given enemy (parry pressed, the enemy's hit lands, the parry clip's release event), as in the game.
-	static void ParryHitFrom(GameWorld w, CharacterHandler e)
+	internal static void ParryHitFrom(GameWorld w, CharacterHandler e)
 	{
 		HostInput.SetButton("Parry", true);
 		EngineLoop.Step();
@@ -83,7 +83,7 @@ public class D_EnemiesMid
 	}
 
 	// A hitable point of the graphic prefab: a trigger collider with its notes.
-	static Gameplay_HitablePoint Hitable(GameObject graphic, List<string> notes)
+	internal static Gameplay_HitablePoint Hitable(GameObject graphic, List<string> notes)
 	{
 		var p = new GameObject("Hitable Point");
 		p.transform.SetParent(graphic.transform, false);

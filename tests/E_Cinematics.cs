@@ -318,4 +318,40 @@ public class E_Cinematics
 		Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
 		Assert.Empty(errors);
 	}
+	[Fact]
+	public void E17_DesertVista()
+	{
+		var w = World();
+		((Transform)SceneLoader.Get(MapHandler.instance, "skyAttractionPointTransform")).position = new Vector3(40, 20, 0);
+		// The map panel's parts as the "Game" scene holds them: the drag handler and the markers on the menu's map panel.
+		var map = GUI_ControlPanel.instance.getCanvasTransform.Find("Map Panel").gameObject;
+		Build<MapDrag>(map);
+		var line = Asset<GlobalSyncerFlag>("Show Attraction Line");
+		var markers = Build<MapMarkers>(map, "gsf_showAttractionLine", line);
+		var vista = Scene<Cinematic_DesertVista>("Desert Vista", "cinematicMoveToSpeed", 2f);
+		var point = (Transform)SceneLoader.Get(vista, "cinematicPoint");
+		point.position = new Vector3(w.player.transform.position.x + 1, 1, 0);
+		bool over = false;
+		((UnityEngine.Events.UnityEvent)SceneLoader.Get(vista, "onCinematicOver")).AddListener(() => over = true);
+		EngineLoop.Step();
+		vista.Play();
+		EngineLoop.Run(2);
+		Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Frames(0.7f);
+		Assert.InRange(point.position.x - w.player.transform.position.x, 0f, 0.11f);
+		Assert.True(w.player.getCharacterAnimator.GetNextAnimatorStateInfo(0).IsName("Desert Vista Base") || w.player.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName("Desert Vista Base"));
+		Frames(8.7f);
+		Assert.True(GUI_ControlPanel.instance.getIsMenuOpen && map.activeInHierarchy);
+		Frames(0.6f);
+		var highlight = (ParticleSystem)SceneLoader.Get(markers, "attractionHighlightParticle");
+		Assert.True(highlight.gameObject.activeSelf && highlight.isPlaying);
+		Assert.Equal(1, line.GetFlagValue());
+		Frames(3f);
+		Assert.True(MapDrag.instance.getZoomMultiplier < 1);
+		for (int i = 0; i < 1800 && !over; i++) EngineLoop.Step();
+		Assert.True(over);
+		Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Assert.False(GUI_ControlPanel.instance.getIsMenuOpen);
+		Assert.Empty(errors);
+	}
 }

@@ -871,6 +871,22 @@ public class H_LevelObjects
         Volume<Gameplay_PullableRailSystem_Volume>(10, ("railSystem", system));
         Walk(w, 10);
         Assert.Equal(4, platformGo.transform.position.x, 3);
+
+        // B becomes a Fall point dropping leftwards, with C beyond it: a pull past B drops the platform.
+        var c = Point("C", -6, 0);
+        SceneLoader.Set(b, "pointType", Gameplay_PullableRailSystem_Point.PointType.Fall);
+        SceneLoader.Set(b, "dropDirection_right", false);
+        system.getRailPoints.Add(c);
+        Walk(w, 0);
+        Pull(w);
+        for (int i = 0; i < 300 && platform.IsAbsorbEnabled; i++) EngineLoop.Step();
+        Assert.InRange(platformGo.transform.position.x, -1.3f, -1);
+        Assert.True(Playing(platformGo.GetComponent<Animator>(), "Drop"));
+        EngineLoop.Run(115);
+        Assert.False(platform.IsAbsorbEnabled);
+        EngineLoop.Run(10);
+        Assert.True(platform.IsAbsorbEnabled);
+        Assert.Equal(4, platformGo.transform.position.x, 3);
         NoErrors();
     }
 
@@ -902,11 +918,21 @@ public class H_LevelObjects
         SceneLoader.Set(talk, "speechData", new[] { Line("Hello there."), Line("Farewell.") });
         var npc = Volume<NpcHandler>(5, ("Syncer", null), ("dialog", new[] { talk }), ("bindCharacter", false), ("Wire", null));
         var text = (TMPro.TextMeshProUGUI)SceneLoader.Get(npc, "speechTextComponent");
+        text.gameObject.AddComponent<TextJitterHandler>(); // the speech text prefab carries its jitter handler
         Walk(w, 5);
         Press("Interact");
-        EngineLoop.Run(120);
+        EngineLoop.Run(240);
         Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
         Assert.Equal("Hello there.", text.text);
+        Assert.Equal(12, text.maxVisibleCharacters);
+        var ended = On(talk, "onEndDialogEvent");
+        Press("ContinueDialog");
+        EngineLoop.Run(180);
+        Assert.Equal("Farewell.", text.text);
+        Press("ContinueDialog");
+        EngineLoop.Run(60);
+        Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
+        Assert.Equal(1, ended.n);
         var gift = Key();
         npc.GiveItem(gift);
         npc.GiveItem(gift);

@@ -88,7 +88,7 @@ namespace UnityEngine
             Fill(CastAll(Point(origin), direction, maxDistance, layerMask, queryTriggerInteraction, true), results);
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = Global) =>
-            Nearest(CastAll(Shape.Seg(origin, origin, radius), direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+            Nearest(CastAll(Shape.Seg(origin, origin, radius), direction, maxDistance, layerMask, queryTriggerInteraction, true), out hitInfo); // a collider the sphere starts in is not hit
 
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = Global) =>
             CastAll(Shape.Seg(origin, origin, radius), direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
