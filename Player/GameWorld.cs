@@ -38,7 +38,7 @@ public sealed class GameWorld
 		SceneLoader.Set(preset, "specialIntrosPlayed", new[] { 0 });
 		Resources.Register("Internal/Player Data Presets/_Default", preset);
 
-		var cam = Scene("Main Camera", typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker), typeof(Effect_SpecialCameraShaker));
+		var cam = Scene("Main Camera", typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker), typeof(Effect_SpecialCameraShaker), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics), typeof(Gameplay_Cinematic_Kill));
 		cam.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DLimitDistance>();
 		cam.tag = "MainCamera";
 		cam.transform.position = new Vector3(0, 1, -10);
@@ -59,6 +59,7 @@ public sealed class GameWorld
 		managers.SetActive(true);
 
 		Scene("Map", typeof(MapHandler)).SetActive(true);
+		Scene("Volumed Mechanic Handler", typeof(VolumedMechanicHandler)).SetActive(true);
 		var texts = Scene("Combat Texts", typeof(CombatTextHandler));
 		var sample = (Transform)SceneLoader.Get(texts.GetComponent<CombatTextHandler>(), "damageTextSample");
 		sample.gameObject.AddComponent<TMPro.TextMeshPro>();
@@ -77,15 +78,22 @@ public sealed class GameWorld
 		var pd = typeof(GUI_ControlPanel).GetNestedType("PanelData", BindingFlags.NonPublic);
 		var panels = Array.CreateInstance(pd, 4);
 		var names = new[] { "Inventory", "Talent Tree", "Map", "Settings" };
+		var handlers = new[] { typeof(GUI_Menu_InventoryHandler), typeof(GUI_Menu_TreeHandler), typeof(MapDrag), typeof(GUI_Menu_OptionsHandler) };
 		for (int i = 0; i < 4; i++)
 			panels.SetValue(Row(pd, ("panelName", names[i]), ("buttonGraphic_selected", Child(menu, names[i] + " Button Selected").gameObject),
-				("buttonGraphic_deselected", Child(menu, names[i] + " Button").gameObject), ("enabledGameObjects", new[] { Child(panel.getCanvasTransform.gameObject, names[i] + " Panel", i == 0 ? typeof(GUI_Menu_InventoryHandler) : null).gameObject }),
+				("buttonGraphic_deselected", Child(menu, names[i] + " Button").gameObject), ("enabledGameObjects", new[] { Child(panel.getCanvasTransform.gameObject, names[i] + " Panel", handlers[i]).gameObject }),
 				("disabledGameObjects", new GameObject[0])), i);
 		SceneLoader.Set(panel, "panelDatas", panels);
 		var inventory = menu.GetComponentInChildren<GUI_Menu_InventoryHandler>(true);
 		var preview = Child(inventory.gameObject, "Item Preview", typeof(GUI_Menu_ItemPreviewPanel)).GetComponent<GUI_Menu_ItemPreviewPanel>();
 		SceneLoader.Set(inventory, "itemPreviewPanel", Wire(preview, preview.gameObject));
-		Wire(inventory, inventory.gameObject);
+		var map = menu.GetComponentInChildren<MapDrag>(true).gameObject;
+		SceneLoader.Set(map.AddComponent<MapMarkers>(), "gsf_showAttractionLine", ScriptableObject.CreateInstance<GlobalSyncerFlag>());
+		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);
+		SceneLoader.Set(settings, "menus", new[] { Child(settings.gameObject, "Main Options").gameObject });
+		var data = PlayerData();
+		SceneLoader.Set(panel, "playerPreviewGraphicHandler", Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform));
+		foreach (var c in panel.getCanvasTransform.GetComponentsInChildren<MonoBehaviour>(true)) Wire(c, c.gameObject);
 		menu.SetActive(true);
 
 		var hud = Scene("HUD", typeof(UI_PlayerHud));
@@ -93,13 +101,19 @@ public sealed class GameWorld
 		SceneLoader.Set(ui, "guiBars", new[] { Wire(new UI_PlayerHud.Bar(), Child(hud, "HP Bar").gameObject), Wire(new UI_PlayerHud.Bar(), Child(hud, "Stamina Bar").gameObject) });
 		SceneLoader.Set(ui, "barAnimators", new[] { Child(hud, "HP Bar Animator", typeof(Animator)).GetComponent<Animator>(), Child(hud, "Stamina Bar Animator", typeof(Animator)).GetComponent<Animator>() });
 		hud.SetActive(true);
+		foreach (var echo in new[] { typeof(Gameplay_Item_WeaponEchoTrigger), typeof(Gameplay_Talent_ClawhoundEcho) })
+		{
+			var e = Scene(echo.Name, typeof(BoxCollider), echo);
+			e.GetComponent<BoxCollider>().isTrigger = true;
+			e.SetActive(true);
+		}
 
 		var p = Scene("Player", typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Syncer), typeof(AIController), typeof(CharacterHandler));
 		p.layer = LayerMask.NameToLayer("Character");
 		p.tag = "Character";
 		player = p.GetComponent<CharacterHandler>();
 		SceneLoader.Set(player, "isPlayer", true);
-		SceneLoader.Set(player, "characterData", PlayerData());
+		SceneLoader.Set(player, "characterData", data);
 		p.SetActive(true);
 	}
 
@@ -161,12 +175,16 @@ public sealed class GameWorld
 			t.localPosition = Vector3.up * height;
 			sockets.Add((CharacterGraphicHandler.BodySocket)Row(typeof(CharacterGraphicHandler.BodySocket), ("socketName", socket), ("socketTransform", t)));
 		}
+		var point = Child(g.gameObject, "Hitable Point", typeof(CapsuleCollider));
+		point.GetComponent<CapsuleCollider>().isTrigger = true;
+		point.gameObject.layer = LayerMask.NameToLayer("Hitable Point");
+		point.gameObject.AddComponent<Gameplay_HitablePoint>();
 		var m = d.modulePackages;
 		m.dashModule = m.climbModule = m.healingModule = true;
 		m.customModules = new Character_CustomModule[]
 		{
 			Stamina(ScriptableObject.CreateInstance<Character_CustomModule_PlayerAttributesHandler>()),
-			Action(Action(Action(ScriptableObject.CreateInstance<Character_CustomModule_Player_Absorb>(), "absorbAction", "Absorb"), "absorbEndAction_ground", "Absorb End"), "absorbEndAction_air", "Absorb End Air"),
+			Absorb(ScriptableObject.CreateInstance<Character_CustomModule_Player_Absorb>()),
 			Parry(ScriptableObject.CreateInstance<Character_CustomModule_Player_Parry>()),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_PassthroughHandler>(),
@@ -182,6 +200,13 @@ public sealed class GameWorld
 	{
 		SceneLoader.Set(a, "_maximumStaminaPoints", new Character_CustomModule_PlayerAttributesHandler.Stat(100));
 		return a;
+	}
+
+	static Character_CustomModule Absorb(Character_CustomModule_Player_Absorb a)
+	{
+		foreach (var f in new[] { "absorbableMarkerPrefab_default", "absorbableMarkerPrefab_oppositeDir", "absorbableMarkerPrefab_character" })
+			SceneLoader.Set(a, f, Prefab(f, typeof(Effect_Player_AbsorbMarker)));
+		return Action(Action(Action(a, "absorbAction", "Absorb"), "absorbEndAction_ground", "Absorb End"), "absorbEndAction_air", "Absorb End Air");
 	}
 
 	static Character_CustomModule Parry(Character_CustomModule_Player_Parry p)
@@ -259,7 +284,7 @@ public sealed class GameWorld
 	}
 
 	// The parts a scene or prefab holds under an object: each null serialized reference to an engine part
-	// (a GameObject, a Transform, a widget, an animator...) gets its own child object carrying it; a talent it needs, its asset.
+	// (a GameObject, a Transform, a widget, an animator...) gets its own child object carrying it; a talent or sound it needs, its asset.
 	static T Wire<T>(T target, GameObject owner)
 	{
 		for (var t = target.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
@@ -268,6 +293,7 @@ public sealed class GameWorld
 				var ft = f.FieldType;
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) as Object != null) continue;
 				if (ft == typeof(Data_Talent)) f.SetValue(target, Talent(f.Name));
+				else if (ft == typeof(Profile_SoundEffect)) f.SetValue(target, ScriptableObject.CreateInstance<Profile_SoundEffect>()); // missing sound: a blank one
 				else if (owner == null) continue;
 				else if (ft == typeof(GameObject)) f.SetValue(target, Child(owner, f.Name).gameObject);
 				else if (typeof(Component).IsAssignableFrom(ft) && ft.Assembly == typeof(Object).Assembly && !ft.IsAbstract)

@@ -575,7 +575,7 @@ public class A_WaterRendering
     {
         EngineLoop.Reset();
         World();
-        var handler = new GameObject("Volumed Mechanic Handler", typeof(VolumedMechanicHandler)).GetComponent<VolumedMechanicHandler>();
+        var handler = VolumedMechanicHandler.instance;
         var cam = (Vector2)Camera.main.transform.position;
         var glass = new GameObject("Glass", typeof(MeshRenderer)).GetComponent<Renderer>();
         glass.sharedMaterial = new Material(Shader.Find("Transparent")) { color = new Color(1, 1, 1, 0.5f) };

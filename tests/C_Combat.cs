@@ -603,15 +603,9 @@ public class C_Combat
 	public void C15_DashEcho()
 	{
 		var (w, e) = World();
-		Scene<Gameplay_Cinematic_Kill>(typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics));
-		var col = new GameObject("Echo", typeof(BoxCollider)).GetComponent<BoxCollider>();
-		col.gameObject.SetActive(false);
-		col.isTrigger = true;
-		var echo = Wire(col.gameObject.AddComponent<Gameplay_Talent_ClawhoundEcho>(), col.gameObject);
+		var echo = Gameplay_Talent_ClawhoundEcho.instance;
+		var col = echo.GetComponent<BoxCollider>();
 		SceneLoader.Set(echo, "talent_clawhound", Ranked(ScriptableObject.CreateInstance<Data_Talent>(), 25));
-		SceneLoader.Set(echo, "sep_Force", ScriptableObject.CreateInstance<Profile_SoundEffect>());
-		SceneLoader.Set(echo, "talent_damagingEcho", ScriptableObject.CreateInstance<Data_Talent>());
-		col.gameObject.SetActive(true);
 		EngineLoop.Run(130);
 		errors.Clear();
 		var stamina = Character_CustomModule_PlayerAttributesHandler.instance;
@@ -665,8 +659,6 @@ public class C_Combat
 		var c = g.AddComponent<T>();
 		set?.Invoke(c);
 		Wire(c, g);
-		// The menu's player preview, which the scene holds and GameWorld lacks.
-		SceneLoader.Set(GUI_ControlPanel.instance, "playerPreviewGraphicHandler", Object.Instantiate(Character_CustomModule_PlayerController.playerCharacter.getCharacterData.characterGraphicHandlerPrefab));
 		var inv = PlayerData_Inventory.instance;
 		inv.getEquippedItems.EquipItem(inv.GiveItem(D_EnemiesAi.Asset<Data_Item_Equipable_Weapon_Melee>("weaponGraphics", new[] { new Data_Item_Equipable_Weapon.WeaponGraphics(g, "HandRight") })));
 		EngineLoop.Run(3);
@@ -758,10 +750,8 @@ public class C_Combat
 	public void C15_WeaponEcho()
 	{
 		var (w, e) = World();
-		Scene<Gameplay_Cinematic_Kill>(typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics));
-		var echo = Scene<Gameplay_Item_WeaponEchoTrigger>(typeof(BoxCollider));
+		var echo = Gameplay_Item_WeaponEchoTrigger.instance;
 		var col = echo.GetComponent<BoxCollider>();
-		col.isTrigger = true;
 		var swing = D_EnemiesAi.Act("Greatsword Echo");
 		Equip<Gameplay_Item_AscendedGreatsword>(s => SceneLoader.Set(s, "onTriggerAction", swing));
 		Assert.False(col.enabled);

@@ -166,10 +166,6 @@ public class D_EnemiesLate
 	public void D24_BuriedBombers()
 	{
 		var w = World();
-		// The player's graphic holds its hitable point, as its prefab does.
-		var point = Child(w.player.getGraphicHandler.gameObject, "Hitable Point", typeof(CapsuleCollider), typeof(Gameplay_HitablePoint));
-		point.GetComponent<CapsuleCollider>().isTrigger = true;
-		point.GetComponent<Gameplay_HitablePoint>().SetPassedHitableCharacter(w.player);
 		var prefab = BomberPrefab();
 		var respawner = Scene("Bomb Respawner", new Vector3(8, 1, 0), g =>
 		{

@@ -15,7 +15,6 @@ public class E_Bosses
 	{
 		EngineLoop.Reset();
 		var w = GameWorld.Build();
-		new GameObject("Volumed Mechanic Handler", typeof(VolumedMechanicHandler));
 		errors.Clear();
 		return w;
 	}
@@ -176,7 +175,6 @@ public class E_Bosses
 		npc.gameObject.AddComponent<Syncer>();
 		((Component)SceneLoader.Get(npc, "speechTextComponent")).gameObject.AddComponent<TextJitterHandler>();
 		Transform[] Rings(string n) => Enumerable.Range(0, 2).Select(i => { var r = new GameObject(n + i); r.SetActive(n == "Ring"); return r.transform; }).ToArray();
-		KillCinematic();
 		var bind = new GameObject("Bind Point").transform;
 		bind.position = w.player.transform.position + Vector3.right;
 		var intro = Scene<Gameplay_Boss_Shidra_Intro>("Shidra Intro", ("shidraNpcHandler", npc), ("bindPoint", bind), ("deviceRings", Rings("Ring")), ("deviceRings_striking", Rings("Striking")),
@@ -293,9 +291,6 @@ public class E_Bosses
 	public void E3_ShidraDartsBurrowAndFireAndGrenadesExplodeOrArePulled()
 	{
 		var w = World();
-		var marker = EngineLoop.CreatePrefab("Absorb Marker"); // the player's absorb module asset holds its marker prefab
-		C_Combat.Wire(marker.AddComponent<Effect_Player_AbsorbMarker>(), marker);
-		SceneLoader.Set(Character_CustomModule_Player_Absorb.instance, "absorbableMarkerPrefab_default", marker);
 		BossHud();
 		var shidra = ShidraWithProjectiles();
 		EngineLoop.Run(10);
@@ -337,21 +332,11 @@ public class E_Bosses
 		NoErrors();
 	}
 
-	static void KillCinematic()
-	{
-		var cam = Camera.main.gameObject;
-		cam.SetActive(false);
-		cam.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics>();
-		SceneLoader.Set(C_Combat.Wire(cam.AddComponent<Gameplay_Cinematic_Kill>(), cam), "minibossSep", Asset<Profile_SoundEffect>());
-		cam.SetActive(true);
-	}
-
 	[Fact]
 	public void E4_WhisperTwinsFromIntroToAbsorption()
 	{
 		var w = World();
 		var hud = BossHud();
-		KillCinematic();
 		var twins = new[] { 8f, 12f }.Select(x => C_Combat.Enemy(new Vector3(x, 1, 0))).ToArray();
 		var link = twins[0].gameObject.AddComponent<Gameplay_Character_LinkHP>();
 		((List<CharacterHandler>)SceneLoader.Get(link, "linkedCharacters")).Add(twins[1]);
@@ -450,7 +435,6 @@ public class E_Bosses
 	{
 		var w = World();
 		var hud = BossHud();
-		KillCinematic();
 		var (enc, vulture, snakes, flag, posX) = Vulture();
 		EngineLoop.Run(10);
 		Assert.False(snakes[0].gameObject.activeSelf);
@@ -525,7 +509,6 @@ public class E_Bosses
 	{
 		World();
 		var hud = BossHud();
-		KillCinematic();
 		var (enc, amal, flag, broken) = Amal();
 		EngineLoop.Run(10);
 		Assert.Equal(0, enc.getCurrentPhase);
@@ -593,7 +576,6 @@ public class E_Bosses
 	public void E9_AmalgamationEyeArmsAndPhaseVolume()
 	{
 		var w = World();
-		KillCinematic();
 		var (enc, amal, _, _) = Amal();
 		var arm = C_Combat.Enemy(new Vector3(6, 1, 0), d =>
 		{
@@ -635,7 +617,6 @@ public class E_Bosses
 	{
 		World();
 		var hud = BossHud();
-		KillCinematic();
 		var fidus = C_Combat.Enemy(new Vector3(10, 1, 0), d =>
 		{
 			var g = d.characterGraphicHandlerPrefab.gameObject;

@@ -98,7 +98,6 @@ public class E_Cinematics
 	{
 		var w = World();
 		var cam = Camera.main.gameObject;
-		cam.AddComponent<ProCamera2DCinematics>();
 		var grab = Build<Gameplay_GrabCinematic>(cam, "shakeHandler", cam.AddComponent<ProCamera2DShake>());
 		EngineLoop.Step();
 		var socket = new GameObject("Grab Socket").transform;
@@ -114,16 +113,14 @@ public class E_Cinematics
 		Assert.Empty(errors);
 	}
 
-	// The camera's cinematic components, as the "Game" scene holds them, with the special-notification widgets.
+	// The camera's kill cinematic, with the special-notification widgets as the "Game" scene holds them.
 	static Gameplay_Cinematic_Kill KillCinematic()
 	{
-		var cam = Camera.main.gameObject;
-		cam.AddComponent<ProCamera2DCinematics>();
 		var notes = new GameObject("Notifications");
 		var anims = new Animator[4];
 		for (int i = 0; i < 4; i++) anims[i] = new GameObject("Notification " + i).AddComponent<Animator>();
 		Build<GUI_SpecialNotificationHandler>(notes, "notificationAnimators", anims);
-		var kill = Build<Gameplay_Cinematic_Kill>(cam);
+		var kill = Camera.main.GetComponent<Gameplay_Cinematic_Kill>();
 		EngineLoop.Run(2);
 		return kill;
 	}
@@ -182,7 +179,7 @@ public class E_Cinematics
 	{
 		var w = World();
 		var cam = Camera.main.gameObject;
-		var cinematics = cam.AddComponent<ProCamera2DCinematics>();
+		var cinematics = cam.GetComponent<ProCamera2DCinematics>();
 		var target = new GameObject("Cinematic Target");
 		target.AddComponent<ProCamera2DShake>();
 		Build<Gameplay_ParryCinematic>(cam, "cinematicTarget", target.transform);
@@ -323,11 +320,9 @@ public class E_Cinematics
 	{
 		var w = World();
 		((Transform)SceneLoader.Get(MapHandler.instance, "skyAttractionPointTransform")).position = new Vector3(40, 20, 0);
-		// The map panel's parts as the "Game" scene holds them: the drag handler and the markers on the menu's map panel.
 		var map = GUI_ControlPanel.instance.getCanvasTransform.Find("Map Panel").gameObject;
-		Build<MapDrag>(map);
-		var line = Asset<GlobalSyncerFlag>("Show Attraction Line");
-		var markers = Build<MapMarkers>(map, "gsf_showAttractionLine", line);
+		var markers = map.GetComponent<MapMarkers>();
+		var line = (GlobalSyncerFlag)SceneLoader.Get(markers, "gsf_showAttractionLine");
 		var vista = Scene<Cinematic_DesertVista>("Desert Vista", "cinematicMoveToSpeed", 2f);
 		var point = (Transform)SceneLoader.Get(vista, "cinematicPoint");
 		point.position = new Vector3(w.player.transform.position.x + 1, 1, 0);

@@ -470,8 +470,6 @@ public class F_ItemsInventory
     public void F2_CharacterEquipment()
     {
         var world = World();
-        var preview = Object.Instantiate(world.player.getCharacterData.characterGraphicHandlerPrefab);
-        SceneLoader.Set(GUI_ControlPanel.instance, "playerPreviewGraphicHandler", preview);
         var graphic = EngineLoop.CreatePrefab("Sword Graphic");
         graphic.AddComponent<WeaponGraphicHandler>();
         var sword = Item<Data_Item_Equipable_Weapon_Melee>("Sword");

@@ -529,7 +529,6 @@ public class G_ProgressSave
     public void G13_SceneVolumesStreamByTheCameraAndTogglers()
     {
         World();
-        new GameObject("Volumed Mechanic Handler", typeof(VolumedMechanicHandler));
         LevelScene("_02_Desert");
         var go = Inactive("Desert Scene Volume", new Vector3(40, 1, 0));
         go.transform.localScale = new Vector3(5, 5, 1);

@@ -29,14 +29,6 @@ public class H_LevelObjects
         errors.Clear();
         ids = 0;
         var w = GameWorld.Build(folder);
-        // What the player's prefab and the parameters asset hold that GameWorld leaves out.
-        w.player.tag = "Character";
-        SceneLoader.Set(w.player.getGraphicHandler, "deathAnimation", "Death");
-        SceneLoader.Set(w.parameters, "damageFlashMaterial", new Material(Shader.Find("Flash")));
-        var marker = EngineLoop.CreatePrefab("Absorb Marker");
-        C_Combat.Wire(marker.AddComponent<Effect_Player_AbsorbMarker>(), marker);
-        foreach (var f in new[] { "absorbableMarkerPrefab_default", "absorbableMarkerPrefab_oppositeDir", "absorbableMarkerPrefab_character" })
-            SceneLoader.Set(Character_CustomModule_Player_Absorb.instance, f, marker);
         return w;
     }
 
@@ -131,7 +123,7 @@ public class H_LevelObjects
         Assert.Equal(LayerMask.NameToLayer("Volume"), v.gameObject.layer);
         Walk(w, 5);
         Walk(w, 10, 40);
-        Assert.Equal(new[] { "enter Player", "exit Player" }, v.log);
+        Assert.Equal(new[] { "enter Player", "exit Player" }, v.log.Where(l => !l.StartsWith("other"))); // the player's hitable point enters as another collider
         var rock = new GameObject("Rock");
         rock.AddComponent<Rigidbody>().useGravity = false;
         rock.AddComponent<SphereCollider>();

@@ -35,4 +35,22 @@ public class Start
         EngineLoop.Reset();
         Assert.Equal(at, GameWorld.Build(folder).player.transform.position);
     }
+
+    // The menus a player opens from the start close again on Cancel, through each panel's own handler.
+    [Fact]
+    public void Start_MenusOpenAndCloseFromInput()
+    {
+        EngineLoop.Reset();
+        var shown = new List<string>();
+        var host = new Host(GameWorld.Build(), shown.Add);
+        foreach (var menu in new[] { "Inventory", "Map", "Settings" })
+        {
+            host.Feed(menu);
+            for (int i = 0; i < 10; i++) host.Feed("");
+            Assert.Equal("menu: " + menu + " Panel", shown.FindLast(l => l.StartsWith("menu:")));
+            host.Feed("Cancel");
+            for (int i = 0; i < 30; i++) host.Feed("");
+            Assert.Equal("menu: closed", shown.FindLast(l => l.StartsWith("menu:")));
+        }
+    }
 }
