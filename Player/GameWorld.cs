@@ -38,7 +38,7 @@ public sealed class GameWorld
 		SceneLoader.Set(preset, "specialIntrosPlayed", new[] { 0 });
 		Resources.Register("Internal/Player Data Presets/_Default", preset);
 
-		var cam = Scene("Main Camera", typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker), typeof(Effect_SpecialCameraShaker), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics), typeof(Gameplay_Cinematic_Kill));
+		var cam = Scene("Main Camera", typeof(Camera), typeof(Animator), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(CameraZoomer), typeof(CameraRotator), typeof(EZCameraShake.CameraShaker), typeof(Effect_SpecialCameraShaker), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DCinematics), typeof(Gameplay_Cinematic_Kill));
 		cam.AddComponent<Com.LuisPedroFonseca.ProCamera2D.ProCamera2DLimitDistance>();
 		cam.tag = "MainCamera";
 		cam.transform.position = new Vector3(0, 1, -10);
@@ -54,6 +54,7 @@ public sealed class GameWorld
 		var start = Child(managers, "Game Starting Point");
 		start.position = Vector3.up;
 		SceneLoader.Set(managers.GetComponent<LevelManager>(), "gameStartingPoint", start);
+		SceneLoader.Set(managers.GetComponent<EffectHandler>(), "lightningPrefab", Prefab("Lightning", typeof(Effect_Lightning)));
 		foreach (var f in new[] { "absorbGraphics_on", "absorbGraphics_off" })
 			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, new[] { Child(managers, f).gameObject });
 		managers.SetActive(true);

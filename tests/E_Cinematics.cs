@@ -212,7 +212,7 @@ public class E_Cinematics
 	{
 		var w = World();
 		Finishing();
-		var cam = Camera.main.gameObject.AddComponent<Animator>();
+		var cam = Camera.main.GetComponent<Animator>();
 		var musicGo = new GameObject("Music");
 		var musicHandler = Build<MusicHandler>(musicGo, "musicSourceLoop", musicGo.AddComponent<AudioSource>(), "musicSourceAdditional", musicGo.AddComponent<AudioSource>());
 		var point = new GameObject("Player Point").transform;
@@ -246,7 +246,7 @@ public class E_Cinematics
 	public void E18_FirstIntro()
 	{
 		var w = World();
-		var cam = Camera.main.gameObject.AddComponent<Animator>();
+		var cam = Camera.main.GetComponent<Animator>();
 		Build<GUI_SkipTimer>(new GameObject("Skip Timer"));
 		var body = new GameObject("Main_char_Source:Player_body_02").transform;
 		body.SetParent(w.player.getGraphicHandler.transform, false);

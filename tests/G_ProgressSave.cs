@@ -55,8 +55,6 @@ public class G_ProgressSave
         return C_Combat.Wire(c, go);
     }
 
-    static T PrefabWith<T>(string name) where T : Component => EngineLoop.CreatePrefab(name).AddComponent<T>();
-
     static GameObject Inactive(string name, Vector3 at = default)
     {
         var go = new GameObject(name);
@@ -90,8 +88,6 @@ public class G_ProgressSave
         }
         var altar = Wired<CheckpointAltar>(go, ("areaName", area), ("floatingRigidbodiesCarrier", carrier));
         ((MeshRenderer)SceneLoader.Get(altar, "cpRenderer")).material = new Material(Shader.Find("Checkpoint"));
-        // The Game scene's EffectHandler holds the lightning bolt prefab the altar's sparks use.
-        SceneLoader.Set(EffectHandler.instance, "lightningPrefab", PrefabWith<Effect_Lightning>("Lightning").gameObject);
         go.SetActive(true);
         return altar;
     }
