@@ -87,7 +87,7 @@ public sealed class GameWorld
 		SceneLoader.Set(panel, "panelDatas", panels);
 		var inventory = menu.GetComponentInChildren<GUI_Menu_InventoryHandler>(true);
 		var preview = Child(inventory.gameObject, "Item Preview", typeof(GUI_Menu_ItemPreviewPanel)).GetComponent<GUI_Menu_ItemPreviewPanel>();
-		SceneLoader.Set(inventory, "itemPreviewPanel", Wire(preview, preview.gameObject));
+		SceneLoader.Set(inventory, "itemPreviewPanel", preview);
 		var map = menu.GetComponentInChildren<MapDrag>(true).gameObject;
 		SceneLoader.Set(map.AddComponent<MapMarkers>(), "gsf_showAttractionLine", ScriptableObject.CreateInstance<GlobalSyncerFlag>());
 		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);

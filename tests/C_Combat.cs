@@ -589,16 +589,6 @@ public class C_Combat
 		Assert.Empty(hits);
 	}
 
-	// A scene object: the component with its engine parts wired as the scene holds them.
-	static T Scene<T>(params Type[] more) where T : MonoBehaviour
-	{
-		var go = new GameObject(typeof(T).Name, more);
-		go.SetActive(false);
-		var c = Wire(go.AddComponent<T>(), go);
-		go.SetActive(true);
-		return c;
-	}
-
 	[Fact]
 	public void C15_DashEcho()
 	{

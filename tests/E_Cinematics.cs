@@ -315,6 +315,7 @@ public class E_Cinematics
 		Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
 		Assert.Empty(errors);
 	}
+
 	[Fact]
 	public void E17_DesertVista()
 	{

@@ -16,20 +16,19 @@ public class H_LevelObjects
         protected override void OnNonCharacterEnter(Collider c) => log.Add("other " + c.name);
     }
 
-    static readonly List<string> errors = new List<string>();
+    internal static readonly List<string> errors = new List<string>();
     static H_LevelObjects() => Debug.onLog += l => { if (l.StartsWith("Error:")) errors.Add(l); };
 
-    static void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
+    internal static void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
 
     // The "Game" scene loaded from the save folder (a new one when none is given); a second call with the same folder,
     // after Reload(), is the next start of the game.
-    static GameWorld World(string folder = null)
+    internal static GameWorld World(string folder = null)
     {
         EngineLoop.Reset();
         errors.Clear();
         ids = 0;
-        var w = GameWorld.Build(folder);
-        return w;
+        return GameWorld.Build(folder);
     }
 
     // A volume as a scene holds it: a trigger box at x, fields set before Awake.
@@ -123,7 +122,7 @@ public class H_LevelObjects
         Assert.Equal(LayerMask.NameToLayer("Volume"), v.gameObject.layer);
         Walk(w, 5);
         Walk(w, 10, 40);
-        Assert.Equal(new[] { "enter Player", "exit Player" }, v.log.Where(l => !l.StartsWith("other"))); // the player's hitable point enters as another collider
+        Assert.Equal(new[] { "enter Player", "other Hitable Point", "exit Player" }, v.log); // the player's hitable point enters as another collider
         var rock = new GameObject("Rock");
         rock.AddComponent<Rigidbody>().useGravity = false;
         rock.AddComponent<SphereCollider>();

@@ -5,21 +5,10 @@ using TMPro;
 using UnityEngine.UI;
 using UnityEngine;
 using Xunit;
+using static H_LevelObjects;
 
 public class H_LevelObjectsLate
 {
-    static readonly List<string> errors = new List<string>();
-    static H_LevelObjectsLate() => Debug.onLog += l => { if (l.StartsWith("Error:")) errors.Add(l); };
-
-    static void NoErrors() => Assert.True(errors.Count == 0, string.Join("\n", errors));
-
-    static GameWorld World(string folder = null)
-    {
-        EngineLoop.Reset();
-        errors.Clear();
-        return GameWorld.Build(folder);
-    }
-
     // An object as a scene holds it: built inactive at x with a trigger box and its Syncer, fields set before Awake.
     static T Volume<T>(float x, int syncerID, params (string f, object v)[] fields) where T : Component
     {
