@@ -453,7 +453,8 @@ public class C_Combat
 		Assert.Same(block, e.getCurrentCharacterAction);
 		h = Hit(w.player, 60);
 		e.TakeHit(h);
-		Assert.Contains("Cancel Hit", h.hitNotes);
+		Assert.Contains("CancelHit", h.hitNotes);
+		Assert.Equal(hp, e.getCharacterData.currentHitPoints);
 		Assert.Same(broke, e.getCurrentCharacterAction);
 		Assert.Equal(2f, e.getCharacterAnimator.GetFloat("Weapon Phase"));
 		var sh = EffectHandler.instance.transform.Find("Shield").GetComponent<Rigidbody>();
