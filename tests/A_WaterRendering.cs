@@ -178,9 +178,11 @@ public class A_WaterRendering
         SceneLoader.Set(modifier, "dictionary", new[] { new MaterialModifier.Dictionary() });
         go.SetActive(true);
         var material = go.GetComponent<Renderer>().material;
+        var far = Object.Instantiate(go, new Vector3(29, 0, 0), Quaternion.identity);
 
         shockwaves.CreateShockwave(Vector3.zero, 5f, 1f);
         Assert.Equal(1f, material.GetFloat("_FloatProperty"), 3);
+        Assert.Equal(0f, far.GetComponent<Renderer>().material.GetFloat("_FloatProperty"));
         EngineLoop.Run(60);
         Assert.InRange(material.GetFloat("_FloatProperty"), 0.3f, 0.7f);
         EngineLoop.Run(70);

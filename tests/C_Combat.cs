@@ -481,8 +481,14 @@ public class C_Combat
 		var th = Prop<ShockwaveThreshold>(new Vector3(8, 5, 0), t => { t.shockwaveTreshold = 5; SceneLoader.Set(t, "passShockwaveToTarget", anim.gameObject); });
 		th.onActivate.AddListener(() => activated++);
 		th.gameObject.layer = 20;
+		Action<MaterialModifier> pulse = m => { m.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Pulse")); SceneLoader.Set(m, "dictionary", new[] { new MaterialModifier.Dictionary() }); };
+		var (near, far) = (Prop(new Vector3(10, 8, 0), pulse), Prop(new Vector3(10, -1, 0), pulse)); // far: 6 m away, its big collider reaching into range
+		far.gameObject.layer = 20;
+		far.GetComponent<BoxCollider>().size = Vector3.one * 4;
 		EngineLoop.Step();
 		ShockwaveEffectHandler.instance.CreateShockwave(new Vector3(10, 5, 0), 5, 10);
+		Assert.Equal(1f, near.GetComponent<Renderer>().material.GetFloat("_FloatProperty"), 3);
+		Assert.Equal(0f, far.GetComponent<Renderer>().material.GetFloat("_FloatProperty"));
 		EngineLoop.Step();
 		Assert.True(crate.GetComponent<Rigidbody>().velocity.x > 0);
 		Assert.Equal(1, activated);

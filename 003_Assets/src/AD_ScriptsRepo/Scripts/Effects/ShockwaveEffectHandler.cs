@@ -118,7 +118,7 @@ public class ShockwaveEffectHandler : MonoBehaviour
             {
                 CollidersTreatment(colList[colIndex++], shockwave);
             }
-            else
+            else if (matDistance < shockwave.range)
             {
                 HandleMaterialInRange(materials[matIndex++], shockwave.origin, shockwave.range);
             }
@@ -126,7 +126,7 @@ public class ShockwaveEffectHandler : MonoBehaviour
         while (matIndex < this.materials.Count && matDistance < shockwave.range)
         {
             matDistance = Vector3.Distance(materials[matIndex].transform.position, shockwave.origin);
-            HandleMaterialInRange(materials[matIndex++], shockwave.origin, shockwave.range);
+            if (matDistance < shockwave.range) HandleMaterialInRange(materials[matIndex++], shockwave.origin, shockwave.range);
         }
         while (colIndex < colList.Count)
         {
