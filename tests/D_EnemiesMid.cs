@@ -249,8 +249,11 @@ public class D_EnemiesMid
 
 		c.ToggleFloatingVulnerabilityOn();
 		EngineLoop.Run(5);
+		e.getCharacterData.maximumHitPoints = 1000;
+		float hp = e.getCharacterData.currentHitPoints;
 		e.getCombatHandler.TakeHit(new HitParameters { hitter = w.player, hitPower = 10 });
 		Assert.Equal(Vector3.zero, rb.velocity);
+		Assert.Equal(hp - 290, e.getCharacterData.currentHitPoints);
 		EngineLoop.Run(5);
 		Assert.True(Playing(e, "Fall"));
 		Ok();

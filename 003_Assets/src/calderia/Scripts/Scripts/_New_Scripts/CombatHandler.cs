@@ -731,6 +731,12 @@ public class HitParameters
                         canBeParried = (bool)hitParams[i].value;
                         break;
                     }
+                case HitParametersConstructorEnum.IgnoreParry:
+                    {
+                        canBeParried = false;
+                        hitPower = Convert.ToInt32(hitParams[i].value);
+                        break;
+                    }
                 case HitParametersConstructorEnum.ParryRequiresFacing:
                     {
                         parryRequiresFacing = (bool)hitParams[i].value;
