@@ -147,6 +147,9 @@ public class F_ItemsInventory
         Assert.False(slots[1].GetComponent<Selectable>().interactable);
         Assert.Same(coat, track.GetComponent<UIItemSlot>().item);
         Assert.Same(coat.getItem.getIcon, track.GetComponentInChildren<Image>().sprite);
+        UIEquipingHandler.index = 1;
+        slots[0].GetComponent<UIItemInteractable>().Interact();
+        Assert.Same(sword, inv.GetItemMetaFromSlot(Slot.SecondWeapon));
 
         var menu = Wired<UIMenu>();
         menu.gameObject.SetActive(true);

@@ -20,6 +20,19 @@ public class UIEquipingHandler : MonoBehaviour
 
     private static void EquipItemInSelection(PlayerData_Inventory.ItemMeta item)
     {
+        var equippedItems = PlayerData_Inventory.instance.getEquippedItems;
+        switch (item.getItem.getCategory)
+        {
+            case Data_Item.Category.Weapon:
+                equippedItems.EquipItem(item, index == 0 ? PlayerData_Inventory.EquipmentSlot.MainWeapon : PlayerData_Inventory.EquipmentSlot.SecondWeapon);
+                break;
+            case Data_Item.Category.Consumable:
+                equippedItems.EquipItem(item, equippedItems.getLoadoutConsumables[index].getSlot);
+                break;
+            default:
+                equippedItems.EquipItem(item);
+                break;
+        }
     }
 
     private static void UnequipItemInSelection(PlayerData_Inventory.ItemMeta item)
