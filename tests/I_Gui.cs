@@ -550,6 +550,8 @@ public class I_Gui
         Assert.Equal("???", name.text);
         EventSystemHost.Select(null);
         Assert.Equal("", name.text);
+        PlayerData_Talents.instance.SetTalentRank(talents[1], 0);
+        Assert.True(Part(1, "status_learned").activeSelf);
         tree.SetActive(false);
         PlayerData_Talents.instance.SetTalentRank(talents[2], 0);
         tree.SetActive(true);

@@ -31,7 +31,6 @@ public class PlayerData_Talents
         if ( target == null )
         {   
             target = new TalentMeta( talent, rank );             
-            talentMetas.Add( target );
         }
 
         target.SetRank( rank );
@@ -138,6 +137,7 @@ public class PlayerData_Talents
             {
                 rank = 0;
             }
+            instance.talentMetas.Add( this );
             SetRank( rank );
         }
 
