@@ -13,20 +13,66 @@ public sealed class GameWorld
 	public CharacterHandler player;
 	public BoxCollider ground;
 
-	// Builds the "Game" scene as a fresh process would load it, its save folder (Application.persistentDataPath) being
-	// dataFolder, or a new empty one (a new game) when none is given; then runs the game's opening: LevelManager places
-	// the player and the screen fades in.
-	public static GameWorld Build(string dataFolder = null)
+	// Builds the "Game" scene (or the "Main Menu Scene", as the player starts) as a fresh process would load it, its save folder
+	// (Application.persistentDataPath) being dataFolder, or a new empty one (a new game) when none is given; in the Game,
+	// then runs the game's opening. The returned world is the one the Game scene builds into, however it gets loaded.
+	public static GameWorld Build(string dataFolder = null, string scene = "Game")
 	{
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataFolder ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "grime-" + Guid.NewGuid().ToString("N")));
 		foreach (var t in new[] { typeof(GlobalParameters), typeof(PlayerData), typeof(PlayerData_Inventory), typeof(PlayerData_Attributes), typeof(PlayerData_Talents), typeof(PlayerData_Hunt) })
 			t.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		SyncHandler.currentCharacterFileName = "";
 		var w = new GameWorld();
 		SceneLoader.Register("Game", w.BuildScene);
-		SceneManager.LoadScene("Game");
-		for (int i = 0; i < 600 && (LevelManager.instance.getIsMovingToNewPosition || !SyncHandler.instance.getIsReady || !w.player.onGround || GUI_FadeScreenHandler.instance.getIsFadedOut); i++)
-			EngineLoop.Step();
+		SceneLoader.Register("Main Menu Scene", MainMenuScene);
+		SceneManager.LoadScene(scene);
+		if (scene == "Game") w.Open();
 		return w;
+	}
+
+	// The game's opening: LevelManager places the player and the screen fades in, until the player is under control.
+	public void Open()
+	{
+		for (int i = 0; i < 600 && (LevelManager.instance.getIsMovingToNewPosition || !SyncHandler.instance.getIsReady || !player.onGround || GUI_FadeScreenHandler.instance.getIsFadedOut); i++)
+			EngineLoop.Step();
+	}
+
+	// The "Main Menu Scene": the save-slot screen (MainMenu_CharacterSelection, its three frames listing the save files, the
+	// delete confirmation), the options, the input and an event system, the first frame selected. Choosing a frame loads "Game".
+	static void MainMenuScene()
+	{
+		Inputs();
+		foreach (var (term, text) in new[] { ("UI/Level", "Level"), ("UI/Hour", "hour"), ("UI/Hours", "hours"), ("UI/Minute", "minute"), ("UI/Minutes", "minutes"), ("AreaTitle/First Area", "First Area") })
+			I2.Loc.LocalizationManager.AddTerm("English", term, text);
+		var menu = Scene("Main Menu", typeof(RewiredInputAdapter), typeof(UnityEngine.EventSystems.EventSystem), typeof(MainMenuHandler), typeof(MainMenu_CharacterSelection));
+		var selection = menu.GetComponent<MainMenu_CharacterSelection>();
+		((GameObject)SceneLoader.Get(selection, "deleteConfirmationWindow")).SetActive(false);
+		SceneLoader.Set(selection, "gameSceneName", "Game");
+		var frames = new MainMenu_CharacterSelection_Frame[3];
+		for (int i = 0; i < frames.Length; i++)
+		{
+			var go = Child(menu, "Frame " + (i + 1), typeof(UnityEngine.UI.Button)).gameObject;
+			var frame = frames[i] = go.AddComponent<MainMenu_CharacterSelection_Frame>();
+			SceneLoader.Set(frame, "selectableComponent", go.GetComponent<UnityEngine.UI.Button>());
+			foreach (var (f, term) in new[] { ("levelTerm", "UI/Level"), ("hourTerm", "UI/Hour"), ("hoursTerm", "UI/Hours"), ("minuteTerm", "UI/Minute"), ("minutesTerm", "UI/Minutes"), ("firstAreaTerm", "AreaTitle/First Area") })
+				SceneLoader.Set(frame, f, term);
+			foreach (var (carrier, label) in new[] { ("isEmptryCarrier", "Empty"), ("isLockedCarrier", "Locked"), ("isFilledCarrier", null) })
+			{
+				var c = Child(go, carrier);
+				SceneLoader.Set(frame, carrier, c.gameObject);
+				if (label != null) Child(c.gameObject, go.name, typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>().text = label;
+			}
+			var filled = (GameObject)SceneLoader.Get(frame, "isFilledCarrier");
+			foreach (var (f, name) in new[] { ("levelText", "Level"), ("areaText", "Area"), ("playTimeText", "Play Time") })
+				SceneLoader.Set(frame, f, Child(filled, go.name + " " + name, typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>());
+			Wire(frame, go);
+		}
+		SceneLoader.Set(selection, "characterFrames", frames);
+		var options = Scene("Options", typeof(GameOptions)).GetComponent<GameOptions>();
+		options.Forms.Add(Child(options.gameObject, "Form"));
+		options.gameObject.SetActive(true);
+		menu.SetActive(true);
+		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(frames[0].gameObject);
 	}
 
 	void BuildScene()

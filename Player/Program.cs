@@ -9,7 +9,7 @@ public static class Program
 {
 	public static int Main()
 	{
-		var host = new Host(GameWorld.Build(Application.persistentDataPath), Console.WriteLine);
+		var host = new Host(GameWorld.Build(Application.persistentDataPath, "Main Menu Scene"), Console.WriteLine);
 		for (string line; (line = Console.ReadLine()) != null;)
 			if (!host.Feed(line)) break;
 		EngineLoop.Quit();
@@ -49,13 +49,19 @@ public sealed class Host
 	void Show()
 	{
 		var p = world.player;
-		var a = Character_CustomModule_PlayerAttributesHandler.instance;
-		var d = p.getCharacterData;
-		Put("player", string.Format(CultureInfo.InvariantCulture, "at ({0:0.00}, {1:0.00}) {2}, {3}, HP {4:0}/{5:0}, stamina {6:0}/{7:0}, breath {8:0.##}, ardor {9}",
-			p.transform.position.x, p.transform.position.y, p.getIsAlive ? "alive" : "dead", p.onGround ? "on ground" : "in the air",
-			d.currentHitPoints, d.maximumHitPoints, a.currentStaminaPoints, a.getMaximumStaminaPoints, a.breath, a.ardor));
-		var menu = GUI_ControlPanel.instance;
-		Put("menu", menu.getIsMenuOpen ? menu.getCanvasTransform.GetComponentsInChildren<Transform>().Skip(1).First(t => t.name.EndsWith(" Panel")).name : "closed");
+		if (p)
+		{
+			// A Game just loaded from the main menu runs its opening first, as GameWorld.Build does.
+			if (!shown.ContainsKey("player")) world.Open();
+			var a = Character_CustomModule_PlayerAttributesHandler.instance;
+			var d = p.getCharacterData;
+			Put("player", string.Format(CultureInfo.InvariantCulture, "at ({0:0.00}, {1:0.00}) {2}, {3}, HP {4:0}/{5:0}, stamina {6:0}/{7:0}, breath {8:0.##}, ardor {9}",
+				p.transform.position.x, p.transform.position.y, p.getIsAlive ? "alive" : "dead", p.onGround ? "on ground" : "in the air",
+				d.currentHitPoints, d.maximumHitPoints, a.currentStaminaPoints, a.getMaximumStaminaPoints, a.breath, a.ardor));
+			var menu = GUI_ControlPanel.instance;
+			Put("menu", menu.getIsMenuOpen ? menu.getCanvasTransform.GetComponentsInChildren<Transform>().Skip(1).First(t => t.name.EndsWith(" Panel")).name : "closed");
+		}
+		else { shown.Remove("player"); shown.Remove("menu"); } // the main menu: its frames show as texts
 		foreach (var t in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>().Concat<Component>(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>()))
 			Put("text " + t.name, t is TMPro.TMP_Text m ? m.text : ((UnityEngine.UI.Text)t).text);
 	}

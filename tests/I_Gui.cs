@@ -469,29 +469,21 @@ public class I_Gui
     public void I26_SaveSlotFrame()
     {
         Reset();
-        FreshData();
-        Terms("UI/Level", "Level", "UI/Hour", "hour", "UI/Minutes", "minutes", "Area/First", "Pillar");
-        Ui<EventSystem>("EventSystem");
-        var go = Go("Slot 0", null, false);
-        var frame = Set(go.AddComponent<MainMenu_CharacterSelection_Frame>(), "selectableComponent", go.AddComponent<Button>(), "levelTerm", "UI/Level", "hourTerm", "UI/Hour",
-            "minutesTerm", "UI/Minutes", "firstAreaTerm", "Area/First", "zoneImage", Ui<Image>("Zone", go.transform));
-        foreach (var f in new[] { "isEmptryCarrier", "isFilledCarrier", "isLockedCarrier", "onSelectedGraphic" }) Set(frame, f, Go(f, go.transform));
-        foreach (var f in new[] { "levelText", "areaText", "playTimeText" }) Set(frame, f, Ui<TextMeshProUGUI>(f, go.transform));
-        go.SetActive(true);
-        Build<MainMenu_CharacterSelection>("characterFrames", new[] { frame }, "deleteConfirmationWindow", Go("Delete?"));
+        GameWorld.Build(null, "Main Menu Scene");
+        var go = GameObject.Find("Frame 1");
+        var frame = go.GetComponent<MainMenu_CharacterSelection_Frame>();
         Assert.True(((GameObject)Get(frame, "isEmptryCarrier")).activeSelf);
+        Assert.True(((GameObject)Get(frame, "onSelectedGraphic")).activeSelf);
 
         frame.SetCharacterInfo(0, 5, "", null, 3720, "slot0");
         Assert.True(((GameObject)Get(frame, "isFilledCarrier")).activeSelf);
         Assert.Equal("Level 5", Text(frame, "levelText"));
-        Assert.Equal("Pillar", Text(frame, "areaText"));
+        Assert.Equal("First Area", Text(frame, "areaText"));
         Assert.Equal("1 hour, 2 minutes", Text(frame, "playTimeText"));
-        EventSystemHost.Select(go);
-        Assert.True(((GameObject)Get(frame, "onSelectedGraphic")).activeSelf);
         EventSystemHost.Click(go);
         Assert.Equal("slot0", SyncHandler.currentCharacterFileName);
         EngineLoop.Step();
-        Assert.Equal("Game Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("Game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         SyncHandler.currentCharacterFileName = "";
         NoErrors();
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,27 @@ public class Start
         EngineLoop.Quit();
         EngineLoop.Reset();
         Assert.Equal(at, GameWorld.Build(folder).player.transform.position);
+    }
+
+    // The game opens at the main menu: three save-slot frames; clicking the first starts a new character under control,
+    // and returning to the menu shows its frame filled.
+    [Fact]
+    public void Start_MainMenuChoosesACharacter()
+    {
+        EngineLoop.Reset();
+        var shown = new List<string>();
+        var host = new Host(GameWorld.Build(null, "Main Menu Scene"), shown.Add);
+        Assert.Equal(new[] { "text Frame 1: Empty", "text Frame 2: Locked", "text Frame 3: Locked" }, shown);
+        UnityEngine.EventSystems.EventSystemHost.Click(GameObject.Find("Frame 1"));
+        host.Feed("");
+        Assert.Equal("Character 1", SyncHandler.currentCharacterFileName);
+        Assert.Contains("player: at (0.00, 1.00) alive, on ground, HP 100/100, stamina 55/100, breath 0, ardor 0", shown);
+        host.Feed("MoveDirection 1 30");
+        Assert.StartsWith("player: at (1.", shown[^1]);
+
+        new GameObject("Settings").AddComponent<SettingsManager>().ReturnToMenu();
+        for (int i = 0; i < 70; i++) host.Feed("");
+        Assert.Equal(new[] { "text Frame 1 Level: Level 0", "text Frame 1 Area: First Area", "text Frame 2: Empty" }, shown.TakeLast(3));
     }
 
     // The menus a player opens from the start close again on Cancel, through each panel's own handler.
