@@ -169,6 +169,8 @@ public sealed class GameWorld
 		d.characterGraphicHandlerPrefab = Prefab("Player Graphic", typeof(Animator), typeof(CharacterGraphicHandler), typeof(CharacterEffects), typeof(CharacterScript_Player_Blackhole), typeof(CharacterScript_Player_Dash)).GetComponent<CharacterGraphicHandler>();
 		var g = d.characterGraphicHandlerPrefab;
 		SceneLoader.Set(g, "deathAnimation", "Death");
+		// Its animator controller: the base layer's default state, and the states the game waits to leave, each played once.
+		g.GetComponent<Animator>().HostSetStates(0, "Idle", ("Dash", 0.4f), ("Dash Air", 0.4f));
 		var sockets = g.getBodySockets;
 		foreach (var (socket, height) in new[] { ("Head", 1.2f), ("Chest", 0.9f), ("HandRight", 0.8f), ("HandLeft", 0.8f), ("MainSheath", 0.9f), ("SecondSheath", 0.9f), ("LegRight", 0.3f), ("LegLeft", 0.3f) })
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 // The start: `dotnet run --project Player`. Standard input is the input device, one line a step; standard output the display.
 public static class Program
@@ -31,19 +32,37 @@ public sealed class Host
 		Show();
 	}
 
-	// `Action [value] [frames]`: hold the action at value (default 1) for frames (default 1), then release it;
+	// `Action [value] [frames]`: hold the action at value (default 1) for frames (default 1), then release it; several parts
+	// joined by ` + ` are pressed together, each released after its own frames, and the step runs until the longest ends;
+	// `click NAME [right]` clicks the first active object of that name, then runs one frame;
 	// an empty line runs one frame; `quit` ends. Returns false on quit.
 	public bool Feed(string line)
 	{
-		var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-		if (w.Length > 0 && w[0] == "quit") return false;
-		float value = w.Length > 1 ? float.Parse(w[1], CultureInfo.InvariantCulture) : 1;
-		int frames = w.Length > 2 ? int.Parse(w[2]) : 1;
-		if (w.Length > 0) { HostInput.SetAxis(w[0], value); HostInput.SetButton(w[0], value != 0); }
-		for (int i = 0; i < frames; i++) EngineLoop.Step();
-		if (w.Length > 0) { HostInput.SetAxis(w[0], 0); HostInput.SetButton(w[0], false); }
+		if (line.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() == "quit") return false;
+		if (line.StartsWith("click "))
+		{
+			var name = line.Substring(6).Trim();
+			bool right = name.EndsWith(" right");
+			if (right) name = name.Substring(0, name.Length - 6);
+			var target = GameObject.Find(name);
+			if (target) EventSystemHost.Click(target, right ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left);
+			else print("nothing active is named " + name);
+			EngineLoop.Step();
+			Show();
+			return true;
+		}
+		var parts = line.Split(" + ").Select(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0)
+			.Select(w => (action: w[0], value: w.Length > 1 ? float.Parse(w[1], CultureInfo.InvariantCulture) : 1, frames: w.Length > 2 ? int.Parse(w[2]) : 1)).ToArray();
+		foreach (var p in parts) Hold(p.action, p.value);
+		for (int i = 0, last = parts.Length > 0 ? parts.Max(p => p.frames) : 1; i <= last; i++)
+		{
+			foreach (var p in parts) if (p.frames == i) Hold(p.action, 0);
+			if (i < last) EngineLoop.Step();
+		}
 		Show();
 		return true;
+
+		static void Hold(string action, float value) { HostInput.SetAxis(action, value); HostInput.SetButton(action, value != 0); }
 	}
 
 	void Show()

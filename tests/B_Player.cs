@@ -96,13 +96,17 @@ public class B_Player
 		var host = Start();
 		Attributes.currentStaminaPoints = 100;
 		float x = Player.transform.position.x;
-		HostInput.SetAxis("MoveDirection", 1);
-		host.Feed("Dash");
+		host.Feed("MoveDirection 1 13 + Dash");
 		Assert.True(Player.getIsDashing);
-		EngineLoop.Run(12);
-		HostInput.SetAxis("MoveDirection", 0);
 		Assert.Equal(3, Player.transform.position.x - x, 1);
 		Assert.True(Attributes.currentStaminaPoints < 80);
+		// The "Dash" state, played once, ends: so does the dash, and once the stun is over the next one goes.
+		for (int i = 0; i < 60 && (Player.getIsDashing || Player.getIsStunned); i++) host.Feed("");
+		Assert.False(Player.getIsDashing);
+		Attributes.currentStaminaPoints = 100;
+		x = Player.transform.position.x;
+		host.Feed("MoveDirection 1 13 + Dash");
+		Assert.Equal(3, Player.transform.position.x - x, 1);
 		Assert.Empty(errors);
 	}
 
@@ -303,15 +307,16 @@ public class B_Player
 		EngineLoop.Step();
 		Assert.False(low.isPlaying);
 		var head = Player.GetGraphicSocket("Head").getSocketTransform.gameObject;
-		graphic.Dash_FadeOut();
+		host.Feed("MoveDirection 1 + Dash");
 		Assert.Equal("CharacterGhost", LayerMask.LayerToName(Player.gameObject.layer));
 		Assert.False(head.activeSelf);
 		Assert.True(((ParticleSystem)SceneLoader.Get(graphic, "ps_poof_out")).isPlaying);
 		EngineLoop.Run(12);
 		Assert.Equal("Character", LayerMask.LayerToName(Player.gameObject.layer));
-		graphic.Dash_FadeIn();
-		EngineLoop.Step();
+		// The sockets show again when the dash's animator state ends.
+		for (int i = 0; i < 60 && !head.activeSelf; i++) host.Feed("");
 		Assert.True(head.activeSelf);
+		Assert.True(((ParticleSystem)SceneLoader.Get(graphic, "ps_poof_in")).isPlaying);
 		Assert.Empty(errors);
 	}
 

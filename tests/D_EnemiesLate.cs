@@ -248,7 +248,6 @@ public class D_EnemiesLate
 		var head = Scene("Boulderhead Head", new Vector3(3, 2, 0), g =>
 		{
 			g.GetComponent<Rigidbody>().isKinematic = true;
-			g.GetComponent<Rigidbody>().drag = 5;
 			var pieces = Child(g, "Big Pieces");
 			Child(pieces, "Piece", typeof(Rigidbody));
 			pieces.SetActive(false);

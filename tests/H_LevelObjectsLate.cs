@@ -361,7 +361,7 @@ public class H_LevelObjectsLate
         var dropped = Object.FindObjectsOfType<Prototype_Script_MineShard>();
         Assert.Equal(3, dropped.Length);
         EngineLoop.Run(120);
-        foreach (var s in dropped) Walk(w, s.transform.position.x, 60);
+        foreach (var s in dropped) Walk(w, s.transform.position.x + 0.5f, 60); // beside the shard at rest, not standing on it
         Assert.Equal(3, PlayerData_Inventory.instance.GetItemMeta(ore).quantity);
         Assert.All(dropped, s => Assert.False(s.enabled));
         NoErrors();

@@ -470,6 +470,7 @@ public class I_Gui
     {
         Reset();
         FreshData();
+        InputDevice();
         Terms("UI/Level", "Level", "UI/Hour", "hour", "UI/Minutes", "minutes", "Area/First", "Pillar");
         Ui<EventSystem>("EventSystem");
         var go = Go("Slot 0", null, false);
@@ -488,9 +489,8 @@ public class I_Gui
         Assert.Equal("1 hour, 2 minutes", Text(frame, "playTimeText"));
         EventSystemHost.Select(go);
         Assert.True(((GameObject)Get(frame, "onSelectedGraphic")).activeSelf);
-        EventSystemHost.Click(go);
+        Press("Submit");
         Assert.Equal("slot0", SyncHandler.currentCharacterFileName);
-        EngineLoop.Step();
         Assert.Equal("Game Scene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         SyncHandler.currentCharacterFileName = "";
         NoErrors();

@@ -19,11 +19,13 @@ public class Start
         Assert.True(player.transform.position.x > 1f);
         Assert.StartsWith("player: at (1.", shown[^1]);
 
-        float y = player.transform.position.y;
-        host.Feed("Jump");
-        for (int i = 0; i < 20; i++) host.Feed("");
+        // A running jump: parts joined by ` + ` are pressed together.
+        float y = player.transform.position.y, x = player.transform.position.x;
+        host.Feed("MoveDirection 1 10 + Jump");
+        for (int i = 0; i < 10; i++) host.Feed("");
         Assert.False(player.onGround);
         Assert.True(player.transform.position.y > y + 1f);
+        Assert.True(player.transform.position.x > x + 1f);
         for (int i = 0; i < 200 && !player.onGround; i++) host.Feed("");
         Assert.True(player.onGround);
         Assert.Equal(y, player.transform.position.y, 2);
@@ -52,5 +54,13 @@ public class Start
             for (int i = 0; i < 30; i++) host.Feed("");
             Assert.Equal("menu: closed", shown.FindLast(l => l.StartsWith("menu:")));
         }
+
+        // The pointer: a right click on the map opens its custom-marker panel, a left click closes it.
+        host.Feed("Map");
+        var markers = Object.FindObjectOfType<MapMarkers>();
+        host.Feed("click Map Panel right");
+        Assert.True(markers.getIsCustomMarkersPanelOpen);
+        host.Feed("click Map Panel");
+        Assert.False(markers.getIsCustomMarkersPanelOpen);
     }
 }

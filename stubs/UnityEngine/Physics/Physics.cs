@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics: shape queries, and a fixed step moving rigidbodies (resting on static colliders) and raising OnTrigger*/OnCollision*.
+// Stand-in for UnityEngine.Physics: shape queries, and a fixed step moving rigidbodies (resting on static colliders, with friction) and raising OnTrigger*/OnCollision*.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -161,8 +161,11 @@ namespace UnityEngine
                 if ((!now.TryGetValue(p.Key, out var t) || t != p.Value) && Live(p.Key.Item1) && Live(p.Key.Item2)) Send(p.Key, p.Value, "Exit");
         }
 
+        const float Friction = 0.6f;
+
         // Resting contact: a dynamic body's solid collider sunk into a static solid one (not box against box) is pushed
-        // back to touching, a hair inside so the collision stays reported, and loses its velocity into it.
+        // back to touching, a hair inside so the collision stays reported, and loses its velocity into it; friction (Unity's
+        // default material, 0.6) takes from its sideways velocity up to 0.6 times the velocity lost into the contact.
         static void Rest(Rigidbody rb)
         {
             foreach (var a in rb.GetComponentsInChildren<Collider>())
@@ -176,7 +179,10 @@ namespace UnityEngine
                         if (d < 1e-6f || depth <= 0) continue;
                         var n = (pa - pb) / d;
                         rb.transform.position += n * depth;
-                        rb.velocity -= n * Mathf.Min(0, Vector3.Dot(rb.velocity, n));
+                        float into = -Mathf.Min(0, Vector3.Dot(rb.velocity, n));
+                        var side = rb.velocity - n * Vector3.Dot(rb.velocity, n);
+                        float slide = side.magnitude;
+                        rb.velocity += n * into - (slide > 0 ? side * Mathf.Min(1, Friction * into / slide) : Vector3.zero);
                     }
         }
 

@@ -1,4 +1,5 @@
 // Stand-in for Unity's Animator: parameters and per-layer states (with timed cross-fades) are kept and advance each frame; there are no clips.
+// What a controller asset holds of its states is set from the host side: a layer's default state and the length of a state played once.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -57,6 +58,8 @@ namespace UnityEngine
 		static readonly Dictionary<string, AnimationClip> stateClips = new();
 		Dictionary<int, Layer> m_Layers = new();
 		Dictionary<string, object> m_Params = new();
+		Dictionary<string, AnimationClip> m_Once = new();
+		Dictionary<int, string> m_Defaults = new();
 		List<(StateMachineBehaviour behaviour, string state)> m_Behaviours = new();
 		RuntimeAnimatorController m_Controller;
 
@@ -67,6 +70,14 @@ namespace UnityEngine
 		public RuntimeAnimatorController runtimeAnimatorController { get => m_Controller; set { m_Controller = value; m_Layers.Clear(); } }
 
 		public static int StringToHash(string name) => string.IsNullOrEmpty(name) ? 0 : Shader.PropertyToID(name);
+
+		// Host side, as the controller asset holds them: the layer's default state, and the clip length of each state played once,
+		// after which the layer returns to its default state (an exit-time transition).
+		public void HostSetStates(int layer, string defaultState, params (string state, float length)[] playedOnce)
+		{
+			m_Defaults[layer] = defaultState;
+			foreach (var (state, length) in playedOnce) m_Once[state] = new AnimationClip { name = state, length = length };
+		}
 
 		public void AddBehaviour(StateMachineBehaviour behaviour, string stateName = null) => m_Behaviours.Add((behaviour, stateName));
 
@@ -92,6 +103,7 @@ namespace UnityEngine
 
 		AnimationClip ClipOf(string state)
 		{
+			if (m_Once.TryGetValue(state, out var once)) return once;
 			var clip = m_Controller ? m_Controller.animationClips.FirstOrDefault(c => c && c.name == state) : null;
 			if (clip) return clip;
 			if (!stateClips.TryGetValue(state, out clip)) stateClips[state] = clip = new AnimationClip { name = state };
@@ -186,6 +198,8 @@ namespace UnityEngine
 					}
 				}
 				m_Layers[key] = l;
+				if (l.next == null && l.state != null && m_Once.TryGetValue(l.state, out var once) && l.time >= once.length && m_Defaults.TryGetValue(key, out var home) && home != l.state)
+					Go(home, key, 0f, 0f);
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems: selection, event data, handler interfaces, EventTrigger and the host's pointer/submit feed.
+// Stand-in for UnityEngine.EventSystems (and the Submit of Rewired's UI input module): selection, event data, handler interfaces, EventTrigger and the host's pointer/submit feed.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -54,6 +54,13 @@ namespace UnityEngine.EventSystems
 
         protected override void OnEnable() => s_Systems.Add(this);
         protected override void OnDisable() => s_Systems.Remove(this);
+
+        // The input module's part, as Rewired's UI input module does: the Menu map's Submit action submits the selected object.
+        protected virtual void Update()
+        {
+            if (current == this && m_CurrentSelected && Rewired.ReInput.players.GetPlayer(0).GetButtonDown("Submit"))
+                EventSystemHost.Submit(m_CurrentSelected);
+        }
 
         public void SetSelectedGameObject(GameObject selected)
         {
