@@ -480,7 +480,7 @@ public class I_Gui
         Assert.Equal("Level 5", Text(frame, "levelText"));
         Assert.Equal("First Area", Text(frame, "areaText"));
         Assert.Equal("1 hour, 2 minutes", Text(frame, "playTimeText"));
-        EventSystemHost.Click(go);
+        Press("Submit");
         Assert.Equal("slot0", SyncHandler.currentCharacterFileName);
         EngineLoop.Step();
         Assert.Equal("Game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
