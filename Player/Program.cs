@@ -67,6 +67,7 @@ public sealed class Host
 
 	void Show()
 	{
+		if (EngineLoop.pendingOperations) EngineLoop.Step(); // a scene load the step started (choosing a character) ends the step
 		var p = world.player;
 		if (p)
 		{

@@ -19,6 +19,7 @@ namespace UnityEngine
 		internal static readonly List<Action> ops = new();
 		internal sealed class Inv { internal MonoBehaviour mb; internal string name; internal float at, rate; }
 		public static bool quitRequested { get; private set; }
+		public static bool pendingOperations => ops.Count > 0; // async scene loads and unloads, done at the next frame's start
 
 		public static void Run(int frames, float dt = 1f / 60f) { for (int i = 0; i < frames && !quitRequested; i++) Step(dt); }
 		public static void Step(float dt = 1f / 60f)
