@@ -55,6 +55,8 @@ public sealed class GameWorld
 		start.position = Vector3.up;
 		SceneLoader.Set(managers.GetComponent<LevelManager>(), "gameStartingPoint", start);
 		SceneLoader.Set(managers.GetComponent<EffectHandler>(), "lightningPrefab", Prefab("Lightning", typeof(Effect_Lightning)));
+		foreach (var f in new[] { "hintPS_unparryable", "hintPS_pullable" })
+			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, Prefab(f, typeof(ParticleSystem)));
 		foreach (var f in new[] { "absorbGraphics_on", "absorbGraphics_off" })
 			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, new[] { Child(managers, f).gameObject });
 		managers.SetActive(true);
@@ -76,6 +78,7 @@ public sealed class GameWorld
 		var options = Scene("Options", typeof(GameOptions)).GetComponent<GameOptions>();
 		options.Forms.Add(Child(options.gameObject, "Form"));
 		SceneLoader.Set(panel, "gameOptions", options);
+		options.gameObject.SetActive(true);
 		var pd = typeof(GUI_ControlPanel).GetNestedType("PanelData", BindingFlags.NonPublic);
 		var panels = Array.CreateInstance(pd, 4);
 		var names = new[] { "Inventory", "Talent Tree", "Map", "Settings" };
@@ -93,7 +96,11 @@ public sealed class GameWorld
 		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);
 		SceneLoader.Set(settings, "menus", new[] { Child(settings.gameObject, "Main Options").gameObject });
 		var data = PlayerData();
-		SceneLoader.Set(panel, "playerPreviewGraphicHandler", Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform));
+		// The player preview: the player's graphic without the parts only the player's own has (its scripts, its hitable point).
+		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);
+		foreach (var o in new Object[] { look.GetComponent<CharacterScript_Player_Blackhole>(), look.GetComponent<CharacterScript_Player_Dash>(), look.GetComponentInChildren<Gameplay_HitablePoint>(true).gameObject })
+			Object.DestroyImmediate(o);
+		SceneLoader.Set(panel, "playerPreviewGraphicHandler", look);
 		foreach (var c in panel.getCanvasTransform.GetComponentsInChildren<MonoBehaviour>(true)) Wire(c, c.gameObject);
 		menu.SetActive(true);
 
@@ -216,7 +223,7 @@ public sealed class GameWorld
 		var type = typeof(Data_AnimationEvent_Special_Deflect).GetField("deflectType", BindingFlags.Instance | BindingFlags.NonPublic);
 		type.SetValue(deflect, Enum.Parse(type.FieldType, "Parry"));
 		SceneLoader.Set(p, "onParryBlockEvent", deflect);
-		return p;
+		return Action(Action(p, "onReflectAction", "Parry Reflect"), "onReflectAction_air", "Parry Reflect Air");
 	}
 
 	static T Action<T>(T m, string field, string state) where T : Object
@@ -228,16 +235,22 @@ public sealed class GameWorld
 		return m;
 	}
 
-	// Rewired's input manager: the game's actions, in the map categories RewiredInputAdapter switches between.
+	// Rewired's input manager: the game's actions, in the map categories RewiredInputAdapter switches between, each bound to
+	// its keyboard key (Action=Key; an axis Action=PositiveKey/NegativeKey).
 	static void Inputs()
 	{
 		ReInput.HostReset();
 		foreach (var (category, actions) in new[] {
-			("Gameplay", "MoveDirection LookHeight Parry Pull Dash ActionMain ActionSecond Jump Walk SwitchWeapon Interact Heal Map Inventory TalentTree Settings HideHUD UseActionBar1 UseActionBar2 UseActionBar3 UseActionBar4"),
-			("Menu", "Cancel Submit Inventory Map Settings NextCategory PreviousCategory MenuPanelNext MenuPanelPrevious Info ZoomIn ZoomOut Toggle Horizontal Vertical Modifier ScrollUp ScrollDown ContinueDialog") })
+			("Gameplay", "MoveDirection=D/A LookHeight=W/S Parry=Q Pull=F Dash=LeftShift ActionMain=J ActionSecond=K Jump=Space Walk=LeftAlt SwitchWeapon=Tab Interact=E Heal=R Map=M Inventory=I TalentTree=T Settings=P HideHUD=H UseActionBar1=Alpha1 UseActionBar2=Alpha2 UseActionBar3=Alpha3 UseActionBar4=Alpha4"),
+			("Menu", "Cancel=Escape Submit=Return Jump=Space Inventory=I Map=M Settings=P NextCategory=X PreviousCategory=Z MenuPanelNext=V MenuPanelPrevious=C Info=G ZoomIn=Home ZoomOut=End Toggle=B Horizontal=RightArrow/LeftArrow Vertical=UpArrow/DownArrow Modifier=LeftControl ScrollUp=PageUp ScrollDown=PageDown ContinueDialog=Space") })
 		{
 			var map = ReInput.HostAddDefaultMap(ControllerType.Keyboard, category);
-			foreach (var a in actions.Split(' ')) map.HostBind(a, Pole.Positive, KeyCode.None);
+			foreach (var a in actions.Split(' '))
+			{
+				var keys = a.Split('=', '/');
+				map.HostBind(keys[0], Pole.Positive, Enum.Parse<KeyCode>(keys[1]));
+				if (keys.Length > 2) map.HostBind(keys[0], Pole.Negative, Enum.Parse<KeyCode>(keys[2]));
+			}
 		}
 	}
 

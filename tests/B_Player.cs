@@ -35,6 +35,7 @@ public class B_Player
 		EngineLoop.Run(60);
 		Feed(host, "Inventory", "");
 		Assert.True(GUI_ControlPanel.instance.getIsMenuOpen);
+		Assert.Same(Player.getGraphicHandler.GetComponent<CharacterScript_Player_Blackhole>(), CharacterScript_Player_Blackhole.instance); // not the menu's preview
 		Assert.Empty(errors);
 	}
 
@@ -380,6 +381,19 @@ public class B_Player
 		Assert.Equal(new[] { "start Enemy", "release Enemy" }, seen);
 		Assert.Equal(0.75f, Attributes.breath, 2);
 		Assert.False(Player.getRigidBody.isKinematic);
+
+		// A projectile of the enemy's that reaches the player in the stance: taken with the reflect action, then sent back.
+		EngineLoop.Run(60);
+		var shot = C_Combat.Projectile(new Vector3(-1.5f, 1.5f, 0), enemy);
+		int reflected = 0;
+		parry.delegate_onReflectEnd += () => reflected++;
+		host.Feed("Parry");
+		shot.LaunchProjectile(new Vector3(12, 0, 0), ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
+		EngineLoop.Run(10);
+		Assert.True(Player.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName("Parry Reflect"));
+		Assert.Same(Player, shot.owner);
+		EngineLoop.Run(60);
+		Assert.Equal(1, reflected);
 		Assert.Empty(errors);
 	}
 

@@ -372,6 +372,17 @@ public class C_Combat
 		stray.LaunchProjectile(Vector3.up, ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
 		EngineLoop.Run(35);
 		Assert.True(stray == null);
+
+		// Reaching the grounded player, a projectile waits a moment for the parry; parried then, it is the player's to reflect.
+		var shot = Projectile(new Vector3(-2, 1.5f, 0), e);
+		shot.LaunchProjectile(new Vector3(10, 0, 0), ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
+		for (int i = 0; i < 30 && !shot.getRigidbody.isKinematic; i++) EngineLoop.Step();
+		Assert.True(shot.getRigidbody.isKinematic);
+		HostInput.SetButton("Parry", true);
+		EngineLoop.Step();
+		HostInput.SetButton("Parry", false);
+		EngineLoop.Step();
+		Assert.Same(w.player, shot.owner);
 		Assert.Empty(errors);
 	}
 

@@ -338,6 +338,7 @@ public class H_LevelObjects
         var prompt = (TMPro.TextMeshPro)SceneLoader.Get(InteractionHandler.instance, "messageText");
         Assert.Equal(use, InteractionHandler.instance.getCurrentInteractable);
         Assert.True(prompt.gameObject.activeSelf && prompt.transform.position == use.transform.position);
+        Assert.Equal("E", prompt.text); // the key bound to Interact
         Press("Interact");
         Assert.Null(InteractionHandler.instance.getCurrentInteractable);
         Assert.Equal(0, used.n);

@@ -738,6 +738,14 @@ public class I_Gui
         I2.Loc.LocalizationManager.CurrentLanguage = "English";
         Application.targetFrameRate = -1;
         GameSettings.controllerVibrations = true;
+
+        // The start's options are live, so when the game ends they write the player's settings to options.ini.
+        EngineLoop.Reset();
+        GameWorld.Build();
+        var path = Application.dataPath + "\\options.ini";
+        System.IO.File.Delete(path);
+        EngineLoop.Reset();
+        Assert.True(System.IO.File.Exists(path));
         NoErrors();
     }
 
@@ -944,7 +952,7 @@ public class I_Gui
         Assert.Equal(1f, Time.timeScale);
         EngineLoop.Run(20);
         Assert.Equal(0f, Time.timeScale);
-        Press("Cancel");
+        Press("Jump"); // read in the menu map the message switches to
         Assert.Equal(1f, Time.timeScale);
         Assert.Empty(carrier.Cast<Transform>());
         Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput || player.isProtected);

@@ -104,6 +104,8 @@ public class J_AnimationEvents
 		e.getGraphicHandler.Special(Asset<Data_AnimationEvent_Special_TeleportToPoint>());
 		EngineLoop.Step();
 		Assert.Equal(far.position, e.transform.position);
+		Clip(e, Asset<Data_AnimationEvent_Special_PlayFlash>());
+		Assert.True(e.GetGraphicSocket("Chest").getSocketTransform.GetComponentInChildren<ParticleSystem>().isPlaying); // the unparryable hint
 		Assert.Empty(errors);
 	}
 
