@@ -184,7 +184,10 @@ public sealed class GameWorld
 			sockets.Add((CharacterGraphicHandler.BodySocket)Row(typeof(CharacterGraphicHandler.BodySocket), ("socketName", socket), ("socketTransform", t)));
 		}
 		var point = Child(g.gameObject, "Hitable Point", typeof(CapsuleCollider));
-		point.GetComponent<CapsuleCollider>().isTrigger = true;
+		var capsule = point.GetComponent<CapsuleCollider>();
+		capsule.isTrigger = true;
+		capsule.height = d.othersModule.characterHeight; // from the feet to the head
+		capsule.center = Vector3.up * capsule.height / 2;
 		point.gameObject.layer = LayerMask.NameToLayer("Hitable Point");
 		point.gameObject.AddComponent<Gameplay_HitablePoint>();
 		var m = d.modulePackages;

@@ -794,6 +794,19 @@ public class C_Combat
 		EngineLoop.Run(40);
 		Assert.Equal(hp - 12, e.getCharacterData.currentHitPoints, 1);
 		Assert.True(p == null);
+
+		// A self-homing orb: kicked up, then launched at the player and homing on it; it hits the player and takes HP.
+		var orb = Projectile(new Vector3(3, 1.5f, 0), e);
+		orb.gameObject.SetActive(false);
+		SceneLoader.Set(orb, "homingFactor", 8f);
+		SceneLoader.Set(orb, "enableHomingFactor", true);
+		SceneLoader.Set(orb, "fullHoming", true);
+		SceneLoader.Set(orb, "homingAcceleration", 20f);
+		orb.gameObject.AddComponent<Projectile_SelfHomingLauncher>();
+		orb.gameObject.SetActive(true);
+		hp = w.player.getCharacterData.currentHitPoints;
+		EngineLoop.Run(180);
+		Assert.True(w.player.getCharacterData.currentHitPoints < hp);
 		Assert.Empty(errors);
 	}
 

@@ -123,6 +123,7 @@ public class D_EnemiesLate
 		var g = EngineLoop.CreatePrefab("Bomber Graphic");
 		var h = Child(g, "Head", typeof(SphereCollider), typeof(Rigidbody), typeof(Animator));
 		h.transform.localPosition = Vector3.up;
+		h.GetComponent<SphereCollider>().radius = 0.3f; // at 0.9 m from the player it is in reach without touching the player's hitable point
 		var part = Child(h, "Sliced Part", typeof(Rigidbody), typeof(BoxCollider));
 		part.transform.localPosition = Vector3.up * 0.3f;
 		part.GetComponent<Rigidbody>().isKinematic = true;
