@@ -372,6 +372,17 @@ public class C_Combat
 		stray.LaunchProjectile(Vector3.up, ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
 		EngineLoop.Run(35);
 		Assert.True(stray == null);
+
+		// Reaching the grounded player, a projectile waits a moment for the parry; parried then, it is the player's to reflect.
+		var shot = Projectile(new Vector3(-2, 1.5f, 0), e);
+		shot.LaunchProjectile(new Vector3(10, 0, 0), ProjectileHandler.LaunchParameters.ProjectileFlightMethod.Straight);
+		for (int i = 0; i < 30 && !shot.getRigidbody.isKinematic; i++) EngineLoop.Step();
+		Assert.True(shot.getRigidbody.isKinematic);
+		HostInput.SetButton("Parry", true);
+		EngineLoop.Step();
+		HostInput.SetButton("Parry", false);
+		EngineLoop.Step();
+		Assert.Same(w.player, shot.owner);
 		Assert.Empty(errors);
 	}
 
@@ -790,6 +801,19 @@ public class C_Combat
 		EngineLoop.Run(40);
 		Assert.Equal(hp - 12, e.getCharacterData.currentHitPoints, 1);
 		Assert.True(p == null);
+
+		// A self-homing orb: kicked up, then launched at the player and homing on it; it hits the player and takes HP.
+		var orb = Projectile(new Vector3(3, 1.5f, 0), e);
+		orb.gameObject.SetActive(false);
+		SceneLoader.Set(orb, "homingFactor", 8f);
+		SceneLoader.Set(orb, "enableHomingFactor", true);
+		SceneLoader.Set(orb, "fullHoming", true);
+		SceneLoader.Set(orb, "homingAcceleration", 20f);
+		orb.gameObject.AddComponent<Projectile_SelfHomingLauncher>();
+		orb.gameObject.SetActive(true);
+		hp = w.player.getCharacterData.currentHitPoints;
+		EngineLoop.Run(180);
+		Assert.True(w.player.getCharacterData.currentHitPoints < hp);
 		Assert.Empty(errors);
 	}
 
