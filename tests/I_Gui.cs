@@ -733,12 +733,12 @@ public class I_Gui
         Application.targetFrameRate = -1;
         GameSettings.controllerVibrations = true;
 
-        // The start's options are live, so when the game ends they write the player's settings to options.ini.
+        // The start's options are live, so when the player quits they write the player's settings to options.ini.
         EngineLoop.Reset();
         GameWorld.Build();
         var path = Application.dataPath + "\\options.ini";
         System.IO.File.Delete(path);
-        EngineLoop.Reset();
+        EngineLoop.Quit();
         Assert.True(System.IO.File.Exists(path));
         NoErrors();
     }

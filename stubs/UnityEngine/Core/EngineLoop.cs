@@ -79,6 +79,7 @@ namespace UnityEngine
 		public static void Quit()
 		{
 			foreach (var m in behaviours.ToArray()) if (!m.destroyed) Msg.Run(m, "OnApplicationQuit");
+			foreach (var m in behaviours.ToArray()) if (!m.destroyed) Disable(m); // the scene closes: OnDisable, as Unity's player does on quit
 			PlayerPrefs.Save();
 			quitRequested = true;
 		}
