@@ -108,6 +108,7 @@ public sealed class GameWorld
 			e.GetComponent<BoxCollider>().isTrigger = true;
 			e.SetActive(true);
 		}
+		Singletons(menu);
 
 		var p = Scene("Player", typeof(CharacterDelegates), typeof(CharacterEquipmentHandler), typeof(CharacterCombatHandler), typeof(CharacterModifierHandler), typeof(Rigidbody), typeof(CapsuleCollider), typeof(Syncer), typeof(AIController), typeof(CharacterHandler));
 		p.layer = LayerMask.NameToLayer("Character");
@@ -234,7 +235,7 @@ public sealed class GameWorld
 		ReInput.HostReset();
 		foreach (var (category, actions) in new[] {
 			("Gameplay", "MoveDirection LookHeight Parry Pull Dash ActionMain ActionSecond Jump Walk SwitchWeapon Interact Heal Map Inventory TalentTree Settings HideHUD UseActionBar1 UseActionBar2 UseActionBar3 UseActionBar4"),
-			("Menu", "Cancel Submit Inventory Map Settings NextCategory PreviousCategory MenuPanelNext MenuPanelPrevious Info ZoomIn ZoomOut Toggle Horizontal Vertical Modifier ScrollUp ScrollDown ContinueDialog") })
+			("Menu", "Cancel Submit Inventory Map TalentTree Settings NextCategory PreviousCategory MenuPanelNext MenuPanelPrevious Info ZoomIn ZoomOut Toggle Horizontal Vertical Modifier ScrollUp ScrollDown ContinueDialog") })
 		{
 			var map = ReInput.HostAddDefaultMap(ControllerType.Keyboard, category);
 			foreach (var a in actions.Split(' ')) map.HostBind(a, Pole.Positive, KeyCode.None);
@@ -246,6 +247,139 @@ public sealed class GameWorld
 		var o = Activator.CreateInstance(t, true);
 		foreach (var (f, v) in fields) SceneLoader.Set(o, f, v);
 		return o;
+	}
+
+	// The singletons that the HUD, the menus and level objects call through X.instance, each once, as the scene holds them
+	// (boss and level singletons are level content); and the menu's panel 1, the hunt page: the bestiary handler beside the talent tree.
+	void Singletons(GameObject menu)
+	{
+		foreach (var t in new[] { typeof(MusicHandler), typeof(UISelectionUtilities), typeof(GUI_InteractiveMessageHandler), typeof(UI_ActionBarHandler), typeof(ObjectFadingHandler) })
+			Scene(t.Name, t).SetActive(true);
+		var upgrade = Scene("Upgrade Window", typeof(GUI_Menu_UpgradeWindow));
+		((GameObject)SceneLoader.Get(upgrade.GetComponent<GUI_Menu_UpgradeWindow>(), "graphicCarrier")).SetActive(false);
+		upgrade.SetActive(true);
+
+		var boss = Scene("Boss HUD");
+		var bases = Many<RectTransform>(boss, "HP Base", 2);
+		foreach (var r in bases) r.sizeDelta = new Vector2(200, 10);
+		var fills = Many<RectTransform>(boss, "HP Fill", 2);
+		foreach (var r in fills) r.gameObject.AddComponent<UnityEngine.UI.Image>();
+		var effect = Part<UI_ModifierEffectsHandler_Frame>(Child(boss, "Modifier Effect").gameObject);
+		effect.gameObject.SetActive(false);
+		Part<GUI_BossHud>(boss, ("hpBaseRects", bases), ("hpBarFills", fills), ("hpBarDeltas", Many<RectTransform>(boss, "HP Delta", 2)), ("hudAnimators", Many<Animator>(boss, "HP Bar", 2)),
+			("modifierEffectFrames", new System.Collections.Generic.List<UI_ModifierEffectsHandler_Frame> { effect }));
+		boss.SetActive(true);
+
+		var messages = Scene("Message Handler");
+		var banner = messages.AddComponent<UIMessageHandler>();
+		var graphic = Child(messages, "Graphic", typeof(RectTransform));
+		SceneLoader.Set(banner, "graphicCarrier", graphic.GetComponent<RectTransform>());
+		foreach (var kind in new[] { "normal", "kin", "specialItem", "huntPoint" })
+		{
+			var carrier = Child(graphic.gameObject, kind).gameObject;
+			SceneLoader.Set(banner, "messageCarrier_" + kind, carrier);
+			SceneLoader.Set(banner, "text_" + kind, Child(carrier, "Text", typeof(UI_InputizeText)).GetComponent<TMPro.TextMeshProUGUI>());
+		}
+		((CanvasGroup)SceneLoader.Get(Wire(banner, messages), "alphaController")).alpha = 0;
+		messages.SetActive(true);
+
+		var kin = Scene("Kin Message Board", typeof(Animator));
+		Part<GUI_KinMessageBoard>(kin, ("messageText", Child(kin, "Message Text", typeof(TextJitterHandler)).GetComponent<TMPro.TextMeshProUGUI>()));
+		kin.SetActive(true);
+		var notes = Scene("Special Notifications");
+		var shows = Many<Animator>(notes, "Notification", 4);
+		Part<GUI_SpecialNotificationHandler>(notes, ("notificationAnimators", shows), ("huntPointsText", Child(shows[2].gameObject, "Hunt Points Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()));
+		notes.SetActive(true);
+		var skip = Scene("Skip Timer", typeof(GUI_SkipTimer));
+		var group = (CanvasGroup)SceneLoader.Get(skip.GetComponent<GUI_SkipTimer>(), "canvasGroup");
+		group.alpha = 0;
+		group.gameObject.SetActive(false);
+		skip.SetActive(true);
+
+		// The checkpoint's menu: its grow, upgrade and teleport panels.
+		var checkpoint = Scene("Checkpoint Menu", typeof(Animator));
+		var grow = Child(checkpoint, "Grow").gameObject;
+		grow.SetActive(false);
+		var attributes = new GUI_Menu_Attributes_AttributeFrame[5];
+		for (int i = 0; i < 5; i++)
+		{
+			var frame = Child(grow, "Attribute " + i, typeof(UnityEngine.UI.Button)).gameObject;
+			frame.AddComponent<Animator>();
+			attributes[i] = Part<GUI_Menu_Attributes_AttributeFrame>(frame, ("attribute", parameters.getReferences.GetAttributeData((GlobalParameters.References.AttributeEnum)(i + 1))));
+		}
+		Part<GUI_Menu_GrowMenu>(grow, ("familyFrames", Frames(grow, 4, true)), ("attributeFrames", attributes), ("talentRankInfos", Many<GUI_Menu_Bestiary_TalentRankInfo>(grow, "Rank", 3)),
+			("talentRankInfos_expanded", Many<GUI_Menu_Bestiary_TalentRankInfo>(grow, "Rank Expanded", 3)), ("benefitTextInputizer", Child(grow, "Benefit", typeof(UI_InputizeText)).GetComponent<UI_InputizeText>()));
+		var teleport = Child(checkpoint, "Teleport").gameObject;
+		teleport.SetActive(false);
+		var points = new GUI_Menu_TeleportMenu_PointFrame[5];
+		for (int i = 0; i < 5; i++)
+		{
+			var frame = Child(teleport, "Point " + i, typeof(UnityEngine.UI.Button)).gameObject;
+			points[i] = Part<GUI_Menu_TeleportMenu_PointFrame>(frame, ("selectableComponent", frame.GetComponent<UnityEngine.UI.Button>()));
+		}
+		Part<GUI_Menu_TeleportMenu>(teleport, ("pointFrames", points), ("pageCountSprites", Many<UnityEngine.UI.Image>(teleport, "Page", 2)));
+		var upgradePanel = Child(checkpoint, "Upgrade").gameObject;
+		upgradePanel.SetActive(false);
+		var options = Part<GUI_CheckpointOptionsMenu>(checkpoint, ("panelCarriers", new[] { grow, upgradePanel, teleport }), ("panelButtons", Many<UnityEngine.UI.Button>(checkpoint, "Button", 3)));
+		((GameObject)SceneLoader.Get(options, "graphicCarrier")).SetActive(false);
+		checkpoint.SetActive(true);
+
+		var dialog = Scene("Dialog Options", typeof(Animator));
+		var texts = Many<TMPro.TextMeshProUGUI>(dialog, "Option", 3);
+		for (int i = 0; i < 3; i++) texts[i].rectTransform.anchoredPosition = new Vector2(0, -30 * i);
+		Part<GUI_DialogOptionsHandler>(dialog, ("optionTexts", texts), ("disabledTextColor", new Color(0.5f, 0.5f, 0.5f)), ("growMenu", grow));
+		dialog.SetActive(true);
+
+		var trade = Scene("Trade Window");
+		var goods = new GUI_Menu_TradeWindow_Item[4];
+		for (int i = 0; i < 4; i++) goods[i] = Part<GUI_Menu_TradeWindow_Item>(Child(trade, "Item " + i, typeof(UnityEngine.UI.Button)).gameObject);
+		var window = Part<GUI_Menu_TradeWindow>(trade, ("itemFrames", goods), ("itemPreviewPanel", Part<GUI_Menu_ItemPreviewPanel>(Child(trade, "Item Preview").gameObject)),
+			("exchangeItems", Many<GUI_Menu_TradeWindow_Exchange_Item>(trade, "Exchange Item", 4)));
+		((UnityEngine.UI.Button)SceneLoader.Get(window, "confirmationPrompt_confirmButton")).onClick.AddPersistentListener(window.ConfirmPurchase);
+		trade.SetActive(true);
+
+		// The settings' keybinds panel: a row a remappable action.
+		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);
+		var keybinds = Child(settings.gameObject, "Keybinds").gameObject;
+		keybinds.SetActive(false);
+		var content = Child(keybinds, "Content", typeof(CanvasGroup)).gameObject;
+		var actions = new[] { "Jump", "Dash", "Parry", "Pull", "ActionMain", "ActionSecond", "Heal", "Interact" };
+		var rows = new GUI_Menu_ControlMapper_ActionInputButton[actions.Length];
+		for (int i = 0; i < actions.Length; i++)
+		{
+			var button = Child(content, actions[i], typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+			rows[i] = Part<GUI_Menu_ControlMapper_ActionInputButton>(button.gameObject, ("actionName", actions[i]), ("controlButton", button));
+			button.onClick.AddPersistentListener(rows[i].ButtonPressed);
+		}
+		Part<GUI_Menu_ControlMapper>(keybinds, ("mainContentCanvasGroup", content.GetComponent<CanvasGroup>()), ("firstSelectedObject", rows[0].gameObject), ("allKeybindsButtons", rows));
+		SceneLoader.Set(settings, "panels", new[] { keybinds });
+
+		var hunt = menu.GetComponentInChildren<GUI_Menu_TreeHandler>(true).gameObject;
+		Part<GUI_Menu_BestiaryHandler>(hunt, ("familyFrames", Frames(hunt, 4, false)), ("panelButtons", Many<Animator>(hunt, "Category", 3)),
+			("talentRankInfos", Many<GUI_Menu_Bestiary_TalentRankInfo>(hunt, "Rank", 3)), ("benefitTextInputizer", Child(hunt, "Benefit", typeof(UI_InputizeText)).GetComponent<UI_InputizeText>()),
+			("familyHuntProgress_growGainInfo", Child(hunt, "Grow Gain", typeof(UI_InputizeText)).GetComponent<TMPro.TextMeshProUGUI>()));
+	}
+
+	// A component added to a scene object: the given fields set, then every other engine part wired to a child.
+	static T Part<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+	{
+		var c = go.AddComponent<T>();
+		foreach (var (f, v) in fields) SceneLoader.Set(c, f, v);
+		return Wire(c, go);
+	}
+
+	static T[] Many<T>(GameObject parent, string name, int n) where T : Component
+	{
+		var a = new T[n];
+		for (int i = 0; i < n; i++) a[i] = typeof(T).Assembly != typeof(Object).Assembly ? Part<T>(Child(parent, name + " " + i).gameObject) : Child(parent, name + " " + i, typeof(T)).GetComponent<T>();
+		return a;
+	}
+
+	static GUI_Menu_Bestiary_FamilyFrame[] Frames(GameObject parent, int n, bool grow)
+	{
+		var a = Many<GUI_Menu_Bestiary_FamilyFrame>(parent, "Family Frame", n);
+		foreach (var f in a) SceneLoader.Set(f, "isGrowFrame", grow);
+		return a;
 	}
 
 	static int Mask(params string[] layers) => LayerMask.GetMask(layers);

@@ -14,6 +14,11 @@ public class Start
         var player = host.world.player;
         Assert.True(player.didInit && player.getIsAlive && player.onGround);
         Assert.Contains(shown, l => l.StartsWith("player: at (0.00, 1.00) alive, on ground, HP 100/100"));
+        // The singletons that the HUD, menus and level objects call through X.instance are in the scene, once each.
+        foreach (var t in new[] { typeof(MusicHandler), typeof(UISelectionUtilities), typeof(GUI_BossHud), typeof(UIMessageHandler), typeof(GUI_KinMessageBoard), typeof(GUI_SpecialNotificationHandler),
+            typeof(GUI_SkipTimer), typeof(GUI_InteractiveMessageHandler), typeof(GUI_DialogOptionsHandler), typeof(GUI_CheckpointOptionsMenu), typeof(GUI_Menu_TradeWindow), typeof(GUI_Menu_TeleportMenu),
+            typeof(GUI_Menu_UpgradeWindow), typeof(GUI_Menu_GrowMenu), typeof(GUI_Menu_BestiaryHandler), typeof(GUI_Menu_ControlMapper), typeof(UI_ActionBarHandler), typeof(ObjectFadingHandler) })
+            Assert.True(Object.FindObjectsOfType(t, true).Length == 1, t.Name);
 
         host.Feed("MoveDirection 1 30");
         Assert.True(player.transform.position.x > 1f);
@@ -43,12 +48,13 @@ public class Start
         EngineLoop.Reset();
         var shown = new List<string>();
         var host = new Host(GameWorld.Build(), shown.Add);
-        foreach (var menu in new[] { "Inventory", "Map", "Settings" })
+        // TalentTree opens the hunt page (the bestiary beside the talent tree), which closes on Cancel and on TalentTree again.
+        foreach (var (menu, close) in new[] { ("Inventory", "Cancel"), ("Map", "Cancel"), ("Settings", "Cancel"), ("TalentTree", "Cancel"), ("TalentTree", "TalentTree") })
         {
             host.Feed(menu);
             for (int i = 0; i < 10; i++) host.Feed("");
-            Assert.Equal("menu: " + menu + " Panel", shown.FindLast(l => l.StartsWith("menu:")));
-            host.Feed("Cancel");
+            Assert.Equal("menu: " + (menu == "TalentTree" ? "Talent Tree" : menu) + " Panel", shown.FindLast(l => l.StartsWith("menu:")));
+            host.Feed(close);
             for (int i = 0; i < 30; i++) host.Feed("");
             Assert.Equal("menu: closed", shown.FindLast(l => l.StartsWith("menu:")));
         }
