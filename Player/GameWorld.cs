@@ -260,13 +260,17 @@ public sealed class GameWorld
 		upgrade.SetActive(true);
 
 		var boss = Scene("Boss HUD");
-		var bases = Many<RectTransform>(boss, "HP Base", 2);
-		foreach (var r in bases) r.sizeDelta = new Vector2(200, 10);
-		var fills = Many<RectTransform>(boss, "HP Fill", 2);
-		foreach (var r in fills) r.gameObject.AddComponent<UnityEngine.UI.Image>();
+		// Two HP bars: a base 200 wide; the fill and its delta are offsets from it (0 when full).
+		var (bases, fills, deltas) = (Many<RectTransform>(boss, "HP Base", 2), Many<RectTransform>(boss, "HP Fill", 2), Many<RectTransform>(boss, "HP Delta", 2));
+		for (int i = 0; i < 2; i++)
+		{
+			bases[i].sizeDelta = new Vector2(200, 10);
+			fills[i].sizeDelta = deltas[i].sizeDelta = new Vector2(0, 10);
+			fills[i].gameObject.AddComponent<UnityEngine.UI.Image>();
+		}
 		var effect = Part<UI_ModifierEffectsHandler_Frame>(Child(boss, "Modifier Effect").gameObject);
 		effect.gameObject.SetActive(false);
-		Part<GUI_BossHud>(boss, ("hpBaseRects", bases), ("hpBarFills", fills), ("hpBarDeltas", Many<RectTransform>(boss, "HP Delta", 2)), ("hudAnimators", Many<Animator>(boss, "HP Bar", 2)),
+		Part<GUI_BossHud>(boss, ("hpBaseRects", bases), ("hpBarFills", fills), ("hpBarDeltas", deltas), ("hudAnimators", Many<Animator>(boss, "HP Bar", 2)),
 			("modifierEffectFrames", new System.Collections.Generic.List<UI_ModifierEffectsHandler_Frame> { effect }));
 		boss.SetActive(true);
 
@@ -296,9 +300,12 @@ public sealed class GameWorld
 		group.gameObject.SetActive(false);
 		skip.SetActive(true);
 
-		// The checkpoint's menu: its grow, upgrade and teleport panels.
+		// The checkpoint's menu: under the graphic it shows, its buttons and its grow, upgrade and teleport panels.
 		var checkpoint = Scene("Checkpoint Menu", typeof(Animator));
-		var grow = Child(checkpoint, "Grow").gameObject;
+		var shown = Child(checkpoint, "Graphic").gameObject;
+		shown.SetActive(false);
+		var buttons = Child(shown, "Menu").gameObject;
+		var grow = Child(shown, "Grow").gameObject;
 		grow.SetActive(false);
 		var attributes = new GUI_Menu_Attributes_AttributeFrame[5];
 		for (int i = 0; i < 5; i++)
@@ -309,7 +316,9 @@ public sealed class GameWorld
 		}
 		Part<GUI_Menu_GrowMenu>(grow, ("familyFrames", Frames(grow, 4, true)), ("attributeFrames", attributes), ("talentRankInfos", Many<GUI_Menu_Bestiary_TalentRankInfo>(grow, "Rank", 3)),
 			("talentRankInfos_expanded", Many<GUI_Menu_Bestiary_TalentRankInfo>(grow, "Rank Expanded", 3)), ("benefitTextInputizer", Child(grow, "Benefit", typeof(UI_InputizeText)).GetComponent<UI_InputizeText>()));
-		var teleport = Child(checkpoint, "Teleport").gameObject;
+		var upgradePanel = Child(shown, "Upgrade").gameObject;
+		upgradePanel.SetActive(false);
+		var teleport = Child(shown, "Teleport").gameObject;
 		teleport.SetActive(false);
 		var points = new GUI_Menu_TeleportMenu_PointFrame[5];
 		for (int i = 0; i < 5; i++)
@@ -318,10 +327,8 @@ public sealed class GameWorld
 			points[i] = Part<GUI_Menu_TeleportMenu_PointFrame>(frame, ("selectableComponent", frame.GetComponent<UnityEngine.UI.Button>()));
 		}
 		Part<GUI_Menu_TeleportMenu>(teleport, ("pointFrames", points), ("pageCountSprites", Many<UnityEngine.UI.Image>(teleport, "Page", 2)));
-		var upgradePanel = Child(checkpoint, "Upgrade").gameObject;
-		upgradePanel.SetActive(false);
-		var options = Part<GUI_CheckpointOptionsMenu>(checkpoint, ("panelCarriers", new[] { grow, upgradePanel, teleport }), ("panelButtons", Many<UnityEngine.UI.Button>(checkpoint, "Button", 3)));
-		((GameObject)SceneLoader.Get(options, "graphicCarrier")).SetActive(false);
+		Part<GUI_CheckpointOptionsMenu>(checkpoint, shown, ("graphicCarrier", shown), ("menuCarrier", buttons), ("panelCarriers", new[] { grow, upgradePanel, teleport }),
+			("panelButtons", Many<UnityEngine.UI.Button>(buttons, "Button", 3)), ("leaveButton", Child(buttons, "Leave", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>()));
 		checkpoint.SetActive(true);
 
 		var dialog = Scene("Dialog Options", typeof(Animator));
@@ -331,10 +338,11 @@ public sealed class GameWorld
 		dialog.SetActive(true);
 
 		var trade = Scene("Trade Window");
+		var wares = Child(trade, "Graphic").gameObject;
 		var goods = new GUI_Menu_TradeWindow_Item[4];
-		for (int i = 0; i < 4; i++) goods[i] = Part<GUI_Menu_TradeWindow_Item>(Child(trade, "Item " + i, typeof(UnityEngine.UI.Button)).gameObject);
-		var window = Part<GUI_Menu_TradeWindow>(trade, ("itemFrames", goods), ("itemPreviewPanel", Part<GUI_Menu_ItemPreviewPanel>(Child(trade, "Item Preview").gameObject)),
-			("exchangeItems", Many<GUI_Menu_TradeWindow_Exchange_Item>(trade, "Exchange Item", 4)));
+		for (int i = 0; i < 4; i++) goods[i] = Part<GUI_Menu_TradeWindow_Item>(Child(wares, "Item " + i, typeof(UnityEngine.UI.Button)).gameObject);
+		var window = Part<GUI_Menu_TradeWindow>(trade, wares, ("graphicCarrier", wares), ("itemFrames", goods), ("itemPreviewPanel", Part<GUI_Menu_ItemPreviewPanel>(Child(wares, "Item Preview").gameObject)),
+			("exchangeItems", Many<GUI_Menu_TradeWindow_Exchange_Item>(wares, "Exchange Item", 4)));
 		((UnityEngine.UI.Button)SceneLoader.Get(window, "confirmationPrompt_confirmButton")).onClick.AddPersistentListener(window.ConfirmPurchase);
 		trade.SetActive(true);
 
@@ -361,13 +369,17 @@ public sealed class GameWorld
 	}
 
 	// A component added to a scene object: the given fields set, then every other engine part wired to a child.
-	static T Part<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+	static T Part<T>(GameObject go, params (string field, object value)[] fields) where T : Component => Part<T>(go, go, fields);
+
+	// The same, with the other parts under owner (the graphic that the component shows and hides).
+	static T Part<T>(GameObject go, GameObject owner, params (string field, object value)[] fields) where T : Component
 	{
 		var c = go.AddComponent<T>();
 		foreach (var (f, v) in fields) SceneLoader.Set(c, f, v);
-		return Wire(c, go);
+		return Wire(c, owner);
 	}
 
+	// n children of parent, each carrying a T (a game part wired as above).
 	static T[] Many<T>(GameObject parent, string name, int n) where T : Component
 	{
 		var a = new T[n];

@@ -637,7 +637,6 @@ public class A_WaterRendering
         EngineLoop.Step();
         Assert.Equal(0f, sign.GetComponent<Renderer>().material.color.a);
 
-        new GameObject("Object Fading Handler", typeof(ObjectFadingHandler));
         var dissolve = new Material(Shader.Find("Dissolve"));
         dissolve.SetFloat("_DissolveAmount", 1f);
         var pillar = Sign("Pillar", dissolve);

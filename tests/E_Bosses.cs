@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -41,24 +40,6 @@ public class E_Bosses
 		C_Combat.Wire(c, go);
 		go.SetActive(true);
 		return c;
-	}
-
-	// The Game scene's boss HUD (two HP bars) and music handler.
-	static GUI_BossHud BossHud()
-	{
-		RectTransform[] Rects(GameObject p, string n, bool image = false) => Enumerable.Range(0, 2).Select(i =>
-		{
-			var g = new GameObject(n + i);
-			g.transform.SetParent(p.transform, false);
-			if (image) g.AddComponent<Image>();
-			var r = g.AddComponent<RectTransform>();
-			r.sizeDelta = new Vector2(200, 10);
-			return r;
-		}).ToArray();
-		var root = new GameObject("Boss HUD Parts");
-		Scene<MusicHandler>("Music Handler", ("musicSourceLoop", root.AddComponent<AudioSource>()), ("musicSourceAdditional", root.AddComponent<AudioSource>()));
-		return Scene<GUI_BossHud>("Boss HUD", ("hpBaseRects", Rects(root, "Base")), ("hpBarFills", Rects(root, "Fill", true)), ("hpBarDeltas", Rects(root, "Delta")),
-			("hudAnimators", Rects(root, "Bar").Select(r => r.gameObject.AddComponent<Animator>()).ToArray()));
 	}
 
 	static void Hit(CharacterHandler target, float power) =>
@@ -110,7 +91,7 @@ public class E_Bosses
 	public void E1_ShidraEncounterFromIntroToLastStand()
 	{
 		World();
-		var hud = BossHud();
+		var hud = GUI_BossHud.instance;
 		var (enc, shidra, flag) = Shidra(0);
 		EngineLoop.Run(10);
 		GameObject Carrier(string f) => (GameObject)SceneLoader.Get(enc, "bossStatusCarrier_" + f);
@@ -156,15 +137,6 @@ public class E_Bosses
 	// The Shidra intro device as the scene holds it: its NPC (dialogs 0 intro, 1 after the rings, 2 surrender), two rings, the intro and fight carriers.
 	static Gameplay_Boss_Shidra_Intro ShidraIntro(GameWorld w, Gameplay_Boss_Shidra enc, CharacterHandler shidra, GlobalSyncerFlag flag)
 	{
-		foreach (var t in new[] { typeof(GUI_DialogOptionsHandler), typeof(GUI_KinMessageBoard), typeof(UIMessageHandler) })
-		{
-			var go = new GameObject(t.Name);
-			go.SetActive(false);
-			var c = C_Combat.Wire((MonoBehaviour)go.AddComponent(t), go);
-			if (c is GUI_DialogOptionsHandler) SceneLoader.Set(c, "optionTexts", new[] { new GameObject("Option").AddComponent<TMPro.TextMeshProUGUI>() });
-			if (c is UIMessageHandler) ((Component)SceneLoader.Get(c, "text_normal")).gameObject.AddComponent<UI_InputizeText>();
-			go.SetActive(true);
-		}
 		NpcHandler.Dialog Talk(string line)
 		{
 			var d = Serialized(new NpcHandler.Dialog { onFinishAction = NpcHandler.Dialog.OnFinishAction.ExitDialog });
@@ -212,7 +184,6 @@ public class E_Bosses
 	public void E2_ShidraIntroRingsRepelledStartTheFight()
 	{
 		var w = World();
-		BossHud();
 		var (enc, shidra, flag) = Shidra(0);
 		var intro = ShidraIntro(w, enc, shidra, flag);
 		EngineLoop.Run(10);
@@ -237,7 +208,6 @@ public class E_Bosses
 	public void E2_ShidraIntroUnrepelledStrikesEndInSurrender()
 	{
 		var w = World();
-		BossHud();
 		var (enc, shidra, flag) = Shidra(0);
 		var intro = ShidraIntro(w, enc, shidra, flag);
 		var ending = Flag("Game Ending");
@@ -291,7 +261,6 @@ public class E_Bosses
 	public void E3_ShidraDartsBurrowAndFireAndGrenadesExplodeOrArePulled()
 	{
 		var w = World();
-		BossHud();
 		var shidra = ShidraWithProjectiles();
 		EngineLoop.Run(10);
 		Gameplay_Boss_Shidra.instance.Fight_OnPlayerEnterConsecutiveFightVolume();
@@ -336,7 +305,7 @@ public class E_Bosses
 	public void E4_WhisperTwinsFromIntroToAbsorption()
 	{
 		var w = World();
-		var hud = BossHud();
+		var hud = GUI_BossHud.instance;
 		var twins = new[] { 8f, 12f }.Select(x => C_Combat.Enemy(new Vector3(x, 1, 0))).ToArray();
 		var link = twins[0].gameObject.AddComponent<Gameplay_Character_LinkHP>();
 		((List<CharacterHandler>)SceneLoader.Get(link, "linkedCharacters")).Add(twins[1]);
@@ -434,7 +403,7 @@ public class E_Bosses
 	public void E6_VultureEncounterFromTargetToFinish()
 	{
 		var w = World();
-		var hud = BossHud();
+		var hud = GUI_BossHud.instance;
 		var (enc, vulture, snakes, flag, posX) = Vulture();
 		EngineLoop.Run(10);
 		Assert.False(snakes[0].gameObject.activeSelf);
@@ -465,7 +434,6 @@ public class E_Bosses
 	public void E7_VultureAnimationHooks()
 	{
 		World();
-		BossHud();
 		var (enc, vulture, _, _, _) = Vulture();
 		EngineLoop.Run(10);
 		var script = vulture.getGraphicHandler.GetComponent<CharacterScript_Vulture>();
@@ -508,7 +476,7 @@ public class E_Bosses
 	public void E8_AmalgamationPhasesDeathAndPlatforms()
 	{
 		World();
-		var hud = BossHud();
+		var hud = GUI_BossHud.instance;
 		var (enc, amal, flag, broken) = Amal();
 		EngineLoop.Run(10);
 		Assert.Equal(0, enc.getCurrentPhase);
@@ -616,7 +584,7 @@ public class E_Bosses
 	public void E11_FidusFromNpcIntroToBurnout()
 	{
 		World();
-		var hud = BossHud();
+		var hud = GUI_BossHud.instance;
 		var fidus = C_Combat.Enemy(new Vector3(10, 1, 0), d =>
 		{
 			var g = d.characterGraphicHandlerPrefab.gameObject;
@@ -680,7 +648,7 @@ public class E_Bosses
 	public void E12_PerformerFromBellToDefeat()
 	{
 		var w = World();
-		var hud = BossHud();
+		var hud = GUI_BossHud.instance;
 		var (enc, performer, npc, waves) = Performer(new Transform[0], null);
 		EngineLoop.Run(10);
 		var bell = (Animator)SceneLoader.Get(enc, "bellAnimator");
@@ -713,7 +681,6 @@ public class E_Bosses
 	public void E13_PerformerDancersCreatedLaunchedAndParried()
 	{
 		var w = World();
-		BossHud();
 		var dancer = EngineLoop.CreatePrefab("Dancer");
 		dancer.AddComponent<SphereCollider>().radius = 0.4f;
 		dancer.AddComponent<Rigidbody>().useGravity = false;

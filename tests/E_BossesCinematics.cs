@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -49,9 +48,6 @@ public class E_BossesCinematics
         return C_Combat.Wire(c, c.gameObject);
     }
 
-    static T[] Many<T>(GameObject parent, string name, int n) where T : Component =>
-        Enumerable.Range(0, n).Select(i => Inactive(name + " " + i, default, parent.transform)).Select(g => { g.SetActive(true); return g.AddComponent<T>(); }).ToArray();
-
     // A boss or enemy as its prefab holds it: CharacterHandler with its Data_Character, graphic prefab and AIController.
     static CharacterHandler Boss(string name, float x, float hp = 100, Profile_Family family = null)
     {
@@ -80,35 +76,13 @@ public class E_BossesCinematics
         target.getCombatHandler.TakeHit(new HitParameters(new HitParametersConstructorArg(HitParametersConstructorEnum.Hitter, Character_CustomModule_PlayerController.playerCharacter),
             new HitParametersConstructorArg(HitParametersConstructorEnum.HitPower, power)), false);
 
-    // The boss HUD as the Game scene's HUD holds it: two HP bars (base, fill, delta, animator), the timer bar.
-    static GUI_BossHud BossHud()
-    {
-        var go = Inactive("Boss HUD");
-        RectTransform[] Rects(string n) => Many<RectTransform>(go, n, 2).Select(r => { r.sizeDelta = new Vector2(0, 10); return r; }).ToArray();
-        var bases = Rects("Base");
-        foreach (var r in bases) r.sizeDelta = new Vector2(200, 10);
-        var fills = Rects("Fill");
-        foreach (var f in fills) f.gameObject.AddComponent<Image>();
-        var hud = Wired<GUI_BossHud>(go, ("hpBaseRects", bases), ("hpBarFills", fills), ("hpBarDeltas", Rects("Delta")), ("hudAnimators", Many<Animator>(go, "Bar Animator", 2)));
-        go.SetActive(true);
-        return hud;
-    }
-
-    static MusicHandler Music()
-    {
-        var go = Inactive("Music Handler");
-        var music = Wired<MusicHandler>(go, ("musicSourceLoop", go.AddComponent<AudioSource>()), ("musicSourceAdditional", go.AddComponent<AudioSource>()));
-        go.SetActive(true);
-        return music;
-    }
-
     static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
 
     [Fact]
     public void E15_BossHudShowsTheBossHp()
     {
         World();
-        var hud = BossHud();
+        var hud = GUI_BossHud.instance;
         I2.Loc.LocalizationManager.AddTerm("English", "Family/Vulture", "The Vulture");
         var boss = Boss("Vulture", 10, 100, Asset<Profile_Family>("Vulture", ("nameTerm", "Family/Vulture")));
         EngineLoop.Run(3);
@@ -140,8 +114,7 @@ public class E_BossesCinematics
     public void E14_MiniBossEncounterRunsFromTargetToDeath()
     {
         World();
-        var hud = BossHud();
-        var music = Music();
+        var hud = GUI_BossHud.instance;
         var boss = Boss("Clawhound Alpha", 6, 100, Asset<Profile_Family>("Clawhound"));
         var wall = new GameObject("Shortcut Door");
         LevelManager.instance.AddEngagedScene("_05_Arena");
@@ -158,7 +131,7 @@ public class E_BossesCinematics
         Assert.True(colliders.gameObject.activeSelf);
         Assert.False(wall.activeSelf);
         Assert.True(LevelManager.instance.IsSceneEncountered("_05_Arena"));
-        Assert.Same(track.loop, ((AudioSource)SceneLoader.Get(music, "musicSourceLoop")).clip);
+        Assert.Same(track.loop, ((AudioSource)SceneLoader.Get(MusicHandler.instance, "musicSourceLoop")).clip);
         Hit(boss, 60);
         Assert.Equal(0f, boss.getCharacterData.combatModule.getDamageOnParry);
 

@@ -113,23 +113,11 @@ public class E_Cinematics
 		Assert.Empty(errors);
 	}
 
-	// The camera's kill cinematic, with the special-notification widgets as the "Game" scene holds them.
-	static Gameplay_Cinematic_Kill KillCinematic()
-	{
-		var notes = new GameObject("Notifications");
-		var anims = new Animator[4];
-		for (int i = 0; i < 4; i++) anims[i] = new GameObject("Notification " + i).AddComponent<Animator>();
-		Build<GUI_SpecialNotificationHandler>(notes, "notificationAnimators", anims);
-		var kill = Camera.main.GetComponent<Gameplay_Cinematic_Kill>();
-		EngineLoop.Run(2);
-		return kill;
-	}
-
 	[Fact]
 	public void E20_CombatCinematics()
 	{
 		World();
-		var kill = KillCinematic();
+		var kill = Camera.main.GetComponent<Gameplay_Cinematic_Kill>();
 		Character_CustomModule_Player_Parry.instance.Parry_Block(null);
 		Assert.Equal(0.01f, Time.timeScale);
 		Assert.Equal(0.01f * 0.02f, Time.fixedDeltaTime, 5);
@@ -157,7 +145,7 @@ public class E_Cinematics
 	public void E20_SlowMotionHoldsWhileTheMenuIsOpenAndCanBeBlocked()
 	{
 		World();
-		var kill = KillCinematic();
+		var kill = Camera.main.GetComponent<Gameplay_Cinematic_Kill>();
 		kill.blockCombatSlowMotion = true;
 		kill.CombatSlowMotion(Gameplay_Cinematic_Kill.SlowMotionType.DashEchoTrigger);
 		Assert.Equal(1f, Time.timeScale);
@@ -213,8 +201,6 @@ public class E_Cinematics
 		var w = World();
 		Finishing();
 		var cam = Camera.main.GetComponent<Animator>();
-		var musicGo = new GameObject("Music");
-		var musicHandler = Build<MusicHandler>(musicGo, "musicSourceLoop", musicGo.AddComponent<AudioSource>(), "musicSourceAdditional", musicGo.AddComponent<AudioSource>());
 		var point = new GameObject("Player Point").transform;
 		point.position = new Vector3(20, 3, 0);
 		var loop = new AudioClip { name = "Epilogue" };
@@ -231,7 +217,7 @@ public class E_Cinematics
 		Assert.Equal(0, attributes.ardor);
 		Assert.False(ProCamera2D.Instance.enabled);
 		Assert.True(cam.GetCurrentAnimatorStateInfo(0).IsName("Play"));
-		Assert.Equal(loop, ((AudioSource)SceneLoader.Get(musicHandler, "musicSourceLoop")).clip);
+		Assert.Equal(loop, ((AudioSource)SceneLoader.Get(MusicHandler.instance, "musicSourceLoop")).clip);
 		Frames(5.6f);
 		Assert.True(((Animator)SceneLoader.Get(GUI_FadeScreenHandler.instance, "screenFadeAnimator")).GetCurrentAnimatorStateInfo(0).IsName("Fade Out"));
 		Assert.NotEqual("Credits Scene", SceneManager.GetActiveScene().name);
@@ -247,7 +233,6 @@ public class E_Cinematics
 	{
 		var w = World();
 		var cam = Camera.main.GetComponent<Animator>();
-		Build<GUI_SkipTimer>(new GameObject("Skip Timer"));
 		var body = new GameObject("Main_char_Source:Player_body_02").transform;
 		body.SetParent(w.player.getGraphicHandler.transform, false);
 		foreach (var n in new[] { "arm_L", "arm_R", "body_01", "leg_L", "leg_R" })

@@ -426,17 +426,11 @@ public class F_ItemsInventory
         SceneLoader.Set(table, "tradeOffers", new[] { (Profile_TradeTable.TradeOffer)Boxed(new Profile_TradeTable.TradeOffer(1),
             "isAlluringOre", false, "item", gem, "infiniteQuantity", false, "quantity", 2, "offerID", "G1") });
 
-        var window = Wired<GUI_Menu_TradeWindow>();
-        var frames = new GUI_Menu_TradeWindow_Item[2];
-        for (int i = 0; i < 2; i++) frames[i] = Wired<GUI_Menu_TradeWindow_Item>(UI<Button>(window.gameObject, "Frame " + i).gameObject);
-        SceneLoader.Set(window, "itemFrames", frames);
-        SceneLoader.Set(window, "itemPreviewPanel", Wired<GUI_Menu_ItemPreviewPanel>(UI<Transform>(window.gameObject, "Preview").gameObject));
+        var window = GUI_Menu_TradeWindow.instance;
+        var frames = (GUI_Menu_TradeWindow_Item[])SceneLoader.Get(window, "itemFrames");
         var confirm = (Button)SceneLoader.Get(window, "confirmationPrompt_confirmButton");
-        confirm.onClick.AddListener(window.ConfirmPurchase);
         var prompt = (GameObject)SceneLoader.Get(window, "confirmationPromptCarrier");
         var text = new System.Func<object, string, string>((o, field) => ((TextMeshProUGUI)SceneLoader.Get(o, field)).text);
-        window.gameObject.SetActive(true);
-        EngineLoop.Step();
 
         bool ended = false;
         RewiredInputAdapter.ChangeControllerMapMode(RewiredInputAdapter.ControllerMapMode.Menu, true);
@@ -524,7 +518,6 @@ public class F_ItemsInventory
         var sword = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Sword"));
         var axe = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Axe"));
         var handler = Object.FindObjectOfType<GUI_Menu_InventoryHandler>(true);
-        new GameObject("UI Selection").AddComponent<UISelectionUtilities>();
         var bag = new GUI_Menu_Inventory_Item_BagSlot[4];
         for (int i = 0; i < 4; i++) bag[i] = Wired<GUI_Menu_Inventory_Item_BagSlot>(UI<Transform>(handler.gameObject, "Bag " + i).gameObject);
         var weaponSlot = Wired<GUI_Menu_Inventory_Item_EquipmentSlot>(UI<Transform>(handler.gameObject, "Main Weapon").gameObject);

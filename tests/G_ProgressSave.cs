@@ -92,18 +92,6 @@ public class G_ProgressSave
         return altar;
     }
 
-    // The checkpoint options menu as the HUD scene holds it (I17): grow, upgrade and teleport panels and their buttons.
-    static GUI_CheckpointOptionsMenu CheckpointMenu(GameObject teleportPanel = null)
-    {
-        var go = Inactive("Checkpoint Menu");
-        go.AddComponent<Animator>();
-        var buttons = Enumerable.Range(0, 3).Select(i => { var b = new GameObject("Button " + i); b.transform.SetParent(go.transform); return b.AddComponent<UnityEngine.UI.Button>(); }).ToArray();
-        var menu = Wired<GUI_CheckpointOptionsMenu>(go, ("panelCarriers", new[] { new GameObject("Grow"), new GameObject("Upgrade"), teleportPanel ?? new GameObject("Teleport") }), ("panelButtons", buttons));
-        new GameObject("Selection").AddComponent<UISelectionUtilities>();
-        go.SetActive(true);
-        return menu;
-    }
-
     static Data_Talent.RanksData Rank(float amount)
     {
         var r = new Data_Talent.RanksData();
@@ -298,7 +286,7 @@ public class G_ProgressSave
     public void G8_CheckpointAltarActivatesSavesAndOpensItsMenu()
     {
         var w = World();
-        var menu = CheckpointMenu();
+        var menu = GUI_CheckpointOptionsMenu.instance;
         var altar = Altar(100, "AreaTitle/Hub", w.player.transform.position + Vector3.right);
         int activations = 0;
         ((UnityEngine.Events.UnityEvent)SceneLoader.Get(altar, "eventOnActivation")).AddListener(() => activations++);
@@ -335,9 +323,6 @@ public class G_ProgressSave
     {
         var w = World();
         var flag = Asset<GlobalSyncerFlag>("Nervepass Desert");
-        var board = Inactive("Kin Message Board");
-        Wired<GUI_KinMessageBoard>(board);
-        board.SetActive(true);
         var npcGo = Inactive("Nervepass NPC", new Vector3(20, 1, 0));
         npcGo.AddComponent<BoxCollider>().isTrigger = true;
         SceneLoader.Set(npcGo.AddComponent<Syncer>(), "syncerID", 41);
@@ -392,18 +377,9 @@ public class G_ProgressSave
         SyncHandler.getGeneralData.unlockedCheckpoints.AddRange(areas);
         var destination = Altar(300, areas[6], new Vector3(90, 1, 0));
 
-        var panel = Inactive("Teleport Menu");
-        var frames = Enumerable.Range(0, 5).Select(i =>
-        {
-            var f = new GameObject("Frame " + i);
-            f.SetActive(false);
-            f.transform.SetParent(panel.transform);
-            var frame = Wired<GUI_Menu_TeleportMenu_PointFrame>(f, ("selectableComponent", f.AddComponent<UnityEngine.UI.Button>()));
-            f.SetActive(true);
-            return frame;
-        }).ToArray();
-        var teleport = Wired<GUI_Menu_TeleportMenu>(panel, ("pointFrames", frames), ("pageCountSprites", new[] { new GameObject("P1").AddComponent<UnityEngine.UI.Image>(), new GameObject("P2").AddComponent<UnityEngine.UI.Image>() }));
-        var menu = CheckpointMenu(panel);
+        var menu = GUI_CheckpointOptionsMenu.instance;
+        var teleport = Object.FindObjectOfType<GUI_Menu_TeleportMenu>(true);
+        var frames = (GUI_Menu_TeleportMenu_PointFrame[])SceneLoader.Get(teleport, "pointFrames");
         EngineLoop.Run(3);
         menu.OpenMenu();
         menu.OpenPanel(2);

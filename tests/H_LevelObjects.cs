@@ -895,15 +895,6 @@ public class H_LevelObjects
     public void H10_NpcDialogue()
     {
         var w = World();
-        // The dialogue widgets of the HUD (area I's managers, as the scene holds them).
-        foreach (var t in new[] { typeof(GUI_DialogOptionsHandler), typeof(GUI_KinMessageBoard), typeof(UIMessageHandler) })
-        {
-            var go = new GameObject(t.Name);
-            go.SetActive(false);
-            var c = C_Combat.Wire((MonoBehaviour)go.AddComponent(t), go);
-            if (c is GUI_DialogOptionsHandler) SceneLoader.Set(c, "optionTexts", new[] { At("Option", 0, 0, go.transform).AddComponent<TMPro.TextMeshProUGUI>() });
-            go.SetActive(true);
-        }
         NpcHandler.SpeechData Line(string text) { var l = Serialized(new NpcHandler.SpeechData()); l.textLine = text; return l; }
         var talk = Serialized(new NpcHandler.Dialog { dialogName = "A", onFinishAction = NpcHandler.Dialog.OnFinishAction.ExitDialog });
         SceneLoader.Set(talk, "speechData", new[] { Line("Hello there."), Line("Farewell.") });

@@ -55,28 +55,6 @@ public class H_LevelObjectsLate
         return pieces.ToArray();
     }
 
-    // The HUD's message banner: a text per message kind under its graphic carrier.
-    static TextMeshProUGUI Banner()
-    {
-        var go = new GameObject("Messages");
-        go.SetActive(false);
-        var banner = go.AddComponent<UIMessageHandler>();
-        SceneLoader.Set(banner, "alphaController", go.AddComponent<CanvasGroup>());
-        var carrier = new GameObject("Graphic", typeof(RectTransform)).transform;
-        carrier.SetParent(go.transform, false);
-        SceneLoader.Set(banner, "graphicCarrier", carrier);
-        foreach (var kind in new[] { "normal", "kin", "specialItem", "huntPoint" })
-        {
-            var text = new GameObject(kind, typeof(TextMeshProUGUI), typeof(UI_InputizeText));
-            text.transform.SetParent(carrier, false);
-            SceneLoader.Set(banner, "messageCarrier_" + kind, text);
-            SceneLoader.Set(banner, "text_" + kind, text.GetComponent<TextMeshProUGUI>());
-        }
-        Parts(banner);
-        go.SetActive(true);
-        return (TextMeshProUGUI)SceneLoader.Get(banner, "text_normal");
-    }
-
     static float Hp(GameWorld w) => w.player.getCharacterData.currentHitPoints;
 
     static Volume_DamageZone DamageZone(Transform parent)
@@ -143,7 +121,7 @@ public class H_LevelObjectsLate
         var folder = Path.Combine(Path.GetTempPath(), "grime-h33-" + System.Guid.NewGuid().ToString("N"));
         var w = World(folder);
         var pieces = Map();
-        var text = Banner();
+        var text = (TextMeshProUGUI)SceneLoader.Get(UIMessageHandler.instance, "text_normal");
         var counter = ScriptableObject.CreateInstance<GlobalSyncerFlag>();
         counter.name = "Beacons Lit";
         var say = new[] { new Volume_Message.MessageSetting("The caves are charted", 2, UIMessageHandler.WriteMode.Override) };

@@ -165,15 +165,14 @@ public class I_Gui
     public void I25_SkipTimer()
     {
         Reset();
-        var group = Ui<CanvasGroup>("Skip");
-        group.alpha = 0;
-        var fill = Ui<Image>("Fill", group.transform);
-        var timer = Build<GUI_SkipTimer>("canvasGroup", group, "fillImage", fill);
-        EngineLoop.Step();
+        World();
+        var timer = GUI_SkipTimer.instance;
+        var (group, fill) = ((CanvasGroup)Get(timer, "canvasGroup"), (Image)Get(timer, "fillImage"));
+        float start = Time.unscaledTime;
         bool skipped = false;
-        for (int i = 0; i < 120; i++) { skipped = GUI_SkipTimer.instance.CanSkip(); EngineLoop.Step(0.05f); if (skipped) break; }
+        for (int i = 0; i < 120; i++) { skipped = timer.CanSkip(); EngineLoop.Step(0.05f); if (skipped) break; }
         Assert.True(skipped);
-        Assert.True(Time.unscaledTime > 2.4f && Time.unscaledTime < 2.7f);
+        Assert.InRange(Time.unscaledTime - start, 2.4f, 2.7f);
         Assert.Equal(1f, fill.fillAmount);
         EngineLoop.Run(30, 0.05f);
         Assert.Equal(0f, group.alpha);
@@ -230,9 +229,7 @@ public class I_Gui
     public void I28_SelectionKeeper()
     {
         Reset();
-        InputDevice();
-        Ui<EventSystem>("EventSystem");
-        Ui<UISelectionUtilities>("Selection Utilities");
+        World();
         var low = Ui<Button>("Low");
         var top = Ui<Button>("Top");
         top.transform.position = new Vector3(10, 50, 0);
@@ -251,32 +248,15 @@ public class I_Gui
         NoErrors();
     }
 
-    static UIMessageHandler MessageBanner()
-    {
-        var go = Go("Message Handler", null, false);
-        var group = go.AddComponent<CanvasGroup>();
-        group.alpha = 0;
-        var carrier = Go("Graphic", go.transform).AddComponent<RectTransform>();
-        var banner = Set(go.AddComponent<UIMessageHandler>(), "alphaController", group, "graphicCarrier", carrier, "specialItemIconImage", Ui<Image>("Icon", carrier));
-        foreach (var kind in new[] { "normal", "kin", "specialItem", "huntPoint" })
-        {
-            var text = Ui<TextMeshProUGUI>("Text", Go(kind, carrier).transform);
-            text.gameObject.AddComponent<UI_InputizeText>();
-            Set(banner, "messageCarrier_" + kind, text.transform.parent.gameObject, "text_" + kind, text);
-        }
-        go.SetActive(true);
-        EngineLoop.Step();
-        return banner;
-    }
-
     [Fact]
     public void I18_MessageBanner()
     {
         Reset();
-        var banner = MessageBanner();
+        World();
+        var banner = UIMessageHandler.instance;
         var carrier = (RectTransform)Get(banner, "graphicCarrier");
         var normal = (TextMeshProUGUI)Get(banner, "text_normal");
-        var group = banner.GetComponent<CanvasGroup>();
+        var group = (CanvasGroup)Get(banner, "alphaController");
         Assert.False(carrier.gameObject.activeSelf);
         UIMessageHandler.instance.WriteMessage(UIMessageHandler.MessageType.Normal, new Volume_Message.MessageSetting("Hello", 2, UIMessageHandler.WriteMode.Override));
         EngineLoop.Run(40);
@@ -307,14 +287,9 @@ public class I_Gui
     public void I21_KinMessageBoard()
     {
         Reset();
-        var text = Ui<TextMeshProUGUI>("Kin Text");
-        text.gameObject.AddComponent<TextJitterHandler>();
-        var go = Go("Kin Board", null, false);
-        var animator = go.AddComponent<Animator>();
-        Set(go.AddComponent<GUI_KinMessageBoard>(), "messageText", text);
-        go.SetActive(true);
-        EngineLoop.Step();
+        World();
         var board = GUI_KinMessageBoard.instance;
+        var (text, animator) = ((TextMeshProUGUI)Get(board, "messageText"), board.GetComponent<Animator>());
         board.WriteMessage("Hi, there.");
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Show"));
         Assert.True(board.isWritingMessage);
@@ -405,39 +380,19 @@ public class I_Gui
         NoErrors();
     }
 
-    static GUI_Menu_ControlMapper_ActionInputButton KeybindRow(string action, Transform parent)
-    {
-        var go = Go(action, parent, false);
-        var button = go.AddComponent<Button>();
-        var row = Set(go.AddComponent<GUI_Menu_ControlMapper_ActionInputButton>(), "actionName", action, "controlButton", button,
-            "actionNameText", Ui<TextMeshProUGUI>("Action", go.transform), "inputNameText", Ui<TextMeshProUGUI>("Input", go.transform), "isDisabledGraphic", Go("Disabled", go.transform));
-        button.onClick.AddPersistentListener(row.ButtonPressed);
-        go.SetActive(true);
-        return row;
-    }
-
     [Fact]
     public void I14_KeybindRemapping()
     {
         Reset();
-        InputDevice();
-        var map = ReInput.HostAddDefaultMap(ControllerType.Keyboard, "Gameplay");
-        map.HostBind("Jump", Pole.Positive, KeyCode.Space);
-        map.HostBind("Dash", Pole.Positive, KeyCode.LeftShift);
-        Ui<EventSystem>("EventSystem");
-        Ui<UISelectionUtilities>("Selection Utilities");
-        var panel = Go("Keybinds", null, false);
-        var content = Ui<CanvasGroup>("Content", panel.transform);
-        var rows = new[] { KeybindRow("Jump", content.transform), KeybindRow("Dash", content.transform) };
-        var warning = Go("Duplicate Warning", panel.transform);
-        var selector = Go("Selector", panel.transform);
-        var mapper = Set(panel.AddComponent<GUI_Menu_ControlMapper>(), "keybindSelector", selector, "keybindSelector_actionName", Ui<TextMeshProUGUI>("Name", selector.transform),
-            "keybindSelector_waitingText", Ui<TextMeshProUGUI>("Wait", selector.transform), "mainContentCanvasGroup", content, "firstSelectedObject", rows[0].gameObject,
-            "allKeybindsButtons", rows, "duplicateBindingWarning", warning);
-        panel.SetActive(true);
+        World();
+        var mapper = UnityEngine.Object.FindObjectOfType<GUI_Menu_ControlMapper>(true);
+        var rows = (GUI_Menu_ControlMapper_ActionInputButton[])Get(mapper, "allKeybindsButtons");
+        var (selector, warning) = ((GameObject)Get(mapper, "keybindSelector"), (GameObject)Get(mapper, "duplicateBindingWarning"));
+        Press("Settings");
+        GUI_Menu_OptionsHandler.instance.OpenPanel(0);
         EngineLoop.Run(2);
         var jumpText = (TextMeshProUGUI)Get(rows[0], "inputNameText");
-        Assert.Equal("Space", jumpText.text);
+        var defaults = jumpText.text;
         Assert.False(warning.activeSelf);
 
         EventSystemHost.Click(rows[0].gameObject);
@@ -450,15 +405,15 @@ public class I_Gui
         Assert.False(selector.activeSelf);
 
         EngineLoop.Run(10);
-        EventSystemHost.Click(rows[0].gameObject);
-        HostInput.SetKey(KeyCode.LeftShift, true);
+        EventSystemHost.Click(rows[1].gameObject);
+        HostInput.SetKey(KeyCode.F, true);
         EngineLoop.Run(3);
-        HostInput.SetKey(KeyCode.LeftShift, false);
-        Assert.Equal("LeftShift", jumpText.text);
+        HostInput.SetKey(KeyCode.F, false);
+        Assert.Equal("F", Text(rows[1], "inputNameText"));
         Assert.True(warning.activeSelf);
 
         mapper.RestoreDefaults();
-        Assert.Equal("Space", jumpText.text);
+        Assert.Equal(defaults, jumpText.text);
         mapper.Save();
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "Rewired_UserData.txt")));
         System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "Rewired_UserData.txt"));
@@ -524,24 +479,19 @@ public class I_Gui
     public void I9_TalentTree()
     {
         Reset();
-        NewGame();
-        Ui<EventSystem>("EventSystem");
-        var tree = Go("Talent Tree", null, false);
-        var handler = tree.AddComponent<GUI_Menu_TreeHandler>();
-        foreach (var f in new[] { "talentNameText", "talentDescText", "talentProgressText" }) Set(handler, f, Ui<TextMeshProUGUI>(f, tree.transform));
-        Set(handler, "talentIcon", Ui<Image>("Icon", tree.transform), "talentProgressDoneMark", Go("Done", tree.transform));
+        World();
+        var handler = GUI_Menu_TreeHandler.instance;
         var talents = new[] { Talent("Lurker"), Talent("Crawler"), Talent("Mother") };
         var nodes = talents.Select(t =>
         {
-            var node = Set(Go("Node", tree.transform).AddComponent<GUI_Menu_Tree_Talent>(), "talent", t);
+            var node = Set(Go("Node", handler.transform).AddComponent<GUI_Menu_Tree_Talent>(), "talent", t);
             foreach (var f in new[] { "graphicCarrier", "status_inProgress", "status_learned" }) Set(node, f, Go(f, node.transform));
             return node;
         }).ToArray();
         GameObject Part(int i, string f) => (GameObject)Get(nodes[i], f);
         PlayerData_Talents.instance.SetTalentRank(talents[0], 0);
         PlayerData_Hunt.instance.SetAbsorbCount(talents[1].getUnlockedByFamily, 1);
-        tree.SetActive(true);
-        EngineLoop.Step();
+        Press("TalentTree");
         Assert.True(Part(0, "status_learned").activeSelf);
         Assert.True(Part(1, "status_inProgress").activeSelf && !Part(1, "status_learned").activeSelf);
         Assert.False(Part(2, "graphicCarrier").activeSelf);
@@ -550,9 +500,10 @@ public class I_Gui
         Assert.Equal("???", name.text);
         EventSystemHost.Select(null);
         Assert.Equal("", name.text);
-        tree.SetActive(false);
+        GUI_ControlPanel.instance.CloseMenu();
         PlayerData_Talents.instance.SetTalentRank(talents[2], 0);
-        tree.SetActive(true);
+        EngineLoop.Run(30);
+        Press("TalentTree");
         Assert.True(Part(2, "graphicCarrier").activeSelf && Part(2, "status_learned").activeSelf);
         NoErrors();
     }
@@ -628,19 +579,18 @@ public class I_Gui
     public void I10_Bestiary()
     {
         Reset();
-        InputDevice();
-        NewGame();
-        Terms("Family/A", "Lurker", "Family/A/Desc", "Lurks.");
-        Ui<EventSystem>("EventSystem");
-        Ui<UISelectionUtilities>("Selection Utilities");
         var families = new[] { Family("Lurker", "Family/A"), Family("Crawler"), Family("Mother") };
         SceneLoader.Set(families[0], "descTerm", "Family/A/Desc");
+        // The family profiles the bestiary loads by path as the scene wakes it.
         for (int i = 0; i < 3; i++) Resources.Register("Profiles/Family/" + i, families[i]);
-        foreach (var f in families) PlayerData_Hunt.instance.ExposeFamily(f);
+        World();
+        Terms("Family/A", "Lurker", "Family/A/Desc", "Lurks.");
+        // Met in one frame, last first: the first meeting takes the play time so far (getTotalPlayTime counts from its last call), the others none.
+        foreach (var f in families.Reverse()) PlayerData_Hunt.instance.ExposeFamily(f);
         PlayerData_Hunt.instance.ModifyHuntPoints(4);
-        var menu = Go("Bestiary", null, false);
-        var frames = Enumerable.Range(0, 4).Select(i => Widget<GUI_Menu_Bestiary_FamilyFrame>(Go("Frame", menu.transform, false))).ToArray();
-        var bestiary = Widget<GUI_Menu_BestiaryHandler>(menu, "familyFrames", frames, "panelButtons", new[] { Ui<Animator>("Normal"), Ui<Animator>("Miniboss"), Ui<Animator>("Boss") });
+        var bestiary = GUI_Menu_BestiaryHandler.instance;
+        var frames = (GUI_Menu_Bestiary_FamilyFrame[])Get(bestiary, "familyFrames");
+        Press("TalentTree");
         Assert.Equal(new[] { true, true, true, false }, frames.Select(f => ((GameObject)Get(f, "graphicCarrier")).activeSelf));
         Assert.Equal("4", Text(bestiary, "huntPointsText"));
         EngineLoop.Run(20);
@@ -899,7 +849,6 @@ public class I_Gui
         var world = World();
         SceneLoader.Set(world.parameters, "generalToggles", new GlobalParameters.GeneralToggles { isControllerDisconnectedWarningActive = true });
         Ui<EventSystem>("EventSystem");
-        Ui<UISelectionUtilities>("Selection Utilities");
         var warning = Widget<GUI_ControllerDisconnectedWarning>(Go("Controller Warning", null, false));
         var graphic = (GameObject)Get(warning, "warningGraphic");
         UseController(true);
@@ -920,21 +869,12 @@ public class I_Gui
         NoErrors();
     }
 
-    static GUI_InteractiveMessageHandler MessageBox()
-    {
-        var go = Go("Interactive Message", null, false);
-        var animator = go.AddComponent<Animator>();
-        Widget<GUI_InteractiveMessageHandler>(go, "messageAnimator", animator, "contentCarrier", Go("Content", go.transform).AddComponent<RectTransform>());
-        EngineLoop.Step();
-        return GUI_InteractiveMessageHandler.instance;
-    }
-
     [Fact]
     public void I20_InteractiveMessage()
     {
         Reset();
         var player = World().player;
-        var box = MessageBox();
+        var box = GUI_InteractiveMessageHandler.instance;
         var carrier = (RectTransform)Get(box, "contentCarrier");
         box.DisplayMessage(EngineLoop.CreatePrefab("Parry Tutorial"));
         Assert.Equal("Parry Tutorial(Clone)", carrier.Cast<Transform>().Single().name);
@@ -956,9 +896,7 @@ public class I_Gui
     {
         Reset();
         World();
-        Ui<EventSystem>("EventSystem");
-        Ui<UISelectionUtilities>("Selection Utilities");
-        var box = MessageBox();
+        var box = GUI_InteractiveMessageHandler.instance;
         var prompt = EngineLoop.CreatePrefab("Wishlist Prompt");
         var wishlist = Go("Wishlist", prompt.transform);
         wishlist.AddComponent<Button>().onClick.AddPersistentListener(wishlist.AddComponent<Test_SteamDemoWishlistButton>().OnWishlistButtonPress);
@@ -983,8 +921,7 @@ public class I_Gui
         Reset();
         var player = World().player.transform;
         var home = player.position;
-        var banner = MessageBanner();
-        var box = MessageBox();
+        var (banner, box) = (UIMessageHandler.instance, GUI_InteractiveMessageHandler.instance);
         Volume_Message.MessageSetting[] Say(string text, float duration) => new[] { new Volume_Message.MessageSetting(text, duration, UIMessageHandler.WriteMode.Override) };
         Volume<Volume_Message>(home + new Vector3(10, 1, 0), "messages", Say("Mind the gap", -1), "disableOnEnter", false);
         var once = Volume<Volume_Message>(home + new Vector3(-10, 1, 0), "messages", Say("Once", 3));
@@ -994,7 +931,7 @@ public class I_Gui
         player.position = home + Vector3.right * 10;
         EngineLoop.Run(300);
         Assert.Equal("Mind the gap", Text(banner, "text_normal"));
-        Assert.True(carrier.gameObject.activeSelf && banner.GetComponent<CanvasGroup>().alpha == 1);
+        Assert.True(carrier.gameObject.activeSelf && ((CanvasGroup)Get(banner, "alphaController")).alpha == 1);
         player.position = home;
         EngineLoop.Run(60);
         Assert.False(carrier.gameObject.activeSelf);
@@ -1016,11 +953,8 @@ public class I_Gui
         Reset();
         World();
         Terms("Dialog/Talk", "Talk", "Dialog/Trade", "Trade", "Dialog/Leave", "Leave");
-        var go = Go("Dialog Options", null, false);
-        var animator = go.AddComponent<Animator>();
-        var texts = Enumerable.Range(0, 3).Select(i => Ui<TextMeshProUGUI>("Option " + i, go.transform)).ToArray();
-        for (int i = 0; i < 3; i++) texts[i].rectTransform.anchoredPosition = new Vector2(0, -30 * i);
-        var dialog = Widget<GUI_DialogOptionsHandler>(go, "optionTexts", texts, "disabledTextColor", Color.black);
+        var dialog = GUI_DialogOptionsHandler.instance;
+        var (animator, texts) = (dialog.GetComponent<Animator>(), (TextMeshProUGUI[])Get(dialog, "optionTexts"));
         var cursor = (RectTransform)Get(dialog, "selectionCursor");
         var controller = Character_CustomModule_PlayerController.instance;
         RewiredInputAdapter.ChangeControllerMapMode(RewiredInputAdapter.ControllerMapMode.Menu, true);
@@ -1028,7 +962,7 @@ public class I_Gui
         GUI_DialogOptionsHandler.TextOptions[] options = { new("Dialog/Talk"), new("Dialog/Trade", false), new("Dialog/Leave") };
         dialog.OpenDialogOptions(options, i => chosen = i);
         Assert.Equal(new[] { "Talk", "Trade", "Leave" }, texts.Select(t => t.text));
-        Assert.Equal(Color.black, texts[1].color);
+        Assert.Equal(Get(dialog, "disabledTextColor"), texts[1].color);
         Assert.True(controller.hardBlockInput && !GUIHandler.instance.isHudIn);
         Assert.Equal(0f, cursor.anchoredPosition.y);
         Press("ScrollDown");
@@ -1051,19 +985,14 @@ public class I_Gui
         var player = World().player;
         Terms("AreaTitle/Hub", "The Hub", "UI/Grow", "Grow");
         SyncHandler.getGeneralData.currentAreaNameTerm = "AreaTitle/Hub";
-        Ui<EventSystem>("EventSystem");
-        Ui<UISelectionUtilities>("Selection Utilities");
         var altar = Go("Checkpoint Altar", null, false);
         altar.transform.position = new Vector3(50, 50, 0);
         altar.AddComponent<BoxCollider>();
         Widget<CheckpointAltar>(altar);
-        var upgrade = Widget<GUI_Menu_UpgradeWindow>(Go("Upgrade Window", null, false));
-        var go = Go("Checkpoint Menu", null, false);
-        var animator = go.AddComponent<Animator>();
+        var (upgrade, menu) = (GUI_Menu_UpgradeWindow.instance, GUI_CheckpointOptionsMenu.instance);
+        var (animator, buttons) = (menu.GetComponent<Animator>(), (Button[])Get(menu, "panelButtons"));
         var (upgradeTalent, teleportTalent) = (Talent("Upgrade", 1), Talent("Teleport", 1));
-        var buttons = Enumerable.Range(0, 3).Select(i => Ui<Button>("Button " + i, go.transform)).ToArray();
-        var menu = Widget<GUI_CheckpointOptionsMenu>(go, "panelCarriers", new[] { Go("Grow"), Go("Upgrade"), Go("Teleport") }, "panelButtons", buttons,
-            "term_grow", "UI/Grow", "talentRequired_upgrade", upgradeTalent, "talentRequired_teleport", teleportTalent);
+        Set(menu, "term_grow", "UI/Grow", "talentRequired_upgrade", upgradeTalent, "talentRequired_teleport", teleportTalent);
         PlayerData_Talents.instance.SetTalentRank(upgradeTalent, 0);
         menu.OpenMenu();
         Assert.True(((GameObject)Get(menu, "graphicCarrier")).activeSelf && animator.GetCurrentAnimatorStateInfo(0).IsName("Fade In"));
@@ -1146,8 +1075,8 @@ public class I_Gui
         Terms("UI/HuntPoints", "hunt points");
         var mapGo = Go("Map Handler", null, false);
         var map = Widget<MapHandler>(mapGo, "revealGroupsCarriers", new System.Collections.Generic.Dictionary<string, Transform> { ["Cavity"] = Go("Cavity", mapGo.transform).transform });
-        var animators = Enumerable.Range(0, 3).Select(i => Ui<Animator>("Notification " + i)).ToArray();
-        var notes = Widget<GUI_SpecialNotificationHandler>(Go("Special Notifications", null, false), "notificationAnimators", animators, "huntPointsTerm", "UI/HuntPoints");
+        var notes = Set(GUI_SpecialNotificationHandler.instance, "huntPointsTerm", "UI/HuntPoints");
+        var animators = (Animator[])Get(notes, "notificationAnimators");
         HostInput.SetAxis("MoveDirection", 1);
         EngineLoop.Run(10);
         HostInput.SetAxis("MoveDirection", 0);
@@ -1163,30 +1092,14 @@ public class I_Gui
         NoErrors();
     }
 
-    // The checkpoint's grow menu as its prefab holds it (one hunt frame, one attribute frame), with the scene parts it reads.
-    static (GUI_Menu_GrowMenu menu, GUI_Menu_Bestiary_FamilyFrame hunt, GUI_Menu_Attributes_AttributeFrame attribute) GrowMenu(GameWorld world, Data_Attribute attribute)
+    // The checkpoint's grow menu, its menu's graphic shown: the first hunt frame and the frame of the attribute.
+    static (GUI_Menu_GrowMenu menu, GUI_Menu_Bestiary_FamilyFrame hunt, GUI_Menu_Attributes_AttributeFrame attribute) GrowMenu(Data_Attribute attribute)
     {
-        Ui<EventSystem>("EventSystem");
-        Ui<UISelectionUtilities>("Selection Utilities");
-        Widget<MapHandler>(Go("Map Handler", null, false));
-        var echo = Go("Clawhound Echo", null, false);
-        echo.AddComponent<SphereCollider>();
-        Widget<Gameplay_Talent_ClawhoundEcho>(echo, "talent_damagingEcho", Talent("Echo"));
-        var go = Go("Grow Menu", null, false);
-        var hunt = Wire(Go("Hunt Frame", go.transform).AddComponent<GUI_Menu_Bestiary_FamilyFrame>(), "isGrowFrame", true);
-        var frame = Go("Attribute Frame", go.transform);
-        frame.AddComponent<Animator>();
-        frame.AddComponent<Button>();
+        var menu = UnityEngine.Object.FindObjectOfType<GUI_Menu_GrowMenu>(true);
+        ((GameObject)Get(GUI_CheckpointOptionsMenu.instance, "graphicCarrier")).SetActive(true);
         // lastRankUpTime is static: it starts at 0 as in a new game process.
-        var attributeFrame = Wire(frame.AddComponent<GUI_Menu_Attributes_AttributeFrame>(), "attribute", attribute, "lastRankUpTime", 0f);
-        GUI_Menu_Bestiary_TalentRankInfo[] Ranks() => Enumerable.Range(0, 3).Select(i => Wire(Go("Rank", go.transform).AddComponent<GUI_Menu_Bestiary_TalentRankInfo>())).ToArray();
-        var menu = Wire(go.AddComponent<GUI_Menu_GrowMenu>(), "familyFrames", new[] { hunt }, "attributeFrames", new[] { attributeFrame },
-            "talentRankInfos", Ranks(), "talentRankInfos_expanded", Ranks(),
-            "benefitTextInputizer", Go("Benefit", go.transform).AddComponent<UI_InputizeText>());
-        foreach (var f in new[] { "sep_onGrow", "sep_onRefund", "sep_onReset" }) Set(menu, f, ScriptableObject.CreateInstance<Profile_SoundEffect>());
-        go.SetActive(false);
-        EngineLoop.Step();
-        return (menu, hunt, attributeFrame);
+        var frame = Set(((GUI_Menu_Attributes_AttributeFrame[])Get(menu, "attributeFrames")).Single(f => Get(f, "attribute") == attribute), "lastRankUpTime", 0f);
+        return (menu, ((GUI_Menu_Bestiary_FamilyFrame[])Get(menu, "familyFrames"))[0], frame);
     }
 
     [Fact]
@@ -1195,7 +1108,7 @@ public class I_Gui
         Reset();
         var world = World();
         var health = world.parameters.getReferences.GetAttributeData(GlobalParameters.References.AttributeEnum.Health);
-        var (menu, hunt, frame) = GrowMenu(world, health);
+        var (menu, hunt, frame) = GrowMenu(health);
         var talent = Talent("Lurker");
         PlayerData_Hunt.instance.SetAbsorbCount(talent.getUnlockedByFamily, 1);
         PlayerData_Hunt.instance.ModifyHuntPoints(5);
@@ -1253,7 +1166,7 @@ public class I_Gui
         var health = world.parameters.getReferences.GetAttributeData(GlobalParameters.References.AttributeEnum.Health);
         SceneLoader.Set(health, "attributeNameTerm", "Attr/Health");
         SceneLoader.Set(health, "descriptionTerm", "Attr/Health/Desc");
-        var (grow, _, growFrame) = GrowMenu(world, health);
+        var (grow, _, growFrame) = GrowMenu(health);
         var (inventory, attributes) = (PlayerData_Inventory.instance, PlayerData_Attributes.instance);
         inventory.ModifyCurrency(10000);
         int cost = attributes.getTrainCurrencyCost;

@@ -57,18 +57,9 @@ public class K_AudioEffects
         Assert.Equal(new Vector3(1, 1, -1), hit.transform.position);
     }
 
-    static (AudioSource loop, AudioSource additional) Music()
-    {
-        var go = new GameObject("Music Handler");
-        go.SetActive(false);
-        var loopSource = go.AddComponent<AudioSource>();
-        var additionalSource = go.AddComponent<AudioSource>();
-        var music = go.AddComponent<MusicHandler>();
-        SceneLoader.Set(music, "musicSourceLoop", loopSource);
-        SceneLoader.Set(music, "musicSourceAdditional", additionalSource);
-        go.SetActive(true);
-        return (loopSource, additionalSource);
-    }
+    // The Game scene's music handler: its two sources.
+    static (AudioSource loop, AudioSource additional) Music() =>
+        ((AudioSource)SceneLoader.Get(MusicHandler.instance, "musicSourceLoop"), (AudioSource)SceneLoader.Get(MusicHandler.instance, "musicSourceAdditional"));
 
     [Fact]
     public void K2_MusicPlaybackAndTransitions()
