@@ -137,10 +137,26 @@ public sealed class GameWorld
 		var inventory = menu.GetComponentInChildren<GUI_Menu_InventoryHandler>(true);
 		var preview = Child(inventory.gameObject, "Item Preview", typeof(GUI_Menu_ItemPreviewPanel)).GetComponent<GUI_Menu_ItemPreviewPanel>();
 		SceneLoader.Set(inventory, "itemPreviewPanel", preview);
+		// The bag (a page of four item frames), and a frame for each equipment slot that the player fills.
+		var bag = new GUI_Menu_Inventory_Item_BagSlot[4];
+		for (int i = 0; i < bag.Length; i++)
+			bag[i] = Child(inventory.gameObject, "Item Frame " + (i + 1), typeof(GUI_Menu_Inventory_Item_BagSlot)).GetComponent<GUI_Menu_Inventory_Item_BagSlot>();
+		var equipment = new GUI_Menu_Inventory_Item_EquipmentSlot[(int)PlayerData_Inventory.EquipmentSlot.None];
+		for (int i = 0; i < equipment.Length; i++)
+		{
+			var slot = (PlayerData_Inventory.EquipmentSlot)i;
+			equipment[i] = Child(inventory.gameObject, slot.ToString(), typeof(GUI_Menu_Inventory_Item_EquipmentSlot)).GetComponent<GUI_Menu_Inventory_Item_EquipmentSlot>();
+			SceneLoader.Set(equipment[i], "equipmentSlot", slot);
+		}
+		SceneLoader.Set(inventory, "bagItems", bag);
+		SceneLoader.Set(inventory, "equipmentItems", equipment);
 		var map = menu.GetComponentInChildren<MapDrag>(true).gameObject;
 		SceneLoader.Set(map.AddComponent<MapMarkers>(), "gsf_showAttractionLine", ScriptableObject.CreateInstance<GlobalSyncerFlag>());
 		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);
-		SceneLoader.Set(settings, "menus", new[] { Child(settings.gameObject, "Main Options").gameObject });
+		var mainOptions = Child(settings.gameObject, "Main Options").gameObject;
+		SceneLoader.Set(settings, "menus", new[] { mainOptions });
+		// Its main page's button back to the main menu, through the menu's SettingsManager (which outlives the closing panel).
+		Child(mainOptions, "Return To Menu", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu.AddComponent<SettingsManager>().ReturnToMenu);
 		var data = PlayerData();
 		// The player preview: the player's graphic without the parts only the player's own has (its scripts, its hitable point).
 		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);

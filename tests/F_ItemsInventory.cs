@@ -521,14 +521,8 @@ public class F_ItemsInventory
         var sword = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Sword"));
         var axe = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Axe"));
         var handler = Object.FindObjectOfType<GUI_Menu_InventoryHandler>(true);
-        var bag = new GUI_Menu_Inventory_Item_BagSlot[4];
-        for (int i = 0; i < 4; i++) bag[i] = Wired<GUI_Menu_Inventory_Item_BagSlot>(UI<Transform>(handler.gameObject, "Bag " + i).gameObject);
-        var weaponSlot = Wired<GUI_Menu_Inventory_Item_EquipmentSlot>(UI<Transform>(handler.gameObject, "Main Weapon").gameObject);
-        SceneLoader.Set(weaponSlot, "equipmentSlot", Slot.MainWeapon);
-        SceneLoader.Set(handler, "bagItems", bag);
-        SceneLoader.Set(handler, "equipmentItems", new[] { weaponSlot });
-        foreach (var slot in bag) slot.gameObject.SetActive(true);
-        weaponSlot.gameObject.SetActive(true);
+        var bag = (GUI_Menu_Inventory_Item_BagSlot[])SceneLoader.Get(handler, "bagItems");
+        var weaponSlot = ((GUI_Menu_Inventory_Item_EquipmentSlot[])SceneLoader.Get(handler, "equipmentItems"))[(int)Slot.MainWeapon];
         var text = new System.Func<string, string>(field => ((TextMeshProUGUI)SceneLoader.Get(handler, field)).text);
 
         Press("Inventory");

@@ -439,10 +439,7 @@ public class G_ProgressSave
         Assert.Equal(0, SyncHandler.GetGlobalFlagValue("Game Ending"));
         Assert.Equal(1f, SyncHandler.getGeneralData.highestGameLevelFinished);
 
-        var settings = Inactive("Settings");
-        settings.AddComponent<SettingsManager>();
-        settings.SetActive(true);
-        settings.GetComponent<SettingsManager>().ReturnToMenu();
+        Object.FindObjectOfType<SettingsManager>().ReturnToMenu();
         EngineLoop.Run(30);
         Assert.True(Character_CustomModule_PlayerController.instance.hardBlockInput);
         EngineLoop.Run(40);

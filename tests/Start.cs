@@ -60,8 +60,10 @@ public class Start
         host.Feed("MoveDirection 1 30");
         Assert.StartsWith("player: at (1.", shown[^1]);
 
-        new GameObject("Settings").AddComponent<SettingsManager>().ReturnToMenu();
-        for (int i = 0; i < 70; i++) host.Feed("");
+        host.Feed("Settings");
+        for (int i = 0; i < 10; i++) host.Feed("");
+        host.Feed("click Return To Menu");
+        host.Feed("MoveDirection 0 70");
         Assert.Equal(new[] { "text Frame 1 Level: Level 0", "text Frame 1 Area: First Area", "text Frame 2: Empty" }, shown.TakeLast(3));
     }
 
