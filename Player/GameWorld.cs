@@ -68,11 +68,18 @@ public sealed class GameWorld
 			Wire(frame, go);
 		}
 		SceneLoader.Set(selection, "characterFrames", frames);
+		Options();
+		menu.SetActive(true);
+		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(frames[0].gameObject);
+	}
+
+	// The "Options" object both scenes hold (GameOptions, live: it reads and writes options.ini).
+	static GameOptions Options()
+	{
 		var options = Scene("Options", typeof(GameOptions)).GetComponent<GameOptions>();
 		options.Forms.Add(Child(options.gameObject, "Form"));
 		options.gameObject.SetActive(true);
-		menu.SetActive(true);
-		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(frames[0].gameObject);
+		return options;
 	}
 
 	void BuildScene()
@@ -121,10 +128,7 @@ public sealed class GameWorld
 		var menu = Scene("Menu", typeof(GUI_ControlPanel));
 		var panel = menu.GetComponent<GUI_ControlPanel>();
 		panel.getCanvasTransform.gameObject.SetActive(false);
-		var options = Scene("Options", typeof(GameOptions)).GetComponent<GameOptions>();
-		options.Forms.Add(Child(options.gameObject, "Form"));
-		SceneLoader.Set(panel, "gameOptions", options);
-		options.gameObject.SetActive(true);
+		SceneLoader.Set(panel, "gameOptions", Options());
 		var pd = typeof(GUI_ControlPanel).GetNestedType("PanelData", BindingFlags.NonPublic);
 		var panels = Array.CreateInstance(pd, 4);
 		var names = new[] { "Inventory", "Talent Tree", "Map", "Settings" };
