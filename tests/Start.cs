@@ -53,8 +53,7 @@ public class Start
         var shown = new List<string>();
         var host = new Host(GameWorld.Build(null, "Main Menu Scene"), shown.Add);
         Assert.Equal(new[] { "text Frame 1: Empty", "text Frame 2: Locked", "text Frame 3: Locked" }, shown);
-        UnityEngine.EventSystems.EventSystemHost.Click(GameObject.Find("Frame 1"));
-        host.Feed("");
+        host.Feed("click Frame 1");
         Assert.Equal("Character 1", SyncHandler.currentCharacterFileName);
         Assert.Contains("player: at (0.00, 1.00) alive, on ground, HP 100/100, stamina 55/100, breath 0, ardor 0", shown);
         host.Feed("MoveDirection 1 30");
