@@ -392,7 +392,7 @@ public class I_Gui
         GUI_Menu_OptionsHandler.instance.OpenPanel(0);
         EngineLoop.Run(2);
         var jumpText = (TextMeshProUGUI)Get(rows[0], "inputNameText");
-        var defaults = jumpText.text;
+        Assert.Equal("Space", jumpText.text);
         Assert.False(warning.activeSelf);
 
         EventSystemHost.Click(rows[0].gameObject);
@@ -413,7 +413,7 @@ public class I_Gui
         Assert.True(warning.activeSelf);
 
         mapper.RestoreDefaults();
-        Assert.Equal(defaults, jumpText.text);
+        Assert.Equal("Space", jumpText.text);
         mapper.Save();
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "Rewired_UserData.txt")));
         System.IO.File.Delete(System.IO.Path.Combine(Application.persistentDataPath, "Rewired_UserData.txt"));
