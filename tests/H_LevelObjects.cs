@@ -107,7 +107,7 @@ public class H_LevelObjects
         EngineLoop.Step();
     }
 
-    static void Walk(GameWorld w, float x, int frames = 10)
+    internal static void Walk(GameWorld w, float x, int frames = 10)
     {
         var p = w.player.transform.position;
         w.player.transform.position = new Vector3(x, p.y, p.z);

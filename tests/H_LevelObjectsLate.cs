@@ -75,13 +75,6 @@ public class H_LevelObjectsLate
         return go.AddComponent<Rigidbody>();
     }
 
-    static void Walk(GameWorld w, float x, int frames = 10)
-    {
-        var p = w.player.transform.position;
-        w.player.transform.position = new Vector3(x, p.y, p.z);
-        EngineLoop.Run(frames);
-    }
-
     [Fact]
     public void H35_AnalyticProgressReport()
     {
