@@ -460,12 +460,13 @@ public class C_Combat
 		h.isMeleeHit = true;
 		e.TakeHit(h);
 		Assert.Contains("Recoil", h.hitNotes);
+		Assert.True(w.player.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName("Recoil")); // the player recoils
 		Assert.Equal(hp, e.getCharacterData.currentHitPoints);
 		Assert.Same(block, e.getCurrentCharacterAction);
 		h = Hit(w.player, 60);
 		e.TakeHit(h);
-		Assert.Contains("CancelHit", h.hitNotes);
-		Assert.Equal(hp, e.getCharacterData.currentHitPoints);
+		Assert.Contains("Cancel Hit", h.hitNotes);
+		Assert.Equal(hp - 60, e.getCharacterData.currentHitPoints); // the breaking hit goes through
 		Assert.Same(broke, e.getCurrentCharacterAction);
 		Assert.Equal(2f, e.getCharacterAnimator.GetFloat("Weapon Phase"));
 		var sh = EffectHandler.instance.transform.Find("Shield").GetComponent<Rigidbody>();

@@ -118,7 +118,7 @@ public class CharacterScript_ShieldedCharacter : MonoBehaviour
 		}
 
 		if (negateHit) hitParams.hitNotes.Add("Recoil");
-		else hitParams.hitNotes.Add("CancelHit");
+		else hitParams.hitNotes.Add("Cancel Hit");
 	}
 
 	/// <summary>
