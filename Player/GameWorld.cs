@@ -85,6 +85,10 @@ public sealed class GameWorld
 	void BuildScene()
 	{
 		Inputs();
+		// The hashtables that a save's items, talents and hunts load back through, holding the start's own; a level's content enters its own.
+		Resources.Register("Internal/Hashtables/Hashtable Items", ScriptableObject.CreateInstance<Hashtable_Items>());
+		Resources.Register("Internal/Hashtables/Hashtable Talents", ScriptableObject.CreateInstance<Hashtable_Talents>());
+		Resources.Register("Internal/Hashtables/Hashtable Families", ScriptableObject.CreateInstance<Hashtable_Families>());
 		parameters = Parameters();
 		// A new game's preset; its intro cinematic is marked played, so the game opens at the starting point under control.
 		var preset = ScriptableObject.CreateInstance<PlayerDataPreset>();
@@ -107,6 +111,9 @@ public sealed class GameWorld
 		var start = Child(managers, "Game Starting Point");
 		start.position = Vector3.up;
 		SceneLoader.Set(managers.GetComponent<LevelManager>(), "gameStartingPoint", start);
+		SceneLoader.Set(managers.GetComponent<GameHandler>(), "nervepassPoint", new[] { start });
+		// Shockwaves reach characters, props (on the default layers) and the pieces they break into.
+		SceneLoader.Set(managers.GetComponent<ShockwaveEffectHandler>(), "shockwaveAffectedLayers", (LayerMask)Mask("Default", "Default (Unsafe)", "Default (Ignore Ghost)", "Character", "CharacterGhost", "Effects"));
 		SceneLoader.Set(managers.GetComponent<EffectHandler>(), "lightningPrefab", Prefab("Lightning", typeof(Effect_Lightning)));
 		foreach (var f in new[] { "hintPS_unparryable", "hintPS_pullable" })
 			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, Prefab(f, typeof(ParticleSystem)));
@@ -213,6 +220,17 @@ public sealed class GameWorld
 			attributes.SetValue(Row(kv, ("key", key), ("value", a)), i);
 		}
 		SceneLoader.Set(gp.getReferences, "attributes", attributes);
+		// The checkpoints' areas: the start's own, at its starting point.
+		var cp = typeof(GlobalParameters.References).GetNestedType("CheckpointData", BindingFlags.NonPublic);
+		var areas = Array.CreateInstance(cp, 1);
+		areas.SetValue(Row(cp, ("areaNameTerm", "AreaTitle/First Area"), ("checkpointPosition", Vector3.up), ("areaSprite", Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero))), 0);
+		SceneLoader.Set(gp.getReferences, "checkpointsData", areas);
+		// The camera shake presets, each as strong as its name says (magnitude, roughness, fade in, fade out); the long ones fade out slowly.
+		var shakes = new System.Collections.Generic.List<GlobalParameters.CameraShakeParameters.ShakeEvents>();
+		foreach (var (preset, magnitude) in new[] { ("VeryWeak", 0.5f), ("Weak", 1f), ("Medium", 2f), ("Strong", 3f), ("VeryStrong", 4f), ("VeryStrongPlus", 5f), ("Massive", 6f), ("Long_Weak", 1f), ("Long_Medium", 2f), ("Long_Strong", 3f) })
+			shakes.Add((GlobalParameters.CameraShakeParameters.ShakeEvents)Row(typeof(GlobalParameters.CameraShakeParameters.ShakeEvents), ("shakePreset", Enum.Parse<GlobalParameters.CameraShakeParameters.ShakePreset>(preset)),
+				("shakeParameters", new EZCameraShake.CameraShaker.ShakeParameters(magnitude, 4, 0.1f, preset.StartsWith("Long") ? 2f : 0.5f))));
+		SceneLoader.Set(gp.getCameraShakeParameters, "shakeEvents", shakes.ToArray());
 		object falling = gp.getFallingParameters;
 		foreach (var (f, v) in new[] { ("criticalFall_damagingHeight", 8f), ("criticalFall_damageHeight_damageAmount", 0.1f), ("criticalFall_damagingHeight2", 12f),
 			("criticalFall_damageHeight2_damageAmount", 0.25f), ("criticalFall_damagingHeight3", 16f), ("criticalFall_damageHeight3_damageAmount", 0.5f),
@@ -505,12 +523,17 @@ public sealed class GameWorld
 		return go.transform;
 	}
 
-	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired).
+	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired): one asset an ID,
+	// listed in the talents' hashtable.
 	static Data_Talent Talent(string name)
 	{
-		var t = ScriptableObject.CreateInstance<Data_Talent>();
+		var table = Hashtable_Talents.getHashtable;
+		var t = table.GetTalentByID(name);
+		if (t) return t;
+		t = ScriptableObject.CreateInstance<Data_Talent>();
 		t.name = name;
 		SceneLoader.Set(t, "talentID", name);
+		table.AddTalentToTable(name, t);
 		return t;
 	}
 

@@ -169,7 +169,8 @@ public class A_WaterRendering
     public void A5_ShockwaveMaterialPulse()
     {
         EngineLoop.Reset();
-        var shockwaves = new GameObject("Shockwave Handler").AddComponent<ShockwaveEffectHandler>();
+        GameWorld.Build();
+        var shockwaves = ShockwaveEffectHandler.instance;
         var go = new GameObject("Pulsing Rock");
         go.SetActive(false);
         go.transform.position = new Vector3(1, 0, 0);

@@ -140,13 +140,9 @@ public class C_Combat
 		Assert.True(GlobalParameters.instance.getCombatParameters.IsMatchingHeavyHitEffectThreshold(0.2f));
 		Assert.False(GlobalParameters.instance.getCombatParameters.IsMatchingHeavyHitEffectThreshold(0.05f));
 		var refs = GlobalParameters.instance.getReferences;
-		var cp = Activator.CreateInstance(typeof(GlobalParameters.References).GetNestedType("CheckpointData", BindingFlags.Public | BindingFlags.NonPublic), true);
-		SceneLoader.Set(cp, "areaNameTerm", "Area/Start");
-		var list = Array.CreateInstance(cp.GetType(), 1);
-		list.SetValue(cp, 0);
-		SceneLoader.Set(refs, "checkpointsData", list);
-		refs.SetCheckpointPosition("Area/Start", new Vector3(3, 4, 0));
-		Assert.Equal(new Vector3(3, 4, 0), refs.GetCheckpointPosition("Area/Start"));
+		Assert.Equal(Vector3.up, refs.GetCheckpointPosition("AreaTitle/First Area"));
+		refs.SetCheckpointPosition("AreaTitle/First Area", new Vector3(3, 4, 0));
+		Assert.Equal(new Vector3(3, 4, 0), refs.GetCheckpointPosition("AreaTitle/First Area"));
 		refs.SetCheckpointPosition("", Vector3.one);
 		Assert.Equal(new Vector3(3, 4, 0), refs.GetCheckpointPosition(null));
 		Assert.Equal(": ", GlobalParameters.getColon);
@@ -480,11 +476,9 @@ public class C_Combat
 	public void C16_Shockwave()
 	{
 		var (w, e) = World();
-		SceneLoader.Set(ShockwaveEffectHandler.instance, "shockwaveAffectedLayers", (LayerMask)(1 << 20));
 		var crate = new GameObject("Crate", typeof(SphereCollider), typeof(Rigidbody));
 		crate.transform.position = new Vector3(12, 5, 0);
 		crate.GetComponent<Rigidbody>().useGravity = false;
-		crate.layer = 20;
 		crate.tag = "Effect_DontAddMoreDust";
 		var anim = new GameObject("Chains").AddComponent<Animator>();
 		var sensitive = anim.gameObject.AddComponent<Gameplay_ShockwaveSensetiveAnimator>();
@@ -492,10 +486,8 @@ public class C_Combat
 		int activated = 0;
 		var th = Prop<ShockwaveThreshold>(new Vector3(8, 5, 0), t => { t.shockwaveTreshold = 5; SceneLoader.Set(t, "passShockwaveToTarget", anim.gameObject); });
 		th.onActivate.AddListener(() => activated++);
-		th.gameObject.layer = 20;
 		Action<MaterialModifier> pulse = m => { m.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Pulse")); SceneLoader.Set(m, "dictionary", new[] { new MaterialModifier.Dictionary() }); };
 		var (near, far) = (Prop(new Vector3(10, 8, 0), pulse), Prop(new Vector3(10, -1, 0), pulse)); // far: 6 m away, its big collider reaching into range
-		far.gameObject.layer = 20;
 		far.GetComponent<BoxCollider>().size = Vector3.one * 4;
 		EngineLoop.Step();
 		ShockwaveEffectHandler.instance.CreateShockwave(new Vector3(10, 5, 0), 5, 10);

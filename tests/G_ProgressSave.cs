@@ -38,12 +38,8 @@ public class G_ProgressSave
         var t = Asset<Data_Talent>(name + " Talent", ("talentID", name + " Talent"), ("unlockedByFamily", f), ("bonusTerm", "Talent/" + name),
             ("passiveModifier", CharacterModifierHandler.ModifierStatType.MaxHP_Flat), ("ranksData", new[] { Rank(10), Rank(20) }));
         f.linkedTalent = t;
-        var families = Resources.Load<Hashtable_Families>("Internal/Hashtables/Hashtable Families") ?? Asset<Hashtable_Families>("Families");
-        var talents = Resources.Load<Hashtable_Talents>("Internal/Hashtables/Hashtable Talents") ?? Asset<Hashtable_Talents>("Talents");
-        families.AddFamilyToTable(name, f);
-        talents.AddTalentToTable(t.getTalentID, t);
-        Resources.Register("Internal/Hashtables/Hashtable Families", families);
-        Resources.Register("Internal/Hashtables/Hashtable Talents", talents);
+        Hashtable_Families.getHashtable.AddFamilyToTable(name, f);
+        Hashtable_Talents.getHashtable.AddTalentToTable(t.getTalentID, t);
         return f;
     }
 
@@ -348,12 +344,9 @@ public class G_ProgressSave
         Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Achievement Count: NervepassActivate"));
         Assert.Equal(20f, ((Vector2)SyncHandler.getGeneralData.mapData_markers["Nervepass: Nervepass Desert"]).x);
 
-        var destination = new GameObject("Hub Nervepass").transform;
-        destination.position = new Vector3(-40, 1, 0);
-        SceneLoader.Set(GameHandler.instance, "nervepassPoint", new[] { destination });
-        npc.NervepassActivate(0);
+        npc.NervepassActivate(0); // carries the player to the scene's nervepass point 0, its starting point
         EngineLoop.Run(400);
-        Assert.Equal(-40f, w.player.transform.position.x, 1);
+        Assert.Equal(0f, w.player.transform.position.x, 1);
         Assert.False(LevelManager.instance.getIsMovingToNewPosition);
         Assert.True(errors.Count == 0, string.Join("\n", errors.Take(2)));
     }

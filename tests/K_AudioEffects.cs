@@ -246,10 +246,6 @@ public class K_AudioEffects
         var prefab = ParticlePrefab("Mud Slam");
         var data = Environment(mud, Data_EnvironmentalData.EffectType.Slam, prefab, Clip("Splash"), ShakePreset.Strong);
         var effects = Effects(data);
-        var strong = new GlobalParameters.CameraShakeParameters.ShakeEvents();
-        SceneLoader.Set(strong, "shakePreset", ShakePreset.Strong);
-        SceneLoader.Set(strong, "shakeParameters", new CameraShaker.ShakeParameters(3f, 4f));
-        SceneLoader.Set(GlobalParameters.instance.getCameraShakeParameters, "shakeEvents", new[] { strong });
 
         var group = effects.GetEffectGroup(new PhysicMaterial { name = "Mud (Instance)" }, Data_EnvironmentalData.EffectType.Slam);
         Assert.Same(prefab, group.getEffectPrefab);
