@@ -233,6 +233,10 @@ public sealed class GameWorld
 		var heal = Prefab("Healing Module", typeof(CharacterRegenHandler)).GetComponent<CharacterRegenHandler>();
 		SceneLoader.Set(Action(heal, "regenAction", "Regen"), "regenCost", 1);
 		SceneLoader.Set(modules, "healingModulePrefab", heal.gameObject);
+		// The currency shard a drained corpse drops, flying to the player, who picks up the currency it carries.
+		var shard = Prefab("Currency Shard", typeof(Gameplay_CurrencyDrop)).GetComponent<Gameplay_CurrencyDrop>();
+		SceneLoader.Set(shard, "type", Enum.Parse(typeof(Gameplay_CurrencyDrop).GetNestedType("Type", BindingFlags.NonPublic), "CurrencyDrop"));
+		SceneLoader.Set(gp.getCombatParameters, "currencyShardPrefab", shard.gameObject);
 		return gp;
 	}
 
@@ -271,6 +275,7 @@ public sealed class GameWorld
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_ReformHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_CameraHeightController>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_PlayerController>(),
+			Draining(ScriptableObject.CreateInstance<Character_CustomModule_Player_CurrencyDraining>()),
 		};
 		foreach (var c in m.customModules) Wire(c, null);
 		return d;
@@ -280,6 +285,12 @@ public sealed class GameWorld
 	{
 		SceneLoader.Set(a, "_maximumStaminaPoints", new Character_CustomModule_PlayerAttributesHandler.Stat(100));
 		return a;
+	}
+
+	static Character_CustomModule Draining(Character_CustomModule_Player_CurrencyDraining d)
+	{
+		SceneLoader.Set(d, "drainEffectPrefab", Prefab("Drain Effect", typeof(ParticleSystem)));
+		return d;
 	}
 
 	static Character_CustomModule Absorb(Character_CustomModule_Player_Absorb a)

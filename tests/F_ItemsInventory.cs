@@ -357,15 +357,7 @@ public class F_ItemsInventory
     public void F8_CurrencyDraining()
     {
         var world = World();
-        var draining = ScriptableObject.CreateInstance<Character_CustomModule_Player_CurrencyDraining>();
-        SceneLoader.Set(draining, "drainEffectPrefab", EngineLoop.CreatePrefab("Drain Effect"));
-        ((List<Character_CustomModule>)SceneLoader.Get(world.player, "customModules")).Add(draining);
-        draining.Init(world.player);
-        var shard = EngineLoop.CreatePrefab("Currency Shard");
-        var drop = Wired<Gameplay_CurrencyDrop>(shard);
-        var type = typeof(Gameplay_CurrencyDrop).GetField("type", BindingFlags.Instance | BindingFlags.NonPublic);
-        type.SetValue(drop, System.Enum.Parse(type.FieldType, "CurrencyDrop"));
-        SceneLoader.Set(world.parameters.getCombatParameters, "currencyShardPrefab", shard);
+        var draining = Character_CustomModule_Player_CurrencyDraining.instance;
 
         var corpse = new GameObject("Corpse");
         corpse.SetActive(false);
