@@ -237,6 +237,10 @@ public sealed class GameWorld
 		var shard = Prefab("Currency Shard", typeof(Gameplay_CurrencyDrop)).GetComponent<Gameplay_CurrencyDrop>();
 		SceneLoader.Set(shard, "type", Enum.Parse(typeof(Gameplay_CurrencyDrop).GetNestedType("Type", BindingFlags.NonPublic), "CurrencyDrop"));
 		SceneLoader.Set(gp.getCombatParameters, "currencyShardPrefab", shard.gameObject);
+		// How much a weapon's power grows with its attribute, a row a scaling grade: the grade's own number, in percent.
+		var grades = (GlobalParameters.ItemParameters.ScalingFactor[])Enum.GetValues(typeof(GlobalParameters.ItemParameters.ScalingFactor));
+		SceneLoader.Set(gp.getItemParameters, "weaponScalingDatas", Array.ConvertAll(grades, f => (GlobalParameters.ItemParameters.WeaponScalingData)Row(typeof(GlobalParameters.ItemParameters.WeaponScalingData),
+			("factorType", f), ("factorAmount", (float)f), ("factorColor", Color.white))));
 		return gp;
 	}
 

@@ -43,8 +43,7 @@ public class F_ItemsInventory
 
     static GlobalParameters Parameters()
     {
-        var gp = ScriptableObject.CreateInstance<GlobalParameters>();
-        Resources.Register("Internal/Global Parameters", gp);
+        var gp = World().parameters;
         I2.Loc.LocalizationManager.ClearTerms();
         I2.Loc.LocalizationManager.AddTerm("English", "Item/Categories/Weapon", "Weapon");
         return gp;
@@ -166,14 +165,11 @@ public class F_ItemsInventory
     [Fact]
     public void F11_ItemPreviewPanel()
     {
-        FreshInventory();
         var gp = Parameters();
         var strength = ScriptableObject.CreateInstance<Data_Attribute>();
         SceneLoader.Set(strength, "spriteIndex", 3);
         ((SortedDictionary<int, float>)SceneLoader.Get(strength, "modifiersThresholdValues")).Add(99, 2f);
         PlayerData_Attributes.instance.SetAttributeRank(strength, 5);
-        SceneLoader.Set(gp.getItemParameters, "weaponScalingDatas", new[] { (Items.WeaponScalingData)Boxed(new Items.WeaponScalingData(),
-            "factorType", Items.ScalingFactor.A, "factorAmount", 50f, "factorColor", new Color(0, 1, 0)) });
         var sword = Item<Data_Item_Equipable_Weapon_Melee>("Sword");
         sword.attributeScaling = new[] { (Data_Item_Equipable_Weapon.AttributeScaling)Boxed(new Data_Item_Equipable_Weapon.AttributeScaling(),
             "attribute", strength, "scalingFactor", Items.ScalingFactor.A, "requirement", 3) };
@@ -185,8 +181,8 @@ public class F_ItemsInventory
         Assert.Equal("Sword +2", text("itemName"));
         Assert.Equal("Weapon", text("itemType"));
         Assert.True(((GameObject)SceneLoader.Get(panel, "weaponDataCarrier")).activeSelf);
-        Assert.Equal("72", text("weaponText_damage"));
-        Assert.Equal("<color=#B0FF6D>3</color><sprite=3><color=#00FF00><b>A</b></color><size=12>(+60)</size>", text("weaponText_scalings"));
+        Assert.Equal("66", text("weaponText_damage"));
+        Assert.Equal("<color=#B0FF6D>3</color><sprite=3><color=#FFFFFF><b>A</b></color><size=12>(+54)</size>", text("weaponText_scalings"));
         Assert.Same(sword.getIcon, ((Image)SceneLoader.Get(panel, "itemIcon")).sprite);
     }
 
