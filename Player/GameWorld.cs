@@ -241,6 +241,8 @@ public sealed class GameWorld
 		var grades = (GlobalParameters.ItemParameters.ScalingFactor[])Enum.GetValues(typeof(GlobalParameters.ItemParameters.ScalingFactor));
 		SceneLoader.Set(gp.getItemParameters, "weaponScalingDatas", Array.ConvertAll(grades, f => (GlobalParameters.ItemParameters.WeaponScalingData)Row(typeof(GlobalParameters.ItemParameters.WeaponScalingData),
 			("factorType", f), ("factorAmount", (float)f), ("factorColor", Color.white))));
+		// The alluring ore a trade window shows for its offer to crack the player's own ores; cracking one is free.
+		SceneLoader.Set(gp.getItemParameters, "referenceAlluringOre", Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0));
 		return gp;
 	}
 
@@ -527,6 +529,17 @@ public sealed class GameWorld
 		t.name = name;
 		SceneLoader.Set(t, "talentID", name);
 		return t;
+	}
+
+	// An item asset, named by its name and ID.
+	static T Item<T>(string name, int price = 50) where T : Data_Item
+	{
+		var item = ScriptableObject.CreateInstance<T>();
+		item.name = name;
+		SceneLoader.Set(item, "itemID", name);
+		SceneLoader.Set(item, "itemName", name);
+		SceneLoader.Set(item, "priceValue", price);
+		return item;
 	}
 
 	// The parts a scene or prefab holds under an object: each null serialized reference to an engine part

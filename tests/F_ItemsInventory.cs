@@ -408,7 +408,6 @@ public class F_ItemsInventory
         var coal = Item<Data_Item_Simple_Reagent>("Coal");
         var ore = Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0);
         SceneLoader.Set(ore, "itemContained", coal);
-        SceneLoader.Set(world.parameters.getItemParameters, "referenceAlluringOre", ore);
         inventory.ModifyCurrency(20);
         inventory.GiveItem(ore);
         var table = ScriptableObject.CreateInstance<Profile_TradeTable>();
@@ -426,7 +425,7 @@ public class F_ItemsInventory
         bool ended = false;
         RewiredInputAdapter.ChangeControllerMapMode(RewiredInputAdapter.ControllerMapMode.Menu, true);
         GUI_Menu_TradeWindow.instance.StartTrading(table, null, () => ended = true);
-        Assert.Same(ore, frames[0].getItem);
+        Assert.Same(world.parameters.getItemParameters.getReferenceAlluringOre, frames[0].getItem);
         Assert.Same(gem.getIcon, ((Image)SceneLoader.Get(frames[1], "itemIcon")).sprite);
         Assert.Equal("10", text(frames[1], "itemPrice"));
         Assert.Equal("2", text(frames[1], "itemQuantity"));
