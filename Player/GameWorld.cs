@@ -243,6 +243,8 @@ public sealed class GameWorld
 			("factorType", f), ("factorAmount", (float)f), ("factorColor", Color.white))));
 		// The alluring ore a trade window shows for its offer to crack the player's own ores; cracking one is free.
 		SceneLoader.Set(gp.getItemParameters, "referenceAlluringOre", Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0));
+		// The points the grow menu spends to refund a talent or reset the attributes, counted in the player's inventory.
+		SceneLoader.Set(gp.getItemParameters, "refundPointItem", Item<Data_Item_Stackable>("Refund Point"));
 		return gp;
 	}
 

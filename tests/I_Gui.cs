@@ -1144,9 +1144,7 @@ public class I_Gui
         Assert.Equal(0, PlayerData_Talents.instance.GetTalentRank(talent));
         Assert.Equal(4, PlayerData_Hunt.instance.getHuntPoints);
 
-        var refund = ScriptableObject.CreateInstance<Data_Item_Stackable>();
-        SceneLoader.Set(world.parameters.getItemParameters, "refundPointItem", refund);
-        inventory.GiveItem(refund, 5);
+        inventory.GiveItem(world.parameters.getItemParameters.getRefundPointItem, 5);
         menu.ClearFamilyInfo(true);
         UseController(true);
         menu.SetResetButtonSelected(true);
