@@ -166,6 +166,8 @@ public sealed class GameWorld
 		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);
 		foreach (var o in new Object[] { look.GetComponent<CharacterScript_Player_Blackhole>(), look.GetComponent<CharacterScript_Player_Dash>(), look.GetComponentInChildren<Gameplay_HitablePoint>(true).gameObject })
 			Object.DestroyImmediate(o);
+		// It keeps the idle joint rotator: as a preview graphic, it poses its arms for the main weapon without a character.
+		SceneLoader.Set(look, "previewGraphic", true);
 		SceneLoader.Set(panel, "playerPreviewGraphicHandler", look);
 		foreach (var c in panel.getCanvasTransform.GetComponentsInChildren<MonoBehaviour>(true)) Wire(c, c.gameObject);
 		menu.SetActive(true);
@@ -245,6 +247,8 @@ public sealed class GameWorld
 		SceneLoader.Set(gp.getItemParameters, "referenceAlluringOre", Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0));
 		// The points the grow menu spends to refund a talent or reset the attributes, counted in the player's inventory.
 		SceneLoader.Set(gp.getItemParameters, "refundPointItem", Item<Data_Item_Stackable>("Refund Point"));
+		// The weapons' idle arm poses: None, no pose (a weapon of another preset brings its row).
+		SceneLoader.Set(gp, "rotationPresetDatas", new[] { new CharacterScript_Character_IdleJointRotator.RotationPresetData() });
 		return gp;
 	}
 
@@ -263,6 +267,14 @@ public sealed class GameWorld
 			var t = Child(g.gameObject, socket);
 			t.localPosition = Vector3.up * height;
 			sockets.Add((CharacterGraphicHandler.BodySocket)Row(typeof(CharacterGraphicHandler.BodySocket), ("socketName", socket), ("socketTransform", t)));
+		}
+		// The arms' joints, which the idle joint rotator poses as the main weapon's preset asks (at rest, none).
+		var rotator = g.gameObject.AddComponent<CharacterScript_Character_IdleJointRotator>();
+		foreach (var joint in new[] { "rightClaw", "rightShoulderRoll", "rightElbow", "rightWirst", "leftClaw", "leftShoulderRoll", "leftElbow", "leftWirst" })
+		{
+			var offset = Child(g.gameObject, joint, typeof(CharacterGraphicHandler_JointOffset)).GetComponent<CharacterGraphicHandler_JointOffset>();
+			offset.idleQuaternion = Quaternion.identity;
+			SceneLoader.Set(rotator, joint, offset);
 		}
 		var point = Child(g.gameObject, "Hitable Point", typeof(CapsuleCollider));
 		var capsule = point.GetComponent<CapsuleCollider>();

@@ -480,18 +480,10 @@ public class B_Player
 		var joints = new[] { "rightClaw", "rightShoulderRoll", "rightElbow", "rightWirst", "leftClaw", "leftShoulderRoll", "leftElbow", "leftWirst" };
 		var heavy = new CharacterScript_Character_IdleJointRotator.RotationPresetData { preset = CharacterScript_Character_IdleJointRotator.RotationPresets.HeavyRightShoulder, influenceAmount = 0.8f, blendingSpeed = 3 };
 		for (int i = 0; i < 8; i++) SceneLoader.Set(heavy, joints[i] + "Rotation", Quaternion.Euler(10 * i + 10, 0, 0));
-		SceneLoader.Set(GlobalParameters.instance, "rotationPresetDatas", new[] { new CharacterScript_Character_IdleJointRotator.RotationPresetData(), heavy });
-
-		// The player graphic's arm joints and the rotator on it, as its prefab holds them.
+		// The start's presets hold None; the weapon's preset brings its row.
+		SceneLoader.Set(GlobalParameters.instance, "rotationPresetDatas", new[] { GlobalParameters.instance.getRotationPresetDatas[0], heavy });
 		var graphic = Player.getGraphicHandler;
-		var rotator = graphic.gameObject.AddComponent<CharacterScript_Character_IdleJointRotator>();
-		foreach (var j in joints)
-		{
-			var t = new GameObject(j).transform;
-			t.SetParent(graphic.transform, false);
-			SceneLoader.Set(rotator, j, t.gameObject.AddComponent<CharacterGraphicHandler_JointOffset>());
-		}
-		host.Feed("");
+		var rotator = graphic.GetComponent<CharacterScript_Character_IdleJointRotator>();
 		var inv = PlayerData_Inventory.instance;
 		inv.getEquippedItems.EquipItem(inv.GiveItem(D_EnemiesAi.Asset<Data_Item_Equipable_Weapon_Melee>("rotationPreset", heavy.preset)));
 		host.Feed("");
