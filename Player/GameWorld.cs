@@ -290,7 +290,7 @@ public sealed class GameWorld
 			Stamina(ScriptableObject.CreateInstance<Character_CustomModule_PlayerAttributesHandler>()),
 			Absorb(ScriptableObject.CreateInstance<Character_CustomModule_Player_Absorb>()),
 			Parry(ScriptableObject.CreateInstance<Character_CustomModule_Player_Parry>()),
-			ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>(),
+			Talents(ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>()),
 			ScriptableObject.CreateInstance<Character_CustomModule_PassthroughHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_ReformHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_CameraHeightController>(),
@@ -305,6 +305,13 @@ public sealed class GameWorld
 	{
 		SceneLoader.Set(a, "_maximumStaminaPoints", new Character_CustomModule_PlayerAttributesHandler.Stat(100));
 		return a;
+	}
+
+	// The parry-block talent's repel damage, a value for each of a talent's three ranks: raw damage, and its scaling with Intensity.
+	static Character_CustomModule Talents(Character_CustomModule_Player_TalentsHandler t)
+	{
+		SceneLoader.Set(t, "damageAmounts_parryBlock", new[] { new Vector2(30, 1), new Vector2(40, 1.5f), new Vector2(50, 2) });
+		return t;
 	}
 
 	static Character_CustomModule Draining(Character_CustomModule_Player_CurrencyDraining d)

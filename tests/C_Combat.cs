@@ -572,7 +572,6 @@ public class C_Combat
 		parry.delegate_onParryRelease(e);
 		Assert.Equal(50 + 0.2f * w.player.getCharacterData.maximumHitPoints, w.player.getCharacterData.currentHitPoints, 2);
 		Assert.Equal(0, talents.getRepelDamage);
-		SceneLoader.Set(talents, "damageAmounts_parryBlock", new[] { new Vector2(30, 1) });
 		Ranked((Data_Talent)SceneLoader.Get(talents, "talent_parryBlock_damage"), 1);
 		Assert.Equal(30, talents.getRepelDamage, 2);
 		float hp = e.getCharacterData.currentHitPoints;
