@@ -227,6 +227,10 @@ public sealed class GameWorld
 		SceneLoader.Set(modules, "movementModulePrefab", Prefab("Movement Module", typeof(CharacterMovementHandler)));
 		SceneLoader.Set(modules, "edgeDistancerModule", Prefab("Edge Distancer Module", typeof(CharacterEdgeDistancerHandler)));
 		SceneLoader.Set(modules, "dashModulePrefab", Prefab("Dash Module", typeof(CharacterDashHandler)));
+		// A dash shakes the camera; a backstep less.
+		var dash = modules.getDashModulePrefab.GetComponent<CharacterDashHandler>();
+		SceneLoader.Set(dash, "dashShake_forward", new EZCameraShake.CameraShaker.ShakeParameters(1f, 2f, 0.1f, 0.5f));
+		SceneLoader.Set(dash, "dashShake_backward", new EZCameraShake.CameraShaker.ShakeParameters(0.5f, 2f, 0.1f, 0.5f));
 		var climb = Prefab("Climb Module", typeof(CharacterClimbHandler)).GetComponent<CharacterClimbHandler>();
 		var variations = Array.CreateInstance(typeof(CharacterClimbHandler).GetNestedType("ClimbVariation", BindingFlags.NonPublic), 1);
 		variations.SetValue(Row(variations.GetType().GetElementType(), ("stateName", "Climb")), 0);

@@ -101,6 +101,7 @@ public class B_Player
 		Assert.True(Player.getIsDashing);
 		Assert.Equal(3, Player.transform.position.x - x, 1);
 		Assert.True(Attributes.currentStaminaPoints < 80);
+		Assert.NotEqual(Vector3.zero, EZCameraShake.CameraShaker.Instance.PositionOffset); // the camera shakes
 		// The "Dash" state, played once, ends: so does the dash, and once the stun is over the next one goes.
 		for (int i = 0; i < 60 && (Player.getIsDashing || Player.getIsStunned); i++) host.Feed("");
 		Assert.False(Player.getIsDashing);
