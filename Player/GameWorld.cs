@@ -418,7 +418,8 @@ public sealed class GameWorld
 		kin.SetActive(true);
 		var notes = Scene("Special Notifications");
 		var shows = Many<Animator>(notes, "Notification", 4);
-		Part<GUI_SpecialNotificationHandler>(notes, ("notificationAnimators", shows), ("huntPointsText", Child(shows[2].gameObject, "Hunt Points Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()));
+		I2.Loc.LocalizationManager.AddTerm("English", "UI/HuntPoints", "hunt points");
+		Part<GUI_SpecialNotificationHandler>(notes, ("notificationAnimators", shows), ("huntPointsText", Child(shows[2].gameObject, "Hunt Points Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()), ("huntPointsTerm", "UI/HuntPoints"));
 		notes.SetActive(true);
 		var skip = Scene("Skip Timer", typeof(GUI_SkipTimer));
 		var group = (CanvasGroup)SceneLoader.Get(skip.GetComponent<GUI_SkipTimer>(), "canvasGroup");
@@ -453,8 +454,9 @@ public sealed class GameWorld
 			points[i] = Part<GUI_Menu_TeleportMenu_PointFrame>(frame, ("selectableComponent", frame.GetComponent<UnityEngine.UI.Button>()));
 		}
 		Part<GUI_Menu_TeleportMenu>(teleport, ("pointFrames", points), ("pageCountSprites", Many<UnityEngine.UI.Image>(teleport, "Page", 2)));
+		I2.Loc.LocalizationManager.AddTerm("English", "UI/Grow", "Grow");
 		Part<GUI_CheckpointOptionsMenu>(checkpoint, shown, ("graphicCarrier", shown), ("menuCarrier", buttons), ("panelCarriers", new[] { grow, upgradePanel, teleport }),
-			("panelButtons", Many<UnityEngine.UI.Button>(buttons, "Button", 3)), ("leaveButton", Child(buttons, "Leave", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>()));
+			("panelButtons", Many<UnityEngine.UI.Button>(buttons, "Button", 3)), ("leaveButton", Child(buttons, "Leave", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>()), ("term_grow", "UI/Grow"));
 		checkpoint.SetActive(true);
 
 		var dialog = Scene("Dialog Options", typeof(Animator));

@@ -985,7 +985,7 @@ public class I_Gui
     {
         Reset();
         var player = World().player;
-        Terms("AreaTitle/Hub", "The Hub", "UI/Grow", "Grow");
+        Terms("AreaTitle/Hub", "The Hub");
         SyncHandler.getGeneralData.currentAreaNameTerm = "AreaTitle/Hub";
         var altar = Go("Checkpoint Altar", null, false);
         altar.transform.position = new Vector3(50, 50, 0);
@@ -994,7 +994,7 @@ public class I_Gui
         var (upgrade, menu) = (GUI_Menu_UpgradeWindow.instance, GUI_CheckpointOptionsMenu.instance);
         var (animator, buttons) = (menu.GetComponent<Animator>(), (Button[])Get(menu, "panelButtons"));
         var (upgradeTalent, teleportTalent) = (Talent("Upgrade", 1), Talent("Teleport", 1));
-        Set(menu, "term_grow", "UI/Grow", "talentRequired_upgrade", upgradeTalent, "talentRequired_teleport", teleportTalent);
+        Set(menu, "talentRequired_upgrade", upgradeTalent, "talentRequired_teleport", teleportTalent);
         PlayerData_Talents.instance.SetTalentRank(upgradeTalent, 0);
         menu.OpenMenu();
         Assert.True(((GameObject)Get(menu, "graphicCarrier")).activeSelf && animator.GetCurrentAnimatorStateInfo(0).IsName("Fade In"));
@@ -1074,10 +1074,9 @@ public class I_Gui
     {
         Reset();
         World();
-        Terms("UI/HuntPoints", "hunt points");
         var mapGo = Go("Map Handler", null, false);
         var map = Widget<MapHandler>(mapGo, "revealGroupsCarriers", new System.Collections.Generic.Dictionary<string, Transform> { ["Cavity"] = Go("Cavity", mapGo.transform).transform });
-        var notes = Set(GUI_SpecialNotificationHandler.instance, "huntPointsTerm", "UI/HuntPoints");
+        var notes = GUI_SpecialNotificationHandler.instance;
         var animators = (Animator[])Get(notes, "notificationAnimators");
         HostInput.SetAxis("MoveDirection", 1);
         EngineLoop.Run(10);
