@@ -173,6 +173,8 @@ public sealed class GameWorld
 		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);
 		foreach (var o in new Object[] { look.GetComponent<CharacterScript_Player_Blackhole>(), look.GetComponent<CharacterScript_Player_Dash>(), look.GetComponentInChildren<Gameplay_HitablePoint>(true).gameObject })
 			Object.DestroyImmediate(o);
+		// It keeps the idle joint rotator: as a preview graphic, it poses its arms for the main weapon without a character.
+		SceneLoader.Set(look, "previewGraphic", true);
 		SceneLoader.Set(panel, "playerPreviewGraphicHandler", look);
 		foreach (var c in panel.getCanvasTransform.GetComponentsInChildren<MonoBehaviour>(true)) Wire(c, c.gameObject);
 		menu.SetActive(true);
@@ -243,6 +245,10 @@ public sealed class GameWorld
 		SceneLoader.Set(modules, "movementModulePrefab", Prefab("Movement Module", typeof(CharacterMovementHandler)));
 		SceneLoader.Set(modules, "edgeDistancerModule", Prefab("Edge Distancer Module", typeof(CharacterEdgeDistancerHandler)));
 		SceneLoader.Set(modules, "dashModulePrefab", Prefab("Dash Module", typeof(CharacterDashHandler)));
+		// A dash shakes the camera; a backstep less.
+		var dash = modules.getDashModulePrefab.GetComponent<CharacterDashHandler>();
+		SceneLoader.Set(dash, "dashShake_forward", new EZCameraShake.CameraShaker.ShakeParameters(1f, 2f, 0.1f, 0.5f));
+		SceneLoader.Set(dash, "dashShake_backward", new EZCameraShake.CameraShaker.ShakeParameters(0.5f, 2f, 0.1f, 0.5f));
 		var climb = Prefab("Climb Module", typeof(CharacterClimbHandler)).GetComponent<CharacterClimbHandler>();
 		var variations = Array.CreateInstance(typeof(CharacterClimbHandler).GetNestedType("ClimbVariation", BindingFlags.NonPublic), 1);
 		variations.SetValue(Row(variations.GetType().GetElementType(), ("stateName", "Climb")), 0);
@@ -251,6 +257,20 @@ public sealed class GameWorld
 		var heal = Prefab("Healing Module", typeof(CharacterRegenHandler)).GetComponent<CharacterRegenHandler>();
 		SceneLoader.Set(Action(heal, "regenAction", "Regen"), "regenCost", 1);
 		SceneLoader.Set(modules, "healingModulePrefab", heal.gameObject);
+		// The currency shard a drained corpse drops, flying to the player, who picks up the currency it carries.
+		var shard = Prefab("Currency Shard", typeof(Gameplay_CurrencyDrop)).GetComponent<Gameplay_CurrencyDrop>();
+		SceneLoader.Set(shard, "type", Enum.Parse(typeof(Gameplay_CurrencyDrop).GetNestedType("Type", BindingFlags.NonPublic), "CurrencyDrop"));
+		SceneLoader.Set(gp.getCombatParameters, "currencyShardPrefab", shard.gameObject);
+		// How much a weapon's power grows with its attribute, a row a scaling grade: the grade's own number, in percent.
+		var grades = (GlobalParameters.ItemParameters.ScalingFactor[])Enum.GetValues(typeof(GlobalParameters.ItemParameters.ScalingFactor));
+		SceneLoader.Set(gp.getItemParameters, "weaponScalingDatas", Array.ConvertAll(grades, f => (GlobalParameters.ItemParameters.WeaponScalingData)Row(typeof(GlobalParameters.ItemParameters.WeaponScalingData),
+			("factorType", f), ("factorAmount", (float)f), ("factorColor", Color.white))));
+		// The alluring ore a trade window shows for its offer to crack the player's own ores; cracking one is free.
+		SceneLoader.Set(gp.getItemParameters, "referenceAlluringOre", Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0));
+		// The points the grow menu spends to refund a talent or reset the attributes, counted in the player's inventory.
+		SceneLoader.Set(gp.getItemParameters, "refundPointItem", Item<Data_Item_Stackable>("Refund Point"));
+		// The weapons' idle arm poses: None, no pose (a weapon of another preset brings its row).
+		SceneLoader.Set(gp, "rotationPresetDatas", new[] { new CharacterScript_Character_IdleJointRotator.RotationPresetData() });
 		return gp;
 	}
 
@@ -270,6 +290,14 @@ public sealed class GameWorld
 			t.localPosition = Vector3.up * height;
 			sockets.Add((CharacterGraphicHandler.BodySocket)Row(typeof(CharacterGraphicHandler.BodySocket), ("socketName", socket), ("socketTransform", t)));
 		}
+		// The arms' joints, which the idle joint rotator poses as the main weapon's preset asks (at rest, none).
+		var rotator = g.gameObject.AddComponent<CharacterScript_Character_IdleJointRotator>();
+		foreach (var joint in new[] { "rightClaw", "rightShoulderRoll", "rightElbow", "rightWirst", "leftClaw", "leftShoulderRoll", "leftElbow", "leftWirst" })
+		{
+			var offset = Child(g.gameObject, joint, typeof(CharacterGraphicHandler_JointOffset)).GetComponent<CharacterGraphicHandler_JointOffset>();
+			offset.idleQuaternion = Quaternion.identity;
+			SceneLoader.Set(rotator, joint, offset);
+		}
 		var point = Child(g.gameObject, "Hitable Point", typeof(CapsuleCollider));
 		var capsule = point.GetComponent<CapsuleCollider>();
 		capsule.isTrigger = true;
@@ -284,11 +312,12 @@ public sealed class GameWorld
 			Stamina(ScriptableObject.CreateInstance<Character_CustomModule_PlayerAttributesHandler>()),
 			Absorb(ScriptableObject.CreateInstance<Character_CustomModule_Player_Absorb>()),
 			Parry(ScriptableObject.CreateInstance<Character_CustomModule_Player_Parry>()),
-			ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>(),
+			Talents(ScriptableObject.CreateInstance<Character_CustomModule_Player_TalentsHandler>()),
 			ScriptableObject.CreateInstance<Character_CustomModule_PassthroughHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_ReformHandler>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_Player_CameraHeightController>(),
 			ScriptableObject.CreateInstance<Character_CustomModule_PlayerController>(),
+			Draining(ScriptableObject.CreateInstance<Character_CustomModule_Player_CurrencyDraining>()),
 		};
 		foreach (var c in m.customModules) Wire(c, null);
 		return d;
@@ -298,6 +327,19 @@ public sealed class GameWorld
 	{
 		SceneLoader.Set(a, "_maximumStaminaPoints", new Character_CustomModule_PlayerAttributesHandler.Stat(100));
 		return a;
+	}
+
+	// The parry-block talent's repel damage, a value for each of a talent's three ranks: raw damage, and its scaling with Intensity.
+	static Character_CustomModule Talents(Character_CustomModule_Player_TalentsHandler t)
+	{
+		SceneLoader.Set(t, "damageAmounts_parryBlock", new[] { new Vector2(30, 1), new Vector2(40, 1.5f), new Vector2(50, 2) });
+		return t;
+	}
+
+	static Character_CustomModule Draining(Character_CustomModule_Player_CurrencyDraining d)
+	{
+		SceneLoader.Set(d, "drainEffectPrefab", Prefab("Drain Effect", typeof(ParticleSystem)));
+		return d;
 	}
 
 	static Character_CustomModule Absorb(Character_CustomModule_Player_Absorb a)
@@ -394,7 +436,8 @@ public sealed class GameWorld
 		kin.SetActive(true);
 		var notes = Scene("Special Notifications");
 		var shows = Many<Animator>(notes, "Notification", 4);
-		Part<GUI_SpecialNotificationHandler>(notes, ("notificationAnimators", shows), ("huntPointsText", Child(shows[2].gameObject, "Hunt Points Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()));
+		I2.Loc.LocalizationManager.AddTerm("English", "UI/HuntPoints", "hunt points");
+		Part<GUI_SpecialNotificationHandler>(notes, ("notificationAnimators", shows), ("huntPointsText", Child(shows[2].gameObject, "Hunt Points Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()), ("huntPointsTerm", "UI/HuntPoints"));
 		notes.SetActive(true);
 		var skip = Scene("Skip Timer", typeof(GUI_SkipTimer));
 		var group = (CanvasGroup)SceneLoader.Get(skip.GetComponent<GUI_SkipTimer>(), "canvasGroup");
@@ -429,8 +472,9 @@ public sealed class GameWorld
 			points[i] = Part<GUI_Menu_TeleportMenu_PointFrame>(frame, ("selectableComponent", frame.GetComponent<UnityEngine.UI.Button>()));
 		}
 		Part<GUI_Menu_TeleportMenu>(teleport, ("pointFrames", points), ("pageCountSprites", Many<UnityEngine.UI.Image>(teleport, "Page", 2)));
+		I2.Loc.LocalizationManager.AddTerm("English", "UI/Grow", "Grow");
 		Part<GUI_CheckpointOptionsMenu>(checkpoint, shown, ("graphicCarrier", shown), ("menuCarrier", buttons), ("panelCarriers", new[] { grow, upgradePanel, teleport }),
-			("panelButtons", Many<UnityEngine.UI.Button>(buttons, "Button", 3)), ("leaveButton", Child(buttons, "Leave", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>()));
+			("panelButtons", Many<UnityEngine.UI.Button>(buttons, "Button", 3)), ("leaveButton", Child(buttons, "Leave", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>()), ("term_grow", "UI/Grow"));
 		checkpoint.SetActive(true);
 
 		var dialog = Scene("Dialog Options", typeof(Animator));
@@ -535,6 +579,17 @@ public sealed class GameWorld
 		SceneLoader.Set(t, "talentID", name);
 		table.AddTalentToTable(name, t);
 		return t;
+	}
+
+	// An item asset, named by its name and ID.
+	static T Item<T>(string name, int price = 50) where T : Data_Item
+	{
+		var item = ScriptableObject.CreateInstance<T>();
+		item.name = name;
+		SceneLoader.Set(item, "itemID", name);
+		SceneLoader.Set(item, "itemName", name);
+		SceneLoader.Set(item, "priceValue", price);
+		return item;
 	}
 
 	// The parts a scene or prefab holds under an object: each null serialized reference to an engine part
