@@ -37,8 +37,9 @@ public sealed class GameWorld
 			EngineLoop.Step();
 	}
 
-	// The "Main Menu Scene": the save-slot screen (MainMenu_CharacterSelection, its three frames listing the save files, the
-	// delete confirmation), the options, the input and an event system, the first frame selected. Choosing a frame loads "Game".
+	// The "Main Menu Scene": the save-slot screen (MainMenu_CharacterSelection, its three frames listing the save files, each with
+	// its delete button, the delete confirmation with its Yes and No), the options, the input and an event system, the first frame
+	// selected. Choosing a frame loads "Game".
 	static void MainMenuScene()
 	{
 		Inputs();
@@ -46,7 +47,10 @@ public sealed class GameWorld
 			I2.Loc.LocalizationManager.AddTerm("English", term, text);
 		var menu = Scene("Main Menu", typeof(RewiredInputAdapter), typeof(UnityEngine.EventSystems.EventSystem), typeof(MainMenuHandler), typeof(MainMenu_CharacterSelection));
 		var selection = menu.GetComponent<MainMenu_CharacterSelection>();
-		((GameObject)SceneLoader.Get(selection, "deleteConfirmationWindow")).SetActive(false);
+		var window = (GameObject)SceneLoader.Get(selection, "deleteConfirmationWindow");
+		window.SetActive(false);
+		foreach (var (answer, delete) in new[] { ("Yes", true), ("No", false) })
+			Child(window, answer, typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(() => selection.ConfirmDeleteCharacter(delete));
 		SceneLoader.Set(selection, "gameSceneName", "Game");
 		var frames = new MainMenu_CharacterSelection_Frame[3];
 		for (int i = 0; i < frames.Length; i++)
@@ -54,6 +58,7 @@ public sealed class GameWorld
 			var go = Child(menu, "Frame " + (i + 1), typeof(UnityEngine.UI.Button)).gameObject;
 			var frame = frames[i] = go.AddComponent<MainMenu_CharacterSelection_Frame>();
 			SceneLoader.Set(frame, "selectableComponent", go.GetComponent<UnityEngine.UI.Button>());
+			Child(go, go.name + " Delete", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(frame.TryToDelete);
 			foreach (var (f, term) in new[] { ("levelTerm", "UI/Level"), ("hourTerm", "UI/Hour"), ("hoursTerm", "UI/Hours"), ("minuteTerm", "UI/Minute"), ("minutesTerm", "UI/Minutes"), ("firstAreaTerm", "AreaTitle/First Area") })
 				SceneLoader.Set(frame, f, term);
 			foreach (var (carrier, label) in new[] { ("isEmptryCarrier", "Empty"), ("isLockedCarrier", "Locked"), ("isFilledCarrier", null) })

@@ -81,7 +81,7 @@ public sealed class Host
 			var menu = GUI_ControlPanel.instance;
 			Put("menu", menu.getIsMenuOpen ? menu.getCanvasTransform.GetComponentsInChildren<Transform>().Skip(1).First(t => t.name.EndsWith(" Panel")).name : "closed");
 		}
-		else { shown.Remove("player"); shown.Remove("menu"); } // the main menu: its frames show as texts
+		else if (shown.ContainsKey("player")) shown.Clear(); // the Game left for the main menu (its frames show as texts) or the credits: their texts show whole
 		foreach (var t in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>().Concat<Component>(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>()))
 			Put("text " + t.name, t is TMPro.TMP_Text m ? m.text : ((UnityEngine.UI.Text)t).text);
 	}

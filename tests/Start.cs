@@ -45,7 +45,7 @@ public class Start
     }
 
     // The game opens at the main menu: three save-slot frames; clicking the first starts a new character under control,
-    // and returning to the menu shows its frame filled.
+    // and returning to the menu shows its frames again, the first filled. A frame's delete button asks first; Yes deletes.
     [Fact]
     public void Start_MainMenuChoosesACharacter()
     {
@@ -59,11 +59,30 @@ public class Start
         host.Feed("MoveDirection 1 30");
         Assert.StartsWith("player: at (1.", shown[^1]);
 
-        host.Feed("Settings");
-        for (int i = 0; i < 10; i++) host.Feed("");
-        host.Feed("click Return To Menu");
-        host.Feed("MoveDirection 0 70");
-        Assert.Equal(new[] { "text Frame 1 Level: Level 0", "text Frame 1 Area: First Area", "text Frame 2: Empty" }, shown.TakeLast(3));
+        // A button of the settings' main page, then the fade.
+        bool Settings(string button)
+        {
+            host.Feed("Settings");
+            for (int i = 0; i < 10; i++) host.Feed("");
+            host.Feed("click " + button);
+            return host.Feed("MoveDirection 0 70");
+        }
+        Settings("Return To Menu");
+        Assert.Equal(new[] { "text Frame 1 Level: Level 0", "text Frame 1 Area: First Area", "text Frame 2: Empty", "text Frame 3: Locked" }, shown.TakeLast(4));
+
+        host.Feed("click Frame 2");
+        Settings("Return To Menu");
+        var file = System.IO.Path.Combine(SyncHandler.getSaveFilesFolder, "Character 2" + SyncHandler.savingFormat);
+        host.Feed("click Frame 2 Delete");
+        host.Feed("click No");
+        Assert.True(System.IO.File.Exists(file));
+        host.Feed("click Frame 2 Delete");
+        host.Feed("click Yes");
+        Assert.False(System.IO.File.Exists(file));
+        Assert.Equal(new[] { "text Frame 2: Empty", "text Frame 3: Locked" }, shown.TakeLast(2));
+        host.Feed("click Frame 2 Delete"); // an empty frame has no character to delete
+        host.Feed("click Yes");
+        Assert.Equal("nothing active is named Yes", shown[^1]);
     }
 
     // The menus a player opens from the start close again on Cancel, through each panel's own handler.
