@@ -164,8 +164,9 @@ public sealed class GameWorld
 		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);
 		var mainOptions = Child(settings.gameObject, "Main Options").gameObject;
 		SceneLoader.Set(settings, "menus", new[] { mainOptions });
-		// Its main page's button back to the main menu, through the menu's SettingsManager (which outlives the closing panel).
+		// Its main page's buttons back to the main menu and out of the game, through the menu's SettingsManager (which outlives the closing panel).
 		Child(mainOptions, "Return To Menu", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu.AddComponent<SettingsManager>().ReturnToMenu);
+		Child(mainOptions, "Quit Game", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu.GetComponent<SettingsManager>().QuitGame);
 		var data = PlayerData();
 		// The player preview: the player's graphic without the parts only the player's own has (its scripts, its hitable point).
 		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);

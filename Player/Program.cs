@@ -13,7 +13,7 @@ public static class Program
 		var host = new Host(GameWorld.Build(Application.persistentDataPath, "Main Menu Scene"), Console.WriteLine);
 		for (string line; (line = Console.ReadLine()) != null;)
 			if (!host.Feed(line)) break;
-		EngineLoop.Quit();
+		if (!EngineLoop.quitRequested) EngineLoop.Quit(); // unless the game quit itself (Application.Quit)
 		return 0;
 	}
 }
@@ -35,7 +35,7 @@ public sealed class Host
 	// `Action [value] [frames]`: hold the action at value (default 1) for frames (default 1), then release it; several parts
 	// joined by ` + ` are pressed together, each released after its own frames, and the step runs until the longest ends;
 	// `click NAME [right]` clicks the first active object of that name, then runs one frame;
-	// an empty line runs one frame; `quit` ends. Returns false on quit.
+	// an empty line runs one frame; `quit` ends. Returns false on quit, and once the game has quit (Application.Quit).
 	public bool Feed(string line)
 	{
 		if (line.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() == "quit") return false;
@@ -49,7 +49,7 @@ public sealed class Host
 			else print("nothing active is named " + name);
 			EngineLoop.Step();
 			Show();
-			return true;
+			return !EngineLoop.quitRequested;
 		}
 		var parts = line.Split(" + ").Select(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0)
 			.Select(w => (action: w[0], value: w.Length > 1 ? float.Parse(w[1], CultureInfo.InvariantCulture) : 1, frames: w.Length > 2 ? int.Parse(w[2]) : 1)).ToArray();
@@ -57,10 +57,10 @@ public sealed class Host
 		for (int i = 0, last = parts.Length > 0 ? parts.Max(p => p.frames) : 1; i <= last; i++)
 		{
 			foreach (var p in parts) if (p.frames == i) Hold(p.action, 0);
-			if (i < last) EngineLoop.Step();
+			if (i < last && !EngineLoop.quitRequested) EngineLoop.Step();
 		}
 		Show();
-		return true;
+		return !EngineLoop.quitRequested;
 
 		static void Hold(string action, float value) { HostInput.SetAxis(action, value); HostInput.SetButton(action, value != 0); }
 	}

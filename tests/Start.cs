@@ -46,6 +46,7 @@ public class Start
 
     // The game opens at the main menu: three save-slot frames; clicking the first starts a new character under control,
     // and returning to the menu shows its frames again, the first filled. A frame's delete button asks first; Yes deletes.
+    // The settings' Quit Game ends the game.
     [Fact]
     public void Start_MainMenuChoosesACharacter()
     {
@@ -59,7 +60,7 @@ public class Start
         host.Feed("MoveDirection 1 30");
         Assert.StartsWith("player: at (1.", shown[^1]);
 
-        // A button of the settings' main page, then the fade.
+        // A button of the settings' main page, then the fade; false once the game has quit.
         bool Settings(string button)
         {
             host.Feed("Settings");
@@ -83,6 +84,13 @@ public class Start
         host.Feed("click Frame 2 Delete"); // an empty frame has no character to delete
         host.Feed("click Yes");
         Assert.Equal("nothing active is named Yes", shown[^1]);
+
+        // The settings' Quit Game: after the fade the game quits, saving, which ends the host's input.
+        file = System.IO.Path.Combine(SyncHandler.getSaveFilesFolder, "Character 1" + SyncHandler.savingFormat);
+        var saved = System.IO.File.GetLastWriteTimeUtc(file);
+        host.Feed("click Frame 1");
+        Assert.False(Settings("Quit Game"));
+        Assert.True(System.IO.File.GetLastWriteTimeUtc(file) > saved);
     }
 
     // The menus a player opens from the start close again on Cancel, through each panel's own handler.

@@ -19,6 +19,7 @@ namespace UnityEngine
 		internal static readonly List<Action> ops = new();
 		internal sealed class Inv { internal MonoBehaviour mb; internal string name; internal float at, rate; }
 		public static bool quitRequested { get; private set; }
+		internal static bool quitAtFrameEnd; // Application.Quit: the player quits once the frame ends
 		public static bool pendingOperations => ops.Count > 0; // async scene loads and unloads, done at the next frame's start
 
 		public static void Run(int frames, float dt = 1f / 60f) { for (int i = 0; i < frames && !quitRequested; i++) Step(dt); }
@@ -58,6 +59,7 @@ namespace UnityEngine
 			Resume(c => c.wait is WaitForEndOfFrame);
 			for (var due = Due(); due.Length > 0; due = Due()) foreach (var d in due) Kill(d.o);
 			behaviours.RemoveAll(b => b.destroyed);
+			if (quitAtFrameEnd) Quit();
 		}
 		static (Object o, float at)[] Due()
 		{
@@ -74,7 +76,7 @@ namespace UnityEngine
 			foreach (var a in Resources.assets.Values.ToArray()) Kill(a);
 			Resources.assets.Clear(); PlayerPrefs.prefs = null;
 			SceneManager.Reset(); Time.Reset(); HostInput.ClearAll();
-			quitRequested = false;
+			quitRequested = quitAtFrameEnd = false;
 		}
 		public static void Quit()
 		{

@@ -33,7 +33,7 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 		public static readonly List<string> openedURLs = new();
 		public static void OpenURL(string url) => openedURLs.Add(url);
-		public static void Quit() => EngineLoop.Quit();
+		public static void Quit() => EngineLoop.quitAtFrameEnd = true;
 	}
 
 	public static class PlayerPrefs
