@@ -25,6 +25,7 @@ public sealed class GameWorld
 		var w = new GameWorld();
 		SceneLoader.Register("Game", w.BuildScene);
 		SceneLoader.Register("Main Menu Scene", MainMenuScene);
+		SceneLoader.Register("Credits Scene", CreditsScene);
 		SceneManager.LoadScene(scene);
 		if (scene == "Game") w.Open();
 		return w;
@@ -78,6 +79,24 @@ public sealed class GameWorld
 		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(frames[0].gameObject);
 	}
 
+	// The "Credits Scene", loaded at the game's end (GameHandler.GameFinished), in place of the Game: the credits (their animator,
+	// rolling text and music playing), the acceleration indicator, the options after a finished game (`Continue Playing`, selected
+	// first, and `Return To Main Menu`), the fade screen, the input and an event system.
+	static void CreditsScene()
+	{
+		Inputs();
+		Scene("Fade Screen", typeof(GUI_FadeScreenHandler)).SetActive(true);
+		var go = Scene("Credits", typeof(RewiredInputAdapter), typeof(UnityEngine.EventSystems.EventSystem));
+		var next = Child(go, "Continue Playing", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+		var back = Child(go, "Return To Main Menu", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+		var credits = Part<Gameplay_CreditsScreen>(go, ("optionToSelect", next.gameObject));
+		next.onClick.AddPersistentListener(credits.Button_ContinuePlaying);
+		back.onClick.AddPersistentListener(credits.Button_ReturnToMainMenu);
+		Child(((Animator)SceneLoader.Get(credits, "creditsAnimator")).gameObject, "Credits Roll", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>().text = "Credits";
+		((AudioSource)SceneLoader.Get(credits, "music")).Play();
+		go.SetActive(true);
+	}
+
 	// The "Options" object both scenes hold (GameOptions, live: it reads and writes options.ini).
 	static GameOptions Options()
 	{
@@ -112,6 +131,17 @@ public sealed class GameWorld
 		var start = Child(managers, "Game Starting Point");
 		start.position = Vector3.up;
 		SceneLoader.Set(managers.GetComponent<LevelManager>(), "gameStartingPoint", start);
+		// The game's ending: its flag and the two ending achievements.
+		var ending = ScriptableObject.CreateInstance<GlobalSyncerFlag>();
+		ending.name = "Game Ending";
+		SceneLoader.Set(managers.GetComponent<GameHandler>(), "gsf_gameEnding", ending);
+		foreach (var (f, id) in new[] { ("achiev_ending_kinship", "ENDING_KINSHIP"), ("achiev_ending_weakness", "ENDING_WEAKNESS") })
+		{
+			var a = ScriptableObject.CreateInstance<Data_Achievement>();
+			a.name = id;
+			SceneLoader.Set(a, "defaultID", id);
+			SceneLoader.Set(managers.GetComponent<GameHandler>(), f, a);
+		}
 		SceneLoader.Set(managers.GetComponent<EffectHandler>(), "lightningPrefab", Prefab("Lightning", typeof(Effect_Lightning)));
 		foreach (var f in new[] { "hintPS_unparryable", "hintPS_pullable" })
 			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, Prefab(f, typeof(ParticleSystem)));

@@ -210,16 +210,12 @@ public class E_Bosses
 		var w = World();
 		var (enc, shidra, flag) = Shidra(0);
 		var intro = ShidraIntro(w, enc, shidra, flag);
-		var ending = Flag("Game Ending");
-		foreach (var (f, v) in new (string, object)[] { ("gsf_gameEnding", ending), ("achiev_ending_kinship", Asset<Data_Achievement>()), ("achiev_ending_weakness", Asset<Data_Achievement>()) })
-			SceneLoader.Set(GameHandler.instance, f, v);
-		SceneLoader.Register("Credits Scene", () => { });
 		EngineLoop.Run(10);
 		intro.InteractCommand();
 		Until(() => (int)SceneLoader.Get(intro, "repelFailCount") == 3, 3000, "ContinueDialog");
 		Assert.True((bool)SceneLoader.Get(intro, "didShowFailTooltipMessage"));
 		Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Credits Scene", 4000, "ContinueDialog");
-		Assert.Equal(1, ending.GetFlagValue());
+		Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Game Ending"));
 		Assert.Equal(0, flag.GetFlagValue());
 		NoErrors();
 	}

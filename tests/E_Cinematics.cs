@@ -28,33 +28,15 @@ public class E_Cinematics
 
 	static void Frames(float seconds) => EngineLoop.Run(Mathf.CeilToInt(seconds * 60));
 
-	// The credits scene: the screen's animator, music and widgets, its fade screen.
-	static Gameplay_CreditsScreen credits;
-	static GlobalSyncerFlag Finishing()
-	{
-		var ending = Asset<GlobalSyncerFlag>("Game Ending");
-		foreach (var (f, v) in new (string, object)[] { ("gsf_gameEnding", ending), ("achiev_ending_kinship", Asset<Data_Achievement>("Kinship")), ("achiev_ending_weakness", Asset<Data_Achievement>("Weakness")) })
-			SceneLoader.Set(GameHandler.instance, f, v);
-		SceneLoader.Register("Credits Scene", CreditsScene);
-		return ending;
-	}
-	static T Asset<T>(string name) where T : ScriptableObject { var a = ScriptableObject.CreateInstance<T>(); a.name = name; return a; }
-	static void CreditsScene()
-	{
-		Scene<GUI_FadeScreenHandler>("Fade Screen");
-		credits = Scene<Gameplay_CreditsScreen>("Credits");
-		SceneLoader.Set(credits, "music", credits.gameObject.AddComponent<AudioSource>());
-	}
-
 	[Fact]
 	public void E22_CreditsScreen()
 	{
 		World();
-		var ending = Finishing();
 		GameHandler.instance.GameFinished(1);
-		Assert.Equal(1, ending.GetFlagValue());
+		Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Game Ending"));
 		EngineLoop.Run(2);
 		Assert.Equal("Credits Scene", SceneManager.GetActiveScene().name);
+		var credits = UnityEngine.Object.FindObjectOfType<Gameplay_CreditsScreen>();
 		var anim = (Animator)SceneLoader.Get(credits, "creditsAnimator");
 		var indicator = (GameObject)SceneLoader.Get(credits, "accelerationIndicator");
 		credits.EnableAcceleration();
@@ -79,7 +61,6 @@ public class E_Cinematics
 	public void E22_CreditsAfterTheKinshipEndingOfferToContinue()
 	{
 		World();
-		Finishing();
 		GameHandler.instance.GameFinished(0);
 		EngineLoop.Run(2);
 		Assert.True(Gameplay_CreditsScreen.gameFinished);
@@ -87,7 +68,7 @@ public class E_Cinematics
 		Frames(1.5f);
 		HostInput.SetKey(KeyCode.Escape, false);
 		Assert.Equal("Credits Scene", SceneManager.GetActiveScene().name);
-		credits.Button_ContinuePlaying();
+		UnityEngine.EventSystems.EventSystemHost.Click(GameObject.Find("Continue Playing"));
 		Frames(1.5f);
 		Assert.Equal("Game", SceneManager.GetActiveScene().name);
 		Assert.Empty(errors);
@@ -199,7 +180,6 @@ public class E_Cinematics
 	public void E19_Epilogue()
 	{
 		var w = World();
-		Finishing();
 		var cam = Camera.main.GetComponent<Animator>();
 		var point = new GameObject("Player Point").transform;
 		point.position = new Vector3(20, 3, 0);

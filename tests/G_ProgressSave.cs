@@ -423,9 +423,6 @@ public class G_ProgressSave
         Assert.False(GameHandler.instance.testMode);
         Assert.False(w.player.invincible);
 
-        var ending = Asset<GlobalSyncerFlag>("Game Ending");
-        SceneLoader.Set(GameHandler.instance, "gsf_gameEnding", ending);
-        SceneLoader.Set(GameHandler.instance, "achiev_ending_kinship", Asset<Data_Achievement>("Kinship", ("defaultID", "ENDING_KINSHIP")));
         EngineLoop.Run(70);
         GameHandler.instance.GameFinished(0);
         EngineLoop.Step();
