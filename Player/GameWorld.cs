@@ -25,6 +25,7 @@ public sealed class GameWorld
 		var w = new GameWorld();
 		SceneLoader.Register("Game", w.BuildScene);
 		SceneLoader.Register("Main Menu Scene", MainMenuScene);
+		SceneLoader.Register("Credits Scene", CreditsScene);
 		SceneManager.LoadScene(scene);
 		if (scene == "Game") w.Open();
 		return w;
@@ -37,8 +38,9 @@ public sealed class GameWorld
 			EngineLoop.Step();
 	}
 
-	// The "Main Menu Scene": the save-slot screen (MainMenu_CharacterSelection, its three frames listing the save files, the
-	// delete confirmation), the options, the input and an event system, the first frame selected. Choosing a frame loads "Game".
+	// The "Main Menu Scene": the save-slot screen (MainMenu_CharacterSelection, its three frames listing the save files, each with
+	// its delete button, the delete confirmation with its Yes and No), the options, the input and an event system, the first frame
+	// selected. Choosing a frame loads "Game".
 	static void MainMenuScene()
 	{
 		Inputs();
@@ -46,7 +48,10 @@ public sealed class GameWorld
 			I2.Loc.LocalizationManager.AddTerm("English", term, text);
 		var menu = Scene("Main Menu", typeof(RewiredInputAdapter), typeof(UnityEngine.EventSystems.EventSystem), typeof(MainMenuHandler), typeof(MainMenu_CharacterSelection));
 		var selection = menu.GetComponent<MainMenu_CharacterSelection>();
-		((GameObject)SceneLoader.Get(selection, "deleteConfirmationWindow")).SetActive(false);
+		var window = (GameObject)SceneLoader.Get(selection, "deleteConfirmationWindow");
+		window.SetActive(false);
+		foreach (var (answer, delete) in new[] { ("Yes", true), ("No", false) })
+			Child(window, answer, typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(() => selection.ConfirmDeleteCharacter(delete));
 		SceneLoader.Set(selection, "gameSceneName", "Game");
 		var frames = new MainMenu_CharacterSelection_Frame[3];
 		for (int i = 0; i < frames.Length; i++)
@@ -54,6 +59,7 @@ public sealed class GameWorld
 			var go = Child(menu, "Frame " + (i + 1), typeof(UnityEngine.UI.Button)).gameObject;
 			var frame = frames[i] = go.AddComponent<MainMenu_CharacterSelection_Frame>();
 			SceneLoader.Set(frame, "selectableComponent", go.GetComponent<UnityEngine.UI.Button>());
+			Child(go, go.name + " Delete", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(frame.TryToDelete);
 			foreach (var (f, term) in new[] { ("levelTerm", "UI/Level"), ("hourTerm", "UI/Hour"), ("hoursTerm", "UI/Hours"), ("minuteTerm", "UI/Minute"), ("minutesTerm", "UI/Minutes"), ("firstAreaTerm", "AreaTitle/First Area") })
 				SceneLoader.Set(frame, f, term);
 			foreach (var (carrier, label) in new[] { ("isEmptryCarrier", "Empty"), ("isLockedCarrier", "Locked"), ("isFilledCarrier", null) })
@@ -73,6 +79,24 @@ public sealed class GameWorld
 		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(frames[0].gameObject);
 	}
 
+	// The "Credits Scene", loaded at the game's end (GameHandler.GameFinished), in place of the Game: the credits (their animator,
+	// rolling text and music playing), the acceleration indicator, the options after a finished game (`Continue Playing`, selected
+	// first, and `Return To Main Menu`), the fade screen, the input and an event system.
+	static void CreditsScene()
+	{
+		Inputs();
+		Scene("Fade Screen", typeof(GUI_FadeScreenHandler)).SetActive(true);
+		var go = Scene("Credits", typeof(RewiredInputAdapter), typeof(UnityEngine.EventSystems.EventSystem));
+		var next = Child(go, "Continue Playing", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+		var back = Child(go, "Return To Main Menu", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+		var credits = Part<Gameplay_CreditsScreen>(go, ("optionToSelect", next.gameObject));
+		next.onClick.AddPersistentListener(credits.Button_ContinuePlaying);
+		back.onClick.AddPersistentListener(credits.Button_ReturnToMainMenu);
+		Child(((Animator)SceneLoader.Get(credits, "creditsAnimator")).gameObject, "Credits Roll", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>().text = "Credits";
+		((AudioSource)SceneLoader.Get(credits, "music")).Play();
+		go.SetActive(true);
+	}
+
 	// The "Options" object both scenes hold (GameOptions, live: it reads and writes options.ini).
 	static GameOptions Options()
 	{
@@ -85,7 +109,7 @@ public sealed class GameWorld
 	void BuildScene()
 	{
 		Inputs();
-		// The hashtables that a save's items, talents and hunts load back through, holding the start's own; a level's content enters its own.
+		// The hashtables that a save's items, talents and hunts load back through, holding the start's own items; a level's content enters its own.
 		Resources.Register("Internal/Hashtables/Hashtable Items", ScriptableObject.CreateInstance<Hashtable_Items>());
 		Resources.Register("Internal/Hashtables/Hashtable Talents", ScriptableObject.CreateInstance<Hashtable_Talents>());
 		Resources.Register("Internal/Hashtables/Hashtable Families", ScriptableObject.CreateInstance<Hashtable_Families>());
@@ -114,6 +138,17 @@ public sealed class GameWorld
 		SceneLoader.Set(managers.GetComponent<GameHandler>(), "nervepassPoint", new[] { start });
 		// Shockwaves reach characters, props (on the default layers) and the pieces they break into.
 		SceneLoader.Set(managers.GetComponent<ShockwaveEffectHandler>(), "shockwaveAffectedLayers", (LayerMask)Mask("Default", "Default (Unsafe)", "Default (Ignore Ghost)", "Character", "CharacterGhost", "Effects"));
+		// The game's ending: its flag and the two ending achievements.
+		var ending = ScriptableObject.CreateInstance<GlobalSyncerFlag>();
+		ending.name = "Game Ending";
+		SceneLoader.Set(managers.GetComponent<GameHandler>(), "gsf_gameEnding", ending);
+		foreach (var (f, id) in new[] { ("achiev_ending_kinship", "ENDING_KINSHIP"), ("achiev_ending_weakness", "ENDING_WEAKNESS") })
+		{
+			var a = ScriptableObject.CreateInstance<Data_Achievement>();
+			a.name = id;
+			SceneLoader.Set(a, "defaultID", id);
+			SceneLoader.Set(managers.GetComponent<GameHandler>(), f, a);
+		}
 		SceneLoader.Set(managers.GetComponent<EffectHandler>(), "lightningPrefab", Prefab("Lightning", typeof(Effect_Lightning)));
 		foreach (var f in new[] { "hintPS_unparryable", "hintPS_pullable" })
 			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, Prefab(f, typeof(ParticleSystem)));
@@ -166,8 +201,9 @@ public sealed class GameWorld
 		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);
 		var mainOptions = Child(settings.gameObject, "Main Options").gameObject;
 		SceneLoader.Set(settings, "menus", new[] { mainOptions });
-		// Its main page's button back to the main menu, through the menu's SettingsManager (which outlives the closing panel).
+		// Its main page's buttons back to the main menu and out of the game, through the menu's SettingsManager (which outlives the closing panel).
 		Child(mainOptions, "Return To Menu", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu.AddComponent<SettingsManager>().ReturnToMenu);
+		Child(mainOptions, "Quit Game", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu.GetComponent<SettingsManager>().QuitGame);
 		var data = PlayerData();
 		// The player preview: the player's graphic without the parts only the player's own has (its scripts, its hitable point).
 		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);
@@ -373,7 +409,7 @@ public sealed class GameWorld
 	{
 		ReInput.HostReset();
 		foreach (var (category, actions) in new[] {
-			("Gameplay", "MoveDirection=D/A LookHeight=W/S Parry=Q Pull=F Dash=LeftShift ActionMain=J ActionSecond=K Jump=Space Walk=LeftAlt SwitchWeapon=Tab Interact=E Heal=R Map=M Inventory=I TalentTree=T Settings=P HideHUD=H UseActionBar1=Alpha1 UseActionBar2=Alpha2 UseActionBar3=Alpha3 UseActionBar4=Alpha4"),
+			("Gameplay", "Cancel=Escape MoveDirection=D/A LookHeight=W/S Parry=Q Pull=F Dash=LeftShift ActionMain=J ActionSecond=K Jump=Space Walk=LeftAlt SwitchWeapon=Tab Interact=E Heal=R Map=M Inventory=I TalentTree=T Settings=P HideHUD=H UseActionBar1=Alpha1 UseActionBar2=Alpha2 UseActionBar3=Alpha3 UseActionBar4=Alpha4"),
 			("Menu", "Cancel=Escape Submit=Return Jump=Space Inventory=I Map=M TalentTree=T Settings=P NextCategory=X PreviousCategory=Z MenuPanelNext=V MenuPanelPrevious=C Info=G ZoomIn=Home ZoomOut=End Toggle=B Horizontal=RightArrow/LeftArrow Vertical=UpArrow/DownArrow Modifier=LeftControl ScrollUp=PageUp ScrollDown=PageDown ContinueDialog=Space") })
 		{
 			var map = ReInput.HostAddDefaultMap(ControllerType.Keyboard, category);
@@ -567,21 +603,16 @@ public sealed class GameWorld
 		return go.transform;
 	}
 
-	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired): one asset an ID,
-	// listed in the talents' hashtable.
+	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired).
 	static Data_Talent Talent(string name)
 	{
-		var table = Hashtable_Talents.getHashtable;
-		var t = table.GetTalentByID(name);
-		if (t) return t;
-		t = ScriptableObject.CreateInstance<Data_Talent>();
+		var t = ScriptableObject.CreateInstance<Data_Talent>();
 		t.name = name;
 		SceneLoader.Set(t, "talentID", name);
-		table.AddTalentToTable(name, t);
 		return t;
 	}
 
-	// An item asset, named by its name and ID.
+	// An item asset, named by its name and ID, listed in the items' hashtable.
 	static T Item<T>(string name, int price = 50) where T : Data_Item
 	{
 		var item = ScriptableObject.CreateInstance<T>();
@@ -589,6 +620,7 @@ public sealed class GameWorld
 		SceneLoader.Set(item, "itemID", name);
 		SceneLoader.Set(item, "itemName", name);
 		SceneLoader.Set(item, "priceValue", price);
+		Hashtable_Items.getHashtable.AddItemToTable(name, item);
 		return item;
 	}
 

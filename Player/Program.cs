@@ -13,7 +13,7 @@ public static class Program
 		var host = new Host(GameWorld.Build(Application.persistentDataPath, "Main Menu Scene"), Console.WriteLine);
 		for (string line; (line = Console.ReadLine()) != null;)
 			if (!host.Feed(line)) break;
-		EngineLoop.Quit();
+		if (!EngineLoop.quitRequested) EngineLoop.Quit(); // unless the game quit itself (Application.Quit)
 		return 0;
 	}
 }
@@ -35,7 +35,7 @@ public sealed class Host
 	// `Action [value] [frames]`: hold the action at value (default 1) for frames (default 1), then release it; several parts
 	// joined by ` + ` are pressed together, each released after its own frames, and the step runs until the longest ends;
 	// `click NAME [right]` clicks the first active object of that name, then runs one frame;
-	// an empty line runs one frame; `quit` ends. Returns false on quit.
+	// an empty line runs one frame; `quit` ends. Returns false on quit, and once the game has quit (Application.Quit).
 	public bool Feed(string line)
 	{
 		if (line.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() == "quit") return false;
@@ -49,7 +49,7 @@ public sealed class Host
 			else print("nothing active is named " + name);
 			EngineLoop.Step();
 			Show();
-			return true;
+			return !EngineLoop.quitRequested;
 		}
 		var parts = line.Split(" + ").Select(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0)
 			.Select(w => (action: w[0], value: w.Length > 1 ? float.Parse(w[1], CultureInfo.InvariantCulture) : 1, frames: w.Length > 2 ? int.Parse(w[2]) : 1)).ToArray();
@@ -57,10 +57,10 @@ public sealed class Host
 		for (int i = 0, last = parts.Length > 0 ? parts.Max(p => p.frames) : 1; i <= last; i++)
 		{
 			foreach (var p in parts) if (p.frames == i) Hold(p.action, 0);
-			if (i < last) EngineLoop.Step();
+			if (i < last && !EngineLoop.quitRequested) EngineLoop.Step();
 		}
 		Show();
-		return true;
+		return !EngineLoop.quitRequested;
 
 		static void Hold(string action, float value) { HostInput.SetAxis(action, value); HostInput.SetButton(action, value != 0); }
 	}
@@ -81,7 +81,7 @@ public sealed class Host
 			var menu = GUI_ControlPanel.instance;
 			Put("menu", menu.getIsMenuOpen ? menu.getCanvasTransform.GetComponentsInChildren<Transform>().Skip(1).First(t => t.name.EndsWith(" Panel")).name : "closed");
 		}
-		else { shown.Remove("player"); shown.Remove("menu"); } // the main menu: its frames show as texts
+		else if (shown.ContainsKey("player")) shown.Clear(); // the Game left for the main menu (its frames show as texts) or the credits: their texts show whole
 		foreach (var t in UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>().Concat<Component>(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>()))
 			Put("text " + t.name, t is TMPro.TMP_Text m ? m.text : ((UnityEngine.UI.Text)t).text);
 	}

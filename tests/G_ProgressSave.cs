@@ -231,6 +231,7 @@ public class G_ProgressSave
         Assert.Equal(1, PlayerData_Talents.instance.GetTalentRank(talent));
         Assert.Equal(new[] { "0/-1", "1/0" }, told);
         Assert.Equal(1, SyncHandler.getGeneralData.count_greatPreyConsumed);
+        PlayerData_Inventory.instance.GiveItem(GlobalParameters.instance.getItemParameters.getRefundPointItem, 2); // the start's own item, in its hashtable
         EngineLoop.Run(100);
         EngineLoop.Quit();
 
@@ -238,6 +239,7 @@ public class G_ProgressSave
         talent = Profile_Family_By("Vulture").linkedTalent;
         Assert.Equal(1, PlayerData_Talents.instance.GetTalentRank(talent));
         Assert.Equal(1, Profile_Family_By("Vulture").getAbsorbCount);
+        Assert.Equal(2, PlayerData_Inventory.instance.getRefundPointsCount);
         PlayerData_Talents.instance.Reset();
         Assert.False(PlayerData_Talents.instance.IsTalentAquired(talent));
         Assert.True(PlayerData_Talents.instance.IsTalentAquired(null));
@@ -416,9 +418,6 @@ public class G_ProgressSave
         Assert.False(GameHandler.instance.testMode);
         Assert.False(w.player.invincible);
 
-        var ending = Asset<GlobalSyncerFlag>("Game Ending");
-        SceneLoader.Set(GameHandler.instance, "gsf_gameEnding", ending);
-        SceneLoader.Set(GameHandler.instance, "achiev_ending_kinship", Asset<Data_Achievement>("Kinship", ("defaultID", "ENDING_KINSHIP")));
         EngineLoop.Run(70);
         GameHandler.instance.GameFinished(0);
         EngineLoop.Step();
