@@ -51,7 +51,7 @@ public sealed class GameWorld
 		var window = (GameObject)SceneLoader.Get(selection, "deleteConfirmationWindow");
 		window.SetActive(false);
 		foreach (var (answer, delete) in new[] { ("Yes", true), ("No", false) })
-			Child(window, answer, typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(() => selection.ConfirmDeleteCharacter(delete));
+			Button(window, answer, () => selection.ConfirmDeleteCharacter(delete));
 		SceneLoader.Set(selection, "gameSceneName", "Game");
 		var frames = new MainMenu_CharacterSelection_Frame[3];
 		for (int i = 0; i < frames.Length; i++)
@@ -59,7 +59,7 @@ public sealed class GameWorld
 			var go = Child(menu, "Frame " + (i + 1), typeof(UnityEngine.UI.Button)).gameObject;
 			var frame = frames[i] = go.AddComponent<MainMenu_CharacterSelection_Frame>();
 			SceneLoader.Set(frame, "selectableComponent", go.GetComponent<UnityEngine.UI.Button>());
-			Child(go, go.name + " Delete", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(frame.TryToDelete);
+			Button(go, go.name + " Delete", frame.TryToDelete);
 			foreach (var (f, term) in new[] { ("levelTerm", "UI/Level"), ("hourTerm", "UI/Hour"), ("hoursTerm", "UI/Hours"), ("minuteTerm", "UI/Minute"), ("minutesTerm", "UI/Minutes"), ("firstAreaTerm", "AreaTitle/First Area") })
 				SceneLoader.Set(frame, f, term);
 			foreach (var (carrier, label) in new[] { ("isEmptryCarrier", "Empty"), ("isLockedCarrier", "Locked"), ("isFilledCarrier", null) })
@@ -202,8 +202,9 @@ public sealed class GameWorld
 		var mainOptions = Child(settings.gameObject, "Main Options").gameObject;
 		SceneLoader.Set(settings, "menus", new[] { mainOptions });
 		// Its main page's buttons back to the main menu and out of the game, through the menu's SettingsManager (which outlives the closing panel).
-		Child(mainOptions, "Return To Menu", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu.AddComponent<SettingsManager>().ReturnToMenu);
-		Child(mainOptions, "Quit Game", typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu.GetComponent<SettingsManager>().QuitGame);
+		var settingsManager = menu.AddComponent<SettingsManager>();
+		Button(mainOptions, "Return To Menu", settingsManager.ReturnToMenu);
+		Button(mainOptions, "Quit Game", settingsManager.QuitGame);
 		var data = PlayerData();
 		// The player preview: the player's graphic without the parts only the player's own has (its scripts, its hitable point).
 		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);
@@ -264,11 +265,9 @@ public sealed class GameWorld
 		areas.SetValue(Row(cp, ("areaNameTerm", "AreaTitle/First Area"), ("checkpointPosition", Vector3.up), ("areaSprite", Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero))), 0);
 		SceneLoader.Set(gp.getReferences, "checkpointsData", areas);
 		// The camera shake presets, each as strong as its name says (magnitude, roughness, fade in, fade out); the long ones fade out slowly.
-		var shakes = new System.Collections.Generic.List<GlobalParameters.CameraShakeParameters.ShakeEvents>();
-		foreach (var (preset, magnitude) in new[] { ("VeryWeak", 0.5f), ("Weak", 1f), ("Medium", 2f), ("Strong", 3f), ("VeryStrong", 4f), ("VeryStrongPlus", 5f), ("Massive", 6f), ("Long_Weak", 1f), ("Long_Medium", 2f), ("Long_Strong", 3f) })
-			shakes.Add((GlobalParameters.CameraShakeParameters.ShakeEvents)Row(typeof(GlobalParameters.CameraShakeParameters.ShakeEvents), ("shakePreset", Enum.Parse<GlobalParameters.CameraShakeParameters.ShakePreset>(preset)),
-				("shakeParameters", new EZCameraShake.CameraShaker.ShakeParameters(magnitude, 4, 0.1f, preset.StartsWith("Long") ? 2f : 0.5f))));
-		SceneLoader.Set(gp.getCameraShakeParameters, "shakeEvents", shakes.ToArray());
+		var shakes = new[] { ("VeryWeak", 0.5f), ("Weak", 1f), ("Medium", 2f), ("Strong", 3f), ("VeryStrong", 4f), ("VeryStrongPlus", 5f), ("Massive", 6f), ("Long_Weak", 1f), ("Long_Medium", 2f), ("Long_Strong", 3f) };
+		SceneLoader.Set(gp.getCameraShakeParameters, "shakeEvents", Array.ConvertAll(shakes, s => (GlobalParameters.CameraShakeParameters.ShakeEvents)Row(typeof(GlobalParameters.CameraShakeParameters.ShakeEvents),
+			("shakePreset", Enum.Parse<GlobalParameters.CameraShakeParameters.ShakePreset>(s.Item1)), ("shakeParameters", new EZCameraShake.CameraShaker.ShakeParameters(s.Item2, 4, 0.1f, s.Item1.StartsWith("Long") ? 2f : 0.5f)))));
 		object falling = gp.getFallingParameters;
 		foreach (var (f, v) in new[] { ("criticalFall_damagingHeight", 8f), ("criticalFall_damageHeight_damageAmount", 0.1f), ("criticalFall_damagingHeight2", 12f),
 			("criticalFall_damageHeight2_damageAmount", 0.25f), ("criticalFall_damagingHeight3", 16f), ("criticalFall_damageHeight3_damageAmount", 0.5f),
@@ -602,6 +601,10 @@ public sealed class GameWorld
 		if (component != null) go.AddComponent(component);
 		return go.transform;
 	}
+
+	// A button child of parent whose click calls click.
+	static void Button(GameObject parent, string name, UnityEngine.Events.UnityAction click) =>
+		Child(parent, name, typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(click);
 
 	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired).
 	static Data_Talent Talent(string name)

@@ -41,14 +41,6 @@ public class F_ItemsInventory
         return world;
     }
 
-    static GlobalParameters Parameters()
-    {
-        var gp = World().parameters;
-        I2.Loc.LocalizationManager.ClearTerms();
-        I2.Loc.LocalizationManager.AddTerm("English", "Item/Categories/Weapon", "Weapon");
-        return gp;
-    }
-
     static object Boxed(object value, params object[] fields)
     {
         for (int i = 0; i < fields.Length; i += 2) SceneLoader.Set(value, (string)fields[i], fields[i + 1]);
@@ -165,7 +157,9 @@ public class F_ItemsInventory
     [Fact]
     public void F11_ItemPreviewPanel()
     {
-        var gp = Parameters();
+        World();
+        I2.Loc.LocalizationManager.ClearTerms();
+        I2.Loc.LocalizationManager.AddTerm("English", "Item/Categories/Weapon", "Weapon");
         var strength = ScriptableObject.CreateInstance<Data_Attribute>();
         SceneLoader.Set(strength, "spriteIndex", 3);
         ((SortedDictionary<int, float>)SceneLoader.Get(strength, "modifiersThresholdValues")).Add(99, 2f);
