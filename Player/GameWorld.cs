@@ -149,6 +149,11 @@ public sealed class GameWorld
 			SceneLoader.Set(a, "defaultID", id);
 			SceneLoader.Set(managers.GetComponent<GameHandler>(), f, a);
 		}
+		// Destroying the vessel on the ground (the settings' Destroy Vessel): a consumable never used up, whose action plays the state whose clip's event kills.
+		var destroy = ScriptableObject.CreateInstance<Data_Item_Consumable>();
+		destroy.name = "Destroy Vessel";
+		SceneLoader.Set(destroy, "consumedOnUse", false);
+		SceneLoader.Set(managers.GetComponent<GameHandler>(), "destroyVesselConsumable", Action(destroy, "action", "Destroy Vessel"));
 		SceneLoader.Set(managers.GetComponent<EffectHandler>(), "lightningPrefab", Prefab("Lightning", typeof(Effect_Lightning)));
 		foreach (var f in new[] { "hintPS_unparryable", "hintPS_pullable" })
 			SceneLoader.Set(managers.GetComponent<EffectHandler>(), f, Prefab(f, typeof(ParticleSystem)));
@@ -197,7 +202,21 @@ public sealed class GameWorld
 		SceneLoader.Set(inventory, "bagItems", bag);
 		SceneLoader.Set(inventory, "equipmentItems", equipment);
 		var map = menu.GetComponentInChildren<MapDrag>(true).gameObject;
-		SceneLoader.Set(map.AddComponent<MapMarkers>(), "gsf_showAttractionLine", ScriptableObject.CreateInstance<GlobalSyncerFlag>());
+		var markers = Wire(map.AddComponent<MapMarkers>(), map);
+		SceneLoader.Set(markers, "gsf_showAttractionLine", ScriptableObject.CreateInstance<GlobalSyncerFlag>());
+		// The custom markers a new game gives: a prefab each, and in the marker panel a row each, its button placing one and the count left.
+		var markerPanel = ((Animator)SceneLoader.Get(markers, "customMarkersPanel")).gameObject;
+		var markerRow = typeof(MapMarkers).GetNestedType("CustomMarkerDisplayData", BindingFlags.NonPublic);
+		var markerRows = Array.CreateInstance(markerRow, 3);
+		var markerPrefabs = (System.Collections.Generic.Dictionary<string, GameObject>)SceneLoader.Get(markers, "markerPrefabs");
+		for (int i = 0; i < 3; i++)
+		{
+			var marker = "Custom Marker " + (i + 1);
+			markerPrefabs[marker] = Prefab(marker, typeof(RectTransform), typeof(MapCustomMarker));
+			markerRows.SetValue(Row(markerRow, ("markerName", marker), ("markerButton", Button(markerPanel, marker, () => markers.CustomMarkerButtonPressed(marker))),
+				("markerQuantityText", Child(markerPanel, marker + " Quantity", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>())), i);
+		}
+		SceneLoader.Set(markers, "customMarkersQuantityDisplay", markerRows);
 		var settings = menu.GetComponentInChildren<GUI_Menu_OptionsHandler>(true);
 		var mainOptions = Child(settings.gameObject, "Main Options").gameObject;
 		SceneLoader.Set(settings, "menus", new[] { mainOptions });
@@ -205,6 +224,7 @@ public sealed class GameWorld
 		var settingsManager = menu.AddComponent<SettingsManager>();
 		Button(mainOptions, "Return To Menu", settingsManager.ReturnToMenu);
 		Button(mainOptions, "Quit Game", settingsManager.QuitGame);
+		Button(mainOptions, "Destroy Vessel", settingsManager.DestroyVessel);
 		var data = PlayerData();
 		// The player preview: the player's graphic without the parts only the player's own has (its scripts, its hitable point).
 		var look = Object.Instantiate(data.characterGraphicHandlerPrefab, inventory.transform);
@@ -296,10 +316,32 @@ public sealed class GameWorld
 		var shard = Prefab("Currency Shard", typeof(Gameplay_CurrencyDrop)).GetComponent<Gameplay_CurrencyDrop>();
 		SceneLoader.Set(shard, "type", Enum.Parse(typeof(Gameplay_CurrencyDrop).GetNestedType("Type", BindingFlags.NonPublic), "CurrencyDrop"));
 		SceneLoader.Set(gp.getCombatParameters, "currencyShardPrefab", shard.gameObject);
+		// The healing shards a prop drops and the hunt point a hunted enemy gives: they fly to the player only to be seen (what they carry is given already).
+		foreach (var f in new[] { "healingShardsPrefab", "huntPointPrefab" })
+			SceneLoader.Set(gp.getCombatParameters, f, Prefab(f, typeof(Gameplay_CurrencyDrop)));
 		// How much a weapon's power grows with its attribute, a row a scaling grade: the grade's own number, in percent.
 		var grades = (GlobalParameters.ItemParameters.ScalingFactor[])Enum.GetValues(typeof(GlobalParameters.ItemParameters.ScalingFactor));
 		SceneLoader.Set(gp.getItemParameters, "weaponScalingDatas", Array.ConvertAll(grades, f => (GlobalParameters.ItemParameters.WeaponScalingData)Row(typeof(GlobalParameters.ItemParameters.WeaponScalingData),
 			("factorType", f), ("factorAmount", (float)f), ("factorColor", Color.white))));
+		// Each weapon type's stagger power, the heavier staggering more.
+		var stagger = typeof(GlobalParameters.ItemParameters).GetNestedType("WeaponTypesStagger", BindingFlags.NonPublic);
+		var powers = new[] { ("Default", 10f), ("Club", 15f), ("DualDaggers", 5f), ("DualSwords", 8f), ("Fists", 5f), ("Glaive", 15f), ("Greatsword", 25f), ("Mace", 20f),
+			("Axe", 15f), ("GreatAxe", 25f), ("Scythe", 15f), ("Spear", 12f), ("Sword", 10f), ("Whip", 8f), ("Lantern", 5f), ("LesserClub", 12f) };
+		var staggers = Array.CreateInstance(stagger, powers.Length);
+		for (int i = 0; i < powers.Length; i++)
+			staggers.SetValue(Row(stagger, ("weaponType", Enum.Parse<GlobalParameters.ItemParameters.WeaponTypeEnum>(powers[i].Item1)), ("staggerPower", powers[i].Item2)), i);
+		SceneLoader.Set(gp.getItemParameters, "weaponTypesStagger", staggers);
+		// The weapon speeds' words, as the item preview shows them.
+		var speed = typeof(GlobalParameters.ItemParameters).GetNestedType("WeaponSpeedTerms", BindingFlags.NonPublic);
+		var speeds = (Data_Item_Equipable_Weapon.WeaponSpeed[])Enum.GetValues(typeof(Data_Item_Equipable_Weapon.WeaponSpeed));
+		var speedTerms = Array.CreateInstance(speed, speeds.Length);
+		var words = new[] { "Very Slow", "Slow", "Medium", "Fast", "Very Fast" };
+		for (int i = 0; i < speeds.Length; i++)
+		{
+			I2.Loc.LocalizationManager.AddTerm("English", "UI/Weapon Speed/" + speeds[i], words[i]);
+			speedTerms.SetValue(Row(speed, ("weaponSpeed", speeds[i]), ("speedTerm", "UI/Weapon Speed/" + speeds[i])), i);
+		}
+		SceneLoader.Set(gp.getItemParameters, "weaponSpeedTerms", speedTerms);
 		// The alluring ore a trade window shows for its offer to crack the player's own ores; cracking one is free.
 		SceneLoader.Set(gp.getItemParameters, "referenceAlluringOre", Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0));
 		// The points the grow menu spends to refund a talent or reset the attributes, counted in the player's inventory.
@@ -368,6 +410,9 @@ public sealed class GameWorld
 	static Character_CustomModule Talents(Character_CustomModule_Player_TalentsHandler t)
 	{
 		SceneLoader.Set(t, "damageAmounts_parryBlock", new[] { new Vector2(30, 1), new Vector2(40, 1.5f), new Vector2(50, 2) });
+		// The breath cloud a kill drops once the module's breath-cloud talent is acquired, with its breath-wave particle.
+		var cloud = Part<Gameplay_Talent_BreathCloudDrop>(EngineLoop.CreatePrefab("Breath Cloud"), ("talent_breathCloudDropTalent", SceneLoader.Get(Wire(t, null), "talent_breathCloudDrop")));
+		SceneLoader.Set(t, "talentObject_breathCloudDrop", cloud.gameObject);
 		return t;
 	}
 
@@ -472,7 +517,8 @@ public sealed class GameWorld
 		var notes = Scene("Special Notifications");
 		var shows = Many<Animator>(notes, "Notification", 4);
 		I2.Loc.LocalizationManager.AddTerm("English", "UI/HuntPoints", "hunt points");
-		Part<GUI_SpecialNotificationHandler>(notes, ("notificationAnimators", shows), ("huntPointsText", Child(shows[2].gameObject, "Hunt Points Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()), ("huntPointsTerm", "UI/HuntPoints"));
+		I2.Loc.LocalizationManager.AddTerm("English", "UI/HuntPoint", "1 hunt point");
+		Part<GUI_SpecialNotificationHandler>(notes, ("notificationAnimators", shows), ("huntPointsText", Child(shows[2].gameObject, "Hunt Points Text", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>()), ("huntPointsTerm", "UI/HuntPoints"), ("huntPointTerm", "UI/HuntPoint"));
 		notes.SetActive(true);
 		var skip = Scene("Skip Timer", typeof(GUI_SkipTimer));
 		var group = (CanvasGroup)SceneLoader.Get(skip.GetComponent<GUI_SkipTimer>(), "canvasGroup");
@@ -603,15 +649,32 @@ public sealed class GameWorld
 	}
 
 	// A button child of parent whose click calls click.
-	static void Button(GameObject parent, string name, UnityEngine.Events.UnityAction click) =>
-		Child(parent, name, typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(click);
+	static UnityEngine.UI.Button Button(GameObject parent, string name, UnityEngine.Events.UnityAction click)
+	{
+		var button = Child(parent, name, typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+		button.onClick.AddPersistentListener(click);
+		return button;
+	}
 
-	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired).
+	// A talent the object asks for, which a new game has not acquired (a missing one would count as acquired), as its asset holds it:
+	// one rank with a plain passive amount, and the family whose hunt unlocks it; both listed in their hashtables, so a save finds them again.
 	static Data_Talent Talent(string name)
 	{
 		var t = ScriptableObject.CreateInstance<Data_Talent>();
 		t.name = name;
 		SceneLoader.Set(t, "talentID", name);
+		var rank = new Data_Talent.RanksData();
+		SceneLoader.Set(rank, "passiveModifierAmount", 1f);
+		SceneLoader.Set(rank, "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]);
+		SceneLoader.Set(t, "ranksData", new[] { rank });
+		var family = ScriptableObject.CreateInstance<Profile_Family>();
+		family.name = name + " Family";
+		SceneLoader.Set(family, "familyID", family.name);
+		SceneLoader.Set(family, "familyName", family.name);
+		family.linkedTalent = t;
+		SceneLoader.Set(t, "unlockedByFamily", family);
+		Hashtable_Families.getHashtable.AddFamilyToTable(family.name, family);
+		Hashtable_Talents.getHashtable.AddTalentToTable(name, t);
 		return t;
 	}
 

@@ -322,16 +322,6 @@ public class B_Player
 		Assert.Empty(errors);
 	}
 
-	// A talent as its asset holds it (one rank, the family it comes from), acquired by the player.
-	static void Acquire(Data_Talent t)
-	{
-		var rank = new Data_Talent.RanksData();
-		SceneLoader.Set(rank, "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]);
-		SceneLoader.Set(t, "ranksData", new[] { rank });
-		SceneLoader.Set(t, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
-		PlayerData_Talents.instance.SetTalentRank(t, 0);
-	}
-
 	[Fact]
 	public void B10_Absorb()
 	{
@@ -354,7 +344,7 @@ public class B_Player
 		host.Feed("Pull 1 5");
 		Assert.Empty(modes);
 
-		Acquire((Data_Talent)SceneLoader.Get(absorb, "requiredTalent"));
+		PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(absorb, "requiredTalent"), 0);
 		host.Feed("Pull 1 20");
 		Assert.True(absorb.isAbsorbActive);
 		Feed(host, "", "", "", "");

@@ -99,11 +99,20 @@ public class C_Combat
 		Assert.Equal("hi", ((TMPro.TextMeshProUGUI)SceneLoader.Get(e, "speechText")).text);
 		int died = 0;
 		e.getDelegates.delegate_onDeath += c => died++;
+		// A hunted prey worth hunt points and currency dies whole, its hunt point flying to the player.
+		SceneLoader.Set(e.getCharacterData, "huntPointsGiven", 3);
+		SceneLoader.Set(e.getCharacterData, "currencyDropAmount", 5);
+		int currency = PlayerData_Inventory.instance.getCurrencyAmount;
 		e.Kill();
 		Assert.Equal(0, e.getCharacterData.currentHitPoints);
 		Assert.Equal(1, died);
 		Assert.Equal(1, e.GetComponent<Syncer>().GetFlagValue("Death Count"));
+		Assert.Equal(3, PlayerData_Hunt.instance.getHuntPoints);
+		Assert.Equal(currency + 5, PlayerData_Inventory.instance.getCurrencyAmount);
+		var point = EffectHandler.instance.GetComponentInChildren<Gameplay_CurrencyDrop>().transform;
+		float far = Vector3.Distance(point.position, w.player.transform.position);
 		EngineLoop.Run(5);
+		Assert.True(Vector3.Distance(point.position, w.player.transform.position) < far);
 		Assert.Empty(errors);
 	}
 
@@ -429,6 +438,26 @@ public class C_Combat
 		Assert.Empty(errors);
 	}
 
+	// The player's sword: its hit carries its weapon type's stagger power, which the enemy's poise takes.
+	[Fact]
+	public void C12_PlayerSwordStaggers()
+	{
+		var (w, e) = World(1);
+		var inv = PlayerData_Inventory.instance;
+		inv.getEquippedItems.EquipItem(inv.GiveItem(D_EnemiesAi.Asset<Data_Item_Equipable_Weapon_Melee>("weaponGraphics", new[] { new Data_Item_Equipable_Weapon.WeaponGraphics(WeaponPrefab(), "HandRight") })));
+		EngineLoop.Run(3);
+		errors.Clear();
+		var d = e.getCharacterData;
+		float poise = d.currentPoisePoints;
+		var item = ScriptableObject.CreateInstance<Data_AnimationEvent_Item>();
+		SceneLoader.Set(item.getHitParameters, "hitPowerMultiplier", 1f);
+		w.player.getGraphicHandler.Item(item);
+		EngineLoop.Run(3);
+		Assert.True(d.currentHitPoints < d.maximumHitPoints);
+		Assert.Equal(poise - 10, d.currentPoisePoints, 1); // a Default weapon's stagger power
+		Assert.Empty(errors);
+	}
+
 	[Fact]
 	public void C19_ShieldedEnemy()
 	{
@@ -538,16 +567,8 @@ public class C_Combat
 		Assert.True(broken == null);
 	}
 
-	static Data_Talent Ranked(Data_Talent t, float amount)
-	{
-		var rank = Activator.CreateInstance(typeof(Data_Talent.RanksData), true);
-		SceneLoader.Set(rank, "passiveModifierAmount", amount);
-		SceneLoader.Set(rank, "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]);
-		SceneLoader.Set(t, "ranksData", new[] { (Data_Talent.RanksData)rank });
-		SceneLoader.Set(t, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
-		PlayerData_Talents.instance.SetTalentRank(t, 0);
-		return t;
-	}
+	// The player acquires the talent the object asks for (the start's, one rank with a passive amount of 1).
+	static void Acquire(Object owner, string field) => PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(owner, field), 0);
 
 	[Fact]
 	public void C18_TalentsInCombat()
@@ -560,11 +581,11 @@ public class C_Combat
 		w.player.getCharacterData.currentHitPoints = 50;
 		parry.delegate_onParryRelease(e);
 		Assert.Equal(50, w.player.getCharacterData.currentHitPoints);
-		Ranked((Data_Talent)SceneLoader.Get(talents, "talent_parryHeal"), 20);
+		Acquire(talents, "talent_parryHeal");
 		parry.delegate_onParryRelease(e);
-		Assert.Equal(50 + 0.2f * w.player.getCharacterData.maximumHitPoints, w.player.getCharacterData.currentHitPoints, 2);
+		Assert.Equal(50 + 0.01f * w.player.getCharacterData.maximumHitPoints, w.player.getCharacterData.currentHitPoints, 2);
 		Assert.Equal(0, talents.getRepelDamage);
-		Ranked((Data_Talent)SceneLoader.Get(talents, "talent_parryBlock_damage"), 1);
+		Acquire(talents, "talent_parryBlock_damage");
 		Assert.Equal(30, talents.getRepelDamage, 2);
 		float hp = e.getCharacterData.currentHitPoints;
 		parry.delegate_onParryBlock(e);
@@ -605,7 +626,7 @@ public class C_Combat
 		var (w, e) = World();
 		var echo = Gameplay_Talent_ClawhoundEcho.instance;
 		var col = echo.GetComponent<BoxCollider>();
-		SceneLoader.Set(echo, "talent_clawhound", Ranked(ScriptableObject.CreateInstance<Data_Talent>(), 25));
+		Acquire(echo, "talent_clawhound");
 		EngineLoop.Run(130);
 		errors.Clear();
 		var stamina = Character_CustomModule_PlayerAttributesHandler.instance;
@@ -620,7 +641,7 @@ public class C_Combat
 		var h = Hit(e, 10);
 		h.isMeleeHit = true;
 		CombatHandler.HitTarget(echo, h);
-		Assert.Equal(before + 25, stamina.currentStaminaPoints, 1);
+		Assert.Equal(before + 1, stamina.currentStaminaPoints, 1);
 		Assert.False(col.enabled);
 		Assert.Empty(errors);
 	}

@@ -158,7 +158,6 @@ public class F_ItemsInventory
     public void F11_ItemPreviewPanel()
     {
         World();
-        I2.Loc.LocalizationManager.ClearTerms();
         I2.Loc.LocalizationManager.AddTerm("English", "Item/Categories/Weapon", "Weapon");
         var strength = ScriptableObject.CreateInstance<Data_Attribute>();
         SceneLoader.Set(strength, "spriteIndex", 3);
@@ -167,6 +166,7 @@ public class F_ItemsInventory
         var sword = Item<Data_Item_Equipable_Weapon_Melee>("Sword");
         sword.attributeScaling = new[] { (Data_Item_Equipable_Weapon.AttributeScaling)Boxed(new Data_Item_Equipable_Weapon.AttributeScaling(),
             "attribute", strength, "scalingFactor", Items.ScalingFactor.A, "requirement", 3) };
+        SceneLoader.Set(sword, "weaponSpeed", Data_Item_Equipable_Weapon.WeaponSpeed.Fast);
 
         var panel = Wired<GUI_Menu_ItemPreviewPanel>();
         panel.gameObject.SetActive(true);
@@ -176,6 +176,7 @@ public class F_ItemsInventory
         Assert.Equal("Weapon", text("itemType"));
         Assert.True(((GameObject)SceneLoader.Get(panel, "weaponDataCarrier")).activeSelf);
         Assert.Equal("66", text("weaponText_damage"));
+        Assert.Equal("Fast", text("weaponText_speed"));
         Assert.Equal("<color=#B0FF6D>3</color><sprite=3><color=#FFFFFF><b>A</b></color><size=12>(+54)</size>", text("weaponText_scalings"));
         Assert.Same(sword.getIcon, ((Image)SceneLoader.Get(panel, "itemIcon")).sprite);
     }
@@ -323,24 +324,19 @@ public class F_ItemsInventory
     {
         var world = World();
         PlayerData_Attributes.instance.IncreaseMaximumBreath(9);
-        var talent = ScriptableObject.CreateInstance<Data_Talent>();
-        SceneLoader.Set(talent, "ranksData", new[] { (Data_Talent.RanksData)Boxed(new Data_Talent.RanksData(), "passiveModifierAmount", 2f,
-            "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]) });
-        SceneLoader.Set(talent, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
-        PlayerData_Talents.instance.SetTalentRank(talent, 0);
+        PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(Character_CustomModule_Player_TalentsHandler.instance, "talent_breathCloudDrop"), 0);
         var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
+        var prey = C_Combat.Enemy(world.player.transform.position + Vector3.right * 0.5f);
+        EngineLoop.Run(3);
         float breath = attributes.breath;
-        var go = new GameObject("Breath Cloud");
-        go.SetActive(false);
-        go.transform.position = world.player.transform.position + Vector3.right * 0.5f;
-        SceneLoader.Set(Wired<Gameplay_Talent_BreathCloudDrop>(go), "talent_breathCloudDropTalent", talent);
-        go.SetActive(true);
+        prey.Kill(); // a kill not by parry drops the cloud
+        var cloud = EffectHandler.instance.getProjectilesCarrier.GetComponentInChildren<Gameplay_Talent_BreathCloudDrop>();
         EngineLoop.Run(20);
         Assert.Equal(breath, attributes.breath);
         EngineLoop.Run(20);
-        Assert.Equal(breath + 2, attributes.breath);
+        Assert.Equal(breath + 1, attributes.breath);
         EngineLoop.Run(400);
-        Assert.True(go == null);
+        Assert.True(cloud == null);
     }
 
     [Fact]

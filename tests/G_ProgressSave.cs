@@ -232,12 +232,18 @@ public class G_ProgressSave
         Assert.Equal(new[] { "0/-1", "1/0" }, told);
         Assert.Equal(1, SyncHandler.getGeneralData.count_greatPreyConsumed);
         PlayerData_Inventory.instance.GiveItem(GlobalParameters.instance.getItemParameters.getRefundPointItem, 2); // the start's own item, in its hashtable
+        Data_Talent Teleport() => (Data_Talent)SceneLoader.Get(GUI_CheckpointOptionsMenu.instance, "talentRequired_teleport"); // the start's, in its hashtable
+        PlayerData_Talents.instance.SetTalentRank(Teleport(), 0);
+        Assert.Equal(0, PlayerData_Talents.instance.GetTalentRank(Teleport()));
         EngineLoop.Run(100);
         EngineLoop.Quit();
 
         World(folder, () => Family("Vulture", boss: true));
         talent = Profile_Family_By("Vulture").linkedTalent;
         Assert.Equal(1, PlayerData_Talents.instance.GetTalentRank(talent));
+        Assert.Equal(0, PlayerData_Talents.instance.GetTalentRank(Teleport()));
+        GUI_CheckpointOptionsMenu.instance.OpenMenu();
+        Assert.True(((UnityEngine.UI.Button[])SceneLoader.Get(GUI_CheckpointOptionsMenu.instance, "panelButtons"))[2].gameObject.activeSelf);
         Assert.Equal(1, Profile_Family_By("Vulture").getAbsorbCount);
         Assert.Equal(2, PlayerData_Inventory.instance.getRefundPointsCount);
         PlayerData_Talents.instance.Reset();

@@ -442,15 +442,7 @@ public class H_LevelObjects
     static void Pull(GameWorld w)
     {
         var absorb = Character_CustomModule_Player_Absorb.instance;
-        var talent = (Data_Talent)SceneLoader.Get(absorb, "requiredTalent");
-        if (!PlayerData_Talents.instance.IsTalentAquired(talent))
-        {
-            var rank = new Data_Talent.RanksData();
-            SceneLoader.Set(rank, "eventBasedModifierEffects", new Character_CustomModule_PlayerAttributesHandler.EventBasedModifierEffect[0]);
-            SceneLoader.Set(talent, "ranksData", new[] { rank });
-            SceneLoader.Set(talent, "unlockedByFamily", ScriptableObject.CreateInstance<Profile_Family>());
-            PlayerData_Talents.instance.SetTalentRank(talent, 0);
-        }
+        PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(absorb, "requiredTalent"), 0);
         Character_CustomModule_PlayerAttributesHandler.instance.currentStaminaPoints = 100;
         var host = new Host(w, _ => { });
         host.Feed("Pull 1 20");

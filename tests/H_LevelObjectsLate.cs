@@ -372,6 +372,25 @@ public class H_LevelObjectsLate
         NoErrors();
     }
 
+    // An item-dropping prop launches a healing shard as its HP falls (half its HP, half its drops), which flies to the player.
+    [Fact]
+    public void H25_ItemDropperDropsShards()
+    {
+        var w = World();
+        var row = typeof(PropHandler_ItemDropper).GetNestedType("ItemDrop", BindingFlags.NonPublic);
+        var drops = System.Array.CreateInstance(row, 1);
+        var drop = System.Activator.CreateInstance(row);
+        SceneLoader.Set(drop, "dropTimes", 2);
+        drops.SetValue(drop, 0);
+        var crate = Volume<PropHandler_ItemDropper>(2, 26, ("droppedItems", drops), ("dropItemsOverLife", 2));
+        EngineLoop.Step();
+        crate.TakeHit(new HitParameters { hitter = w.player, hitPower = 25, hitAngle = Vector3.right, isMeleeHit = true });
+        var shard = Assert.Single(Object.FindObjectsOfType<Gameplay_CurrencyDrop>());
+        EngineLoop.Run(400);
+        Assert.True(shard == null); // picked up, then gone
+        NoErrors();
+    }
+
     [Fact]
     public void H32_DebrisSettlesThenFreezes()
     {

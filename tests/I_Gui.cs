@@ -993,9 +993,7 @@ public class I_Gui
         Widget<CheckpointAltar>(altar);
         var (upgrade, menu) = (GUI_Menu_UpgradeWindow.instance, GUI_CheckpointOptionsMenu.instance);
         var (animator, buttons) = (menu.GetComponent<Animator>(), (Button[])Get(menu, "panelButtons"));
-        var (upgradeTalent, teleportTalent) = (Talent("Upgrade", 1), Talent("Teleport", 1));
-        Set(menu, "talentRequired_upgrade", upgradeTalent, "talentRequired_teleport", teleportTalent);
-        PlayerData_Talents.instance.SetTalentRank(upgradeTalent, 0);
+        PlayerData_Talents.instance.SetTalentRank((Data_Talent)Get(menu, "talentRequired_upgrade"), 0); // the start's, its teleport talent not acquired
         menu.OpenMenu();
         Assert.True(((GameObject)Get(menu, "graphicCarrier")).activeSelf && animator.GetCurrentAnimatorStateInfo(0).IsName("Fade In"));
         Assert.False(Character_CustomModule_PlayerController.instance.inputActive);
@@ -1047,22 +1045,17 @@ public class I_Gui
         Assert.True(slices[1].enabled);
         Assert.Equal(50, map.GetMapRevealProgress());
 
-        SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"] = 3;
-        var marker = EngineLoop.CreatePrefab("Custom Marker");
-        marker.AddComponent<RectTransform>();
-        marker.AddComponent<MapCustomMarker>();
-        var menu = Go("Map Menu", null, false);
-        Wire(menu.AddComponent<MapDrag>());
-        var markers = Widget<MapMarkers>(menu, "markerPrefabs", new System.Collections.Generic.Dictionary<string, GameObject> { ["Custom Marker 1"] = marker },
-            "gsf_showAttractionLine", ScriptableObject.CreateInstance<GlobalSyncerFlag>());
-        EventSystemHost.Click(menu, PointerEventData.InputButton.Right);
+        // The map panel's custom markers: a new game has 2 of each; the panel's button places one, a right click on it takes it back.
+        var markers = MapMarkers.instance;
+        EventSystemHost.Click(markers.gameObject, PointerEventData.InputButton.Right);
         Assert.True(markers.getIsCustomMarkersPanelOpen);
-        markers.CustomMarkerButtonPressed("Custom Marker 1");
-        Assert.Equal(2, SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"]);
+        Assert.Equal("2", GameObject.Find("Custom Marker 1 Quantity").GetComponent<TextMeshProUGUI>().text);
+        EventSystemHost.Click(GameObject.Find("Custom Marker 1"));
+        Assert.Equal(1, SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"]);
         var placed = ((Transform)Get(markers, "markersCarrier")).GetChild(0);
         Assert.Contains(placed.name, SyncHandler.getGeneralData.mapData_markers.Keys);
         EventSystemHost.Click(placed.gameObject, PointerEventData.InputButton.Right);
-        Assert.Equal(3, SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"]);
+        Assert.Equal(2, SyncHandler.getGeneralData.mapData_customMarkers["Custom Marker 1"]);
         HostInput.SetButton("ZoomIn", true);
         EngineLoop.Run(30);
         Assert.True(MapDrag.instance.getZoomMultiplier > 1);
@@ -1086,6 +1079,8 @@ public class I_Gui
         PlayerData_Hunt.instance.ModifyHuntPoints(3);
         Assert.True(Playing(2) && !Playing(0));
         Assert.Equal("3 hunt points", Text(notes, "huntPointsText"));
+        PlayerData_Hunt.instance.ModifyHuntPoints(1);
+        Assert.Equal("1 hunt point", Text(notes, "huntPointsText"));
         map.EnableMapReveal("Cavity");
         Assert.True(Playing(1) && !Playing(2));
         PlayerData_Attributes.instance.IncreaseMaximumBreath(1);

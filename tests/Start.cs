@@ -93,6 +93,26 @@ public class Start
         Assert.True(System.IO.File.GetLastWriteTimeUtc(file) > saved);
     }
 
+    // The settings' Destroy Vessel: on the ground the player plays its state, whose clip's event kills; in the air it kills at once.
+    [Fact]
+    public void Start_SettingsDestroyVessel()
+    {
+        foreach (var air in new[] { false, true })
+        {
+            EngineLoop.Reset();
+            var host = new Host(GameWorld.Build(), _ => { });
+            var player = host.world.player;
+            if (air) host.Feed("Jump 1 5");
+            host.Feed("Settings");
+            host.Feed("click Destroy Vessel");
+            Assert.Equal(air, !player.getIsAlive);
+            if (air) continue;
+            Assert.True(player.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName("Destroy Vessel"));
+            player.getGraphicHandler.Special(ScriptableObject.CreateInstance<Data_AnimationEvent_Special_Consumable_KillConsumer>());
+            Assert.False(player.getIsAlive);
+        }
+    }
+
     // The menus a player opens from the start close again on Cancel, through each panel's own handler.
     [Fact]
     public void Start_MenusOpenAndCloseFromInput()
