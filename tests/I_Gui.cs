@@ -819,9 +819,7 @@ public class I_Gui
         Assert.True(inner.gameObject.activeSelf && inner.sprite == partial);
         Assert.Equal((1.5f + 0.114f) / 3.114f * 0.81f, inner.fillAmount, 4);
 
-        var ardorTalent = Talent("Ardor", 1);
-        SceneLoader.Set(hud, "ardorTalentRequired", ardorTalent);
-        PlayerData_Talents.instance.SetTalentRank(ardorTalent, 0);
+        PlayerData_Talents.instance.SetTalentRank((Data_Talent)Get(hud, "ardorTalentRequired"), 0); // the start's
         Assert.True(((GameObject)Get(hud, "ardorCarrier")).activeSelf);
         Assert.Equal("+10", Text(hud, "ardor_gainText"));
         EngineLoop.Run(70);
