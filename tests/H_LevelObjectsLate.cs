@@ -386,7 +386,7 @@ public class H_LevelObjectsLate
         EngineLoop.Step();
         crate.TakeHit(new HitParameters { hitter = w.player, hitPower = 25, hitAngle = Vector3.right, isMeleeHit = true });
         var shard = Assert.Single(Object.FindObjectsOfType<Gameplay_CurrencyDrop>());
-        EngineLoop.Run(400);
+        EngineLoop.Run(900); // it is launched at random, flies back at 1 m/s, and is gone 3 s after the pickup
         Assert.True(shard == null); // picked up, then gone
         NoErrors();
     }
