@@ -344,7 +344,7 @@ public class B_Player
 		host.Feed("Pull 1 5");
 		Assert.Empty(modes);
 
-		PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(absorb, "requiredTalent"), 0);
+		C_Combat.Acquire(absorb, "requiredTalent");
 		host.Feed("Pull 1 20");
 		Assert.True(absorb.isAbsorbActive);
 		Feed(host, "", "", "", "");

@@ -568,7 +568,7 @@ public class C_Combat
 	}
 
 	// The player acquires the talent the object asks for (the start's, one rank with a passive amount of 1).
-	static void Acquire(Object owner, string field) => PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(owner, field), 0);
+	internal static void Acquire(Object owner, string field) => PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(owner, field), 0);
 
 	[Fact]
 	public void C18_TalentsInCombat()

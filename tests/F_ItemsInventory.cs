@@ -324,7 +324,7 @@ public class F_ItemsInventory
     {
         var world = World();
         PlayerData_Attributes.instance.IncreaseMaximumBreath(9);
-        PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(Character_CustomModule_Player_TalentsHandler.instance, "talent_breathCloudDrop"), 0);
+        C_Combat.Acquire(Character_CustomModule_Player_TalentsHandler.instance, "talent_breathCloudDrop");
         var attributes = Character_CustomModule_PlayerAttributesHandler.instance;
         var prey = C_Combat.Enemy(world.player.transform.position + Vector3.right * 0.5f);
         EngineLoop.Run(3);

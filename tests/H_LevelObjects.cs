@@ -442,7 +442,7 @@ public class H_LevelObjects
     static void Pull(GameWorld w)
     {
         var absorb = Character_CustomModule_Player_Absorb.instance;
-        PlayerData_Talents.instance.SetTalentRank((Data_Talent)SceneLoader.Get(absorb, "requiredTalent"), 0);
+        C_Combat.Acquire(absorb, "requiredTalent");
         Character_CustomModule_PlayerAttributesHandler.instance.currentStaminaPoints = 100;
         var host = new Host(w, _ => { });
         host.Feed("Pull 1 20");

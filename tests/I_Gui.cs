@@ -819,7 +819,7 @@ public class I_Gui
         Assert.True(inner.gameObject.activeSelf && inner.sprite == partial);
         Assert.Equal((1.5f + 0.114f) / 3.114f * 0.81f, inner.fillAmount, 4);
 
-        PlayerData_Talents.instance.SetTalentRank((Data_Talent)Get(hud, "ardorTalentRequired"), 0); // the start's
+        C_Combat.Acquire(hud, "ardorTalentRequired"); // the start's
         Assert.True(((GameObject)Get(hud, "ardorCarrier")).activeSelf);
         Assert.Equal("+10", Text(hud, "ardor_gainText"));
         EngineLoop.Run(70);
@@ -991,7 +991,7 @@ public class I_Gui
         Widget<CheckpointAltar>(altar);
         var (upgrade, menu) = (GUI_Menu_UpgradeWindow.instance, GUI_CheckpointOptionsMenu.instance);
         var (animator, buttons) = (menu.GetComponent<Animator>(), (Button[])Get(menu, "panelButtons"));
-        PlayerData_Talents.instance.SetTalentRank((Data_Talent)Get(menu, "talentRequired_upgrade"), 0); // the start's, its teleport talent not acquired
+        C_Combat.Acquire(menu, "talentRequired_upgrade"); // the start's, its teleport talent not acquired
         menu.OpenMenu();
         Assert.True(((GameObject)Get(menu, "graphicCarrier")).activeSelf && animator.GetCurrentAnimatorStateInfo(0).IsName("Fade In"));
         Assert.False(Character_CustomModule_PlayerController.instance.inputActive);
