@@ -486,8 +486,10 @@ public class CharacterScript_Shidra : MonoBehaviour
 
     public void CrystalsShower_DisablePull()
     {
-        crystalsShower_selfPullerLeft.IsAbsorbEnabled = true;
-        crystalsShower_selfPullerRight.IsAbsorbEnabled = true;
+        crystalsShower_selfPullerLeft.IsAbsorbEnabled = false;
+        crystalsShower_selfPullerRight.IsAbsorbEnabled = false;
+        crystalsShower_pullablePseLeft.Stop();
+        crystalsShower_pullablePseRight.Stop();
     }
 
     #endregion
