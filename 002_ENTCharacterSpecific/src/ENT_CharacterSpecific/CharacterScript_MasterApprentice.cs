@@ -203,7 +203,7 @@ public class CharacterScript_MasterApprentice : MonoBehaviour
 
     public void Flash()
     {
-        if (aiController.getCurrentState != flashState || aiController.getCurrentIntention.GetType() == dontFlashOnIntention.GetType())
+        if (aiController.getCurrentState != flashState || (aiController.getCurrentIntention != null && aiController.getCurrentIntention.GetType() == dontFlashOnIntention.GetType()))
         {
             return;
         }
@@ -223,7 +223,7 @@ public class CharacterScript_MasterApprentice : MonoBehaviour
         characterEffects.EffectName("Flash");
         yield return new WaitForSeconds(flashDelay);
 
-        if (!characterHandler.getIsAlive || aiController.getCurrentState != flashState || aiController.getCurrentIntention.GetType() == dontFlashOnIntention.GetType())
+        if (!characterHandler.getIsAlive || aiController.getCurrentState != flashState || (aiController.getCurrentIntention != null && aiController.getCurrentIntention.GetType() == dontFlashOnIntention.GetType()))
         {
             yield break;
         }
