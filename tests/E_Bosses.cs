@@ -357,7 +357,7 @@ public class E_Bosses
 		script.Enlarge();
 		EngineLoop.Run(300);
 		Assert.Equal(Vector3.one * 1.5f, script.transform.parent.localScale);
-		Assert.Equal(width * (2.5f - Mathf.Sqrt(3)), whisper.getCharacterData.othersModule.characterWidth, 3);
+		Assert.Equal(width * 1.5f, whisper.getCharacterData.othersModule.characterWidth, 3);
 		NoErrors();
 	}
 

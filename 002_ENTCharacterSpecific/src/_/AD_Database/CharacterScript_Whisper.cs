@@ -65,7 +65,7 @@ public class CharacterScript_Whisper : MonoBehaviour
     IEnumerator HandleEnlarging()
     {
         var targetScale = Vector3.one * enlargeSize;
-        var initialScaleMagnitnue = graphicCarrier.localScale.magnitude;
+        var initialScaleMagnitnue = graphicCarrier.localScale.x;
         while (graphicCarrier.localScale != targetScale)
         {
             graphicCarrier.localScale = Vector3.MoveTowards(graphicCarrier.localScale, targetScale, enlargeSpeed * Time.deltaTime);
