@@ -45,6 +45,7 @@ public class Gameplay_Item_Weapon_FingerBlade : MonoBehaviour
     void OnWeaponHitStart(Data_AnimationEvent_Item data)
     {
         charactersToIgnore.Clear();
+        collidersToIgnore.Clear();
     }
     void OnTargetHit(IHitable target, HitParameters hitParams, Data_AnimationEvent_Item animEvent)
     {
