@@ -153,7 +153,7 @@ public class CharacterScript_ShieldedCharacter : MonoBehaviour
 
 		if (onBreakSetWeaponPhase != -1) owner.getCharacterAnimator.SetFloat("Weapon Phase", onBreakSetWeaponPhase);
 
-		if (onBreakCEP != null) EffectHandler.instance.PlayCombatEffect(onBreakCEP, shield.transform.position, null, owner.getFacingDirection);
+		if (onBreakCEP != null) EffectHandler.instance.PlayCombatEffect(onBreakCEP, shield != null ? shield.transform.position : transform.position, null, owner.getFacingDirection);
 	}
 
 	private enum BreaksOn { None, Parry, Damage }
