@@ -20,7 +20,8 @@ public class Data_AnimationEvent_Special_FidusBang : Data_AnimationEvent_Special
     {
         explosionPositions.Clear();
 
-        var firstPos = new Vector3(Character_CustomModule_PlayerController.instance.getCharacter.transform.position.x, explosionPositionRangeMin.y, Character_CustomModule_PlayerController.instance.getCharacter.transform.position.z);
+        var playerLocalPos = Character_CustomModule_PlayerController.instance.getCharacter.transform.position - caster.transform.parent.position;
+        var firstPos = new Vector3(playerLocalPos.x, explosionPositionRangeMin.y, playerLocalPos.z);
         CreateExplosion(firstPos, caster);
 
         for (int i = 0; i < explosionsAmount; i++)
