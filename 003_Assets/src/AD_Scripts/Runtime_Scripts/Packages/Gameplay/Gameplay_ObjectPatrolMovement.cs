@@ -30,10 +30,12 @@ public class Gameplay_ObjectPatrolMovement : MonoBehaviour
     private float t;
     private bool enableMovement = true;
     private float pauseMovementTime;
+    private float baseSpeed;
 
     private void Start()
     {
         func = EasingFunction.GetEasingFunction(ease);
+        baseSpeed = speed;
 
         if (patrolPoints.Count < 2)
         {
@@ -95,7 +97,7 @@ public class Gameplay_ObjectPatrolMovement : MonoBehaviour
         if (t < 1)
         {
             transform.position = 
-                Vector3.LerpUnclamped(patrolPoints[previousPoint].position, patrolPoints[nextPoint].position, t);
+                Vector3.LerpUnclamped(patrolPoints[previousPoint].position, patrolPoints[nextPoint].position, func(0, 1, t));
         }
         //If the distance travelled became "one" or more, reset variables and move onto the next pair.
         else
@@ -138,7 +140,7 @@ public class Gameplay_ObjectPatrolMovement : MonoBehaviour
     
     public void OnPlayerAbsorb(CharacterHandler absorber, Vector3 absorbPoint)
     {
-        var pastSpeed = speed;
+        var pastSpeed = baseSpeed;
         speed = float.MaxValue;
         StartCoroutine(DelayedSpeedReset(GetComponent<CharacterHandler>().getGraphicHandler.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).length, pastSpeed));
         
