@@ -6,6 +6,7 @@ public class Gameplay_SimpleHitableEvent : MonoBehaviour, IHitable
 {
     [SerializeField] private bool singleUse;
     [SerializeField] private UnityEvent onHit;
+    private bool hasBeenHit;
     
     new public Transform GetHitableTransform => transform;
 
@@ -20,6 +21,8 @@ public class Gameplay_SimpleHitableEvent : MonoBehaviour, IHitable
 
     public void TakeHit(HitParameters hitParameters)
     {
+        if (singleUse && hasBeenHit) return;
+        hasBeenHit = true;
         onHit.Invoke();
     }
 
