@@ -36,7 +36,7 @@ public class Volume_AI_TogglePractical : MonoBehaviour
 
     private void OnEnable()
     {
-        if (!didStartup && startupCoroutine == null)
+        if (sleepCallOnStart && !didStartup && startupCoroutine == null)
         {
             if (startupCoroutine != null)
             {
