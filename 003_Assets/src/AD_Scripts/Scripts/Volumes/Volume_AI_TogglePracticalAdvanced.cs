@@ -151,6 +151,9 @@ public class Volume_AI_TogglePracticalAdvanced : MonoBehaviour
                 if (t.targetAi == null)
                     continue;
 
+                if (t.blocksAutoRotation)
+                    t.targetAi.getCharacterHandler.blockAutoRotation = false;
+
                 Data_AIBehaviour_Intention currentIntention = t.targetAi.getCurrentIntention;
                 if (currentIntention != null)
                 {
