@@ -140,6 +140,10 @@ public class Volume_Character_SpeechText : Volume_Base
             {
                 yield return new WaitForSeconds(finalDelayTime);
             }
+            else if (repeatSequence)
+            {
+                yield return null;
+            }
 
             if (repeatTimes > 0)
             {
