@@ -138,7 +138,7 @@ public class ShockwaveEffectHandler : MonoBehaviour
 
     private void CollidersTreatment(Collider collider, ShockwaveParameters shockwave)
     {
-        ShockwaveParameters newShockwaveParams = new ShockwaveParameters(shockwave.origin, shockwave.range, shockwave.power - (shockwave.power * Vector2.Distance(collider.transform.position, shockwave.origin) / shockwave.range));
+        ShockwaveParameters newShockwaveParams = new ShockwaveParameters(shockwave.origin, shockwave.range, shockwave.power - (shockwave.power * Vector3.Distance(collider.transform.position, shockwave.origin) / shockwave.range));
         this.HandlePropsInRange(collider, newShockwaveParams);
         this.HandleShockwaveThreshold(collider, newShockwaveParams);
         this.HandleRigidbodiesInRange(collider, newShockwaveParams);
@@ -178,17 +178,17 @@ public class ShockwaveEffectHandler : MonoBehaviour
                 group = EffectHandler.instance.GetEffectGroup(rgbCol.sharedMaterial, Data_EnvironmentalData.EffectType.DebrisWreck);
             }
 
-            if (group == null || group.effectParticleSystem == null)
-                return;
-
-            if (rb.gameObject.CompareTag("Untagged"))
-                rb.gameObject.tag = "Effect_DontAddMoreDust";
-            GameObject clone = Instantiate(group.effectParticleSystem.gameObject);
-            clone.transform.position = rb.transform.position;
-            clone.transform.parent = rb.transform;
-            ParticleSystem cloneParticle = clone.GetComponent<ParticleSystem>();
-            cloneParticle.Play();
-            Destroy(clone, cloneParticle.main.duration);
+            if (group != null && group.effectParticleSystem != null)
+            {
+                if (rb.gameObject.CompareTag("Untagged"))
+                    rb.gameObject.tag = "Effect_DontAddMoreDust";
+                GameObject clone = Instantiate(group.effectParticleSystem.gameObject);
+                clone.transform.position = rb.transform.position;
+                clone.transform.parent = rb.transform;
+                ParticleSystem cloneParticle = clone.GetComponent<ParticleSystem>();
+                cloneParticle.Play();
+                Destroy(clone, cloneParticle.main.duration);
+            }
         }
         rb.AddExplosionForce(shockwave.power, shockwave.origin, shockwave.range, 0.05f, ForceMode.Impulse);
     }
