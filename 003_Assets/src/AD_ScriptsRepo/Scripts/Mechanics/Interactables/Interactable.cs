@@ -106,6 +106,7 @@ public abstract class Interactable : MonoBehaviour
 
     protected virtual void OnDisable()
     {
+        this.interactionDelayCoroutine = null;
         if (this.enteredCollider != null)
         {
             this.PlayerExited();
@@ -224,6 +225,7 @@ public abstract class Interactable : MonoBehaviour
         {
             yield return null;
         }
-        InteractCommand();
+        if (this.isPlayerInVolume)
+            InteractCommand();
     }
 }
