@@ -257,7 +257,8 @@ public class CharacterEquipmentHandler : MonoBehaviour
             Data_Item_Equipable_Armor legsArmor = (Data_Item_Equipable_Armor)GetEquipmentSlotData(EquipmentSlot.Legs).itemData;
             Data_Item_Equipable_Armor handsArmor = (Data_Item_Equipable_Armor)GetEquipmentSlotData(EquipmentSlot.Hands).itemData;
             if (headArmor != null && legsArmor != null && handsArmor != null
-                && headArmor.getArmorSet != null && headArmor.getArmorSet == legsArmor.getArmorSet && headArmor.getArmorSet == handsArmor.getArmorSet) // If all of the equipped armor has a set and are of the same set.
+                && headArmor.getArmorSet != null && headArmor.getArmorSet == legsArmor.getArmorSet && headArmor.getArmorSet == handsArmor.getArmorSet
+                && currentlyEquippedArmorSet != headArmor.getArmorSet) // If all of the equipped armor has a set, are of the same set, and that set is not already applied.
             {
                 ApplyNewArmorSetEffect(headArmor.getArmorSet); // This means the player wears a fucking full set of armor for Christ sake !!!
             }
@@ -342,7 +343,10 @@ public class CharacterEquipmentHandler : MonoBehaviour
         }
         List<WeaponGraphicHandler> currentlyHandled = new List<WeaponGraphicHandler>();
         // Parent the weapon graphics to the character's.
-        equippedItemData.getItemGraphics.Clear();
+        if (!isPreview)
+        {
+            equippedItemData.getItemGraphics.Clear();
+        }
         for (int i = 0; i < equippedWeapon.weaponGraphics.Length; i++)
         {
             var weaponGraphic = equippedWeapon.weaponGraphics[i];
@@ -360,13 +364,16 @@ public class CharacterEquipmentHandler : MonoBehaviour
             else // if prefab is null just create a new game object lol.
             {
                 graphicObject = new GameObject("Weapon Placeholder");
-                currentlyHandled.Add(graphicObject.AddComponent<WeaponGraphicHandler>());
-                if(currentlyHandled[i] != null)
-                {
-                    currentlyHandled[i].Init(characterHandler, targetGraphicHandler, equippedWeapon, isPreview, i);
-                }
+                graphicObject.AddComponent<WeaponGraphicHandler>();
             }
-            equippedItemData.getItemGraphics.Add(graphicObject); // Add this part of item graphic to equipped item data graphic's list.
+            if (!isPreview)
+            {
+                equippedItemData.getItemGraphics.Add(graphicObject); // Add this part of item graphic to equipped item data graphic's list.
+            }
+            else if (graphicObject.GetComponent<WeaponGraphicHandler>() == null)
+            {
+                graphicObject.AddComponent<WeaponGraphicHandler>(); // The preview copy is only destroyed through its handler on unequip.
+            }
             graphicObject.transform.parent = weaponSocket; // Parenthode -ing
             currentlyHandled.Add(graphicObject.GetComponent<WeaponGraphicHandler>()); // Add the graphic handler to currently equipped gfx handler list. I don't know why I decide to make 2 separate lists.
             if (!isPreview)
@@ -525,6 +532,7 @@ public class CharacterEquipmentHandler : MonoBehaviour
             {
                 foreach(var meshParts in equippedItemData.getItemGraphics) // Iterate through all the GameObject elements in itemData
                 {
+                    Destroy(meshParts);
                     foreach (var meshes in meshParts.GetComponentsInChildren<Renderer>(true)) // Iterate through all the meshes in one element
                     {
                         graphicHandler.RemoveGraphic(meshes); // Unregister them from the character meshes data.
@@ -536,14 +544,20 @@ public class CharacterEquipmentHandler : MonoBehaviour
                 }
                 foreach (var weaponMesh in currentlyEquippedWeaponGraphicHandlers)
                 {
-                    Destroy(weaponMesh.gameObject);
+                    if (weaponMesh != null)
+                    {
+                        Destroy(weaponMesh.gameObject);
+                    }
                 }
                 currentlyEquippedWeaponGraphicHandlers.Clear();
                 if (isPlayer)
                 {
                     foreach(var previewWeaponMesh in currentlyEquippedPreviewWeaponGraphicHandlers)
                     {
-                        Destroy(previewWeaponMesh.gameObject);
+                        if (previewWeaponMesh != null)
+                        {
+                            Destroy(previewWeaponMesh.gameObject);
+                        }
                     }
                     currentlyEquippedPreviewWeaponGraphicHandlers.Clear();
                 }
