@@ -145,6 +145,9 @@ public class MapMarkers : SerializedMonoBehaviour, IPointerClickHandler
 
     private IEnumerator UpdateRoutine()
     {
+        while (Character_CustomModule_PlayerController.instance == null)
+            yield return null;
+
         UpdateMarkers();
 
         yield return new WaitForSecondsRealtime(0.1f);
