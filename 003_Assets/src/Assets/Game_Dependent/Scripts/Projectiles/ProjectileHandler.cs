@@ -405,7 +405,7 @@ public class ProjectileHandler : MonoBehaviour
         float aimAssistMultiplier = 1 - (xDistance / catapultAimAssistDistance);
 
         Vector3 storeVelocity = rigidBody.velocity;
-        rigidBody.velocity = rigidBody.velocity + (transform.position - (targetPosition + Vector3.up * 0.5f)).normalized * Mathf.Abs(storeVelocity.y) * (targetPosition.x - transform.position.x >0? 1: -1) * catapultAimAssist * aimAssistMultiplier * Time.deltaTime;
+        rigidBody.velocity = rigidBody.velocity + ((targetPosition + Vector3.up * 0.5f) - transform.position).normalized * Mathf.Abs(storeVelocity.y) * catapultAimAssist * aimAssistMultiplier * Time.deltaTime;
     }
     void HandleAcceleration()
     {
