@@ -14,6 +14,7 @@ public class VolumedMechanicHandler : MonoBehaviour
     private CharacterMovementHandler playerMovementHandler;
 
     private Dictionary<Material, FadeData> influencesDic_fade = new Dictionary<Material, FadeData>() { };
+    private Dictionary<Material, float> baseAlphas_fade = new Dictionary<Material, float>() { };
     private Dictionary<Light, LightData> influencesDic_light = new Dictionary<Light, LightData>() { };
     private Dictionary<AudioClip, SoundData> influencesDic_sound = new Dictionary<AudioClip, SoundData>() { };
     private Dictionary<string, SceneData> influencesDic_scene = new Dictionary<string, SceneData>() { };
@@ -38,6 +39,20 @@ public class VolumedMechanicHandler : MonoBehaviour
         next_cleanup = Time.time + 2;
         playerMovementHandler = Character_CustomModule_PlayerController.playerCharacter.getMovementHandler;
         LevelManager.instance.onReloadGame += OnReloadGame;
+    }
+
+    private void OnDestroy()
+    {
+        foreach (KeyValuePair<Material, float> pair in baseAlphas_fade)
+        {
+            if (pair.Key == null)
+            { continue; }
+            string prop = pair.Key.HasProperty("_TintColor") ? "_TintColor" : "_Color";
+            if (!pair.Key.HasProperty(prop))
+            { continue; }
+            Color col = pair.Key.GetColor(prop);
+            pair.Key.SetColor(prop, new Color(col.r, col.g, col.b, pair.Value));
+        }
     }
 
     private void Update()
@@ -344,7 +359,9 @@ public class VolumedMechanicHandler : MonoBehaviour
                     influencesDic_fade[material].colorPropertyName = "_Color";
                 }
                 Color baseCol = material.GetColor(influencesDic_fade[material].colorPropertyName);
-                influencesDic_fade[material].baseAlpha = baseCol.a;
+                if (!baseAlphas_fade.ContainsKey(material))
+                { baseAlphas_fade.Add(material, baseCol.a); }
+                influencesDic_fade[material].baseAlpha = baseAlphas_fade[material];
                 material.SetColor(influencesDic_fade[material].colorPropertyName, new Color(baseCol.r, baseCol.g, baseCol.b, influenceValue));
             }
 
