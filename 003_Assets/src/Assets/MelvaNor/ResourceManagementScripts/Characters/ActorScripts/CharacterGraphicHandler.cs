@@ -535,13 +535,14 @@ public class CharacterGraphicHandler : MonoBehaviour
             InitPSE(item.getEffectPrefab, item);
             }
 
+        handler.getDelegates.delegate_onTogglePractical += OnTogglePractical;
+
+        UpdateVisuals();
+
         if (cloths != null)
             {
             characterHandler.getDelegates.delegate_onFacingDirectionChange += OnFacingDirectionChange;
             }
-        handler.getDelegates.delegate_onTogglePractical += OnTogglePractical;
-
-        UpdateVisuals();
 
         //Check if need to init detached objects info
         if (detachedOnDamageObjects.Count > 0)
@@ -1613,7 +1614,7 @@ public class CharacterGraphicHandler : MonoBehaviour
 
         if (renderer.CompareTag("Can Flash") == true)
             {
-            flashableRenderers.Add(renderer);
+            AddFlashableRenderer(renderer);
             }
         if (materialsTimeUpdater != null)
             {
