@@ -352,7 +352,7 @@ public class I_Gui
         quality.onValueChanged.AddPersistentListener(v => basic.ChangeQualitySetting());
         Assert.Equal("Custom", quality.options[0].text);
         quality.value = 3;
-        Assert.Equal(3, QualitySettings.GetQualityLevel());
+        Assert.Equal(2, QualitySettings.GetQualityLevel());
         QualitySettings.SetQualityLevel(5);
         NoErrors();
     }

@@ -29,7 +29,7 @@ public class BasicSettingsManager : MonoBehaviour
     private void SetUIValues()
     {
         brightnessSlider.value = initialBrightnessValue;
-        qualityPresetsDropdown.value = initialQualitySettingValue;
+        qualityPresetsDropdown.value = initialQualitySettingValue + 1;
     }
 
     private void LoadPlayerPrefs()
@@ -59,7 +59,8 @@ public class BasicSettingsManager : MonoBehaviour
 
     public void ChangeQualitySetting()
     {
-        QualitySettings.SetQualityLevel(qualityPresetsDropdown.value);
+        if (qualityPresetsDropdown.value > 0)
+            QualitySettings.SetQualityLevel(qualityPresetsDropdown.value - 1);
     }
 
     public void ChangeBrightnessSetting()
@@ -78,7 +79,7 @@ public class BasicSettingsManager : MonoBehaviour
     private void OnDisable()
     {
         PlayerPrefs.SetFloat("BrightnessSetting", brightnessSlider.value);
-        PlayerPrefs.SetInt("QualityPresets", qualityPresetsDropdown.value);
+        PlayerPrefs.SetInt("QualityPresets", QualitySettings.GetQualityLevel());
     }
 
 }
