@@ -57,6 +57,7 @@ public class GUI_Menu_Attributes_AttributeFrame : MonoBehaviour, IPointerEnterHa
     {
         PlayerData_Attributes.instance.delegate_onAttributeRankChange -= OnAttributeChange;
         highlightGameobject.SetActive(false);
+        refreshDelay = null;
     }
 
     public void Refresh()
