@@ -343,8 +343,8 @@ public class I_Gui
         EventSystemHost.Click(vsync.gameObject);
         window.OnApply();
         Assert.Equal(1280, Screen.width);
-        Assert.Equal(1, QualitySettings.vSyncCount);
-        Assert.False(Screen.fullScreen);
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.True(Screen.fullScreen);
         Screen.SetResolution(1920, 1080, true);
 
         var quality = Ui<TMP_Dropdown>("Quality");

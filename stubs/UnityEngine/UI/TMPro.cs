@@ -151,5 +151,6 @@ namespace TMPro
 
         public void AddOptions(List<string> options) { foreach (var option in options) m_Options.Add(new OptionData(option)); }
         public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
+        public void RefreshShownValue() { }
     }
 }

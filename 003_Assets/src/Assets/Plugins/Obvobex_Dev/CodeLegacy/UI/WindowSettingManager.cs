@@ -21,12 +21,18 @@ public class WindowSettingManager : MonoBehaviour
     void Start()
     {
         List<string> resolutionOptions = new List<string>();
+        isFullScreen = Screen.fullScreen;
+        isVSync = QualitySettings.vSyncCount > 0;
 
         foreach (var item in Screen.resolutions)
         {
+            if (item.width == Screen.width && item.height == Screen.height)
+                currentResolution = resolutionOptions.Count;
             resolutionOptions.Add(item.ToString());
         }
         resolutionDropdown.AddOptions(resolutionOptions);
+        resolutionDropdown.value = currentResolution;
+        resolutionDropdown.RefreshShownValue();
 
         fullScreenToggle.isOn = isFullScreen;
         vsyncToggle.isOn = isVSync;
