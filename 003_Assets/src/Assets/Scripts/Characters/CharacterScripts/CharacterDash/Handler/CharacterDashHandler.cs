@@ -293,7 +293,7 @@ public class CharacterDashHandler : MonoBehaviour
                 dashEndPosition = new Vector3(dashEndPosition.x, hit.point.y, dashEndPosition.z);
             }
 
-            Collider[] collidersInFront = Physics.OverlapBox(characterTransform.position + Vector3.up + Vector3.right, new Vector3(.5f, 1.0f, 3.0f), Quaternion.identity, GlobalParameters.instance.getCharacterLayerMask);
+            Collider[] collidersInFront = Physics.OverlapBox(characterTransform.position + Vector3.up + Vector3.right * dashDirection, new Vector3(.5f, 1.0f, 3.0f), Quaternion.identity, GlobalParameters.instance.getCharacterLayerMask);
 
             if(collidersInFront.Length != 0)
             {
