@@ -161,6 +161,8 @@ public class WeaponGraphicHandler : MonoBehaviour
         if (!hasDissolveProperty)
         {
             visibleValue = visible ? 1 : 0;
+            foreach (Renderer item in weaponRenderers)
+                item.forceRenderingOff = !visible;
         }
 
     }
