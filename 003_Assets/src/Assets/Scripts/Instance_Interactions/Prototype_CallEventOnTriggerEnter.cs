@@ -100,6 +100,7 @@ public class Prototype_CallEventOnTriggerEnter : Volume_Base
 
         if(eventExecutionDelay > 0)
         {
+            isEventExecuted = true;
             StartCoroutine(DelayedExecution(eventExecutionDelay));
         }
         else
