@@ -169,6 +169,8 @@ public class Prototype_DissolveOnAbsorb : MonoBehaviour, IAbsorbable
     /// </summary>
     private void PerformAbsorbActions()
     {
+        if (startFade) return;
+
         if (!startFade)
         {
             absorbedParticle.gameObject.SetActive(true);
