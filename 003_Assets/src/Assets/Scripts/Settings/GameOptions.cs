@@ -574,6 +574,14 @@ public class GameOptions: MonoBehaviour
                 frameIni.AddSetStringValue(optionsection, textName + "-Text", textValue);
                 if (EnableDebugging) Debug.Log("[GameOptions] Save Text Option: " + textName + " section: " + optionsection);
             }
+            else if (optionsList[i].inputfield1 != null && optionsList[i].inputfield1.gameObject != null) {
+                //Save Game Settings from InputField
+                string inputFieldName = optionsList[i].inputfield1.gameObject.name;
+                string optionsection = Enum.GetName(typeof(OptionType), optionsList[i].type1);
+                string inputFieldValue = optionsList[i].inputfield1.text;
+                frameIni.AddSetStringValue(optionsection, inputFieldName + "-InputText", inputFieldValue);
+                if (EnableDebugging) Debug.Log("[GameOptions] Save InputField Option: " + inputFieldName + " section: " + optionsection);
+            }
         }
         // Write SimpleIni object to file
         frameIni.WriteIniFile(path);
@@ -1209,7 +1217,7 @@ public class GameOptions: MonoBehaviour
                 if (postProcessing[i].GetSetting<Bloom>() != null) {
                     FloatParameter Threshold = new FloatParameter {
                         value = floatValue,
-                        overrideState = false
+                        overrideState = true
                     };
                     if (postProcessing[i].GetSetting<Bloom>().threshold != Threshold) {
                         postProcessing[i].GetSetting<Bloom>().threshold = Threshold;
@@ -1357,7 +1365,7 @@ public class GameOptions: MonoBehaviour
                 if (postProcessing[i].GetSetting<AmbientOcclusion>() != null) {
                     FloatParameter Intensity = new FloatParameter {
                         value = floatValue,
-                        overrideState = false
+                        overrideState = true
                     };
                     if (postProcessing[i].GetSetting<AmbientOcclusion>().intensity != Intensity) {
                         postProcessing[i].GetSetting<AmbientOcclusion>().intensity = Intensity;
@@ -1372,7 +1380,7 @@ public class GameOptions: MonoBehaviour
         if (bool.TryParse(GetOptionValue(item), out boolValue)) {
             for (int i = 0; i < postProcessing.Count; i++) {
                 if (postProcessing[i].GetSetting<ScreenSpaceReflections>() != null) {
-                    if ((postProcessing[i].GetSetting<ScreenSpaceReflections>()).active != enabled) {
+                    if (((bool)postProcessing[i].GetSetting<ScreenSpaceReflections>().enabled) != boolValue) {
                         postProcessing[i].GetSetting<ScreenSpaceReflections>().enabled.value = boolValue;
                     }
                 }
