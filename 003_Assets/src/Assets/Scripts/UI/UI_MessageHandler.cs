@@ -131,6 +131,12 @@ public class UIMessageHandler : MonoBehaviour
         {
             TextMeshProUGUI currentText = null;
 
+            //Keep message carrier in line with the current type
+            messageCarrier_normal.SetActive(currentMessageType == MessageType.Normal);
+            messageCarrier_kin.SetActive(currentMessageType == MessageType.Kin);
+            messageCarrier_specialItem.SetActive(currentMessageType == MessageType.SpecialItem);
+            messageCarrier_huntPoint.SetActive(currentMessageType == MessageType.HuntPoint);
+
             switch (currentMessageType)
             {
                 //Display
