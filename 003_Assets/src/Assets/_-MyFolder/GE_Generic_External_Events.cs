@@ -37,6 +37,7 @@ public class GE_Generic_External_Events : MonoBehaviour
 			if (syncer.GetFlagValue(flag) == 1)
 			{
 				ifFlagEnabled.Invoke();
+				ExtraFlagFunctions();
 			}
 		}
 		else
