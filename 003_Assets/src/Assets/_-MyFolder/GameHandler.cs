@@ -116,7 +116,7 @@ public class GameHandler : MonoBehaviour
 			{
 				if (invinsibleMode != 0)
 				{
-					invinsibleMode = 2;
+					invinsibleMode = Application.isEditor ? 2 : 1;
 					ToggleGodMode();
 				}
 				debugTimeScale = 0;
@@ -241,6 +241,7 @@ public class GameHandler : MonoBehaviour
 		}
 		if (invinsibleMode == 1)
 		{
+			preInvinsiblePower = Character_CustomModule_PlayerController.instance.getCharacter.getCharacterData.combatModule.physicalPower;
 			Character_CustomModule_PlayerController.instance.getCharacter.invincible = true;
 			return;
 		}
