@@ -170,7 +170,16 @@ public class CharacterClimbHandler : MonoBehaviour
         }
         
         nonAlloc = Physics.RaycastNonAlloc(characterTransform.position + Vector3.up * (characterCollider.height + 1.2f) + Vector3.right * moveDirection * rayDistance, Vector2.down, nonAllocRaycast, characterCollider.height + 1.2f, allGroundMask);
-        if (passthroughHandler != null && (nonAlloc == 0 || passthroughHandler.getCurrentlyIgnoredGrounds.Contains(nonAllocRaycast[0].collider)))
+        for (int i = 1; i < nonAlloc; i++)
+        {
+            if (nonAllocRaycast[i].distance < nonAllocRaycast[0].distance)
+            {
+                RaycastHit nearest = nonAllocRaycast[i];
+                nonAllocRaycast[i] = nonAllocRaycast[0];
+                nonAllocRaycast[0] = nearest;
+            }
+        }
+        if (nonAlloc == 0 || (passthroughHandler != null && passthroughHandler.getCurrentlyIgnoredGrounds.Contains(nonAllocRaycast[0].collider)))
         {
             return;
         }
