@@ -175,8 +175,8 @@ public class Effect_HairTrailHandler : MonoBehaviour
 
         public Vector3 velocity; 
 
-        [ReadOnly] public NativeArray<Vector3> hairPoints_currentPosition;
-        [ReadOnly] public NativeArray<Vector3> hairPoints_targetPosition;
+        public NativeArray<Vector3> hairPoints_currentPosition;
+        public NativeArray<Vector3> hairPoints_targetPosition;
         [ReadOnly] public NativeArray<Vector3> hairPoints_originalOffset;
 
         public bool moveChildTransforms;
