@@ -1173,7 +1173,13 @@ public class AIController : MonoBehaviour
             return false;
 
         randomIntentionsArray = new List<Data_AIBehaviour_State.StateIntention>(actionsArray);
-        randomIntentionsArray.Sort((a, b) => 1 - 2 * UnityEngine.Random.Range(0, 1));
+        for (int k = randomIntentionsArray.Count - 1; k > 0; k--)
+        {
+            int r = UnityEngine.Random.Range(0, k + 1);
+            Data_AIBehaviour_State.StateIntention tmp = randomIntentionsArray[k];
+            randomIntentionsArray[k] = randomIntentionsArray[r];
+            randomIntentionsArray[r] = tmp;
+        }
 
         // used for skipping other intentions if there is an solo
         bool soloDetected = false;
