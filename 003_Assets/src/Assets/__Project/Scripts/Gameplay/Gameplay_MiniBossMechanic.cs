@@ -94,7 +94,7 @@ public class Gameplay_MiniBossMechanic : MonoBehaviour
             cameraBoundry.ExitAndDisableTrigger();
             MusicHandler.instance.StopMusic(true, false);
         }
-        bool encounterActive = newTarget != null;
+        bool encounterActive = newTarget != null && newTarget == Character_CustomModule_PlayerController.playerCharacter;
         arenaColliderCarrier.gameObject.SetActive(encounterActive);
         if (onEncounter_disable.Length > 0)
         {
