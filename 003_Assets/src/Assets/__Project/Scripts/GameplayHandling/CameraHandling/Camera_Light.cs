@@ -33,6 +33,10 @@ public class Camera_Light : MonoBehaviour
         originalRange = cameraLight.range;
         originalAngle = cameraLight.spotAngle;
         originalColor = cameraLight.color;
+        targetIntensity = originalIntensity;
+        targetRange = originalRange;
+        targetAngle = originalAngle;
+        targetColor = originalColor;
         cameraTransform = Camera.main.transform;
     }
 
@@ -50,8 +54,9 @@ public class Camera_Light : MonoBehaviour
         fadeOverDistance = overDistance;
 
         transitionStartPosition = cameraTransform.position;
-        if (transitionHandler == null)
-            transitionHandler = StartCoroutine(HandleLightTransition());
+        if (transitionHandler != null)
+            StopCoroutine(transitionHandler);
+        transitionHandler = StartCoroutine(HandleLightTransition());
     }
     public void ResetSettings(float overDistance)
     {
@@ -63,8 +68,9 @@ public class Camera_Light : MonoBehaviour
         fadeOverDistance = overDistance;
 
         transitionStartPosition = cameraTransform.position;
-        if (transitionHandler == null)
-            transitionHandler = StartCoroutine(HandleLightTransition());
+        if (transitionHandler != null)
+            StopCoroutine(transitionHandler);
+        transitionHandler = StartCoroutine(HandleLightTransition());
     }
     IEnumerator HandleLightTransition()
     {
@@ -97,7 +103,7 @@ public class Camera_Light : MonoBehaviour
             print(distanceLerp);
             if (Time.time - transitionStartTime > 0.05f)
             {
-                if (distanceLerp == 0 || distanceLerp == 1)
+                if (distanceLerp == 1)
                 {
                     if (cameraLight.intensity == 0 || cameraLight.range == 0)
                         cameraLight.enabled = false;
