@@ -555,7 +555,7 @@ public class CharacterCombatHandler : MonoBehaviour
         {
             if (CanBlockAttack(hitParameters.hitter))
             {
-                OnHitTakenWhileParryStance(hitParameters.hitter, hitParameters.weaponIndex);
+                OnHitTakenWhileBlocking(hitParameters.hitter);
                 return;
             }
         }
@@ -2299,7 +2299,7 @@ public class CharacterCombatHandler : MonoBehaviour
 
         if (provokeParried)
         {
-            GotParried();
+            hitterCharacter.getCombatHandler.GotParried();
         }
 
         if (executeParryAction)
@@ -2392,7 +2392,7 @@ public class CharacterCombatHandler : MonoBehaviour
             characterHandler.ExecuteAction(onDeflect, new[] { CanInterruptCurrentAction });
         }
 
-        delegates.delegate_onBlock(hitterCharacter);
+        delegates.delegate_onBlock?.Invoke(hitterCharacter);
     }
 
     public void ClearDeflectAction()
