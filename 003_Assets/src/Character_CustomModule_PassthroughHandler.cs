@@ -229,7 +229,7 @@ public class Character_CustomModule_PassthroughHandler : Character_CustomModule
 			yield return null;
 		}
 
-		while(graphicCarrier.localEulerAngles.y > 359 || graphicCarrier.localEulerAngles.y < 1)
+		while(Quaternion.Angle(graphicCarrier.rotation, Quaternion.Euler(new Vector3(0, _owner.getFacingDirection == 1 ? 0 : 180))) > 1)
 		{
 			Quaternion rot = Quaternion.Euler(new Vector3(0, _owner.getFacingDirection == 1 ? 0 : 180));
 			graphicCarrier.rotation = Quaternion.Lerp(graphicCarrier.rotation, rot, 4 * Time.deltaTime);
