@@ -356,7 +356,7 @@ public class GUI_Menu_TradeWindow : MonoBehaviour
         this.currentlyProcessedItemFrame.ReduceQuantityCount();
 
         Data_Item itemToBuy = this.currentlyProcessedItemFrame.getItem;
-        if (itemToBuy.GetType().IsAssignableFrom(typeof(Data_Item_Simple_Reagent_AlluringOre)))
+        if (typeof(Data_Item_Simple_Reagent_AlluringOre).IsAssignableFrom(itemToBuy.GetType()))
         {
             Data_Item_Simple_Reagent_AlluringOre reagent = (Data_Item_Simple_Reagent_AlluringOre)PlayerData_Inventory.instance.GetNextAlluringOreMeta().getItem;
             PlayerData_Inventory.instance.GiveItem(reagent.getItemContained, 1);
