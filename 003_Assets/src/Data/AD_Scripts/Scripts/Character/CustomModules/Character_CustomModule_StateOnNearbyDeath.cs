@@ -23,7 +23,7 @@ public class Character_CustomModule_StateOnNearbyDeath : Character_CustomModule
             CharacterHandler ch = c.GetComponent<CharacterHandler>();
             if (ch != null && !ch.getIsPlayer)
             {
-                if (triggeringCharacters.Contains(ch.getOriginalData) || triggeringCharacters.Contains(ch.getCharacterData) || ch.getCharacterData.characterName.Contains(characterNameIncludes))
+                if (triggeringCharacters.Contains(ch.getOriginalData) || triggeringCharacters.Contains(ch.getCharacterData) || ((triggeringCharacters.Count == 0 || !string.IsNullOrEmpty(characterNameIncludes)) && ch.getCharacterData.characterName.Contains(characterNameIncludes)))
                 {
                     waitingForCharacterInit.Add(ch);
                 }
@@ -90,6 +90,9 @@ public class Character_CustomModule_StateOnNearbyDeath : Character_CustomModule
 
     private void OnCharacterDied(CharacterHandler character)
     {
+        if (Vector3.Distance(owner.transform.position, character.transform.position) >= triggeringDistance)
+            return;
+
         if (Physics.Raycast( owner.getSightPoint, character.transform.position - owner.getSightPoint,  (character.transform.position - owner.getSightPoint).magnitude - 1.5f, GlobalParameters.instance.getFrontalGroundMask))
             return;
 
