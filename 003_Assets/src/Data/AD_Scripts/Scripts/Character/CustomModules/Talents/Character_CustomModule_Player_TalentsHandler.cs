@@ -177,9 +177,9 @@ public class Character_CustomModule_Player_TalentsHandler : Character_CustomModu
             owner.getModifierHandler.ApplyTimedModifier(talent_parryBlockBuff_modifierEffect[PlayerData_Talents.instance.GetTalentRank(talent_parryBlockBuff)], talent_parryBlockBuff_duration, 0f);
         }
         //parry block target resonance reduction
-        if (PlayerData_Talents.instance.IsTalentAquired(talent_parryBlockResonanceVulnerability))
+        if (parriedCharacter != null && PlayerData_Talents.instance.IsTalentAquired(talent_parryBlockResonanceVulnerability))
         {
-            owner.getModifierHandler.ApplyTimedModifier(talent_parryBlockResonanceVulnerabilityEffect, talent_parryBlockResonanceVulnerability_duration, 0f, talent_parryBlockResonanceVulnerability_stacksAmount);
+            parriedCharacter.getModifierHandler.ApplyTimedModifier(talent_parryBlockResonanceVulnerabilityEffect, talent_parryBlockResonanceVulnerability_duration, 0f, talent_parryBlockResonanceVulnerability_stacksAmount);
         }
         //parry block damage
         if (parriedCharacter != null && PlayerData_Talents.instance.IsTalentAquired(talent_parryBlock_damage))
