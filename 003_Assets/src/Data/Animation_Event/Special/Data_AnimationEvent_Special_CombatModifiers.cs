@@ -35,9 +35,9 @@ public class Data_AnimationEvent_Special_CombatModifiers : Data_AnimationEvent_S
             {
                 //If the current animation or next animation are the one we are seeking to know the duration, get it.
                 if (caster.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).IsName(caster.getCurrentCharacterAction.getAnimationStateName))
-                    duration = caster.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).length - caster.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+                    duration = caster.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).length * (1f - caster.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime);
                 else
-                    duration = caster.getCharacterAnimator.GetNextAnimatorStateInfo(0).length - caster.getCharacterAnimator.GetNextAnimatorStateInfo(0).normalizedTime;
+                    duration = caster.getCharacterAnimator.GetNextAnimatorStateInfo(0).length * (1f - caster.getCharacterAnimator.GetNextAnimatorStateInfo(0).normalizedTime);
             }
         }
 
