@@ -301,7 +301,7 @@ public class Data_AIBehaviour_Intention_ShiftMovement : Data_AIBehaviour_Intenti
         }
         if (targeting == ShiftTarget.RandomAround)
         {
-            targetPoint = transform.position + new Vector3(Random.Range(-1,1) * distanceLimit, 0);
+            targetPoint = transform.position + new Vector3(Random.Range(-1f,1f) * distanceLimit, 0);
         }
         else if (targeting == ShiftTarget.RandomInFront)
         {
@@ -816,7 +816,7 @@ public class Data_AIBehaviour_Intention_ShiftMovement : Data_AIBehaviour_Intenti
         {
             baseActionLength = shiftEndAction.getSolidActionLength;
         }
-        else
+        else if(shiftEndAction != null)
         {
             baseActionLength = characterHandler.getCharacterAnimator.GetCurrentAnimatorStateInfo(0).length * shiftEndAction.getActionLengthWindow.x;
         }
