@@ -72,7 +72,7 @@ public abstract class Effect_Volumed_Base : MonoBehaviour
     protected virtual void UpdateHandlerInfluence(float newValue)
     {
         VolumedMechanicHandler.instance.UpdateInfluencer(this, newValue);
-        lastInfluenceAmount = currentInfluence;
+        lastInfluenceAmount = newValue == 0f ? 0f : currentInfluence;
     }
 
     public float GetInfluenceOverPoint(Vector2 point)
