@@ -37,6 +37,20 @@ public class Volume_SimpleOnTriggerEvent : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
+		if (other.CompareTag("CharacterHitablePoint"))
+			return;
+
+		if (((1 << other.gameObject.layer) & triggerFromLayers) == 0)
+			return;
+
+        if (playerOnly)
+        {
+            other.TryGetComponent<CharacterHandler>(out var character);
+
+            if (character == null || character.getIsPlayer == false)
+                return;
+        }
+
         event_onCollisionExit.Invoke();
 	}
 }
