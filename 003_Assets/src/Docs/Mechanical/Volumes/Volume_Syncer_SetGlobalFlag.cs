@@ -56,7 +56,7 @@ public class Volume_Syncer_SetGlobalFlag : Volume_Base
 
 	protected override void OnCharacterEnter(CharacterHandler character)
 	{
-		if (character.getIsPlayer == false || isReady == false)
+		if (character.getIsPlayer == false)
 			return;
 
 		if (isReady)
