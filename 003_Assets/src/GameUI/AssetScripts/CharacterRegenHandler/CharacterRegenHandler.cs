@@ -148,7 +148,7 @@ public class CharacterRegenHandler : MonoBehaviour
 
 	private IEnumerator HandleRegen()
 	{
-        UI_PlayerHud.instance.SetPredictedHeal("Regen", regenTicksLeft * getCorrectHealPerTick);
+        UI_PlayerHud.instance.SetPredictedHeal("Regen", regenTicksAmount * getCorrectHealPerTick);
 
         float triggerFacingDirection = characterHandler.getFacingDirection;
 		characterHandler.blockAutoRotation = true;
