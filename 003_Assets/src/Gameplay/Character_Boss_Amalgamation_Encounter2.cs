@@ -87,7 +87,7 @@ public class CharacterScript_Fidus : MonoBehaviour {
 
     IEnumerator HandleEnlarging() {
         Vector3 targetScale = Vector3.one * enlargeSize;
-        float initialScaleMagnitnue = graphicCarrier.localScale.magnitude;
+        float initialScaleMagnitnue = graphicCarrier.localScale.x;
         while (graphicCarrier.localScale != targetScale) {
             graphicCarrier.localScale = Vector3.MoveTowards(graphicCarrier.localScale, targetScale, enlargeSpeed * Time.deltaTime);
             yield return null;
