@@ -64,8 +64,8 @@ public class PropHandler_ItemDropper : PropHandler
             if (times > 0) lastDropHp = hitPoints;
 
 
-            if (itemsDroppedCount > dropItemsOverLife)
-                times -= dropItemsOverLife;
+            if (itemsDroppedCount + times > dropItemsOverLife)
+                times = dropItemsOverLife - itemsDroppedCount;
 
             DropItem(times);
         }
