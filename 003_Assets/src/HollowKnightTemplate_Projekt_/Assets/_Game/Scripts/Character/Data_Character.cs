@@ -328,14 +328,14 @@ public class Data_Character : SerializedScriptableObject
 				float maxHp = combatModule.maximumHitPoints;
 				float currHp = combatModule.currentHitPoints;
 				float maxPoise = combatModule.maximumPoisePoints;
-				combatModule = originalCombatModule;
+				combatModule = new CombatModule(originalCombatModule);
 				combatModule.setCharacter = characterHandler;
 				combatModule.maximumHitPoints = maxHp;
 				combatModule.currentHitPoints = currHp;
 				combatModule.currentPoisePoints = maxPoise;
 				break;
 			case Module.Movement:
-				movementModule = originalMovementModule;
+				movementModule = new MovementModule(originalMovementModule);
 				break;
 			case Module.Sound:
 				soundModule = originalSoundModule;
@@ -344,7 +344,7 @@ public class Data_Character : SerializedScriptableObject
 				float width = othersModule.characterWidth;
 				float height = othersModule.characterHeight;
 				Vector3 colliderOffset = othersModule.colliderOffset;
-				othersModule = originalOthersModule;
+				othersModule = new OthersModule(originalOthersModule);
 				othersModule.characterWidth = width;
 				othersModule.characterHeight = height;
 				othersModule.colliderOffset = colliderOffset;
@@ -600,7 +600,7 @@ public class Data_Character : SerializedScriptableObject
 		}
 		else
 		{
-			cc.center = Vector3.up * newHeight;
+			cc.center = Vector3.up * othersModule.characterWidth;
 		}
 		cc.center += othersModule.colliderOffset;
 
