@@ -246,7 +246,7 @@ public class Prototype_Script_Elevator : Interactable
 
     public void LeverCallElevator(int targetFloor)
     {
-        currentFloor = Mathf.Abs(targetFloor - 1) % floors.Count;
+        currentFloor = (targetFloor - 1 + floors.Count) % floors.Count;
         isMoving = true;
     }
 
