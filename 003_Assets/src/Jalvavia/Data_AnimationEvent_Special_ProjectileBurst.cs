@@ -27,14 +27,13 @@ public class Data_AnimationEvent_Special_ProjectileBurst : Data_AnimationEvent_S
     [SerializeField] float launchInterval = 0.5f;
     [SerializeField][Tooltip("If checked, this sequence will be interrupted if the action if the caster changes.")] bool autoInterrupt = true;
 
-    Vector2 perShotForce = Vector2.zero;
-    Data_Character_Action sequenceAction;
     List<CharacterHandler> charactersToIgnore = new List<CharacterHandler>();
     List<Collider> collidersToIgnore = new List<Collider>();
 
     public override void Execute(CharacterHandler caster)
     {
-        charactersToIgnore.Clear();
+        charactersToIgnore = new List<CharacterHandler>();
+        collidersToIgnore = new List<Collider>();
 
         if(launchSequence)
         {
@@ -114,11 +113,10 @@ public class Data_AnimationEvent_Special_ProjectileBurst : Data_AnimationEvent_S
 
     IEnumerator ShootSequence(CharacterHandler caster)
     {
-        if(autoInterrupt)
-        sequenceAction = caster.getCurrentCharacterAction;
+        Data_Character_Action sequenceAction = autoInterrupt ? caster.getCurrentCharacterAction : null;
 
         int launchedTimes = 0;
-        perShotForce = launchPerShotForce;
+        Vector2 perShotForce = launchPerShotForce;
 
         while(launchedTimes < launchTimes)
         {
