@@ -123,6 +123,7 @@ public class PlayerData_Inventory
 		for (int i=0; i<itemMetas.Count; i++)
 		{
 			if (itemMetas[i].getItem != item) continue;
+			equippedItems.UnequipItem(itemMetas[i]);
 			itemMetas.RemoveAt(i); return;
 		}
 	}
@@ -470,6 +471,7 @@ public class PlayerData_Inventory
 
 		public void EquipItem(ItemMeta itemMeta, EquipmentSlot slot)
 		{
+			if (itemMeta == null) return;
 			if (itemMeta.getItem == null)
 			{
 				Debug.Log("Item meta with a null item? " + itemMeta.getInstanceID);
