@@ -1076,7 +1076,7 @@ public class Gameplay_Boss_Amalgamation : MonoBehaviour {
 
     private void ExecuteActionOnHand(bool side, HandHeight height, Phase.AttackSet.Action action) {
         AIController targetHand = getCurrentHandsReferences.GetHand(side, height);
-        if(targetHand.getCharacterHandler.getIsPractial == false) {
+        if(targetHand == null || targetHand.getCharacterHandler.getIsPractial == false) {
             return;
         }
 
