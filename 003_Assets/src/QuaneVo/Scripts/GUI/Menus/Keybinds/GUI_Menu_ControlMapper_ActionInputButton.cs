@@ -51,6 +51,9 @@ public class GUI_Menu_ControlMapper_ActionInputButton : MonoBehaviour
     public void Refresh()
     {
         inputNameText.text = "-";
+        inputName = "-";
+        targetAction = null;
+        targetMap = null;
 
         int skippedElements = 0;
 
@@ -85,6 +88,8 @@ public class GUI_Menu_ControlMapper_ActionInputButton : MonoBehaviour
                 this.currentControllerMap = controllerMap;
                 break;
             }
+
+            if (this.targetMap != null) break;
         }
 
         if (disabledOnControllerType != DisabledOnControllerType.None)
@@ -109,6 +114,7 @@ public class GUI_Menu_ControlMapper_ActionInputButton : MonoBehaviour
 
     public void ButtonPressed()
     {
+        if (targetMap == null) return;
         GUI_Menu_ControlMapper.instance.OpenKeybindSelector(targetAction, targetMap, currentControllerMap, pole, this);
     }
 
