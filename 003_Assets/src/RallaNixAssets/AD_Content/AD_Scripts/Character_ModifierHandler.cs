@@ -196,7 +196,7 @@ public class CharacterModifierHandler : MonoBehaviour
 		{
 			for (int i = 0; i < activeTimedModifiers.Count; i++)
 			{
-				if (activeTimedModifiers[i].originalProfile == timedModifier.originalProfile)
+				if (activeTimedModifiers[i].originalProfile == timedModifier)
 				{
 					continue;
 				}
