@@ -271,7 +271,7 @@ public class Gameplay_Projectile_FormationHandler : MonoBehaviour
 			{
 				nextProjectileLaunchTime = Time.time + launchProjectilesRate;
 
-				for (int i = -1; i < launchProjectilesCount + 1; i++)
+				for (int i = 0; i < launchProjectilesCount; i++)
 				{
 	                projectileLaunchIndex++;
 
@@ -279,6 +279,16 @@ public class Gameplay_Projectile_FormationHandler : MonoBehaviour
 					{
 						nextProjectileLaunchTime = -1;
 						return;
+					}
+
+	                if (projectileLaunchIndex >= projectiles.Count)
+					{
+						if (projectileCreationIndex < points.Count)
+						{
+							projectileLaunchIndex--; //wait until this projectile is created
+							return;
+						}
+						continue;
 					}
 
 	                if (projectiles[projectileLaunchIndex] == null) continue; //prevent nullreference since maybe the projectile deleted itself.
