@@ -89,7 +89,12 @@ public class Projectile_PullReflect : MonoBehaviour, IAbsorbable
             transform.position = Vector3.MoveTowards(transform.position, headPoint, 25f * Time.deltaTime);
             pullTimeLimit -= Time.deltaTime;
             yield return null;
-            if (projectileHandler == null) yield break;
+            if (projectileHandler == null)
+            {
+                playerCharacter.RemoveProtection();
+                Character_CustomModule_PlayerController.instance.hardBlockInput = false;
+                yield break;
+            }
 		}
         
 		projectileHandler.SetMode(ProjectileHandler.ProjectileMode.ArmedNDangerous);
@@ -100,7 +105,6 @@ public class Projectile_PullReflect : MonoBehaviour, IAbsorbable
         while (playerCharacter.getIsStunned)
         {
             yield return null;
-            if (projectileHandler == null) yield break;
         }
 
         playerCharacter.getCombatHandler.FreezeRigidbody(1.25f, 0);
