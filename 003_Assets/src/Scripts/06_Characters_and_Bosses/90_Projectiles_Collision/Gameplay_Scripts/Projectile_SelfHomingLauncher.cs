@@ -29,6 +29,7 @@ public class Projectile_SelfHomingLauncher : MonoBehaviour
 		if (fireOnStart || projectileHandler.getIsLaunched)
         {
             Launch();
+            enabled = false;
             return;
         }
         
