@@ -602,7 +602,7 @@ public class EffectHandler : MonoBehaviour
         {
             if (!combatEffect.getIsEffectBasedShockwave || (combatEffect.getIsEffectBasedShockwave && createdEffect != null))
             {
-                Vector3 shockwaveBasePos = transform.position;
+                Vector3 shockwaveBasePos = point;
                 if (createdEffect != null && combatEffect.getIsEffectBasedShockwave)
                 {
                     shockwaveBasePos = createdEffect.transform.position;
