@@ -59,7 +59,7 @@ namespace UnityEngine
 	{
 		Vector3[] m_Positions = new Vector3[0];
 		public float widthMultiplier { get; set; } = 1f;
-		public int positionCount => m_Positions.Length;
+		public int positionCount { get => m_Positions.Length; set => System.Array.Resize(ref m_Positions, value); }
 		public Vector3 GetPosition(int index) => m_Positions[index];
 		public void SetPositions(Vector3[] positions) => m_Positions = (Vector3[])positions.Clone();
 	}

@@ -21,6 +21,7 @@ public class Effect_Lightning : MonoBehaviour
             float offset = i == 0 || i == segments ? 0f : Random.Range(-jaggedness, jaggedness);
             points[i] = Vector3.Lerp(from, to, (float)i / segments) + side * offset;
         }
+        lineRenderer.positionCount = points.Length;
         lineRenderer.SetPositions(points);
         StartCoroutine(FadeOut());
     }
