@@ -163,6 +163,7 @@ public class GUI_BossHud : MonoBehaviour
 
         hudAnimator_timer.Play("Fade Out");
         hudAnimator_timer.Update(0f);
+        isActive = false;
         StartCoroutine(HideHudAfterDelay(hudAnimator_timer.GetCurrentAnimatorStateInfo(0).length));
     }
 
@@ -180,7 +181,7 @@ public class GUI_BossHud : MonoBehaviour
 
     private void HandleHpBarDeltaDrain()
 	{
-        if (!isActive) {
+        if (!isActive || targetCharacters == null) {
             return;
         }
 
@@ -221,6 +222,11 @@ public class GUI_BossHud : MonoBehaviour
 	public void ExitBossHud()
     {
         if (!isActive) {
+            return;
+        }
+
+        if (targetCharacters == null) {
+            ExitTimerBar();
             return;
         }
 
