@@ -21,7 +21,7 @@ public class Volume_GradualLightFade : Volume_Base {
         base.Awake();
 
         col = GetComponent<BoxCollider>();
-        edgePoints = new Vector2(transform.position.x - col.size.x / 2 * transform.localScale.y + col.center.x, transform.position.x + col.size.x / 2 * transform.localScale.y + col.center.x);
+        edgePoints = new Vector2(transform.position.x - col.size.x / 2 * transform.localScale.x + col.center.x, transform.position.x + col.size.x / 2 * transform.localScale.x + col.center.x);
         heightPoints = new Vector2(transform.position.y - col.size.y / 2 * transform.localScale.y + col.center.y, transform.position.y + col.size.y / 2 * transform.localScale.y + col.center.y);
 
         for (int i = 0; i < affectedLights.Length; i++) {
