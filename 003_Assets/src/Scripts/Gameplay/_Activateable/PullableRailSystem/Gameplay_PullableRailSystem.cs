@@ -403,7 +403,7 @@ public class Gameplay_PullableRailSystem : MonoBehaviour
         var checkDistance = 9000f;
         Vector3 railPosition;
 
-        railPoints = railPoints.OrderBy(point => Vector2.Distance(platformTransform.position, point.transform.position)).ToList();
+        railPoints = railPoints.OrderBy(point => point == null ? float.MaxValue : Vector2.Distance(platformTransform.position, point.transform.position)).ToList();
         
         foreach (var point in railPoints)
         {
