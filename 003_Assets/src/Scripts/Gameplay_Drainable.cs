@@ -128,7 +128,7 @@ public class Gameplay_Drainable : MonoBehaviour
 
             if (enableOnLowVelocity)
             {
-                StartCoroutine(VelocityListener());
+                velocityListener = StartCoroutine(VelocityListener());
             }
             else
             {
