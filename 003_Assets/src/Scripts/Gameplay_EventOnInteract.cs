@@ -78,10 +78,14 @@ public class Gameplay_EventOnInteract : Interactable
 
         if (eventExecutionDelay <= 0)
         {
-            interactionEvent.Invoke();
+            ExecuteEvent();
         }
         else
         {
+            if (singleInteraction)
+            {
+                canInteract = false;
+            }
             instantEvent.Invoke();
             StartCoroutine(DelayedExecution(eventExecutionDelay));
         }
