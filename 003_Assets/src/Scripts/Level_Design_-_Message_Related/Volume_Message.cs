@@ -66,6 +66,7 @@ public class Volume_Message : Volume_Base
             if (GetComponent<Syncer>() != null) {
                 GetComponent<Syncer>().FlagAsDead();
             }
+            toStopAnInfiniteMessage = false;
             gameObject.SetActive(false);
         }
     }
