@@ -104,6 +104,9 @@ public class Volume_ObjectFading : Volume_Base
         if (syncer) {
             // disables all the things it faded, 'permantently'.
             foreach (Transform t in fadedObjects) {
+                if (t == null) {
+                    continue;
+                }
                 t.gameObject.SetActive(false);
             }
 
