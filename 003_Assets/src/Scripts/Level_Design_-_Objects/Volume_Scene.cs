@@ -72,8 +72,9 @@ public class Volume_Scene : MonoBehaviour
             }
         }
 
-        if(frameCount == TotalSceneVolumes) {
+        if(frameCount >= TotalSceneVolumes) {
             frameCount = 0;
+            checkAtFrame = Mathf.Min(checkAtFrame, TotalSceneVolumes);
         }
     }
 
