@@ -396,7 +396,7 @@ public class LevelManager : MonoBehaviour
         while (!allScenesReady) { yield return null; }
 
         RaycastHit hit;
-        if (Physics.Raycast(position + Vector3.up * 0.5f, Vector3.down, out hit, GlobalParameters.instance.getAllGroundMask))
+        if (Physics.Raycast(position + Vector3.up * 0.5f, Vector3.down, out hit, Mathf.Infinity, GlobalParameters.instance.getAllGroundMask))
         { playerCharacter.transform.position = hit.point; }
         else { playerCharacter.transform.position = position; }
 
