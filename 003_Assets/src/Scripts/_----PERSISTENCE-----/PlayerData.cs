@@ -172,6 +172,11 @@ public class PlayerData
     {
         didInit = false;
 
+        inventory = getInventory;
+        attributes = getAttributes;
+        talents = getTalents;
+        hunt = getHunt;
+
         if (inventory != null)
             inventory.Reset();
         if (attributes != null)
