@@ -399,6 +399,10 @@ public class LadderHandler : MonoBehaviour
             Character_CustomModule_PlayerController.instance.hardBlockInput = false;
             StopCoroutine(moveCharacterToLadderRoutine);
             moveCharacterToLadderRoutine = null;
+            foreach (var c in nearbyLadderCols)
+            {
+                Physics.IgnoreCollision(climberCharacter.getCharacterCollider, c, false);
+            }
         }
 
         if (!climberCharacter.onGround) climberCharacter.getRigidBody.interpolation = RigidbodyInterpolation.Interpolate;
@@ -422,6 +426,7 @@ public class LadderHandler : MonoBehaviour
     }
 
     private Coroutine moveCharacterToLadderRoutine;
+    private Collider[] nearbyLadderCols;
 
     private IEnumerator MoveCharacterToLadder(bool climbUp)
     {
@@ -434,7 +439,7 @@ public class LadderHandler : MonoBehaviour
         Character_CustomModule_PlayerController.instance.hardBlockInput = true;
 
         // Start ladder ignore collisions.
-        Collider[] nearbyCols = Physics.OverlapSphere(transform.position, 2f, GlobalParameters.instance.getAllGroundMask);
+        Collider[] nearbyCols = nearbyLadderCols = Physics.OverlapSphere(transform.position, 2f, GlobalParameters.instance.getAllGroundMask);
         foreach (var c in nearbyCols)
         {
             Physics.IgnoreCollision(climberCharacter.getCharacterCollider, c);
