@@ -67,7 +67,7 @@ public class Gameplay_HitablePoint : MonoBehaviour, IHitable
     public void TakeHit(HitParameters hitParameters)
     {
         if (hitParameters.hitter != null && hitParameters.hitter is CharacterHandler) {
-            if (!canBeHitFromLeft || !canBeHitFromRight)
+            if (!canBeHitFromLeft || !canBeHitFromRight || !canBeHitFromAbove)
             {
                 Vector3 hitterPos = (hitParameters.hitter as CharacterHandler).transform.position;
                 if ((!canBeHitFromRight && hitterPos.x > transform.position.x) || 
@@ -76,7 +76,7 @@ public class Gameplay_HitablePoint : MonoBehaviour, IHitable
                 }
                 if (!canBeHitFromAbove)
                 {
-                    if (hitterPos.y < transform.position.y || hitParameters.hitAngle.y > 0)
+                    if (hitterPos.y > transform.position.y || hitParameters.hitAngle.y < 0)
                         return;
                 }
             }
