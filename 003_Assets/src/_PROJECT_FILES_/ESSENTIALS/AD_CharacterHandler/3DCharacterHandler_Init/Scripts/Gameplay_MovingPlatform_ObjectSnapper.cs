@@ -166,6 +166,10 @@ public class Gameplay_MovingPlatform_ObjectSnapper : MonoBehaviour
 	{
 		isActive = toActive;
 		if (!isActive) {
+			foreach (Transform child in affectedTransforms) {
+				UnsnapTransform (child);
+			}
+			CleanRegistered ();
 			affectedTransforms.Clear ();
 			toRemoveList.Clear ();
 			playerTransform = null;
