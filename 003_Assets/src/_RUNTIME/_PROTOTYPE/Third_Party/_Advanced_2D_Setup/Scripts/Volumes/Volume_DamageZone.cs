@@ -112,7 +112,8 @@ public class Volume_DamageZone : Volume_Base
             {
                 if (toDamageObjects[i].target == character)
                 {
-                    toDamageObjects[i].relevancyCount++;
+                    if (toDamageObjects[i].deleteOnNextTick) toDamageObjects[i].deleteOnNextTick = false;
+                    else toDamageObjects[i].relevancyCount++;
                     return;
                 }
             }
