@@ -11,7 +11,7 @@ public class Volume_ElevatorFloorSetter : Volume_Base
     [SerializeField] Prototype_Script_Elevator targetElevator;
     [SerializeField] int floorNumber;
     [SerializeField] UnityEvent invokeEvent;
-    bool triggerOnlyOnce;
+    [SerializeField] bool triggerOnlyOnce;
 
 
 
