@@ -25,14 +25,14 @@ public class Data_AIBehaviour_Intention_Leap : Data_AIBehaviour_Intention
     public override void OnStart()
     {
         // Validation for null errors.
-        if ((leapTarget == LeapTarget.Target && aiController.getAiKnowledge.currentTarget == null)
-            || aiController.getAiKnowledge.currentTarget.transform == null)
+        if (leapTarget == LeapTarget.Target && (aiController.getAiKnowledge.currentTarget == null
+            || aiController.getAiKnowledge.currentTarget.transform == null))
         {
             FinishIntention();
             return;
         }
 
-        leapTargetTransform = aiController.getAiKnowledge.currentTarget.transform;
+        leapTargetTransform = aiController.getAiKnowledge.currentTarget != null ? aiController.getAiKnowledge.currentTarget.transform : null;
         characterHandler.ExecuteAction(action_leap, CharacterHandler.ActionExecutionParameters.FaceTargetInstant); // This action has to contain a recovery module.
         delayCount = launchDelayTime;
     }
@@ -64,6 +64,7 @@ public class Data_AIBehaviour_Intention_Leap : Data_AIBehaviour_Intention
 
                     if (Vector3.Distance(transform.position, targetPoint) < minimumLeapDistance)
                     {
+                        characterHandler.ResetCharacterLayer();
                         FinishIntention();
                         characterAnimator.CrossFade("Idle", 0.1f, 0);
                         return;
@@ -71,6 +72,7 @@ public class Data_AIBehaviour_Intention_Leap : Data_AIBehaviour_Intention
 
                     if (Vector3.Distance(transform.position, targetPoint) > maximumLeapDistance)
                     {
+                        characterHandler.ResetCharacterLayer();
                         FinishIntention();
                         characterAnimator.CrossFade("Idle", 0.1f, 0);
                         return;
@@ -78,7 +80,7 @@ public class Data_AIBehaviour_Intention_Leap : Data_AIBehaviour_Intention
                 }
                 else if (leapTarget == LeapTarget.RandomAround)
                 {
-                    targetPoint = transform.position + new Vector3(Random.Range(-1, 1) * characterHandler.getFacingDirection * Random.Range(minimumLeapDistance, maximumLeapDistance), Random.Range(minimumLeapDistance, maximumLeapDistance));
+                    targetPoint = transform.position + new Vector3((Random.Range(0, 2) * 2 - 1) * characterHandler.getFacingDirection * Random.Range(minimumLeapDistance, maximumLeapDistance), Random.Range(minimumLeapDistance, maximumLeapDistance));
                 }
                 else if (leapTarget == LeapTarget.RandomInFront)
                 {
@@ -98,6 +100,7 @@ public class Data_AIBehaviour_Intention_Leap : Data_AIBehaviour_Intention
                 }
                 else // Validation.
                 {
+                    characterHandler.ResetCharacterLayer();
                     FinishIntention();
                 }
                 return;
