@@ -82,6 +82,7 @@ public class Data_AIBehaviour_Intention_MoveToStartingPoint : Data_AIBehaviour_I
         if (exitConditions.Length != 0 && aiController.CheckConditionSets(exitConditions))// Conditions check to see if we must exit.
         {
             FinishIntention();
+            return;
         }
 
         aiController.MoveToTargetPoint(targetPosition);
