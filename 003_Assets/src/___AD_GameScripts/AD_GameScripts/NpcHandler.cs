@@ -306,6 +306,8 @@ public class NpcHandler : Interactable
             {
                 if (dialog[currentDialogId].alternativeSpeechFlag != null)
                 {
+                    alternativeDialogOptionsIndex_toSet = -1;
+                    alternativeDialogOptionsIndex = -1;
                     for (int k = 0; k < dialog[currentDialogId].alternativeSpeechOptions.Length; k++)
                     {
                         if (dialog[currentDialogId].alternativeSpeechOptions[k].flagValue == SyncHandler.GetGlobalFlagValue(dialog[currentDialogId].alternativeSpeechFlag))
@@ -514,6 +516,7 @@ public class NpcHandler : Interactable
                 if (dialog[i].dialogName == dialog[currentDialogId].leadToDialogName)
                 {
                     currentDialogId = i;
+                    dialogIndex = i;
                     break;
                 }
             }
