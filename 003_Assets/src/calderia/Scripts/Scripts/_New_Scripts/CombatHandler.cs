@@ -105,7 +105,7 @@ public class CombatHandler : MonoBehaviour
 
                         if (modifier.modifierEffect == null)//If modifier effect not loaded, load the default modifier effect of the hitter
                         {
-                            modEffect = hitParameters.hitter.getCurrentWeaponEquipped.getDefaultModifierEffect;
+                            modEffect = hitParameters.hitter.getCurrentWeaponEquipped != null ? hitParameters.hitter.getCurrentWeaponEquipped.getDefaultModifierEffect : null;
                             newModifierEffect.modifierEffect = modEffect;
                         }
                         else//If has modifier effect defined, then apply it
@@ -116,7 +116,7 @@ public class CombatHandler : MonoBehaviour
 
                         if (modEffect != null)
                         {
-                            if (modifier.duraiton == 0)//If duration is not setted, then apply the hitter's weapon base duration.
+                            if (modifier.duraiton == 0 && hitParameters.hitter.getCurrentWeaponEquipped != null)//If duration is not setted, then apply the hitter's weapon base duration.
                             {
                                 newModifierEffect.duraiton = hitParameters.hitter.getCurrentWeaponEquipped.getBaseModifierEffectDuration;
                             }
@@ -380,6 +380,11 @@ public class CombatHandler : MonoBehaviour
 
                     if (areaEvent.getHitParameters.getDoLimitHitsAmount)
                     {
+                        CharacterHandler skippedCharacter = hitable is Gameplay_HitablePoint ? ((Gameplay_HitablePoint)hitable).getPassHitCharacter : null;
+                        if (owner != null && skippedCharacter != null && ((hp.affectedTargets.getSelf == false && skippedCharacter == owner) || CanHitTarget(hp.affectedTargets, owner.getIsPlayer, skippedCharacter.getIsPlayer) == false))
+                        {
+                            continue;
+                        }
                         hitCount++;
                         if (hitCount >= areaEvent.getHitParameters.getLimitHitsAmount)
                         {
