@@ -51,8 +51,17 @@ public sealed class Host
 			Show();
 			return !EngineLoop.quitRequested;
 		}
-		var parts = line.Split(" + ").Select(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0)
-			.Select(w => (action: w[0], value: w.Length > 1 ? float.Parse(w[1], CultureInfo.InvariantCulture) : 1, frames: w.Length > 2 ? int.Parse(w[2]) : 1)).ToArray();
+		(string action, float value, int frames)[] parts;
+		try
+		{
+			parts = line.Split(" + ").Select(p => p.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0)
+				.Select(w => (action: w[0], value: w.Length > 1 ? float.Parse(w[1], CultureInfo.InvariantCulture) : 1, frames: w.Length > 2 ? int.Parse(w[2]) : 1)).ToArray();
+		}
+		catch (Exception e) when (e is FormatException || e is OverflowException)
+		{
+			print("not a step: " + line);
+			return !EngineLoop.quitRequested;
+		}
 		foreach (var p in parts) Hold(p.action, p.value);
 		for (int i = 0, last = parts.Length > 0 ? parts.Max(p => p.frames) : 1; i <= last; i++)
 		{
