@@ -90,7 +90,7 @@ public class GUI_Menu_ItemPreviewPanel : MonoBehaviour
 
         // Weapon
         if (item.GetType().IsSubclassOf(typeof(Data_Item_Equipable_Weapon))
-            || item.GetType().IsAssignableFrom(typeof(Data_Item_Equipable_Weapon)))
+            || typeof(Data_Item_Equipable_Weapon).IsAssignableFrom(item.GetType()))
         {
             // Get data
             Data_Item_Equipable_Weapon weapon = (Data_Item_Equipable_Weapon)item;
@@ -150,7 +150,7 @@ public class GUI_Menu_ItemPreviewPanel : MonoBehaviour
 
         // Armor with a set
         else if ((item.GetType().IsSubclassOf(typeof(Data_Item_Equipable_Armor))
-            || item.GetType().IsAssignableFrom(typeof(Data_Item_Equipable_Armor)))
+            || typeof(Data_Item_Equipable_Armor).IsAssignableFrom(item.GetType()))
             && ((Data_Item_Equipable_Armor)item).getArmorSet != null)
         {
             // Get cast data
@@ -253,7 +253,7 @@ public class GUI_Menu_ItemPreviewPanel : MonoBehaviour
             armorDataCarrier.SetActive(false);
 
             if (item.GetType().IsSubclassOf(typeof(Data_Item_Equipable_Armor))
-                || item.GetType().IsAssignableFrom(typeof(Data_Item_Equipable_Armor)))
+                || typeof(Data_Item_Equipable_Armor).IsAssignableFrom(item.GetType()))
             {
                 // An armor that has no set, this hides a spacer
                 itemDescSpacer.SetActive(false);

@@ -79,7 +79,7 @@ public class GUI_Menu_TradeWindow_Item : MonoBehaviour, IPointerClickHandler, IS
             }
 
             if (item.GetType().IsSubclassOf(typeof(Data_Item_Equipable)) == true
-               || item.GetType().IsAssignableFrom(typeof(Data_Item_Equipable)) == true)
+               || typeof(Data_Item_Equipable).IsAssignableFrom(item.GetType()) == true)
             {
                 this.cantBeEquippedIndicator.SetActive(((Data_Item_Equipable)item).canBeEquipped == false);
             }
