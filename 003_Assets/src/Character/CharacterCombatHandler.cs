@@ -1459,7 +1459,7 @@ public class CharacterCombatHandler : MonoBehaviour
                 else
                 {
                     characterHandler.EndStun();
-                    characterHandler.Stun(characterAnimator.GetCurrentAnimatorStateInfo(0).length - characterAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime);
+                    characterHandler.Stun(characterAnimator.GetCurrentAnimatorStateInfo(0).length * (1f - characterAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime));
                 }
             }
         }
