@@ -1020,7 +1020,7 @@ public class AIController : MonoBehaviour
         // OVERRIDE MODULES
         if (state.overrideModules.overridesCombatModule)
         {
-            characterHandler.getCharacterData.combatModule = state.overrideModules.newCombatModule;
+            characterHandler.getCharacterData.combatModule = new Data_Character.CombatModule(state.overrideModules.newCombatModule);
             characterHandler.getCharacterData.combatModule.setCharacter = characterHandler;
 
             // reset hp
@@ -1032,12 +1032,12 @@ public class AIController : MonoBehaviour
         }
 
         if (state.overrideModules.overridesMovementModule)
-            characterHandler.getCharacterData.movementModule = state.overrideModules.newMovementModule;
+            characterHandler.getCharacterData.movementModule = new Data_Character.MovementModule(state.overrideModules.newMovementModule);
         else
             characterHandler.getCharacterData.ResetModule(Data_Character.Module.Movement);
 
         if (state.overrideModules.overrideOthersModule)
-            characterHandler.getCharacterData.othersModule = state.overrideModules.newOthersModule;
+            characterHandler.getCharacterData.othersModule = new Data_Character.OthersModule(state.overrideModules.newOthersModule);
         else
             characterHandler.getCharacterData.ResetModule(Data_Character.Module.Others);
 
