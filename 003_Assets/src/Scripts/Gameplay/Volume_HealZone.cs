@@ -85,7 +85,8 @@ public class Volume_HealZone : Volume_Base
 
         for (int i = 0; i < toHealObjects.Count; i++) {
             if (toHealObjects[i].target == character) {
-                toHealObjects[i].relevancyCount += 1;
+                if (toHealObjects[i].deleteOnNextTick) toHealObjects[i].deleteOnNextTick = false;
+                else toHealObjects[i].relevancyCount += 1;
                 return;
             }
         }
