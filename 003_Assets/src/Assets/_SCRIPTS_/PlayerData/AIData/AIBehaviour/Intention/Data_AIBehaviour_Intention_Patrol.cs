@@ -95,6 +95,7 @@ public class Data_AIBehaviour_Intention_Patrol : Data_AIBehaviour_Intention
             if (aiController.CheckConditionSets(exitConditions))
             {
                 FinishIntention();
+                return;
             }
         }
 
