@@ -461,6 +461,21 @@ public class B_Player
 		HostInput.SetAxis("MoveDirection", 0);
 		Assert.Null(Player.getMovementHandler.currentLadder);
 		Assert.False(Player.getRigidBody.isKinematic);
+
+		// A hit while being moved onto the ladder lets go, and the grounds by the ladder hold again: a jump bumps the ceiling.
+		EngineLoop.Run(60);
+		Box("Step", new Vector3(1, 2.5f, 0), new Vector3(3, 1, 10));
+		Box("Ceiling", new Vector3(0.5f, 5.5f, 0), new Vector3(2, 0.5f, 10));
+		Player.transform.position = new Vector3(1.2f, 3, 0);
+		EngineLoop.Run(30);
+		host.Feed("LookHeight");
+		Assert.Same(ladder, Player.getMovementHandler.currentLadder);
+		Player.getCombatHandler.TakeHit(new HitParameters { hitter = C_Combat.Enemy(new Vector3(-4, 1, 0)), hitPower = 10, staggerPower = 1 });
+		Assert.Null(Player.getMovementHandler.currentLadder);
+		EngineLoop.Run(60);
+		Feed(host, "Jump", "", "", "", "", "");
+		for (int i = 0; i < 200 && !Player.onGround; i++) host.Feed("");
+		Assert.Equal(3, Player.transform.position.y, 1);
 		Assert.Empty(errors);
 	}
 

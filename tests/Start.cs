@@ -24,6 +24,9 @@ public class Start
         host.Feed("MoveDirection 1 30");
         Assert.True(player.transform.position.x > 1f);
         Assert.StartsWith("player: at (1.", shown[^1]);
+        // A mistyped step is refused, and the host goes on.
+        Assert.True(host.Feed("MoveDirection x 30"));
+        Assert.Equal("not a step: MoveDirection x 30", shown[^1]);
 
         // A running jump: parts joined by ` + ` are pressed together.
         float y = player.transform.position.y, x = player.transform.position.x;
