@@ -179,6 +179,19 @@ public class C_Combat
 		e.getCombatHandler.TakeHit(parried);
 		Assert.Equal(hp - 10, d.currentHitPoints, 1);
 		Assert.Equal(1, taken);
+		Assert.True(w.player.getIsStunned && !e.getIsStunned); // the parried hitter is stunned, not the parrier
+		EngineLoop.Run(40);
+		// A block raised by the Deflect event of the enemy's clip: a hit from the side it faces plays the block action.
+		var guard = D_EnemiesAi.Act("Block");
+		int blocked = 0;
+		e.getDelegates.delegate_onBlock += c => blocked++;
+		e.FaceTowardsTransform(w.player.transform, true);
+		e.getGraphicHandler.Special(D_EnemiesAi.Asset<Data_AnimationEvent_Special_Deflect>("onDeflectAction", guard));
+		EngineLoop.Step();
+		e.getCombatHandler.TakeHit(Hit(w.player, 10));
+		Assert.Equal(1, blocked);
+		Assert.Same(guard, e.getCurrentCharacterAction);
+		Assert.Equal(hp - 10, d.currentHitPoints, 1);
 		EngineLoop.Run(40);
 		d.combatModule.maximumPoisePoints = 0;
 		e.SetKinematic(false);
@@ -498,6 +511,18 @@ public class C_Combat
 		Assert.False(sh.isKinematic);
 		EngineLoop.Step();
 		Assert.Equal(-3f, sh.velocity.x, 2);
+		// A shielded enemy with a break effect but no shield object: its shield breaks all the same.
+		var bare = Enemy(new Vector3(-2, 1, 0), d =>
+		{
+			var s = d.characterGraphicHandlerPrefab.gameObject.AddComponent<CharacterScript_ShieldedCharacter>();
+			SceneLoader.Set(s, "breaksOn", Enum.Parse(s.GetType().GetNestedType("BreaksOn", BindingFlags.NonPublic), "Damage"));
+			SceneLoader.Set(s, "onBreakCEP", D_EnemiesAi.Asset<Profile_CombatEffect>());
+		});
+		EngineLoop.Run(5);
+		bare.FaceTowardsTransform(w.player.transform, true);
+		h = Hit(w.player, 100);
+		bare.TakeHit(h);
+		Assert.Contains("Cancel Hit", h.hitNotes);
 		Assert.Empty(errors);
 	}
 
@@ -565,6 +590,41 @@ public class C_Combat
 		var broken = Prop<Gameplay_Projectile_Shooter>(Vector3.zero);
 		EngineLoop.Step();
 		Assert.True(broken == null);
+	}
+
+	// A formation spawner: a projectile made on each "Point" of its "Formation", launched one per batch.
+	[Fact]
+	public void C11_FormationSpawner()
+	{
+		var (w, e) = World();
+		EngineLoop.Run(3);
+		errors.Clear();
+		var prefab = EngineLoop.CreatePrefab("Orb");
+		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<ProjectileHandler>();
+		Func<float, Gameplay_Projectile_FormationHandler> spawner = creationRate =>
+		{
+			var go = new GameObject("Spawner");
+			go.SetActive(false);
+			go.transform.position = new Vector3(-20, 30, 0);
+			var formation = new GameObject("Formation").transform;
+			formation.SetParent(go.transform, false);
+			for (int i = 0; i < 4; i++) new GameObject("Point " + i).transform.SetParent(formation, false);
+			var f = go.AddComponent<Gameplay_Projectile_FormationHandler>();
+			foreach (var (n, v) in new (string, object)[] { ("projectilePrefab", prefab), ("projectileCreationRate", creationRate), ("launchProjectilesRate", 0.5f), ("launchProjectilesDelayTime", 0.1f), ("launchDelayBasedOnAnimator", false) })
+				SceneLoader.Set(f, n, v);
+			go.SetActive(true);
+			return f;
+		};
+		var carrier = EffectHandler.instance.getProjectilesCarrier;
+		var all = spawner(0);
+		EngineLoop.Run(10);
+		Assert.Single(carrier.GetComponentsInChildren<ProjectileHandler>());
+		var slow = spawner(1); // the launch comes before the second projectile is made: it waits for it
+		EngineLoop.Run(300);
+		Assert.Empty(errors);
+		Assert.True(all == null && slow == null);
+		Assert.Equal(8, carrier.GetComponentsInChildren<ProjectileHandler>().Length);
 	}
 
 	// The player acquires the talent the object asks for (the start's, one rank with a passive amount of 1).
@@ -814,6 +874,17 @@ public class C_Combat
 		EngineLoop.Run(40);
 		Assert.Equal(hp - 12, e.getCharacterData.currentHitPoints, 1);
 		Assert.True(p == null);
+
+		// A pull-reflect shot the player pulls at the end of its life: it expires mid-pull, and the player gets control back.
+		var q = Projectile(new Vector3(3, 1.5f, 0), e);
+		var pull = q.gameObject.AddComponent<Projectile_PullReflect>();
+		EngineLoop.Step();
+		q.SetLifetime(0.05f);
+		pull.OnAbsorb(w.player, w.player.transform.position + Vector3.up);
+		EngineLoop.Run(10);
+		Assert.True(q == null);
+		Assert.False(Character_CustomModule_PlayerController.instance.hardBlockInput);
+		Assert.False(w.player.isProtected);
 
 		// A self-homing orb: kicked up, then launched at the player and homing on it; it hits the player and takes HP.
 		var orb = Projectile(new Vector3(3, 1.5f, 0), e);
