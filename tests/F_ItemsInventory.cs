@@ -96,6 +96,17 @@ public class F_ItemsInventory
         Assert.Equal(5, loaded.GetItemMeta(ore).quantity);
         Assert.Equal(50, loaded.getCurrencyAmount);
         Assert.Same(sword, loaded.GetItemMetaFromSlot(Slot.MainWeapon).getItem);
+
+        loaded.RemoveItem(sword);
+        Assert.Null(loaded.GetItemMetaFromSlot(Slot.MainWeapon));
+        json = JsonUtility.ToJson(loaded);
+        var reloaded = FreshInventory();
+        (table = ScriptableObject.CreateInstance<Hashtable_Items>()).AddItemToTable("Ore", ore);
+        Resources.Register("Internal/Hashtables/Hashtable Items", table);
+        JsonUtility.FromJsonOverwrite(json, reloaded);
+        reloaded.PostLoadInit();
+        Assert.Null(reloaded.GetItemMeta(sword));
+        Assert.Equal(5, reloaded.GetItemMeta(ore).quantity);
     }
 
     [Fact]
@@ -396,6 +407,7 @@ public class F_ItemsInventory
         var inventory = PlayerData_Inventory.instance;
         var gem = Item<Data_Item_Simple_Reagent>("Gem", 10);
         var coal = Item<Data_Item_Simple_Reagent>("Coal");
+        var stone = Item<Data_Item_Simple>("Stone", 10);
         var ore = Item<Data_Item_Simple_Reagent_AlluringOre>("Alluring Ore", 0);
         SceneLoader.Set(ore, "itemContained", coal);
         inventory.ModifyCurrency(20);
@@ -404,7 +416,9 @@ public class F_ItemsInventory
         SceneLoader.Set(table, "nameTerm", "Vendor");
         SceneLoader.Set(table, "canCrackAlluringOres", true);
         SceneLoader.Set(table, "tradeOffers", new[] { (Profile_TradeTable.TradeOffer)Boxed(new Profile_TradeTable.TradeOffer(1),
-            "isAlluringOre", false, "item", gem, "infiniteQuantity", false, "quantity", 2, "offerID", "G1") });
+            "isAlluringOre", false, "item", gem, "infiniteQuantity", false, "quantity", 2, "offerID", "G1"),
+            (Profile_TradeTable.TradeOffer)Boxed(new Profile_TradeTable.TradeOffer(1),
+            "isAlluringOre", false, "item", stone, "infiniteQuantity", false, "quantity", 1, "offerID", "S1") });
 
         var window = GUI_Menu_TradeWindow.instance;
         var frames = (GUI_Menu_TradeWindow_Item[])SceneLoader.Get(window, "itemFrames");
@@ -429,6 +443,11 @@ public class F_ItemsInventory
         Assert.Equal(1, inventory.GetItemMeta(gem).quantity);
         Assert.Equal("1", text(frames[1], "itemQuantity"));
         Assert.Equal(1, SyncHandler.GetGlobalFlagValue("Vendor: Purchased: G1"));
+
+        EventSystemHost.Click(frames[2].gameObject);
+        EventSystemHost.Click(confirm.gameObject);
+        Assert.Equal(1, inventory.GetAlluringOresCount());
+        Assert.Equal(1, inventory.GetItemMeta(stone).quantity);
 
         EventSystemHost.Click(frames[0].gameObject);
         EventSystemHost.Click(confirm.gameObject);
@@ -486,6 +505,30 @@ public class F_ItemsInventory
         Assert.Same(axe, inventory.GetItemMetaFromSlot(Slot.MainWeapon).getItem);
         Assert.Same(sword, inventory.GetItemMetaFromSlot(Slot.SecondWeapon).getItem);
         Assert.Same(axe, equipment.getCurrentWeaponData);
+
+        var blade = Item<Data_Item_Equipable_Weapon_Melee>("Blade");
+        blade.weaponGraphics = new[] { new Data_Item_Equipable_Weapon.WeaponGraphics(EngineLoop.CreatePrefab("Bare Blade"), "HandRight") };
+        inventory.getEquippedItems.EquipItem(inventory.GiveItem(blade), Slot.MainWeapon);
+        Assert.NotNull(socket.Find("Bare Blade(Clone)"));
+        inventory.getEquippedItems.UnequipSlot(Slot.MainWeapon);
+        EngineLoop.Step();
+        Assert.Null(equipment.getCurrentWeaponData);
+        Assert.Null(socket.Find("Bare Blade(Clone)"));
+
+        var parryHeal = CharacterModifierHandler.ModifierStatType.ParryHeal;
+        float heal = world.player.getModifierHandler.GetModifierValue(parryHeal);
+        var set = ScriptableObject.CreateInstance<Data_ArmorSet>();
+        SceneLoader.Set(set, "setBonuses", new[] { (Data_ArmorSet.SetBonus)Boxed(new Data_ArmorSet.SetBonus(), "bonusType", Data_ArmorSet.SetBonus.BonusType.StatsModifier,
+            "modifiedStats", new Dictionary<CharacterModifierHandler.ModifierStatType, float> { { parryHeal, 10f } }) });
+        foreach (var piece in new Data_Item_Equipable_Armor[] { Item<Data_Item_Equipable_Armor_Chest>("Coat"), Item<Data_Item_Equipable_Armor_Legs>("Greaves"), Item<Data_Item_Equipable_Armor_Hands>("Gloves") })
+        {
+            piece.SetNewArmorSet(set);
+            inventory.getEquippedItems.EquipItem(inventory.GiveItem(piece));
+        }
+        var helm = Item<Data_Item_Equipable_Armor_Head>("Helm");
+        SceneLoader.Set(helm, "hideHeadEffects", false); // the player's graphic has no "Head Effects" socket
+        inventory.getEquippedItems.EquipItem(inventory.GiveItem(helm));
+        Assert.Equal(heal + 10f, world.player.getModifierHandler.GetModifierValue(parryHeal));
     }
 
     [Fact]
