@@ -142,6 +142,16 @@ public class E_BossesCinematics
         Assert.False(colliders.gameObject.activeSelf);
         Assert.True(wall.activeSelf);
         Assert.False(LevelManager.instance.isInEncounter);
+
+        // A mini-boss turning on another character first: no encounter, so no arena walls and the way stays open.
+        var beta = Boss("Clawhound Beta", 4, 100, Asset<Profile_Family>("Clawhound"));
+        var gate = new GameObject("Side Gate");
+        var arena2 = Wired<Gameplay_MiniBossMechanic>(Inactive("Second Arena"), ("miniBoss", beta), ("musicData", track), ("onEncounter_disable", new[] { gate }));
+        arena2.gameObject.SetActive(true);
+        EngineLoop.Run(30);
+        beta.getAiController.getAiKnowledge.currentTarget = Boss("Stray", 8);
+        Assert.False(((Transform)SceneLoader.Get(arena2, "arenaColliderCarrier")).gameObject.activeSelf);
+        Assert.True(gate.activeSelf);
         NoErrors();
     }
 }

@@ -162,6 +162,16 @@ public class H_LevelObjects
         Assert.True(Hp(w) < hp);
         Walk(w, 10, 40);
 
+        // Without the reset on exit, stepping out and back in before the next tick keeps the target hurt.
+        var spikes = Volume<Volume_DamageZone>(35, ("resetTimerOnExit", false));
+        SceneLoader.Set(spikes.hitParameters, "hitPowerMultiplier", 10f);
+        Walk(w, 35, 2);
+        Walk(w, 40, 2);
+        Walk(w, 35, 2);
+        hp = Hp(w);
+        EngineLoop.Run(40);
+        Assert.True(Hp(w) < hp, $"hp {Hp(w)} was {hp}");
+
         var effect = new GameObject("Glow");
         effect.SetActive(false);
         var heal = Volume<Volume_HealZone>(15, ("effectOnEnter", new GameObject("Burst").AddComponent<ParticleSystem>()), ("attachedEffect", effect));
@@ -345,6 +355,20 @@ public class H_LevelObjects
         EngineLoop.Run(60);
         Assert.Equal(1, used.n);
         Assert.Equal(1, use.GetComponent<Syncer>().GetFlagValue("Did Trigger"));
+
+        // A lever whose section is switched off and on while its interaction delay runs still answers the next use.
+        var lever = Volume<Gameplay_EventOnInteract>(25, ("singleInteraction", false), ("interactionCooldown", 0f));
+        var pulled = On(lever, "interactionEvent");
+        Walk(w, 25);
+        Press("Interact");
+        Assert.Null(InteractionHandler.instance.getCurrentInteractable);
+        lever.gameObject.SetActive(false);
+        EngineLoop.Run(5);
+        lever.gameObject.SetActive(true);
+        EngineLoop.Run(10);
+        Press("Interact");
+        EngineLoop.Run(90);
+        Assert.Equal(1, pulled.n);
 
         var point = new GameObject("Exit").transform;
         point.position = new Vector3(40, 1, 0);
@@ -912,6 +936,21 @@ public class H_LevelObjects
         npc.GiveItem(gift);
         npc.GiveItem(gift);
         Assert.Equal(1, PlayerData.instance.getInventory.getItemMetas.Where(m => m.getItem == gift).Sum(m => m.quantity));
+
+        // A dialog leading to one without options moves the NPC on to it; the NPC can be talked to again.
+        var ask = Serialized(new NpcHandler.Dialog { dialogName = "Ask", onFinishAction = NpcHandler.Dialog.OnFinishAction.LeadToAndLaunchOptions, leadToDialogName = "Again" });
+        SceneLoader.Set(ask, "speechData", new[] { Line("Wait.") });
+        var again = Serialized(new NpcHandler.Dialog { dialogName = "Again", onFinishAction = NpcHandler.Dialog.OnFinishAction.ExitDialog });
+        SceneLoader.Set(again, "speechData", new[] { Line("Back again?") });
+        var guide = Volume<NpcHandler>(15, ("Syncer", null), ("dialog", new[] { ask, again }), ("bindCharacter", false), ("Wire", null));
+        ((TMPro.TextMeshProUGUI)SceneLoader.Get(guide, "speechTextComponent")).gameObject.AddComponent<TextJitterHandler>();
+        Walk(w, 15);
+        Press("Interact");
+        EngineLoop.Run(240);
+        Press("ContinueDialog");
+        EngineLoop.Run(60);
+        Assert.Equal(1, guide.GetComponent<Syncer>().GetFlagValue("Current Dialog Id"));
+        Assert.Equal(guide, InteractionHandler.instance.getCurrentInteractable);
         NoErrors();
     }
 }
