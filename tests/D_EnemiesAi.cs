@@ -200,6 +200,16 @@ public class D_EnemiesAi
 		for (int i = 0; i < 600 && ai.getCurrentIntention != null; i++) EngineLoop.Step();
 		Assert.Equal(new[] { "Leap", "Land" }, done);
 		Assert.True(e.getMovementHandler.getOnGround && e.gameObject.layer == LayerMask.NameToLayer("Character"));
+		// Too far from its target, a leap ends before launching; with no target, a random leap goes ahead.
+		var far = Idle();
+		far.getAiController.getAiKnowledge.currentTarget = w.player;
+		far.getAiController.ExecuteIntention(Asset<Data_AIBehaviour_Intention_Leap>("action_leap", Act("Leap", 0.5f), "launchDelayTime", 0.1f, "maximumLeapDistance", 5f));
+		EngineLoop.Run(20);
+		Assert.Null(far.getAiController.getCurrentIntention);
+		Assert.Equal(LayerMask.NameToLayer("Character"), far.gameObject.layer);
+		far.getAiController.getAiKnowledge.currentTarget = null;
+		far.getAiController.ExecuteIntention(Asset<Data_AIBehaviour_Intention_Leap>("leapTarget", Data_AIBehaviour_Intention_Leap.LeapTarget.RandomInFront, "action_leap", Act("Leap", 3)));
+		Assert.True(far.getAiController.getCurrentIntention != null && Playing(far, "Leap"));
 		Ok();
 	}
 
@@ -437,6 +447,7 @@ public class D_EnemiesAi
 	{
 		World();
 		var grunt = Idle(-5);
+		var far = Idle(-12);
 		var panic = StateOf();
 		var e = Idle(-2.15f, d => {
 			var zone = new GameObject("Damage Zone");
@@ -444,14 +455,23 @@ public class D_EnemiesAi
 			zone.AddComponent<BoxCollider>().isTrigger = true;
 			zone.AddComponent<Volume_DamageZone>();
 			d.modulePackages.customModules = new Character_CustomModule[] { Asset<Character_CustomModule_SetupDamageZone>(), Asset<Character_CustomModule_SlowNearAiTarget>(),
-				Asset<Character_CustomModule_StateOnNearbyDeath>("stateOnTrigger", panic) };
+				Asset<Character_CustomModule_StateOnNearbyDeath>("stateOnTrigger", panic, "triggerCountLimit", 2) };
 		});
+		// Watching only the far one by its data, the name filter left empty.
+		var picky = Idle(-4, Modules(Asset<Character_CustomModule_StateOnNearbyDeath>("stateOnTrigger", panic, "triggeringCharacters", new List<Data_Character> { far.getOriginalData })));
+		var calm = e.getAiController.getCurrentState;
 		Assert.Equal(e, SceneLoader.Get(e.getGraphicHandler.GetComponentInChildren<Volume_DamageZone>(), "owner"));
 		EngineLoop.Run(100);
 		Assert.Equal(0.5f, e.getMovementHandler.speedMultipliers["Slow Near Target"], 1);
 		grunt.Kill();
 		EngineLoop.Run(5);
 		Assert.Equal(panic, e.getAiController.getCurrentState);
+		Assert.NotEqual(panic, picky.getAiController.getCurrentState);
+		// Calm again, a second watched death out of reach does not count the earlier one.
+		e.getAiController.TransitToState(calm);
+		far.Kill();
+		EngineLoop.Run(5);
+		Assert.Equal(calm, e.getAiController.getCurrentState);
 		Ok();
 	}
 

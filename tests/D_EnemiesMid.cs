@@ -241,6 +241,14 @@ public class D_EnemiesMid
 		EngineLoop.Run(30);
 		Assert.True(rb.transform.position.x > -5);
 
+		// In the duel with no intention running, the flash goes ahead.
+		Assert.Null(e.getAiController.getCurrentIntention);
+		c.FlashChance();
+		EngineLoop.Run(50);
+		Assert.True(Playing(e, "Blink"));
+		e.getAiController.FinishCurrentIntention();
+		EngineLoop.Run(360); // the flash's cooldown
+
 		e.getAiController.ExecuteIntention(Loop("Cast"));
 		c.FlashChance();
 		Assert.True(e.getGraphicHandler.transform.Find("Flash").GetComponent<ParticleSystem>().isPlaying);
