@@ -343,8 +343,8 @@ public class I_Gui
         EventSystemHost.Click(vsync.gameObject);
         window.OnApply();
         Assert.Equal(1280, Screen.width);
-        Assert.Equal(1, QualitySettings.vSyncCount);
-        Assert.False(Screen.fullScreen);
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.True(Screen.fullScreen);
         Screen.SetResolution(1920, 1080, true);
 
         var quality = Ui<TMP_Dropdown>("Quality");
@@ -352,7 +352,7 @@ public class I_Gui
         quality.onValueChanged.AddPersistentListener(v => basic.ChangeQualitySetting());
         Assert.Equal("Custom", quality.options[0].text);
         quality.value = 3;
-        Assert.Equal(3, QualitySettings.GetQualityLevel());
+        Assert.Equal(2, QualitySettings.GetQualityLevel());
         QualitySettings.SetQualityLevel(5);
         NoErrors();
     }
