@@ -87,14 +87,14 @@ public class CharacterScript_Fidus : MonoBehaviour {
 
     IEnumerator HandleEnlarging() {
         Vector3 targetScale = Vector3.one * enlargeSize;
-        float initialScaleMagnitnue = graphicCarrier.localScale.x;
+        float initialScale = graphicCarrier.localScale.x;
         while (graphicCarrier.localScale != targetScale) {
             graphicCarrier.localScale = Vector3.MoveTowards(graphicCarrier.localScale, targetScale, enlargeSpeed * Time.deltaTime);
             yield return null;
         }
 
-        characterHandler.getCharacterData.othersModule.characterWidth *= 1f + (enlargeSize - initialScaleMagnitnue);
-        characterHandler.getCharacterData.othersModule.characterHeight *= 1f + (enlargeSize - initialScaleMagnitnue);
+        characterHandler.getCharacterData.othersModule.characterWidth *= 1f + (enlargeSize - initialScale);
+        characterHandler.getCharacterData.othersModule.characterHeight *= 1f + (enlargeSize - initialScale);
     }
 
     public void EnterPhase2Circle() {

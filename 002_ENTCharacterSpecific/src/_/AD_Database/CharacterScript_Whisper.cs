@@ -65,15 +65,15 @@ public class CharacterScript_Whisper : MonoBehaviour
     IEnumerator HandleEnlarging()
     {
         var targetScale = Vector3.one * enlargeSize;
-        var initialScaleMagnitnue = graphicCarrier.localScale.x;
+        var initialScale = graphicCarrier.localScale.x;
         while (graphicCarrier.localScale != targetScale)
         {
             graphicCarrier.localScale = Vector3.MoveTowards(graphicCarrier.localScale, targetScale, enlargeSpeed * Time.deltaTime);
             yield return null;
         }
 
-        characterData.othersModule.characterWidth *= 1 + (enlargeSize - initialScaleMagnitnue);
-        characterData.othersModule.characterHeight *= 1 + (enlargeSize - initialScaleMagnitnue);
+        characterData.othersModule.characterWidth *= 1 + (enlargeSize - initialScale);
+        characterData.othersModule.characterHeight *= 1 + (enlargeSize - initialScale);
     }
     void IntentionExecuted(Data_AIBehaviour_State.StateIntention stateIntention, bool firingLeads)
     {
