@@ -18,39 +18,33 @@ public class Volume_SimpleOnTriggerEvent : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		if (other.CompareTag("CharacterHitablePoint"))
-			return;
-
-		if (((1 << other.gameObject.layer) & triggerFromLayers) == 0)
-			return;
-
-        if (playerOnly)
-        {
-            other.TryGetComponent<CharacterHandler>(out var character);
-
-            if (character == null || character.getIsPlayer == false)
-                return;
-        }
-
-        event_onCollisionEnter.Invoke();
+		if (IsTriggeredBy(other))
+			event_onCollisionEnter.Invoke();
 	}
 
 	private void OnTriggerExit(Collider other)
 	{
+		if (IsTriggeredBy(other))
+			event_onCollisionExit.Invoke();
+	}
+
+	// The colliders the volume answers: not a hitable point, on one of its layers, and the player if it is player-only.
+	private bool IsTriggeredBy(Collider other)
+	{
 		if (other.CompareTag("CharacterHitablePoint"))
-			return;
+			return false;
 
 		if (((1 << other.gameObject.layer) & triggerFromLayers) == 0)
-			return;
+			return false;
 
         if (playerOnly)
         {
             other.TryGetComponent<CharacterHandler>(out var character);
 
             if (character == null || character.getIsPlayer == false)
-                return;
+                return false;
         }
 
-        event_onCollisionExit.Invoke();
+        return true;
 	}
 }
