@@ -25,11 +25,7 @@ public class CombatHandler : MonoBehaviour
             if (hittedCharacter != null && hitParameters.hitter != null)
             {
                 CharacterHandler hitter = hitParameters.hitter;
-                if (hitParameters.affectedTargets.getSelf == false && hittedCharacter == hitter)
-                {
-                    return;
-                }
-                if (CanHitTarget(hitParameters.affectedTargets, hitter.getIsPlayer, hittedCharacter.getIsPlayer) == false)
+                if (IsSkipped(hittedCharacter, hitParameters))
                 {
                     return;
                 }
@@ -245,6 +241,13 @@ public class CombatHandler : MonoBehaviour
         target.TakeHit(hitParameters);
     }
 
+    // A character that HitTarget leaves alone: the hitter itself, unless the hit affects self, or one whose side the hit doesn't affect.
+    static bool IsSkipped(CharacterHandler hittedCharacter, HitParameters hitParameters)
+    {
+        return (hitParameters.affectedTargets.getSelf == false && hittedCharacter == hitParameters.hitter)
+            || CanHitTarget(hitParameters.affectedTargets, hitParameters.hitter.getIsPlayer, hittedCharacter.getIsPlayer) == false;
+    }
+
     public static bool CanHitTarget(AffectTargets affectedTargets, bool hitterIsPlayer, bool hittedIsPlayer)
     {
         if (affectedTargets.getAllies == false | (hitterIsPlayer != hittedIsPlayer))
@@ -381,7 +384,7 @@ public class CombatHandler : MonoBehaviour
                     if (areaEvent.getHitParameters.getDoLimitHitsAmount)
                     {
                         CharacterHandler skippedCharacter = hitable is Gameplay_HitablePoint ? ((Gameplay_HitablePoint)hitable).getPassHitCharacter : null;
-                        if (owner != null && skippedCharacter != null && ((hp.affectedTargets.getSelf == false && skippedCharacter == owner) || CanHitTarget(hp.affectedTargets, owner.getIsPlayer, skippedCharacter.getIsPlayer) == false))
+                        if (owner != null && skippedCharacter != null && IsSkipped(skippedCharacter, hp))
                         {
                             continue;
                         }
