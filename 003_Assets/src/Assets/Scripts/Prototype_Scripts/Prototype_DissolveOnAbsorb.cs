@@ -171,14 +171,11 @@ public class Prototype_DissolveOnAbsorb : MonoBehaviour, IAbsorbable
     {
         if (startFade) return;
 
-        if (!startFade)
-        {
-            absorbedParticle.gameObject.SetActive(true);
-            holder.transform.LookAt(playerCharacter.transform);
-            absorbedParticle.Play();
-            targetedParticle.Stop(true);
-            startFade = true;
-        }
+        absorbedParticle.gameObject.SetActive(true);
+        holder.transform.LookAt(playerCharacter.transform);
+        absorbedParticle.Play();
+        targetedParticle.Stop(true);
+        startFade = true;
 
         if(null != invokeOnAbsorb)
         {
