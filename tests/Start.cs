@@ -45,7 +45,17 @@ public class Start
         EngineLoop.Quit();
         EngineLoop.Reset();
         Assert.Equal(at, GameWorld.Build(folder).player.transform.position);
+
+        // A save file names the types that its reader builds; the main menu's frames build only a save's own.
+        EngineLoop.Quit();
+        EngineLoop.Reset();
+        using (var file = System.IO.File.Create(System.IO.Path.Combine(folder, "Save Files", "Character 2.gd")))
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, new NotASave());
+        GameWorld.Build(folder, "Main Menu Scene");
+        Assert.False(NotASave.built);
     }
+
+    [System.Serializable] class NotASave { internal static bool built; [System.Runtime.Serialization.OnDeserialized] void Built(System.Runtime.Serialization.StreamingContext context) { built = true; } }
 
     // The game opens at the main menu: three save-slot frames; clicking the first starts a new character under control,
     // and returning to the menu shows its frames again, the first filled. A frame's delete button asks first; Yes deletes.

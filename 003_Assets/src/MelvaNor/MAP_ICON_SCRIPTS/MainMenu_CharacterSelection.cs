@@ -55,7 +55,7 @@ public class MainMenu_CharacterSelection : MonoBehaviour
     {
         using (FileStream saveFile = File.Open(SyncHandler.getSaveFilesFolder + "/" + fileName + SyncHandler.savingFormat, FileMode.Open))
         {
-            return (SyncHandler.GeneralData)new BinaryFormatter().Deserialize(saveFile);
+            return (SyncHandler.GeneralData)new BinaryFormatter { Binder = new SyncHandler.SaveFileBinder() }.Deserialize(saveFile);
         }
     }
 

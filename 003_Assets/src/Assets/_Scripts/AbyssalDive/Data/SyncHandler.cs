@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 /// <summary>This is a MonoBehaviour tasked with ensuring an environment's Syncers and other objects synchronize properly between scene loadup and unload.</summary>
@@ -92,7 +94,7 @@ public class SyncHandler : MonoBehaviour
         if (currentCharacterFileName == "") currentCharacterFileName = editorSaveName;
         if (File.Exists(getFilePath))
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new SaveFileBinder() };
             FileStream saveFile = File.Open(getFilePath, FileMode.Open);
             generalData = (GeneralData)formatter.Deserialize(saveFile);
             saveFile.Close();
@@ -596,4 +598,30 @@ public class SyncHandler : MonoBehaviour
         public static implicit operator Vector3(SerializableVector3 rValue) { return new Vector3(rValue.x, rValue.y, rValue.z); }
         public static implicit operator SerializableVector3(Vector3 rValue) { return new SerializableVector3(rValue.x, rValue.y, rValue.z); }
     } //simple construct to save up on space, as neither unicode nor json is supported for savefiles
+    /// <summary>Lets a save file's reader build only the types that GeneralData holds, whatever other types the file names.</summary>
+    public class SaveFileBinder : SerializationBinder
+    {
+        static HashSet<Type> allowedTypes;
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            if (allowedTypes == null) { allowedTypes = new HashSet<Type>(); Allow(typeof(GeneralData)); }
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !allowedTypes.Contains(type)) throw new SerializationException("Not a save file type: " + typeName);
+            return type;
+        }
+        static void Allow(Type type)
+        {
+            if (!allowedTypes.Add(type)) return;
+            if (type.IsArray) Allow(type.GetElementType());
+            foreach (Type argument in type.GetGenericArguments()) Allow(argument);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>)) //a dictionary is saved as its pairs and its key comparer
+            {
+                Allow(typeof(KeyValuePair<,>).MakeGenericType(type.GetGenericArguments()));
+                Allow(Type.GetType("System.Collections.Generic.GenericEqualityComparer`1").MakeGenericType(type.GetGenericArguments()[0]));
+            }
+            if (type.Assembly == typeof(GeneralData).Assembly)
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!field.IsNotSerialized) Allow(field.FieldType);
+        }
+    }
 }
