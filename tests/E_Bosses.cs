@@ -547,7 +547,12 @@ public class E_Bosses
 			C_Combat.Wire(g.AddComponent<CharacterEffects>(), g);
 			Row(g.AddComponent<CharacterScript_AmalCreatureArm>(), ("sleepIntention", Asset<Data_AIBehaviour_Intention_TogglePractical>()), ("onHitSound", Asset<Profile_SoundEffect>()));
 		});
+		var shield = Row(arm.gameObject.AddComponent<CharacterScript_AmalCreatureArm_Shield>(), ("amal", amal));
+		var shieldPoint = new GameObject("Shield", typeof(BoxCollider)).AddComponent<Gameplay_HitablePoint>();
 		EngineLoop.Run(10);
+		shield.Init(shieldPoint);
+		for (int i = 0; i < 2; i++) shieldPoint.hitable.TakeHit(new HitParameters { hitPower = 150 });
+		Assert.False(shieldPoint.gameObject.activeSelf); // its 300 HP are spent
 		float hp = amal.getCharacterData.currentHitPoints;
 		enc.temp_enableEye();
 		amal.getCombatHandler.TakeHit(new HitParameters(new HitParametersConstructorArg(HitParametersConstructorEnum.HitPower, 10f), new HitParametersConstructorArg(HitParametersConstructorEnum.HitNotes, new List<string> { "Eye Hit" })), false);

@@ -100,6 +100,7 @@ public class CharacterScript_AmalCreatureArm_Shield : MonoBehaviour, IHitable
         }
 
         EffectHandler.instance.PlayHitEffect(hitParameters.hitPoint);
+        hitPoints -= hitParameters.hitPower;
         
         if (hitPoints <= 0) Kill();
         else owner.getGraphicHandler.FlinchEffect(hitParameters.hitPoint, hitParameters.isHeavyHit);
