@@ -47,14 +47,16 @@ public class D_EnemiesMid
 		var b = Idle(-10);
 		SceneLoader.Set(a.GetComponent<Gameplay_Character_LinkHP>(), "linkedCharacters", new List<CharacterHandler> { b });
 		EngineLoop.Run(140);
-		float full = b.getCharacterData.currentHitPoints;
+		float full = a.getCharacterData.currentHitPoints;
+		b.getCharacterData.maximumHitPoints = b.getCharacterData.currentHitPoints = 2 * full; // each keeps its share of its own maximum
+		EngineLoop.Run(5);
 		a.getCombatHandler.TakeDamage(10);
-		Assert.Equal(full - 10, b.getCharacterData.currentHitPoints);
+		Assert.Equal(2 * (full - 10), b.getCharacterData.currentHitPoints, 3);
 		var link = a.GetComponent<Gameplay_Character_LinkHP>();
 		link.StopLinking();
 		EngineLoop.Run(5);
 		a.getCombatHandler.TakeDamage(5);
-		Assert.Equal(full - 10, b.getCharacterData.currentHitPoints);
+		Assert.Equal(2 * (full - 10), b.getCharacterData.currentHitPoints, 3);
 		link.StartLinking();
 		EngineLoop.Run(5);
 		a.getCombatHandler.TakeDamage(full);

@@ -56,7 +56,7 @@ public class Gameplay_Character_LinkHP: MonoBehaviour
 
         for (int a = 0; a < linkedCharacters.Count; a++)
         {
-            linkedCharacters[a].getCharacterData.currentHitPoints = (current / max) * max;
+            linkedCharacters[a].getCharacterData.currentHitPoints = (current / max) * linkedCharacters[a].getCharacterData.maximumHitPoints;
 
             if(current <= 0f)
             {
