@@ -267,6 +267,16 @@ public class F_ItemsInventory
         Assert.Equal(1, events);
         Assert.False(go.activeSelf);
         Assert.Equal(1, syncer.GetFlagValue("Disabled"));
+
+        // A pulled item is picked up at once, and leaves nothing listening to the player.
+        var pulled = Placed<PickableItemHandler>(world, "Ore Pickup", 2);
+        SceneLoader.Set(pulled, "targetItem", ore);
+        pulled.gameObject.SetActive(true);
+        EngineLoop.Run(30);
+        pulled.OnAbsorb(world.player, world.player.transform.position + Vector3.up);
+        EngineLoop.Run(60);
+        Assert.Equal(4, PlayerData_Inventory.instance.GetItemMeta(ore).quantity);
+        Assert.DoesNotContain(pulled, world.player.getDelegates.delegate_onStaggerTaken?.GetInvocationList().Select(d => d.Target) ?? new object[0]);
     }
 
     [Fact]

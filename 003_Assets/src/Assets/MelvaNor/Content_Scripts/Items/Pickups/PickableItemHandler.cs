@@ -222,9 +222,9 @@ public class PickableItemHandler : Interactable, IAbsorbable
 
     public void Pickup(bool instant)
     {
-        handlePickupCoroutine = StartCoroutine(HandlePickup(instant));
         playerCharacter.getDelegates.delegate_onStaggerTaken += OnTakeStaggerWhilePickingUp;
         playerCharacter.getDelegates.delegate_onDeath += OnDieWhilePickingUp;
+        handlePickupCoroutine = StartCoroutine(HandlePickup(instant));
     }
 
     private void OnDieWhilePickingUp(CharacterHandler character)
