@@ -550,6 +550,9 @@ public class F_ItemsInventory
         var ore = inventory.GiveItem(Item<Data_Item_Simple_Reagent>("Ore"), 2);
         var sword = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Sword"));
         var axe = inventory.GiveItem(Item<Data_Item_Equipable_Weapon_Melee>("Axe"));
+        var lost = inventory.GiveItem(Item<Data_Item_Simple_Reagent>("Lost Ore"));
+        SceneLoader.Set(lost, "item", null); // as a save loads it when the items' table no longer holds it
+        SceneLoader.Set(lost, "itemID", "Removed Ore");
         var handler = Object.FindObjectOfType<GUI_Menu_InventoryHandler>(true);
         var bag = (GUI_Menu_Inventory_Item_BagSlot[])SceneLoader.Get(handler, "bagItems");
         var weaponSlot = ((GUI_Menu_Inventory_Item_EquipmentSlot[])SceneLoader.Get(handler, "equipmentItems"))[(int)Slot.MainWeapon];

@@ -416,8 +416,8 @@ public class GUI_Menu_InventoryHandler : MonoBehaviour {
 
 		foreach (PlayerData_Inventory.ItemMeta itemMeta in inventory.getItemMetas)
 		{
-            if (!ItemFilters(itemMeta.getItem)) continue;
             if (itemMeta.getItem == null) continue;
+            if (!ItemFilters(itemMeta.getItem)) continue;
 			if (itemMeta.getItem.GetType().IsSubclassOf(typeof(Data_Item_Equipable)) || itemMeta.getItem.GetType().IsSubclassOf(typeof(Data_Item_Consumable)))
 			{
 				if (itemMeta.getIsEquipped)
