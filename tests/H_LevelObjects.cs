@@ -699,6 +699,9 @@ public class H_LevelObjects
         Pull(w);
         Assert.Equal(1, called.n);
         caller.gameObject.SetActive(false);
+        var crate = Make<Prototype_AddForceOnAbsorb>(At("Crate", 3, 2), ("startAbsorbEnabled", false), ("absorbableRenderer", Look(new GameObject("Crate Look"))));
+        EngineLoop.Step();
+        Assert.False(crate.IsAbsorbEnabled); // the derived prop starts as its base is set
 
         var wisp = At("Wisp", 3, 2);
         var look = Look(wisp);

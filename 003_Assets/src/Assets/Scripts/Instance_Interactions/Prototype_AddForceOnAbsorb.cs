@@ -11,8 +11,9 @@ public class Prototype_AddForceOnAbsorb : Prototype_CallEventOnAbsorb
     private Rigidbody rb;
     bool resetKinematic = false;
 
-    private void Start()
+    protected override void Start()
     {
+        base.Start();
         rb = GetComponent<Rigidbody>();
     }
 

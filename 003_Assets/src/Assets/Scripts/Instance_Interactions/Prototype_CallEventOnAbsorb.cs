@@ -101,7 +101,7 @@ public class Prototype_CallEventOnAbsorb : MonoBehaviour, IAbsorbable
     }
     #endregion
     #region UNITY CALLS
-    void Start()
+    protected virtual void Start()
     {
         AbsorbInit();
         IsAbsorbEnabled = startAbsorbEnabled;
