@@ -152,6 +152,8 @@ public class F_ItemsInventory
         UIEquipingHandler.index = 1;
         slots[0].GetComponent<UIItemInteractable>().Interact();
         Assert.Same(sword, inv.GetItemMetaFromSlot(Slot.SecondWeapon));
+        slots[0].GetComponent<UIItemInteractable>().Interact(); // again: it is unequipped
+        Assert.Null(inv.GetItemMetaFromSlot(Slot.SecondWeapon));
 
         var menu = Wired<UIMenu>();
         menu.gameObject.SetActive(true);

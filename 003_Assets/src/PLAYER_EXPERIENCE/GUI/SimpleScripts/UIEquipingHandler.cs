@@ -41,7 +41,7 @@ public class UIEquipingHandler : MonoBehaviour
         {
             case Data_Item.Category.Weapon:
                 var itemToEquip = PlayerData_Inventory.instance.getEquippedItems.getMainWeapon.getItemMeta;
-                EquipItemInSelection(item);
+                PlayerData_Inventory.instance.getEquippedItems.UnequipItem(item);
                 break;
         }
     }
