@@ -228,6 +228,9 @@ public class F_ItemsInventory
         Boxed(drop, "item", ore, "dropChance", 0f);
         DropHandler.CreateDrop(table, Vector3.zero, room);
         Assert.Single(room.GetComponentsInChildren<PickableItemHandler>());
+        Boxed(drop, "dropChance", 1f, "isEnabled", false);
+        DropHandler.CreateDrop(table, Vector3.zero, room);
+        Assert.Single(room.GetComponentsInChildren<PickableItemHandler>());
     }
 
     static void Press(string button)

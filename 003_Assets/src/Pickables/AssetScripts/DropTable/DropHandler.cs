@@ -61,7 +61,7 @@ public class DropHandler : MonoBehaviour
 		float randomValue = Random.value;
 		for(int i = 0; i < dropList.Count; i++)
 		{
-			if(dropList[i].GetDropChance >= randomValue)
+			if(dropList[i].isEnabled && dropList[i].GetDropChance >= randomValue)
 			{
 				Data_Item itemToDrop =  dropList[i].GetItem;
 				int amount = Mathf.RoundToInt(Random.Range(dropList[i].GetMinAmount, dropList[i].GetMaxAmount + 1));
