@@ -836,6 +836,7 @@ public class H_LevelObjects
             {
                 Assert.Equal(1, replayed.n);
                 Assert.Equal(1, rockGo.transform.position.y);
+                Assert.False(rock.IsAbsorbEnabled); // pulled already: it can't be pulled again
                 break;
             }
             puzzle.IncrementUnlocks();

@@ -43,6 +43,7 @@ public class GE_RoadToPalace_RockDrop: MonoBehaviour
         if (syncer.HasFlag(key_LocksUnlocked))
         {
             value_LocksUnlocked = syncer.GetFlagValue(key_LocksUnlocked);
+            value_HasBeenPulled = syncer.GetFlagValue(key_HasBeenPulled);
             CheckIfShouldEnableAbsrob(true);
         }
         else
