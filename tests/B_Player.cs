@@ -242,6 +242,9 @@ public class B_Player
 	{
 		var host = Start();
 		var enemy = C_Combat.Enemy(new Vector3(7, 1, 0));
+		var unpushable = C_Combat.Enemy(new Vector3(5, 1, 0), d => d.combatModule.canBePushed = false);
+		int staggers = 0;
+		unpushable.getDelegates.delegate_onStaggerTaken += _ => staggers++;
 		EngineLoop.Run(5);
 		var reform = Character_CustomModule_Player_ReformHandler.instance;
 		var to = new Vector3(6, 1, 0);
@@ -255,6 +258,7 @@ public class B_Player
 		Assert.False(reform.getIsReforming);
 		Assert.True(Player.getGraphicCarrier.gameObject.activeSelf);
 		Assert.True(enemy.getIsStunned);
+		Assert.Equal(1, staggers); // an enemy that can't be pushed is staggered once
 		Assert.Empty(errors);
 	}
 

@@ -126,9 +126,9 @@ public class Character_CustomModule_Player_ReformHandler : Character_CustomModul
 
                 else
                 {
-                    ch.getCombatHandler.TakeStagger(10f, Vector3.zero, owner.getFacingDirection);
                     if (ch.getCharacterData.combatModule.canBePushed)
                     {
+                        ch.getCombatHandler.TakeStagger(10f, Vector3.zero, owner.getFacingDirection);
                         int direction = ch.transform.position.x - owner.transform.position.x > 0 ? 1 : -1;
                         Vector3 force = new Vector3(direction * 10, 8);
                         ch.getCombatHandler.SetLastStaggerSide(direction);
