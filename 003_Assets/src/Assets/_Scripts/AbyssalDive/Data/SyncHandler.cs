@@ -601,10 +601,10 @@ public class SyncHandler : MonoBehaviour
     /// <summary>Lets a save file's reader build only the types that GeneralData holds, whatever other types the file names.</summary>
     public class SaveFileBinder : SerializationBinder
     {
-        static HashSet<Type> allowedTypes;
+        static readonly HashSet<Type> allowedTypes = new HashSet<Type>();
+        static SaveFileBinder() { Allow(typeof(GeneralData)); }
         public override Type BindToType(string assemblyName, string typeName)
         {
-            if (allowedTypes == null) { allowedTypes = new HashSet<Type>(); Allow(typeof(GeneralData)); }
             Type type = Type.GetType(typeName + ", " + assemblyName);
             if (type == null || !allowedTypes.Contains(type)) throw new SerializationException("Not a save file type: " + typeName);
             return type;
